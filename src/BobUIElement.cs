@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Bobs an element around its starting local position every frame.
+/// </summary>
+public class BobUIElement : MonoBehaviour {
+	public float amplitudeY;
+	public float amplitudeX;
+
+	private float omegaX = 5F;
+	private float omegaY = 5F;
+
+	private float index;
+
+	private float startY;
+	private float startX;
+
+	void Awake () {
+		startY = transform.localPosition.y;
+		startX = transform.localPosition.x;
+	}
+
+	void Update () {
+		index += Time.deltaTime;
+
+		// Abs folds the wave so the offset only goes up from startY, never below; with amplitudeY
+		// 10 it ranges 0 to 10.
+		float y = startY + Mathf.Abs (amplitudeY * Mathf.Sin (omegaY * index));
+		float x = startX + Mathf.Abs (amplitudeX * Mathf.Cos (omegaX * index));
+		transform.localPosition = new Vector3 (x, y, transform.localPosition.z);
+	}
+
+	/// <summary>
+	/// Call after moving the element so the bob centres on the new position.
+	/// </summary>
+	public void StartSet() {
+		startY = transform.localPosition.y;
+		startX = transform.localPosition.x;
+	}
+}
