@@ -2,6 +2,11 @@ using UnityEngine;
 
 
 
+public enum EAmazonStatus
+{
+    INACTIVE
+}
+
 /// <summary>
 /// Always reports INACTIVE in this build.
 /// </summary>

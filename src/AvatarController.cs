@@ -37,6 +37,11 @@ public class AvatarController : MonoBehaviour
 		}
 	}
 	
+	public enum AvatarType
+	{
+		Clinician = 0
+	}
+
 	public enum ScreenPositions
 	{
 		Sessions,

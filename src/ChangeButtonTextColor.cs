@@ -146,7 +146,7 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 		
 		if(textMP != null) {
 			textMP.color = fgDisabledColor;
-			textMP.fontStyle = fgDisabledFontStyle;
+			textMP.fontStyle = (FontStyles)fgDisabledFontStyle;
 		}
 		
 		if(icon != null) {
@@ -176,7 +176,7 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 		
 		if(textMP != null) {
 			textMP.color = fgHoverColor;
-			textMP.fontStyle = fgHoverFontStyle;
+			textMP.fontStyle = (FontStyles)fgHoverFontStyle;
 		}
 		
 		if(icon != null) {
@@ -200,7 +200,7 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 		
 		if(textMP != null) {
 			textMP.color = fgNormalColor;
-			textMP.fontStyle = fgNormalFontStyle;
+			textMP.fontStyle = (FontStyles)fgNormalFontStyle;
 		}
 		
 		if(icon != null) {

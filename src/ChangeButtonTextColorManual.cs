@@ -63,7 +63,7 @@ public class ChangeButtonTextColorManual : MonoBehaviour, IPointerEnterHandler, 
 		
 		if(textMP != null) {
 			textMP.color = fgDisabledColor;
-			textMP.fontStyle = fgDisabledFontStyle;
+			textMP.fontStyle = (FontStyles)fgDisabledFontStyle;
 		}
 		
 		if(icon != null) {
@@ -83,7 +83,7 @@ public class ChangeButtonTextColorManual : MonoBehaviour, IPointerEnterHandler, 
 		
 		if(textMP != null) {
 			textMP.color = fgHoverColor;
-			textMP.fontStyle = fgHoverFontStyle;
+			textMP.fontStyle = (FontStyles)fgHoverFontStyle;
 		}
 		
 		if(icon != null) {
@@ -103,7 +103,7 @@ public class ChangeButtonTextColorManual : MonoBehaviour, IPointerEnterHandler, 
 		
 		if(textMP != null) {
 			textMP.color = fgNormalColor;
-			textMP.fontStyle = fgNormalFontStyle;
+			textMP.fontStyle = (FontStyles)fgNormalFontStyle;
 		}
 		
 		if(icon != null) {

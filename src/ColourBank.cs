@@ -39,7 +39,9 @@ public class ColourBank : MonoBehaviour
         SecondaryLight,
         PrimaryExtraDark,
         SecondaryExtraDark,
-        ExtraColor2
+        ExtraColor2,
+        BrandRed,
+        BrandGreen
     }
 
     public List<AppColourBankData> appColours;

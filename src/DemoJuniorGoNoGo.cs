@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using System.Linq;
 using System;
 using UnityEngine.Networking;
-using MCP;
+using static MCP;
 
 /// <summary>
 /// Demo for the go/no-go task. A hand sprite runs a fixed four-trial loop per set, moving,

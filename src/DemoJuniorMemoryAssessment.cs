@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using System.Linq;
 using System;
 using UnityEngine.Networking;
-using MCP;
+using static MCP;
 using TMPro;
 
 /// <summary>

@@ -59,6 +59,15 @@ public class InsightManager : MonoBehaviour{
 	//singleton pattern, create instance
 	public static InsightManager Instance;
 
+	/// <summary>
+	/// Upload numbers that PostInsightData takes for the junior memory assessments.
+	/// </summary>
+	public enum InsightAssessments
+	{
+		MemorySelf = 121,
+		MemorySelfDelayed = 122
+	}
+
     private string device = "0";
     private string input = "0";
 
@@ -1658,7 +1667,7 @@ public class InsightManager : MonoBehaviour{
 
                 bool validCourse = valid120DayCourse || valid30DayCourse || valid90DayCourse || valid365DayCourse;
 
-                CourseInfo nextCourseInfo = MCP.userInfo.nextCourseInfo;
+                MCP.CourseInfo nextCourseInfo = MCP.userInfo.nextCourseInfo;
                 // Only a queued next course that is not on hold gets started. Every other case
                 // goes to the order-state check.
                 bool doOnHoldMessage = nextCourseInfo != null && validCourse;
@@ -2230,7 +2239,7 @@ public static List<string> BuildSpecific_GetInsightSceneNames(){
     /// Uploads one assessment result. The assessment number picks the endpoint. A number not listed
     /// leaves the URL empty.
     /// </summary>
-    public IEnumerator PostInsightData(Action callbackSuccess, Action<int, int, string, Action> callbackFailed, int _assessmentNumber, string _json, int _retryNumber)
+    public IEnumerator PostInsightData(Action callbackSuccess, Action<int, int, string, Action> callbackFailed, int _assessmentNumber, string _json, int _retryNumber = 0)
     {
 
         System.DateTime startTime = System.DateTime.Now;

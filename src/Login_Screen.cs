@@ -1796,7 +1796,7 @@ public class Login_Screen : MonoBehaviour
 		{
 			if (SoundManager.Instance.GetBackgroundMusicEnabled())
 			{
-				SoundManager.Instance.FadeMusicToFull();
+				SoundManager.Instance.FadeMusicToFull(1.5f);
 			}
 
 			SoundManager.Instance.SetSoundEnabled(cachedSoundEnabled);

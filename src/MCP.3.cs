@@ -11,7 +11,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//					UPDATE USER STATUS
 	//======================================================
-	public static IEnumerator GetActivitySchedule(Action callbackSuccess, Action<int, int, Action> callbackFailed, int id, int _retryNumber)
+	public static IEnumerator GetActivitySchedule(Action callbackSuccess, Action<int, int, Action> callbackFailed, int id, int _retryNumber = 0)
 	{
 		// This is reset before the request, so a caller polling gotActivitySchedule sees false
 		// until this call succeeds. It stays false on any failure.
@@ -65,7 +65,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//				GET RATING HURT STRIKES INFO
 	//======================================================
-	public static IEnumerator GetRatingHurtStrikesInfo(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+	public static IEnumerator GetRatingHurtStrikesInfo(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
 	{
 		DateTime startTime = DateTime.Now;
 		List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -399,7 +399,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//				UPDATE ACTIVITY, INSIGHT AND OBLAVAN PROGRESS
 	//======================================================
-	public static IEnumerator UpdateMemberProfile( Action callbackSuccess, Action<int, int, Action> callbackFailed, int _retryNumber, int updateDebugDays = 0 )
+	public static IEnumerator UpdateMemberProfile( Action callbackSuccess, Action<int, int, Action> callbackFailed, int _retryNumber = 0, int updateDebugDays = 0 )
 	{
 		DateTime startTime = DateTime.Now;
 		// isTransmitting stays true from here until the response is handled. It is only cleared
@@ -471,7 +471,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//				UPDATE EQUIPMENT MODE
 	//======================================================
-	public static IEnumerator UpdateEquipmentMode( Action callbackSuccess, Action<int, int, Action> callbackFailed, int value, int _retryNumber ) {
+	public static IEnumerator UpdateEquipmentMode( Action callbackSuccess, Action<int, int, Action> callbackFailed, int value, int _retryNumber = 0 ) {
 		DateTime startTime = DateTime.Now;
 		
 		List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -508,7 +508,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//						GET COMMITMENT FROM SERVER
 	//======================================================
-	public static IEnumerator GetCommitmentFromServer( Action callbackSuccess, Action<int, CommitmentValue, Action> callbackFailed, CommitmentValue window, int _retryNumber ) 
+	public static IEnumerator GetCommitmentFromServer( Action callbackSuccess, Action<int, CommitmentValue, Action> callbackFailed, CommitmentValue window, int _retryNumber = 0 ) 
 	{
 		DateTime startTime = DateTime.Now;
 		List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -554,7 +554,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//							GET TODAYS PROGRESS FROM SERVER
 	//======================================================
-	public static IEnumerator GetTodaysProgressFromServer( Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber ) 
+	public static IEnumerator GetTodaysProgressFromServer( Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0 ) 
 	{
 		DateTime startTime = DateTime.Now;
 		List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -602,7 +602,7 @@ public partial class MCP : MonoBehaviour {
 	//======================================================
 	//							GET DAYS TO INSIGHT FROM SERVER
 	//======================================================
-	public static IEnumerator GetDaysToInsightFromServer( Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber ) {
+	public static IEnumerator GetDaysToInsightFromServer( Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0 ) {
 		DateTime startTime = DateTime.Now;
 		List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
 		

@@ -120,7 +120,7 @@ public partial class MCP : MonoBehaviour
 		}
 	}
 	
-	public static IEnumerator UpdateMemberStreak(System.Action callbackSuccess, System.Action<int,System.Action> callbackFailed, int _retryNumber)
+	public static IEnumerator UpdateMemberStreak(System.Action callbackSuccess, System.Action<int,System.Action> callbackFailed, int _retryNumber = 0)
 	{
 		DateTime startTime = System.DateTime.Now;
 
@@ -668,7 +668,7 @@ public partial class MCP : MonoBehaviour
 		}		
 	}
 
-    public static IEnumerator GetCurrentInsightState(System.Action callbackSuccess, System.Action<int, System.Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetCurrentInsightState(System.Action callbackSuccess, System.Action<int, System.Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
 

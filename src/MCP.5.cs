@@ -16,7 +16,7 @@ public partial class MCP : MonoBehaviour
     /// </summary>
     public static IEnumerator GetSubcategoryResults(Action<int> callbackSuccess,
         Action<int, SubcategoryResultsValues, Action<int>> callbackFailed, 
-        int page, int numberDisplayedAtOnce, List<string> includeTags, int _retryNumber, string uniID = "")
+        int page, int numberDisplayedAtOnce, List<string> includeTags, int _retryNumber = 0, string uniID = "")
     {
         DateTime startTime = DateTime.Now;
         // Stale data from an earlier call is dropped before the request is sent. A caller that
@@ -241,7 +241,7 @@ public partial class MCP : MonoBehaviour
         }
     }
     
-    public static IEnumerator GetPreviousSelfAssessmentResults(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetPreviousSelfAssessmentResults(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
         List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -294,7 +294,7 @@ public partial class MCP : MonoBehaviour
     
     #region COMPARISON
 
-    public static IEnumerator GetSelfAssessmentComparisonData(Action<SelfAssessmentComparisonResults> callbackSuccess, Action<int, List<string>, Action<SelfAssessmentComparisonResults>> callbackFailed, List<string> includeTags, int _retryNumber)
+    public static IEnumerator GetSelfAssessmentComparisonData(Action<SelfAssessmentComparisonResults> callbackSuccess, Action<int, List<string>, Action<SelfAssessmentComparisonResults>> callbackFailed, List<string> includeTags, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
 
@@ -441,7 +441,7 @@ public partial class MCP : MonoBehaviour
         }
     }
 
-    public static IEnumerator GetGoals(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetGoals(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
 
@@ -590,7 +590,7 @@ public partial class MCP : MonoBehaviour
         }
     }
 
-    public static IEnumerator GetHasUserDoneReadingAssessment(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetHasUserDoneReadingAssessment(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
         List<IMultipartFormSection> formData = GetOblavanMultipartFormSection();
@@ -655,7 +655,7 @@ public partial class MCP : MonoBehaviour
     }
     #endregion
     
-     public static IEnumerator GetAppLinks(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber, string uniID = "")
+     public static IEnumerator GetAppLinks(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0, string uniID = "")
     {
         // The coroutine waits frame by frame until the build configuration is set, since the
         // request depends on values that configuration provides. If it is never set, this loop

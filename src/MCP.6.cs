@@ -122,7 +122,7 @@ public partial class MCP : MonoBehaviour
     /// userInfo and its memberProfile must already be set, because the streak is read before any
     /// request is made.
     /// </summary>
-    public static IEnumerator GetExperienceAwardedForExercise(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetExperienceAwardedForExercise(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -183,7 +183,7 @@ public partial class MCP : MonoBehaviour
     /// Stores the parsed result in experienceData. The retry callback receives experienceRewarded
     /// unchanged so a retry posts the same amount.
     /// </summary>
-    public static IEnumerator GetExperienceData(Action callbackSuccess, Action<int, float, Action> callbackFailed, float experienceRewarded, int _retryNumber)
+    public static IEnumerator GetExperienceData(Action callbackSuccess, Action<int, float, Action> callbackFailed, float experienceRewarded, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -237,7 +237,7 @@ public partial class MCP : MonoBehaviour
     /// Stores the parsed list in badgeProcessingData. The server must return a JSON array for
     /// parsing to succeed.
     /// </summary>
-    public static IEnumerator GetBadgeProcessingData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetBadgeProcessingData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -288,7 +288,7 @@ public partial class MCP : MonoBehaviour
     /// <summary>
     /// Stores the member's badges in badgeCollection.
     /// </summary>
-    public static IEnumerator GetBadgeCollection(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetBadgeCollection(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -341,7 +341,7 @@ public partial class MCP : MonoBehaviour
     /// the form entirely instead of sending an empty string. canvas is not used by the request and
     /// is only passed back to the retry callback.
     /// </summary>
-    public static IEnumerator UpdateBadgeCollection(Action callbackSuccess, Action<int, GameObject, string, Action> callbackFailed, GameObject canvas, string targetInformationJSON, int _retryNumber)
+    public static IEnumerator UpdateBadgeCollection(Action callbackSuccess, Action<int, GameObject, string, Action> callbackFailed, GameObject canvas, string targetInformationJSON = "", int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -395,7 +395,7 @@ public partial class MCP : MonoBehaviour
     /// <summary>
     /// Any non-empty body is accepted as success, and the response content itself is not read.
     /// </summary>
-    public static IEnumerator UpdateBadgesViewed(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator UpdateBadgesViewed(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -526,7 +526,7 @@ public partial class MCP : MonoBehaviour
     /// <summary>
     /// The session mode is handed back to callbackSuccess so one handler can serve several modes.
     /// </summary>
-    public static IEnumerator CancelReminderNotificationWithSessionMode(Action<string> callbackSuccess, Action<int, string, Action<string>> callbackFailed, string sessionMode, int _retryNumber)
+    public static IEnumerator CancelReminderNotificationWithSessionMode(Action<string> callbackSuccess, Action<int, string, Action<string>> callbackFailed, string sessionMode, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -609,7 +609,7 @@ public partial class MCP : MonoBehaviour
     /// <summary>
     /// Stores the parsed settings in appPersonalisationData.
     /// </summary>
-    public static IEnumerator GetAppPersonalisationData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetAppPersonalisationData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();
@@ -702,7 +702,7 @@ public partial class MCP : MonoBehaviour
     /// <summary>
     /// Replaces appDashboardNotificationData with the parsed list only when parsing succeeds.
     /// </summary>
-    public static IEnumerator GetAppDashboardNotificationsData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public static IEnumerator GetAppDashboardNotificationsData(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = System.DateTime.Now;
         List<IMultipartFormSection> form = GetOblavanMultipartFormSection();

@@ -384,6 +384,10 @@ public partial class MCP : MonoBehaviour
         public string sLevel;
     }
     public class ActivityRating {
+        /// <summary>
+        /// No rating yet; the session makes one when it first needs it.
+        /// </summary>
+        public static readonly ActivityRating None = null;
         public DateTime timeStamp;
         public string startDateTime;
         public string submissionDateTime;
@@ -615,6 +619,7 @@ public partial class MCP : MonoBehaviour
     public enum AccountTypeAndOrigin {
         NORMAL = 0,
         FREE_INSIGHT = 1,
+        FREE_EXTENSION = 2,
     }
     public enum AppBuild {
         Debug = 0,
@@ -627,6 +632,7 @@ public partial class MCP : MonoBehaviour
         TOP = 2,
         BOTTOMS = 3,
         SHOES = 4,
+        GENDER = 5,
     }
     /// <summary>
     /// The numbers equal the day counts they name. TOTAL is 0 rather than a day count.

@@ -319,7 +319,7 @@ public partial class MCP : MonoBehaviour
     }
 
     //Standard method used by Unity that is called when something is written to the console log
-    public static void WriteLogEntry(string text, string stacktrace, LogType type)
+    public static void WriteLogEntry(string text, string stacktrace, UnityEngine.LogType type)
     {
         //Using string because no public access but it's on the error stream! hack!
         if (text.Contains("When used with builtin render pipeline, Postprocessing package expects to be used on a fullscreen Camera."))
@@ -327,7 +327,7 @@ public partial class MCP : MonoBehaviour
 
         // Only errors and exceptions reach the log file. Warnings and normal log messages are
         // dropped.
-        if (type is LogType.Error or LogType.Exception)
+        if (type is UnityEngine.LogType.Error or UnityEngine.LogType.Exception)
         {
             WriteToLogFile(text + Environment.NewLine + stacktrace);
         }
@@ -803,7 +803,7 @@ public partial class MCP : MonoBehaviour
 	/// On any failure the retry number is increased before it is passed on. The caller gets the
 	/// success callback back so it can retry.
 	/// </summary>
-	public static IEnumerator GetDaysOnCourse(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+	public static IEnumerator GetDaysOnCourse(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
 	{
 		// The measured time includes the whole wait for the response.
 		DateTime startTime = DateTime.Now;

@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ActivityMatrixEditor;
+using static ActivityMatrixEditor;
 using LitJson;
 
 using System;

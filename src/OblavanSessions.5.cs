@@ -5,7 +5,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ActivityMatrixEditor;
+using static ActivityMatrixEditor;
 using TMPro;
 using UnityEngine.SceneManagement;
 using static MCP.HealthConditions;

@@ -26,7 +26,8 @@ public partial class OblavanSessions : MonoBehaviour
         Tutorial,
         MentalTask,
         MentalTaskTutorial,
-        Exit
+        Exit,
+        Loading
     }
 
     /// <summary>

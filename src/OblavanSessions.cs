@@ -14,7 +14,7 @@ using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using TMPro;
 using System;
-using ActivityMatrixEditor;
+using static ActivityMatrixEditor;
 using PiReceipt;
 
 

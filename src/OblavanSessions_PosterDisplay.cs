@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;
-using ActivityMatrixEditor;
+using static ActivityMatrixEditor;
 
 /// <summary>
 /// Shows a flat poster panel with arrows linking numbered positions in sequence order, and toggles

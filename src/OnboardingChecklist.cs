@@ -101,7 +101,7 @@ public class OnboardingChecklist : MonoBehaviour
 			// overlap the next request.
 			while (MCP.userInfo.hasPaid != "1" && GameObject.Find("MCP").GetComponent<Idle>().SecondsTillLogout > 0)
 			{
-				StartCoroutine(MCP.RefreshHasPaid(RefreshHasPaidSuccess));
+				StartCoroutine(MCP.RefreshHasPaid(RefreshHasPaidSuccess, null));
 				yield return new WaitForSeconds(10f);
 			}
 		}

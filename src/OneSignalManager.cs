@@ -639,7 +639,7 @@ public class OneSignalManager : MonoBehaviour
     /// callbackSuccess, so the caller can decide whether to retry. A response text that matches
     /// none of the known strings calls neither callback.
     /// </summary>
-    public IEnumerator ShouldReceiveNotifications(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber)
+    public IEnumerator ShouldReceiveNotifications(Action callbackSuccess, Action<int, Action> callbackFailed, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
 
@@ -723,7 +723,7 @@ public class OneSignalManager : MonoBehaviour
     /// value so the caller can retry or restore the UI. Any response other than the listed error
     /// strings counts as success.
     /// </summary>
-    public IEnumerator UpdateReceiveNotifications(Action<UpdateReceiveNotificationValues> callbackSuccess, Action<int, UpdateReceiveNotificationValues, Action<UpdateReceiveNotificationValues>> callbackFailed, GameObject toggle, GameObject spinner, GameObject crossButton, bool toggleValue, int _retryNumber)
+    public IEnumerator UpdateReceiveNotifications(Action<UpdateReceiveNotificationValues> callbackSuccess, Action<int, UpdateReceiveNotificationValues, Action<UpdateReceiveNotificationValues>> callbackFailed, GameObject toggle, GameObject spinner, GameObject crossButton, bool toggleValue, int _retryNumber = 0)
     {
         DateTime startTime = DateTime.Now;
 

@@ -6,6 +6,11 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using pingak9;
 
+public enum RemindersPopupMode {
+	ABLE_TO_DO_REMINDERS,
+	UNABLE_TO_DO_REMINDERS
+}
+
 public class RemindersPopup : MonoBehaviour
 {
 	public static RemindersPopupMode mode;

@@ -1,5 +1,10 @@
 using UnityEngine;
 
+public enum ResultLayout
+{
+    Target
+}
+
 public class ResultsSettings
 {
     /// <summary>

@@ -5,7 +5,8 @@ public class SetAvatarOrientation : StateMachineBehaviour
     public enum AvatarOrientation
     {
         POSTER = 0,
-        CAMERA = 1
+        CAMERA = 1,
+        POSTER_BOARD = 2
     }
 
     public AvatarOrientation orientation = AvatarOrientation.CAMERA;

@@ -14,6 +14,11 @@ using Object = UnityEngine.Object;
 
 public static class SolriVioUtility
 {
+    public enum LogType
+    {
+        INFO
+    }
+
     public enum AppType
     {
         OBLAVAN_WOMEN = 0,
@@ -177,7 +182,7 @@ public static class SolriVioUtility
         return date.ToString("dd MMM yyyy HH:mm:ss");
     }
 
-    public static string SQLDateTime(DateTime dateTime)
+    public static string SQLDateTime(this DateTime dateTime)
     {
         return dateTime.ToString("yyyy-MM-dd HH:mm:ss");
     }

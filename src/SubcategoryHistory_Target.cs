@@ -1039,7 +1039,7 @@ public class SubcategoryHistory_Target : MonoBehaviour
         // The email step runs only when the profile is at tutorial step 4, which the success path
         // above has just set.
         if (MCP.userInfo.memberProfile.tutorialStep == "4")
-            yield return StartCoroutine(MCP.SendFacebookEmail());
+            yield return StartCoroutine(MCP.SendFacebookEmail(null, null));
 
         yield return StartCoroutine(SolriVioUtility.LoadMenu("OnboardingChecklist"));
     }

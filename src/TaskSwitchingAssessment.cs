@@ -83,8 +83,8 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 			{
 				this.cameraLoaded = true;
 				InsightManager.Instance.SetInstructionText(MCP.Text("insight_assessment08_instruction01_title"), this.instructionList, true, null);
-				InsightManager.Instance.SetBrainSkills(inhibition: false, cognitive: false, switchingTask: true, MCP.Text("insight_assessment08_bookend01_sidebartext"), MCP.Text("insight_assessment08_instruction01_reference"), MCP.Text("insight_assessment08_instruction01_reference_popbody"), MCP.Text("insight_assessment08_instruction01_title"));
-				InsightManager.Instance.SetLongTitleUnderline(longTitle1: false, longTitle2: false);
+				InsightManager.Instance.SetBrainSkills(false, false, true, MCP.Text("insight_assessment08_bookend01_sidebartext"), MCP.Text("insight_assessment08_instruction01_reference"), MCP.Text("insight_assessment08_instruction01_reference_popbody"), MCP.Text("insight_assessment08_instruction01_title"));
+				InsightManager.Instance.SetLongTitleUnderline(false, false);
 				InsightManager.Instance.practiceCanvas = this.localCanvas;
 				InsightManager.Instance.mainCanvas = this.localCanvas;
 				// Screen indexes 0 to 3 are instruction screens, 4 is the practice screen and 5 is
@@ -346,8 +346,8 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 				{
 					this.cameraLoaded = true;
 					InsightManager.Instance.SetInstructionText(MCP.Text("insight_assessment08_instruction01_title"), this.instructionList, true, null);
-					InsightManager.Instance.SetBrainSkills(inhibition: false, cognitive: false, switchingTask: true, MCP.Text("insight_assessment08_bookend01_sidebartext"), MCP.Text("insight_assessment08_instruction01_reference"), MCP.Text("insight_assessment08_instruction01_reference_popbody"), MCP.Text("insight_assessment08_instruction01_title"));
-					InsightManager.Instance.SetLongTitleUnderline(longTitle1: false, longTitle2: false);
+					InsightManager.Instance.SetBrainSkills(false, false, true, MCP.Text("insight_assessment08_bookend01_sidebartext"), MCP.Text("insight_assessment08_instruction01_reference"), MCP.Text("insight_assessment08_instruction01_reference_popbody"), MCP.Text("insight_assessment08_instruction01_title"));
+					InsightManager.Instance.SetLongTitleUnderline(false, false);
 					InsightManager.Instance.practiceCanvas = this.localCanvas;
 					InsightManager.Instance.mainCanvas = this.localCanvas;
 					int currentScreenIndex = InsightManager.Instance.currentScreenIndex;

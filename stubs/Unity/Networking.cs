@@ -1,0 +1,115 @@
+// Stand-in for UnityEngine.Networking: UnityWebRequest hands on to System.Net.Http; form
+// sections go out as multipart/form-data. A request runs on the thread pool and the coroutine
+// that yields its operation resumes in the first frame after it finishes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public interface IMultipartFormSection
+    {
+        string sectionName { get; }
+        byte[] sectionData { get; }
+        string fileName { get; }
+        string contentType { get; }
+    }
+
+    public class MultipartFormDataSection : IMultipartFormSection
+    {
+        public MultipartFormDataSection(string name, string data)
+        {
+            sectionName = name;
+            sectionData = Encoding.UTF8.GetBytes(data ?? "");
+        }
+        public string sectionName { get; }
+        public byte[] sectionData { get; }
+        public string fileName => null;
+        public string contentType => "text/plain; encoding=utf-8";
+    }
+
+    public class DownloadHandler
+    {
+        internal byte[] m_Data = new byte[0];
+        public string text => Encoding.UTF8.GetString(m_Data);
+        public byte[] data => m_Data;
+    }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+        public override bool isDone => webRequest.isDone;
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        static readonly HttpClient s_Client = new HttpClient();
+        static readonly List<Task> s_InFlight = new List<Task>();
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
+        readonly List<IMultipartFormSection> m_Form;
+        Task m_Task;
+        public string url { get; set; }
+        public string method { get; set; }
+        public int timeout { get; set; }
+        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public string error { get; private set; }
+        public long responseCode { get; private set; }
+        public Result result { get; private set; } = Result.InProgress;
+        public bool isDone => m_Task != null && m_Task.IsCompleted;
+        public bool isNetworkError => result == Result.ConnectionError;
+        public bool isHttpError => result == Result.ProtocolError;
+        /// <summary>The requests sent so far, for a test to read what the app posted.</summary>
+        public static readonly List<(string url, Dictionary<string, string> form)> Sent = new List<(string, Dictionary<string, string>)>();
+
+        UnityWebRequest(string url, string method, List<IMultipartFormSection> form) { this.url = url; this.method = method; m_Form = form; }
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", null);
+        public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections) => new UnityWebRequest(uri, "POST", multipartFormSections);
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            var message = new HttpRequestMessage(method == "POST" ? HttpMethod.Post : HttpMethod.Get, url);
+            if (m_Form != null)
+            {
+                var content = new MultipartFormDataContent();
+                foreach (var s in m_Form) content.Add(new ByteArrayContent(s.sectionData), s.sectionName);
+                message.Content = content;
+                lock (Sent) Sent.Add((url, m_Form.GroupBy(s => s.sectionName).ToDictionary(g => g.Key, g => Encoding.UTF8.GetString(g.Last().sectionData))));
+            }
+            m_Task = Send(message);
+            lock (s_InFlight) s_InFlight.Add(m_Task);
+            return new UnityWebRequestAsyncOperation { webRequest = this };
+        }
+
+        async Task Send(HttpRequestMessage message)
+        {
+            try
+            {
+                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 100));
+                using HttpResponseMessage response = await s_Client.SendAsync(message, cts.Token).ConfigureAwait(false);
+                responseCode = (long)response.StatusCode;
+                downloadHandler.m_Data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                if (response.IsSuccessStatusCode) result = Result.Success;
+                else { result = Result.ProtocolError; error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase; }
+            }
+            catch (Exception e)
+            {
+                result = Result.ConnectionError;
+                error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
+            }
+        }
+
+        /// <summary>Blocks until every request sent so far has finished (the stepped player loop's SettleRequests).</summary>
+        internal static void WaitForAll(TimeSpan limit)
+        {
+            Task[] pending;
+            lock (s_InFlight) { s_InFlight.RemoveAll(t => t.IsCompleted); pending = s_InFlight.ToArray(); }
+            if (pending.Length > 0) Task.WaitAll(pending, limit);
+        }
+
+        public void Dispose() { }
+    }
+}
