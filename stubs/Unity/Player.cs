@@ -24,6 +24,8 @@ namespace UnityEngine.StandIn
     public static class Player
     {
         internal static readonly List<SceneData> Scenes = new List<SceneData>();
+        /// <summary>Every loaded scene, the DontDestroyOnLoad one included, for the host's listing and the tests.</summary>
+        public static IReadOnlyList<SceneManagement.Scene> LoadedScenes => Scenes.Where(s => s.isLoaded).Select(s => new SceneManagement.Scene(s)).ToList();
         internal static SceneData ActiveSceneData;
         static SceneData s_DontDestroy;
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();

@@ -162,7 +162,11 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => s_Mouse.Contains(button);
 
         /// <summary>A key press that the next frame's Update sees (the host's "key" line, a test's own press).</summary>
-        public static void PressKey(KeyCode key) { s_Down.Add(key); }
+        public static void PressKey(KeyCode key)
+        {
+            s_Down.Add(key);
+            if (key == KeyCode.Return || key == KeyCode.KeypadEnter) inputString += "\r";
+        }
         public static void HoldKey(KeyCode key, bool held) { if (held) s_Held.Add(key); else s_Held.Remove(key); }
         public static void Click(int button, Vector3 position) { mousePosition = position; s_Mouse.Add(button); }
         public static void Type(string text) { inputString += text; }

@@ -1,0 +1,197 @@
+// The device: typed lines act as the screen, the keyboard and the mouse. Each line is one action
+// on what the loaded scenes hold now; "help" lists them.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public class Device
+{
+    readonly TextWriter m_Out;
+    public Device(TextWriter output) { m_Out = output; }
+
+    public const string Help =
+        "list                              objects, texts, inputs and buttons the loaded scenes show\n" +
+        "scenes                            the loaded scenes\n" +
+        "click PATH                        click the object at PATH (a button, a toggle)\n" +
+        "call PATH Component.Method [ARG]  call a public method of a component, as its button would\n" +
+        "set PATH TEXT                     type TEXT into an input field (or set a toggle, slider, dropdown)\n" +
+        "set PATH Component.field VALUE    set a field of a component\n" +
+        "key KEYCODE                       press a key (Return, Space, Alpha1, F12, ...)\n" +
+        "link PATH INDEX                   click link INDEX of the text at PATH\n" +
+        "gui LABEL | type FIELD TEXT       press an on-screen GUI button or toggle | type into a GUI field\n" +
+        "wait SECONDS                      let the app run\n" +
+        "quit";
+
+    /// <summary>Runs one typed line; false when it asks to quit.</summary>
+    public bool Run(string line)
+    {
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return true;
+        string rest = words.Length > 1 ? words[1] : "";
+        try
+        {
+            switch (words[0])
+            {
+                case "quit": return false;
+                case "help": m_Out.WriteLine(Help); break;
+                case "list": m_Out.Write(List()); break;
+                case "scenes":
+                    for (int i = 0; i < SceneManager.sceneCount; i++) m_Out.WriteLine(SceneManager.GetSceneAt(i).name + (SceneManager.GetSceneAt(i) == SceneManager.GetActiveScene() ? " (active)" : ""));
+                    break;
+                case "click": Click(Find(rest)); break;
+                case "call": Call(rest); break;
+                case "set": Set(rest); break;
+                case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
+                case "link":
+                {
+                    int cut = rest.LastIndexOf(' ');
+                    TMP_TextUtilities.PointedText = Find(rest.Substring(0, cut)).GetComponent<TMP_Text>();
+                    TMP_TextUtilities.PointedLink = int.Parse(rest.Substring(cut + 1));
+                    Input.Click(0, Input.mousePosition);
+                    break;
+                }
+                case "gui": GUI.Press(rest); break;
+                case "type":
+                {
+                    string[] p = rest.Split(' ', 2);
+                    GUI.Type(p[0], p.Length > 1 ? p[1] : "");
+                    break;
+                }
+                default: m_Out.WriteLine("Unknown command: " + words[0] + " (help lists them)"); break;
+            }
+        }
+        catch (Exception e) when (e is ArgumentException || e is FormatException || e is MissingMemberException || e is InvalidOperationException)
+        {
+            m_Out.WriteLine("! " + e.Message);
+        }
+        return true;
+    }
+
+    /// <summary>An object by its path from a scene root ("Canvas/Panel/Button"), else by a unique name; active ones first.</summary>
+    public static GameObject Find(string path)
+    {
+        var all = Player.LoadedScenes.SelectMany(s => s.GetRootGameObjects())
+            .SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).ToList();
+        var hits = all.Where(g => PathOf(g) == path).ToList();
+        if (hits.Count == 0) hits = all.Where(g => g.name == path).ToList();
+        if (hits.Count == 0) hits = all.Where(g => PathOf(g).EndsWith("/" + path)).ToList();
+        var active = hits.Where(g => g.activeInHierarchy).ToList();
+        if (active.Count > 0) hits = active;
+        if (hits.Count == 0) throw new ArgumentException("No object at " + path);
+        if (hits.Count > 1) throw new ArgumentException(path + " names " + hits.Count + " objects: " + string.Join(", ", hits.Take(5).Select(PathOf)));
+        return hits[0];
+    }
+
+    static string PathOf(GameObject go) => go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+
+    public static void Click(GameObject target)
+    {
+        if (!target.activeInHierarchy) throw new InvalidOperationException(PathOf(target) + " is not showing");
+        Input.Click(0, Input.mousePosition);
+        if (!ExecuteEvents.Click(target)) throw new InvalidOperationException(PathOf(target) + " has nothing to click");
+    }
+
+    void Call(string rest)
+    {
+        string[] p = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        GameObject go = Find(p[0]);
+        string[] cm = p[1].Split('.');
+        Component component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == cm[0])
+            ?? throw new ArgumentException(p[0] + " has no " + cm[0]);
+        string[] args = p.Length > 2 ? p[2].Split(' ') : new string[0];
+        MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == cm[1] && m.GetParameters().Length == args.Length)
+            ?? throw new MissingMemberException(cm[0], cm[1]);
+        Input.Click(0, Input.mousePosition);
+        method.Invoke(component, method.GetParameters().Select((prm, i) => Parse(args[i], prm.ParameterType)).ToArray());
+    }
+
+    void Set(string rest)
+    {
+        string[] p = rest.Split(' ', 2);
+        GameObject go = Find(p[0]);
+        string value = p.Length > 1 ? p[1] : "";
+        string[] fv = value.Split(' ', 2);
+        if (fv[0].Contains('.') && go.GetComponents<Component>().Any(c => c.GetType().Name == fv[0].Split('.')[0]))
+        {
+            string[] cf = fv[0].Split('.');
+            Component c = go.GetComponents<Component>().First(x => x.GetType().Name == cf[0]);
+            FieldInfo f = c.GetType().GetField(cf[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f != null) f.SetValue(c, Parse(fv.Length > 1 ? fv[1] : "", f.FieldType));
+            else
+            {
+                PropertyInfo prop = c.GetType().GetProperty(cf[1]) ?? throw new MissingMemberException(cf[0], cf[1]);
+                prop.SetValue(c, Parse(fv.Length > 1 ? fv[1] : "", prop.PropertyType));
+            }
+            return;
+        }
+        Input.Type(value);
+        if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.ActivateInputField(); tmp.text = value; tmp.DeactivateInputField(); }
+        else if (go.GetComponent<InputField>() is InputField input) { input.text = value; input.onEndEdit.Invoke(value); }
+        else if (go.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = bool.Parse(value);
+        else if (go.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+        else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown) dropdown.value = int.Parse(value);
+        else throw new ArgumentException(PathOf(go) + " takes no text");
+    }
+
+    static object Parse(string s, Type type)
+    {
+        if (type == typeof(string)) return s;
+        if (type.IsEnum) return Enum.Parse(type, s, true);
+        if (type == typeof(GameObject)) return Find(s);
+        return Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>What the screen shows: each active object that has a text, an input, a control or a project component.</summary>
+    public static string List()
+    {
+        var text = new System.Text.StringBuilder();
+        foreach (var scene in Player.LoadedScenes)
+        {
+            var lines = new List<string>();
+            foreach (var root in scene.GetRootGameObjects()) Describe(root, 0, lines);
+            if (lines.Count == 0) continue;
+            text.AppendLine("[" + scene.name + "]");
+            foreach (var l in lines) text.AppendLine(l);
+        }
+        if (GUI.LastFrame.Count > 0)
+        {
+            text.AppendLine("[GUI]");
+            foreach (var l in GUI.LastFrame) text.AppendLine("  " + l);
+        }
+        return text.ToString();
+    }
+
+    static void Describe(GameObject go, int depth, List<string> lines)
+    {
+        if (!go.activeInHierarchy) return;
+        var parts = new List<string>();
+        foreach (var c in go.GetComponents<Component>())
+        {
+            switch (c)
+            {
+                case TMP_Text t when t.enabled && t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
+                case Text t when t.enabled && t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
+                case TMP_InputField i: parts.Add("input [" + i.text + "]"); break;
+                case InputField i: parts.Add("input [" + i.text + "]"); break;
+                case Toggle t: parts.Add("toggle " + (t.isOn ? "[x]" : "[ ]") + (t.interactable ? "" : " (off)")); break;
+                case Button b: parts.Add("button" + (b.interactable ? "" : " (off)")); break;
+                case Slider s: parts.Add("slider " + s.value.ToString(CultureInfo.InvariantCulture)); break;
+                case TMP_Dropdown d: parts.Add("dropdown " + d.value + (d.value < d.options.Count ? " " + d.options[d.value].text : "")); break;
+                case MonoBehaviour mb when mb.GetType().Assembly != typeof(Object).Assembly: parts.Add(mb.GetType().Name); break;
+            }
+        }
+        if (parts.Count > 0) lines.Add(new string(' ', 2 * depth + 2) + PathOf(go) + ": " + string.Join(", ", parts));
+        foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, lines);
+    }
+}

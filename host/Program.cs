@@ -1,0 +1,51 @@
+// The start: does Unity's part for the app. It loads the scene list, starts the player loop at
+// Splash_Screen (or at the Toolbox scene, for the activity-matrix tools, when given "Toolbox"),
+// paces frames in real time, and reads typed lines as the device (see Device.cs). The console is
+// the only screen: the app's own log and what "list" shows.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+public static class Program
+{
+    const float FrameSeconds = 1f / 30f;
+
+    public static int Main(string[] args)
+    {
+        string start = args.Length > 0 && args[0] == "Toolbox" ? "Toolbox" : "Splash_Screen";
+        string dataFolder = Path.Combine(Directory.GetCurrentDirectory(), "run", "app");
+        Player.Boot(Path.Combine(AppContext.BaseDirectory, "SceneList.json"), start, dataFolder);
+        Console.WriteLine("[host] " + start + " started; data in " + dataFolder + "; type help for commands");
+
+        var lines = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) lines.Add(line);
+            lines.Add("quit");
+        }) { IsBackground = true }.Start();
+
+        var device = new Device(Console.Out);
+        var clock = Stopwatch.StartNew();
+        double next = 0, waitUntil = 0;
+        bool running = true;
+        while (running && !Application.QuitRequested)
+        {
+            while (running && clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out string line))
+            {
+                if (line.StartsWith("wait ")) waitUntil = clock.Elapsed.TotalSeconds + double.Parse(line.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
+                else running = device.Run(line);
+            }
+            Player.Step(FrameSeconds);
+            next = Math.Max(next + FrameSeconds, clock.Elapsed.TotalSeconds - 1);
+            double sleep = next - clock.Elapsed.TotalSeconds;
+            if (sleep > 0) Thread.Sleep(TimeSpan.FromSeconds(sleep));
+        }
+        Player.Shutdown();
+        return 0;
+    }
+}
