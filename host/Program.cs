@@ -29,6 +29,8 @@ public static class Program
             lines.Add("quit");
         }) { IsBackground = true }.Start();
 
+        // The desktop's file dialog asks on the console: its answer is the next typed line.
+        FileDialog.Ask = question => { Console.WriteLine(question); return lines.Take(); };
         var device = new Device(Console.Out);
         var clock = Stopwatch.StartNew();
         double next = 0, waitUntil = 0;

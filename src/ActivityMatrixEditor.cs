@@ -367,7 +367,7 @@ public class ActivityMatrixEditor : MonoBehaviour
     #region Load, Select and Save Functions
     public void LoadMatrix()
     {
-
+        LoadMatrixWithFile(FileDialog.OpenFilePanel("Load Activity Matrix", "", "txt"));
     }
 
     private void LoadMatrixWithFile(string path)
@@ -557,6 +557,10 @@ public class ActivityMatrixEditor : MonoBehaviour
                 if (editErrorPopup.gameObject.activeInHierarchy)
                 {
 
+                }
+                else
+                {
+                    SaveMatrixWithFile(FileDialog.SaveFilePanel("Save Activity Matrix", "", activityMatrixLoaded.matrixName, "txt"));
                 }
             }
         }

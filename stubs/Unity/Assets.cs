@@ -106,9 +106,11 @@ namespace UnityEngine
 
     public class Font : Object { }
 
+    /// <summary>Resources load at once here, so a request is done when it is made.</summary>
     public class ResourceRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
+        public override bool isDone => true;
     }
 
     public static class Resources
