@@ -32,7 +32,7 @@ public class Device
         "wait SECONDS                      let the app run\n" +
         "quit";
 
-    /// <summary>Runs one typed line; false when it asks to quit.</summary>
+    /// <summary>Runs one typed line; false when it asks to quit. A path with spaces is written in quotes: "Main Camera/Child".</summary>
     public bool Run(string line)
     {
         string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -48,14 +48,14 @@ public class Device
                 case "scenes":
                     for (int i = 0; i < SceneManager.sceneCount; i++) m_Out.WriteLine(SceneManager.GetSceneAt(i).name + (SceneManager.GetSceneAt(i) == SceneManager.GetActiveScene() ? " (active)" : ""));
                     break;
-                case "click": Click(Find(rest)); break;
+                case "click": Click(Find(rest.Trim('"'))); break;
                 case "call": Call(rest); break;
                 case "set": Set(rest); break;
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
                 case "link":
                 {
                     int cut = rest.LastIndexOf(' ');
-                    TMP_TextUtilities.PointedText = Find(rest.Substring(0, cut)).GetComponent<TMP_Text>();
+                    TMP_TextUtilities.PointedText = Find(rest.Substring(0, cut).Trim('"')).GetComponent<TMP_Text>();
                     TMP_TextUtilities.PointedLink = int.Parse(rest.Substring(cut + 1));
                     Input.Click(0, Input.mousePosition);
                     break;
@@ -101,26 +101,35 @@ public class Device
         if (!ExecuteEvents.Click(target)) throw new InvalidOperationException(PathOf(target) + " has nothing to click");
     }
 
-    void Call(string rest)
+    /// <summary>The path at the start of a line (quoted if it has spaces), and the rest.</summary>
+    static (string path, string rest) PathAndRest(string text)
     {
-        string[] p = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        text = text.Trim();
+        int end = text.StartsWith("\"") ? text.IndexOf('"', 1) : text.IndexOf(' ');
+        if (end < 0) return (text.Trim('"'), "");
+        return (text.Substring(0, end).Trim('"'), text.Substring(end + 1).Trim());
+    }
+
+    void Call(string line)
+    {
+        var (path, rest) = PathAndRest(line);
+        string[] p = new[] { path }.Concat(rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries)).ToArray();
         GameObject go = Find(p[0]);
         string[] cm = p[1].Split('.');
         Component component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == cm[0])
             ?? throw new ArgumentException(p[0] + " has no " + cm[0]);
         string[] args = p.Length > 2 ? p[2].Split(' ') : new string[0];
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .FirstOrDefault(m => m.Name == cm[1] && m.GetParameters().Length == args.Length)
+            .FirstOrDefault(m => m.Name == cm[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(x => !x.IsOptional) <= args.Length)
             ?? throw new MissingMemberException(cm[0], cm[1]);
         Input.Click(0, Input.mousePosition);
-        method.Invoke(component, method.GetParameters().Select((prm, i) => Parse(args[i], prm.ParameterType)).ToArray());
+        method.Invoke(component, method.GetParameters().Select((prm, i) => i < args.Length ? Parse(args[i], prm.ParameterType) : prm.DefaultValue).ToArray());
     }
 
-    void Set(string rest)
+    void Set(string line)
     {
-        string[] p = rest.Split(' ', 2);
-        GameObject go = Find(p[0]);
-        string value = p.Length > 1 ? p[1] : "";
+        var (path, value) = PathAndRest(line);
+        GameObject go = Find(path);
         string[] fv = value.Split(' ', 2);
         if (fv[0].Contains('.') && go.GetComponents<Component>().Any(c => c.GetType().Name == fv[0].Split('.')[0]))
         {

@@ -1,0 +1,85 @@
+// One run of the program as the host starts it: a fresh start of the app (its static state as at
+// launch), the scene list, the player loop stepped frame by frame, the server stand-in in-process.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using StandIn;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class AppRun : IDisposable
+{
+    public const float FrameSeconds = 1f / 30f;
+    public readonly StandInServer Server;
+    public readonly Device Device = new Device(Console.Out);
+    readonly string m_Folder = Path.Combine(Path.GetTempPath(), "app-run-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Starts the server stand-in (unless withServer is false) and the program at startScene.</summary>
+    public AppRun(bool withServer = true, string startScene = "Splash_Screen", Action<ServerStore> seed = null)
+    {
+        Directory.CreateDirectory(m_Folder);
+        if (withServer)
+        {
+            Server = StandInServer.Start(0, Path.Combine(m_Folder, "server-data.json"));
+            seed?.Invoke(Server.Store);
+        }
+        ResetStatics(typeof(MCP).Assembly);
+        ResetStatics(typeof(OneSignalSDK.OneSignal).Assembly);
+        // The settings file points at this machine's server; the test's server has its own port.
+        MCP.debugServer = MCP.stagingServer = MCP.productionServer = Server?.SiteURL ?? "http://127.0.0.1:9/";
+        Player.SettleRequests = true;
+        Player.Boot(Path.Combine(AppContext.BaseDirectory, "SceneList.json"), startScene, Path.Combine(m_Folder, "app"));
+    }
+
+    /// <summary>Steps frames until the condition holds or the frame clock passes the limit.</summary>
+    public bool RunUntil(Func<bool> condition, float seconds = 120f)
+    {
+        for (float t = 0; t < seconds; t += FrameSeconds)
+        {
+            if (condition()) return true;
+            Player.Step(FrameSeconds);
+        }
+        return condition();
+    }
+
+    public void Run(float seconds) => RunUntil(() => false, seconds);
+
+    /// <summary>Types a line at the device, as a user does at the started program.</summary>
+    public void Type(string line) => Assert.True(Device.Run(line));
+
+    public static bool SceneLoaded(string name) => SceneManager.GetSceneByName(name).isLoaded;
+
+    public static GameObject Find(string path) => Device.Find(path);
+
+    public static string Screen() => Device.List();
+
+    public void Dispose()
+    {
+        Player.Shutdown();
+        Server?.Dispose();
+        try { Directory.Delete(m_Folder, true); } catch (IOException) { }
+    }
+
+    /// <summary>What a new process starts with: every static field of the assembly's types at its default, then each
+    /// type's static initialiser run again (called as a method, since the runtime runs it only once by itself).</summary>
+    static void ResetStatics(Assembly assembly)
+    {
+        foreach (Type type in assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && !t.Name.Contains('<') && !t.IsEnum && !t.IsInterface))
+        {
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            if (type.TypeInitializer == null) continue;
+            var rerun = new DynamicMethod("rerun", null, System.Type.EmptyTypes, type.Module, true);
+            ILGenerator il = rerun.GetILGenerator();
+            il.Emit(OpCodes.Call, type.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            rerun.Invoke(null, null);
+        }
+    }
+}
