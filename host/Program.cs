@@ -37,7 +37,8 @@ public static class Program
         bool running = true;
         while (running && !Application.QuitRequested)
         {
-            while (running && clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out string line))
+            // One typed line a frame, as a user's actions come in separate frames.
+            if (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out string line))
             {
                 if (line.StartsWith("wait ")) waitUntil = clock.Elapsed.TotalSeconds + double.Parse(line.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
                 else running = device.Run(line);

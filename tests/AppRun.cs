@@ -50,8 +50,21 @@ public sealed class AppRun : IDisposable
 
     public void Run(float seconds) => RunUntil(() => false, seconds);
 
-    /// <summary>Types a line at the device, as a user does at the started program.</summary>
-    public void Type(string line) => Assert.True(Device.Run(line));
+    /// <summary>Types a line at the device, as a user does at the started program, and lets a frame pass.</summary>
+    public void Type(string line)
+    {
+        Assert.True(Device.Run(line));
+        Player.Step(FrameSeconds);
+    }
+
+    /// <summary>Waits for the login form and types the username and password, then Return.</summary>
+    public void LogIn(string username, string password)
+    {
+        Assert.True(RunUntil(() => SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
+        Type("set usernameInputObj " + username);
+        Type("set passwordInputObj " + password);
+        Type("key Return");
+    }
 
     public static bool SceneLoaded(string name) => SceneManager.GetSceneByName(name).isLoaded;
 

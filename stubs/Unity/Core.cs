@@ -97,13 +97,16 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) => AddComponent(type, m_Placeholder ? 1 : 0);
+
+        /// <summary>fillDepth above 0: the component stands for one the missing asset held, so its unset fields get placeholders.</summary>
+        internal Component AddComponent(Type type, int fillDepth)
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
-            if (m_Placeholder) Placeholders.FillFields(c, 1);
+            if (fillDepth > 0) Placeholders.FillFields(c, fillDepth);
             if (IsLive && activeInHierarchy) Player.ComponentAdded(c);
             return c;
         }
@@ -275,6 +278,11 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_Parent) return;
+            if (p != null && p.IsChildOf(this))
+            {
+                Debug.LogError("Cannot make '" + name + "' a child of its own descendant '" + p.name + "'\n" + Environment.StackTrace);
+                return;
+            }
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             bool was = m_GameObject.activeInHierarchy, wasLive = m_GameObject.IsLive;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);

@@ -39,8 +39,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material m_Material;
-        Material[] m_Materials;
+        [SerializeField] Material m_Material;
+        [SerializeField] Material[] m_Materials;
         public bool enabled = true;
         public Material sharedMaterial { get => m_Material; set => m_Material = value; }
         public Material material { get => m_Material ??= new Material { name = name }; set => m_Material = value; }
@@ -59,7 +59,7 @@ namespace UnityEngine
     }
     public class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = new Vector3[0];
+        [SerializeField] Vector3[] m_Positions = new Vector3[0];
         public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
         public bool useWorldSpace = true;

@@ -1,0 +1,83 @@
+using System;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class LoginTests
+{
+    static string Shown(string path) => AppRun.Find(path).GetComponent<TextMeshProUGUI>().text;
+
+    [Fact]
+    public void RightPasswordReachesHomeWithTheMembersProfile()
+    {
+        using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.Edit("alice", a => a.firstName = "Alice"); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        Assert.Equal("Alice", MCP.userInfo.memberProfile.firstName);
+        Assert.Equal(run.Server.Store.Find("alice").guid, MCP.userInfo.guid);
+    }
+
+    [Fact]
+    public void WrongPasswordShowsItsFailureTextAndStays()
+    {
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
+        run.LogIn("alice", "wrong");
+        Assert.True(run.RunUntil(() => GameObject.Find("incorrectUsernameOrPasswordObj") != null));
+        run.Run(2);
+        Assert.True(AppRun.SceneLoaded("Login_Screen"));
+        Assert.False(MCP.loginSuccess);
+    }
+
+    [Theory]
+    [InlineData("disabled", "login_popup05_label01")]
+    [InlineData("unverified", "login_popup03_label01")]
+    public void RefusedAccountShowsWhy(string status, string textId)
+    {
+        using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.Edit("alice", a => a.loginStatus = status); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => GameObject.Find("loginProblemPopupObj") != null));
+        Assert.Equal(MCP.Text(textId), Shown("loginProblemPopupObj/Background/Description"));
+        Assert.True(AppRun.SceneLoaded("Login_Screen"));
+    }
+
+    [Fact]
+    public void MemberWhoHasNotAgreedAgreesOnTheEulaScreenThenGoesHome()
+    {
+        using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.Edit("alice", a => { a.eulaAgreed = false; a.disclaimerAgreed = false; }); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("EULA_Screen") && MCP.appEULADisclaimerData != null));
+        Assert.Equal(MCP.appEULADisclaimerData.eulaText, Shown("eulaText"));
+        run.Type("call \"Main Camera\" EULA_Screen.Agree");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
+        var account = run.Server.Store.Find("alice");
+        Assert.True(account.eulaAgreed && account.disclaimerAgreed);
+    }
+
+    [Fact]
+    public void CourseDueToArchiveStartsTheNextOneOnLogin()
+    {
+        using var run = new AppRun(seed: store =>
+        {
+            store.AddAccount("alice", "secret");
+            store.Edit("alice", a =>
+            {
+                a.currentCourse.startDate = DateTime.Today.AddDays(-200);
+                a.nextCourse = new StandIn.Course { id = "next", name = "Next course", startDate = DateTime.Today.AddDays(1) };
+            });
+        });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
+        var account = run.Server.Store.Find("alice");
+        Assert.Equal("next", account.currentCourse.id);
+        Assert.Equal(DateTime.Today, account.currentCourse.startDate.Date);
+        Assert.Null(MCP.userInfo.nextCourseInfo);
+    }
+
+    [Fact]
+    public void OutOfDateVersionShowsTheUpdatePopup()
+    {
+        using var run = new AppRun(seed: store => store.Data.versionCheck = "0");
+        Assert.True(run.RunUntil(() => GameObject.Find("outOfDateProblemPopupObj") != null));
+        Assert.Equal(MCP.Text("login_popup07_body"), Shown("outOfDateProblemPopupObj/Background/Description"));
+    }
+}
