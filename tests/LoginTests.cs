@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -79,5 +80,22 @@ public class LoginTests
         using var run = new AppRun(seed: store => store.Data.versionCheck = "0");
         Assert.True(run.RunUntil(() => GameObject.Find("outOfDateProblemPopupObj") != null));
         Assert.Equal(MCP.Text("login_popup07_body"), Shown("outOfDateProblemPopupObj/Background/Description"));
+    }
+
+    [Fact]
+    public void LogRequestNotificationSendsTheLogOnceAndTripsIt()
+    {
+        using var run = new AppRun(seed: store =>
+        {
+            store.AddAccount("alice", "secret");
+            store.Edit("alice", a => a.notifications.Add(new StandIn.Notification { id = 7, type = "0", hasTripped = "0", subject = "Send your log" }));
+        });
+        // The log an earlier session of this member left: the app sends it only when there is one.
+        Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "alice"));
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "alice", "Log.txt"), "2026-12-01 10:00:00: earlier error" + Environment.NewLine);
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
+        Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").sentMessages.Exists(m => m.kind == "log" && m.body.Contains("earlier error"))));
+        Assert.Equal("1", run.Server.Store.Find("alice").notifications[0].hasTripped);
     }
 }

@@ -11,4 +11,17 @@ public class StartTests
         Assert.False(AppRun.SceneLoaded("Splash_Screen"));
         Assert.Equal(run.Server.Store.Read(d => d.serverMessage), GameObject.Find("Server Message").GetComponent<TMPro.TextMeshProUGUI>().text);
     }
+
+    [Fact]
+    public void WithoutTheServerTheSplashRetriesThenOffersTheErrorPopupWhoseRetryTriesAgain()
+    {
+        using var run = new AppRun(withServer: false);
+        Assert.True(run.RunUntil(() => GameObject.Find("RetryButton") != null));
+        int tries = UnityEngine.Networking.UnityWebRequest.Sent.FindAll(r => r.url.EndsWith("Links/GetAppLinks.php")).Count;
+        Assert.Equal(4, tries);
+        run.Type("click RetryButton");
+        Assert.True(run.RunUntil(() => GameObject.Find("RetryButton") != null));
+        Assert.Equal(tries + 4, UnityEngine.Networking.UnityWebRequest.Sent.FindAll(r => r.url.EndsWith("Links/GetAppLinks.php")).Count);
+        Assert.False(AppRun.SceneLoaded("Login_Screen"));
+    }
 }

@@ -51,6 +51,7 @@ namespace UnityEngine.StandIn
             Directory.CreateDirectory(DataFolder);
             ResourcesFolder = resourcesFolder;
             SceneList.Load(sceneListPath);
+            lock (Networking.UnityWebRequest.Sent) Networking.UnityWebRequest.Sent.Clear();
             PlayerPrefs.Load();
             Time.Reset();
             s_Clock.Restart();
