@@ -420,6 +420,9 @@ namespace UnityEngine
         internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
+        /// <summary>The frame (and whether the end-of-frame phase) in which it last yielded: a yield never resumes in the same pass.</summary>
+        internal int waitFrame;
+        internal bool waitFromEndOfFrame;
         internal bool done;
     }
     public class YieldInstruction { }

@@ -381,24 +381,32 @@ namespace UnityEngine.StandIn
                     WaitForSeconds w => new Deadline { at = Time.time + w.seconds },
                     _ => y,
                 };
+                c.waitFrame = Time.frameCount;
+                c.waitFromEndOfFrame = s_InEndOfFrame;
                 return;
             }
         }
 
+        static bool s_InEndOfFrame;
+
+        /// <summary>As Unity: null, WaitForSeconds and operations resume after Update of a later frame; WaitForEndOfFrame at the
+        /// end of this frame, or of the next one when it was yielded at the end of a frame.</summary>
         static bool Ready(Coroutine c, Phase phase)
         {
+            bool laterFrame = Time.frameCount > c.waitFrame;
             switch (c.waitingOn)
             {
-                case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
-                case Deadline d: return phase == Phase.Update && Time.time >= d.at;
+                case WaitForEndOfFrame _: return phase == Phase.EndOfFrame && (laterFrame || !c.waitFromEndOfFrame);
+                case Deadline d: return phase == Phase.Update && laterFrame && Time.time >= d.at;
                 case Coroutine other: return other.done;
-                case AsyncOperation op: return phase == Phase.Update && op.isDone;
-                default: return phase == Phase.Update;
+                case AsyncOperation op: return phase == Phase.Update && laterFrame && op.isDone;
+                default: return phase == Phase.Update && laterFrame;
             }
         }
 
         internal static void Resume(Phase phase)
         {
+            s_InEndOfFrame = phase == Phase.EndOfFrame;
             foreach (var c in s_Running.ToList())
             {
                 if (c.done || !Ready(c, phase)) continue;
@@ -406,6 +414,7 @@ namespace UnityEngine.StandIn
                 c.waitingOn = null;
                 Advance(c);
             }
+            s_InEndOfFrame = false;
         }
     }
 
