@@ -161,7 +161,7 @@ public class Device
         return Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>What the screen shows: each active object that has a text, an input, a control or a project component.</summary>
+    /// <summary>What the screen shows: each active object that has a text, an image's sprite, an input, a control or a project component.</summary>
     public static string List()
     {
         var text = new System.Text.StringBuilder();
@@ -191,6 +191,7 @@ public class Device
             {
                 case TMP_Text t when t.enabled && t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
                 case Text t when t.enabled && t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
+                case Image i when i.enabled && i.sprite != null: parts.Add("image " + i.sprite.name); break;
                 case TMP_InputField i: parts.Add("input [" + i.text + "]"); break;
                 case InputField i: parts.Add("input [" + i.text + "]"); break;
                 case Toggle t: parts.Add("toggle " + (t.isOn ? "[x]" : "[ ]") + (t.interactable ? "" : " (off)")); break;

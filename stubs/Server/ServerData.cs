@@ -87,6 +87,8 @@ namespace StandIn
             {
                 links[id + "{postfix}"] = "[PORTAL_URL]" + id + "/{postfix}?member=[USER_GUID]";
             }
+            // ShareCommitment fills in the member's first name and commitment percentage.
+            links["facebookShareCommitmentURL{postfix}"] += "&name=OBLAVAN_NAME&percent=OBLAVAN_PERCENT";
             links["welcome_video_adult"] = "[PORTAL_URL]videos/welcome_adult";
             links["welcome_video_sport"] = "[PORTAL_URL]videos/welcome_sport";
             links["welcome_video_kids"] = "[PORTAL_URL]videos/welcome_kids";

@@ -170,7 +170,7 @@ namespace UnityEngine.StandIn
         internal static void EnabledChanged(MonoBehaviour mb, bool enabled)
         {
             if (enabled) { Awaken(mb); Enable(mb); }
-            else Messages.Call(mb, "OnDisable", null);
+            else if (mb.m_Awoken) Messages.Call(mb, "OnDisable", null);
         }
 
         internal static void ParentChanged(GameObject go, bool wasLive, bool wasActive)
