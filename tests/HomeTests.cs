@@ -1,0 +1,302 @@
+using System;
+using System.Linq;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class HomeTests
+{
+    static string Shown(string path) => AppRun.Find(path).GetComponent<TextMeshProUGUI>().text;
+
+    static bool Showing(string name) => GameObject.Find(name) != null;
+
+    /// <summary>The dashboard's load chain has run to its end: GetUserOrderStartStateSuccess lets the buttons act.</summary>
+    static bool DashboardReady() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true;
+
+    /// <summary>Alice's account as edit leaves it, logged in and on the dashboard once its load chain has finished.</summary>
+    static AppRun Home(Action<Account> edit = null, bool paid = false, Action<ServerStore> seed = null)
+    {
+        var run = new AppRun(seed: store =>
+        {
+            store.AddAccount("alice", "secret");
+            store.Edit("alice", a => { a.firstName = "Alice"; edit?.Invoke(a); });
+            if (paid) store.MarkPaid("alice");
+            seed?.Invoke(store);
+        });
+        try
+        {
+            run.LogIn("alice", "secret");
+            Assert.True(run.RunUntil(DashboardReady));
+            return run;
+        }
+        catch
+        {
+            run.Dispose();
+            throw;
+        }
+    }
+
+    static Account Stored(AppRun run) => run.Server.Store.Find("alice");
+
+    /// <summary>Two rated exercises on each of the last three days (today too) of a course that started ten days ago.</summary>
+    static void TenDaysInWithThreeFullDays(Account a)
+    {
+        a.currentCourse.startDate = a.firstCourseStart = DateTime.Today.AddDays(-10);
+        a.profile.currentInsightNumberVanity = 1;
+        foreach (int daysAgo in new[] { 0, 0, 1, 1, 2, 2 })
+            a.ratings.Add(new Rating { timeStamp = DateTime.Today.AddDays(-daysAgo), codeID = "D101" });
+    }
+
+    [Fact]
+    public void DashboardShowsTheDaysOnCourseStreakAndProgressTheServerHolds()
+    {
+        using var run = Home(TenDaysInWithThreeFullDays);
+        Assert.Equal(10, MCP.daysOnCourse);
+        Assert.Equal(3, MCP.userInfo.memberProfile.currentOblavanStreak);
+        Assert.Equal(2, MCP.userInfo.memberProfile.currentOblavanDay);
+        Assert.EndsWith(MCP.Text("home_exercises_text02").Replace("{X}", "2").Replace("{Y}", "4"), Shown("UICamera/todaysProgressDescription"));
+        // Three of the last seven days had a whole session.
+        Assert.Equal("42%", Shown("UICamera/commitmentValue"));
+        // The second insight falls due 30 days after the course start.
+        Assert.Equal("20", Shown("UICamera/insightDialValue"));
+        Assert.Equal(MCP.Text("home_welcome_text01").Replace("{firstname}", "Alice"), Shown("MainCanvas/SpeechBubble/speechBubbleText"));
+    }
+
+    [Fact]
+    public void MaintenanceMemberSeesDaysDoneAndTwoSessionsADay()
+    {
+        using var run = Home(a => { TenDaysInWithThreeFullDays(a); a.nextProductGuid = "4"; a.currentCourse.maintenance = true; });
+        Assert.True(SolriVioUtility.IsUserOnMaintenance());
+        // GetDaysDoneInTimeframe: days of the last seven with two exercises.
+        Assert.Equal("3", Shown("UICamera/commitmentValue"));
+        Assert.EndsWith(MCP.Text("home_exercises_text03"), Shown("UICamera/todaysProgressDescription"));
+    }
+
+    [Theory]
+    [InlineData("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed", "OblavanSessions_Screen")]
+    [InlineData("click UICamera/insightDialButton", "InsightIntro_Screen")]
+    public void UnpaidAccountOpeningSessionsOrTheInsightGetsThePayPopup(string open, string screen)
+    {
+        using var run = Home();
+        string guid = Stored(run).guid;
+        // The dashboard greets an unpaid member with the popup; closed, it comes back on the way in.
+        Assert.True(Showing("PleasePayPopup"));
+        run.Type("call PleasePayPopup PurchasePopupScript.closePurchasePop");
+        Assert.True(run.RunUntil(() => !Showing("PleasePayPopup")));
+
+        run.Type(open);
+        Assert.True(run.RunUntil(() => Showing("PleasePayPopup")));
+        run.Run(3);
+        Assert.False(AppRun.SceneLoaded(screen));
+        Assert.Equal("HomeScreen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(MCP.Text("onboarding_dashboard_paymentpopover05_title"), Shown("PleasePayPopup/Background/Title"));
+
+        run.Type("call PleasePayPopup PurchasePopupScript.OnNextButtonClicked");
+        Assert.EndsWith("paymentURL/3?member=" + guid, Application.OpenedURLs.Last());
+        run.Type("call PleasePayPopup PurchasePopupScript.openBookACall");
+        Assert.EndsWith("bookACallURL/3?member=" + guid, Application.OpenedURLs.Last());
+    }
+
+    [Fact]
+    public void LogOutReturnsToSplashAndASecondLoginWorks()
+    {
+        using var run = Home(paid: true);
+        run.Type("call Canvas/TopButtons TopButtons.OnLogoutButtonPressed");
+        run.Type("call \"LogoutPopup(Clone)/Popup\" LogoutPopup.DismissLogoutPopup");
+        Assert.True(run.RunUntil(() => !Showing("LogoutPopup(Clone)")));
+        Assert.True(MCP.loginSuccess);
+
+        run.Type("call Canvas/TopButtons TopButtons.OnLogoutButtonPressed");
+        run.Type("call \"LogoutPopup(Clone)/Popup\" LogoutPopup.Logout");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Splash_Screen") && !AppRun.SceneLoaded("HomeScreen")));
+        Assert.False(MCP.loginSuccess);
+
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(DashboardReady));
+        Assert.True(MCP.loginSuccess);
+        Assert.Equal(Stored(run).guid, MCP.userInfo.guid);
+    }
+
+    [Theory]
+    [InlineData("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed", "OblavanSessions_Screen")]
+    [InlineData("click UICamera/insightDialButton", "InsightIntro_Screen")]
+    [InlineData("call UICamera HomeScreen.OpenGoalsDashboardButton", "GoalsScreen")]
+    [InlineData("call UICamera HomeScreen.OpenResults", "Overview")]
+    [InlineData("call UICamera HomeScreen.OpenRewards", "Rewards_Screen")]
+    [InlineData("call UICamera HomeScreen.OpenPersonalise", "AvatarPersonalisation")]
+    [InlineData("call UICamera HomeScreen.OpenWeeklyCommitmentScreen", "WeeklyCommitment_Screen")]
+    [InlineData("call UICamera HomeScreen.EnterOnboarding", "OnboardingChecklist")]
+    public void DashboardButtonOpensItsScreen(string press, string screen)
+    {
+        using var run = Home(paid: true);
+        run.Type(press);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(screen) && !AppRun.SceneLoaded("HomeScreen")));
+        Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == screen));
+    }
+
+    [Fact]
+    public void SupportOpensOverTheDashboardAndCoachingOpensItsLink()
+    {
+        using var run = Home(paid: true);
+        run.Type("call UICamera HomeScreen.OpenSupportDashboardButton");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
+        Assert.True(AppRun.SceneLoaded("HomeScreen"));
+        run.Type("call UICamera HomeScreen.OpenCoachingDashboardButton");
+        Assert.EndsWith("coachingURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
+    }
+
+    /// <summary>A screen's button of the given kind, as the destination screens carry them.</summary>
+    static void Button<T>() where T : MonoBehaviour => new GameObject(typeof(T).Name).AddComponent<T>();
+
+    [Theory]
+    [InlineData("GoalsHistoryScreen", "Back.BackButton", "GoalsScreen")]
+    [InlineData("SubCategoryHistory", "Back.BackButton", "Overview")]
+    [InlineData("Rewards_Screen", "Back.BackButton", "HomeScreen")]
+    [InlineData("GoalsHistoryScreen", "Back.GoBackToHomeScreen", "HomeScreen")]
+    public void BackLeadsToTheScreenAbove(string from, string press, string to)
+    {
+        using var run = Home(paid: true);
+        Button<GoToScene>();
+        run.Type("call GoToScene GoToScene.GoToSceneButton " + from);
+        Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded("HomeScreen")));
+
+        Button<Back>();
+        run.Type("call Back " + press);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(to) && !AppRun.SceneLoaded(from)));
+        if (to == "HomeScreen") Assert.True(run.RunUntil(DashboardReady));
+    }
+
+    [Theory]
+    [InlineData("NextButton", "GoalsScreen")]
+    [InlineData("PrevButton", "HomeScreen")]
+    public void DashboardNotificationIsMarkedActionedEitherWay(string button, string screen)
+    {
+        using var run = Home(paid: true, edit: a => a.dashboardNotifications.Add(new DashboardNotification
+        {
+            id = 1, notification_guid = "goals-1", type = "set_goals", title = "Set your goals", body_text = "Pick three goals.",
+            action_button_text = "Go", dismiss_button_text = "Later",
+        }));
+        Assert.True(AppRun.Find("UICamera/goalsButton/NotificationPip").transform.localScale.x > 0);
+        run.Type("call UICamera HomeScreen.OpenGoalsDashboardButton");
+        Assert.Equal("Set your goals", Shown("AppDashboardNotificationPopup/Background/Title"));
+        Assert.Equal("Later", Shown("AppDashboardNotificationPopup/Background/PrevButton/Text"));
+
+        run.Type("click AppDashboardNotificationPopup/Background/" + button);
+        Assert.True(run.RunUntil(() => !Showing("AppDashboardNotificationPopup") && MCP.appDashboardNotificationData.Count == 0
+                                       && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == screen));
+        Assert.Equal(1, Stored(run).dashboardNotifications.Single().actioned);
+        if (screen == "HomeScreen") Assert.Equal(Vector3.zero, AppRun.Find("UICamera/goalsButton/NotificationPip").transform.localScale);
+    }
+
+    [Theory]
+    // Strikes on the first row: the member may self-certify and restart, which starts a new row.
+    [InlineData(1, "rating_popup02_title01", 2, null)]
+    // Strikes after a restart: locked, the popup offers the contact link.
+    [InlineData(2, "strike_popup01_title01", 2, "ratingHurtStrikesLockedOutContactUSURL/3?member=")]
+    public void StruckOutMemberGetsTheStrikesPopupInsteadOfSessions(int rows, string titleId, int rowsAfter, string link)
+    {
+        using var run = Home(paid: true, edit: a =>
+        {
+            while (a.strikes.Count < rows) a.strikes.Add(new StrikeRow { strike_guid = "row" + a.strikes.Count });
+            for (int i = 0; i < 3; i++) a.strikes[rows - 1].entries.Add(new StrikeEntry { exCode = "D101", sessionNumber = i });
+        });
+        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
+        Assert.True(run.RunUntil(() => Showing("RatingHurtStrikesPopup")));
+        Assert.Equal(MCP.Text(titleId), Shown("RatingHurtStrikesPopup/Background/Title"));
+
+        run.Type("click RatingHurtStrikesPopup/Background/NextButton");
+        Assert.True(run.RunUntil(() => !Showing("RatingHurtStrikesPopup")));
+        Assert.Equal(rowsAfter, Stored(run).strikes.Count);
+        if (link != null) Assert.EndsWith(link + Stored(run).guid, Application.OpenedURLs.Last());
+        else Assert.Equal(0, MCP.ratingHurtStrikesInfo.lock_status);
+        run.Run(2);
+        Assert.False(AppRun.SceneLoaded("OblavanSessions_Screen"));
+    }
+
+    [Fact]
+    public void OrderStartPopupSavesTheOrderAsRunning()
+    {
+        using var run = Home(paid: true, edit: a => a.orderStartState = (int)MCP.OrderStartState.ORDER_WAITING_FOR_START);
+        Assert.True(Showing("orderStartPopup"));
+        Assert.Equal(MCP.Text("challenge_fullstart_popovertitle01"), Shown("orderStartPopup/Background/Title"));
+        run.Type("call UICamera HomeScreen.CloseOrderStartPopup");
+        Assert.True(run.RunUntil(() => Stored(run).orderStartState == (int)MCP.OrderStartState.ORDER_RUNNING_NO_ACTION_NEEDED));
+        Assert.False(Showing("orderStartPopup"));
+    }
+
+    [Fact]
+    public void CompulsoryInsightShowsTheForcedPopupAndKeepsSessionsShut()
+    {
+        using var run = Home(paid: true, edit: a => a.orderStartState = (int)MCP.OrderStartState.COMPULSORY_INSIGHT_NEEDED);
+        Assert.True(Showing("ForceInsightPopup"));
+        run.Type("call UICamera HomeScreen.CloseForceInsightPopup");
+        Assert.True(run.RunUntil(() => !Showing("ForceInsightPopup")));
+
+        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
+        Assert.True(run.RunUntil(() => Showing("ForceInsightPopup")));
+        run.Run(2);
+        Assert.False(AppRun.SceneLoaded("OblavanSessions_Screen"));
+    }
+
+    [Fact]
+    public void NewsFeedShowsTheNewestItemFirstAndMarksWhatWasShownViewed()
+    {
+        using var run = Home(paid: true, seed: store =>
+        {
+            store.Data.newsFeed.Clear();
+            store.Data.newsFeed.Add(new NewsItem { messageGUID = "older", messageType = "general_update", dateAdded = DateTime.Today.AddDays(-3), messageHeading = "Older", message = "The older news." });
+            store.Data.newsFeed.Add(new NewsItem { messageGUID = "newer", messageType = "general_update", dateAdded = DateTime.Today.AddDays(-1), messageHeading = "Newer", message = "The newer news." });
+        });
+        run.Type("call MCP NewsFeedManager.ToggleNewsFeed");
+        Assert.True(run.RunUntil(() => Showing("NewsFeed") && Stored(run).newsFeedViewed.Contains("newer")));
+        Assert.Equal("The newer news.", Shown("NewsFeed/outputText"));
+        Assert.Equal("1/2", Shown("NewsFeed/counterText"));
+        Assert.DoesNotContain("older", Stored(run).newsFeedViewed);
+
+        run.Type("call NewsFeed NewsFeed.MoveOnNewsFeed");
+        Assert.True(run.RunUntil(() => Stored(run).newsFeedViewed.Contains("older")));
+        Assert.Equal("The older news.", Shown("NewsFeed/outputText"));
+        Assert.Equal("2/2", Shown("NewsFeed/counterText"));
+        run.Run(1);
+
+        run.Type("call NewsFeed NewsFeed.CloseNewsFeed");
+        Assert.True(run.RunUntil(() => !Showing("NewsFeed")));
+        Assert.False(MCP.newsFeedManager.isOn);
+    }
+
+    [Fact]
+    public void IdleMemberIsLoggedOutAndTheLoginScreenSaysWhy()
+    {
+        using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.MarkPaid("alice"); });
+        run.Type("set MCP Idle.secondsBeforeLogout 60");
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(DashboardReady));
+        run.Run(40);
+        run.Type("key Space");
+        run.Run(40);
+        Assert.True(MCP.loginSuccess);
+        Assert.True(AppRun.SceneLoaded("HomeScreen"));
+
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && Showing("IdlePopup"), 60));
+        Assert.False(MCP.loginSuccess);
+        run.Type("click IdlePopup/CloseButton");
+        Assert.True(run.RunUntil(() => !Showing("IdlePopup")));
+    }
+
+    [Fact]
+    public void SideMenuOpensInviteSettingsRemindersAndTheAccountPage()
+    {
+        using var run = Home(paid: true);
+        run.Type("call Canvas/SideGizmo SideGizmo.MoveSideGizmo");
+        run.Run(1);
+        run.Type("call Canvas/SideGizmo SideGizmo.OnAccountButtonPress");
+        Assert.EndsWith("accountURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
+        run.Type("call Canvas/SideGizmo SideGizmo.OnInviteButtonPress");
+        Assert.True(Showing("InviteCanvas"));
+        run.Type("call Canvas/SideGizmo SideGizmo.OnSettingsButtonPress");
+        Assert.True(Showing("SettingsCanvas"));
+        run.Type("call Canvas/SideGizmo SideGizmo.OnRemindersButtonPress");
+        Assert.True(Showing("Canvas/RemindersPopup(Clone)"));
+    }
+}
