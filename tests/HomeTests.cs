@@ -52,6 +52,7 @@ public class HomeTests
     public void DashboardShowsTheDaysOnCourseStreakAndProgressTheServerHolds()
     {
         using var run = Home(TenDaysInWithThreeFullDays);
+        Assert.False(Showing("LoadingPopup"));
         Assert.Equal(10, MCP.daysOnCourse);
         Assert.Equal(3, MCP.userInfo.memberProfile.currentOblavanStreak);
         Assert.Equal(2, MCP.userInfo.memberProfile.currentOblavanDay);
@@ -133,6 +134,8 @@ public class HomeTests
         run.Type(press);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(screen) && !AppRun.SceneLoaded("HomeScreen")));
         Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == screen));
+        // The loading screen covers only the move.
+        Assert.True(run.RunUntil(() => !Showing("LoadingPopup")));
     }
 
     [Fact]
@@ -146,23 +149,33 @@ public class HomeTests
         Assert.EndsWith("coachingURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
     }
 
-    /// <summary>A screen's button of the given kind, as the destination screens carry them.</summary>
-    static void Button<T>() where T : MonoBehaviour => new GameObject(typeof(T).Name).AddComponent<T>();
+    /// <summary>A button of the destination screens (their scenes are other jobs'): the component on an object "Bar/NAME"
+    /// under a canvas in the active scene, as a screen's top bar holds it.</summary>
+    static void ScreenButton(string component)
+    {
+        var bar = new GameObject("Bar");
+        bar.AddComponent<Canvas>();
+        var button = new GameObject(component);
+        button.transform.SetParent(bar.transform);
+        button.AddComponent(typeof(MCP).Assembly.GetType(component));
+    }
 
     [Theory]
     [InlineData("GoalsHistoryScreen", "Back.BackButton", "GoalsScreen")]
     [InlineData("SubCategoryHistory", "Back.BackButton", "Overview")]
     [InlineData("Rewards_Screen", "Back.BackButton", "HomeScreen")]
     [InlineData("GoalsHistoryScreen", "Back.GoBackToHomeScreen", "HomeScreen")]
-    public void BackLeadsToTheScreenAbove(string from, string press, string to)
+    [InlineData("WeeklyCommitment_Screen", "TopButtons.OnHomeButtonPressed", "HomeScreen")]
+    public void ScreenButtonsLeadBackUp(string from, string press, string to)
     {
         using var run = Home(paid: true);
-        Button<GoToScene>();
-        run.Type("call GoToScene GoToScene.GoToSceneButton " + from);
+        ScreenButton("GoToScene");
+        run.Type("call Bar/GoToScene GoToScene.GoToSceneButton " + from);
         Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded("HomeScreen")));
 
-        Button<Back>();
-        run.Type("call Back " + press);
+        ScreenButton(press.Split('.')[0]);
+        run.Run(1);
+        run.Type("call Bar/" + press.Split('.')[0] + " " + press);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(to) && !AppRun.SceneLoaded(from)));
         if (to == "HomeScreen") Assert.True(run.RunUntil(DashboardReady));
     }
