@@ -57,6 +57,8 @@ public class Device
                     int cut = rest.LastIndexOf(' ');
                     TMP_TextUtilities.PointedText = Find(rest.Substring(0, cut).Trim('"')).GetComponent<TMP_Text>();
                     TMP_TextUtilities.PointedLink = int.Parse(rest.Substring(cut + 1));
+                    // The pointer is over the text, where a ray from the camera meets the text's collider.
+                    if (Camera.main != null) Input.mousePosition = Camera.main.WorldToScreenPoint(TMP_TextUtilities.PointedText.transform.position);
                     Input.Click(0, Input.mousePosition);
                     break;
                 }
@@ -98,7 +100,7 @@ public class Device
     {
         if (!target.activeInHierarchy) throw new InvalidOperationException(PathOf(target) + " is not showing");
         Input.Click(0, Input.mousePosition);
-        if (!ExecuteEvents.Click(target)) throw new InvalidOperationException(PathOf(target) + " has nothing to click");
+        if (!ExecuteEvents.ClickAfterUpdate(target)) throw new InvalidOperationException(PathOf(target) + " has nothing to click");
     }
 
     /// <summary>The path at the start of a line (quoted if it has spaces), and the rest.</summary>

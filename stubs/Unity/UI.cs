@@ -364,5 +364,24 @@ namespace UnityEngine.EventSystems
             foreach (var h in target.GetComponents<IPointerClickHandler>()) { h.OnPointerClick(data); handled = true; }
             return handled;
         }
+
+        /// <summary>
+        /// A click as the pointer makes it: the press is seen by the next frame's Updates
+        /// (Input.GetMouseButtonDown), and the click reaches the object's handlers after them, as the
+        /// event system delivers it on release. False when the object has no pointer handler.
+        /// </summary>
+        public static bool ClickAfterUpdate(GameObject target)
+        {
+            if (target.GetComponents<IPointerDownHandler>().Length + target.GetComponents<IPointerUpHandler>().Length + target.GetComponents<IPointerClickHandler>().Length == 0) return false;
+            Action hook = null;
+            hook = () =>
+            {
+                StandIn.Player.FrameHooks.Remove(hook);
+                try { Click(target); }
+                catch (Exception e) { StandIn.Player.Log(e); }
+            };
+            StandIn.Player.FrameHooks.Add(hook);
+            return true;
+        }
     }
 }
