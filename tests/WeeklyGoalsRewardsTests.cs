@@ -175,8 +175,7 @@ public class WeeklyGoalsRewardsTests
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsTitle") == MCP.Text("goals_overview_areatitle01")));
         run.Type(Goals + "GoalDialClicked 0");
 
-        // Checked before the next frame: the stand-in's click is also the next frame's mouse-down, which closes tooltips.
-        run.Device.Run("click Canvas/GoalPopup/Background/" + option + "/InfoButton");
+        run.Type("click Canvas/GoalPopup/Background/" + option + "/InfoButton");
         Assert.True(AppRun.Find("Canvas/ToolTip").activeSelf);
         Assert.Equal(MCP.Text(title), Shown("Canvas/ToolTip/Container/Title"));
         Assert.Equal(MCP.Text(text), Shown("Canvas/ToolTip/Container/Text"));
