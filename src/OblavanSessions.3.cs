@@ -711,7 +711,7 @@ public partial class OblavanSessions : MonoBehaviour
                 CreateActivityText(groupInstructions);
             }
 
-            if (internalState == InternalState.Loading && !MCP.isTransmitting)
+            if (internalState == InternalState.Init && !MCP.isTransmitting)
             {
                 // Without exercise tester mode, the overview waits for the activity schedule.
                 // Tester mode 1 skips that wait.

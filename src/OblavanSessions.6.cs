@@ -26,8 +26,7 @@ public partial class OblavanSessions : MonoBehaviour
         Tutorial,
         MentalTask,
         MentalTaskTutorial,
-        Exit,
-        Loading
+        Exit
     }
 
     /// <summary>

@@ -149,14 +149,41 @@ namespace UnityEngine
             foreach (var p in b.EnumerateObject().Where(p => p.Name != "type"))
             {
                 FieldInfo f = type.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                object v = p.Value.ValueKind switch
-                {
-                    JsonValueKind.True => true, JsonValueKind.False => false, JsonValueKind.String => p.Value.GetString(),
-                    _ => f.FieldType == typeof(int) ? p.Value.GetInt32() : (object)p.Value.GetSingle(),
-                };
-                f.SetValue(smb, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v.ToString()) : v);
+                f.SetValue(smb, FieldValue(p.Value, f.FieldType));
             }
             return smb;
+        }
+
+        /// <summary>A behaviour's field value: a bool, string, number or enum (name or number), a vector or quaternion as
+        /// [x,y,z(,w)], an array as a list, a serializable struct or class as an object of its fields.</summary>
+        static object FieldValue(JsonElement v, Type type)
+        {
+            if (type.IsEnum) return Enum.Parse(type, v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetInt32().ToString());
+            switch (v.ValueKind)
+            {
+                case JsonValueKind.True: return true;
+                case JsonValueKind.False: return false;
+                case JsonValueKind.String: return v.GetString();
+                case JsonValueKind.Number: return type == typeof(int) ? v.GetInt32() : (object)v.GetSingle();
+                case JsonValueKind.Array when type.IsArray:
+                    var items = v.EnumerateArray().ToList();
+                    var array = Array.CreateInstance(type.GetElementType(), items.Count);
+                    for (int i = 0; i < items.Count; i++) array.SetValue(FieldValue(items[i], type.GetElementType()), i);
+                    return array;
+                case JsonValueKind.Array:
+                    float[] n = v.EnumerateArray().Select(e => e.GetSingle()).ToArray();
+                    if (type == typeof(Quaternion)) return new Quaternion(n[0], n[1], n[2], n[3]);
+                    if (type == typeof(Vector2)) return new Vector2(n[0], n[1]);
+                    return new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0);
+                default:
+                    object o = Activator.CreateInstance(type);
+                    foreach (var p in v.EnumerateObject())
+                    {
+                        FieldInfo f = type.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        f.SetValue(o, FieldValue(p.Value, f.FieldType));
+                    }
+                    return o;
+            }
         }
 
         /// <summary>Unity resets an animator's state machine and parameters when its object becomes active.</summary>

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SessionTests
+{
+    /// <summary>Logs in a member the test marked paid and opens today's session as the home screen's sessions button does.</summary>
+    static AppRun OpenSession(Action<StandIn.ServerStore> seed = null)
+    {
+        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.MarkPaid("alice"); seed?.Invoke(store); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        if (AvatarController.Instance.currentAvatar != null && AvatarController.Instance.GetCurrentAvatarIndex() != 0)
+            AvatarController.Instance.transform.GetChild(0).GetChild(0).GetComponent<Animator>().transform.parent.gameObject.SetActive(false);
+        AppRun.Find("UICamera").GetComponent<HomeScreen>().StartCoroutine(SolriVioUtility.LoadMenu("OblavanSessions_Screen", true, false, true));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OblavanSessions_Screen") && !AppRun.SceneLoaded("HomeScreen")));
+        return run;
+    }
+
+    /// <summary>A server whose every day is the given schedule letters with one exercise of each kind.</summary>
+    static Action<StandIn.ServerStore> Today(string schedule, params string[] exercises) => store =>
+    {
+        store.Data.schedules["1"] = new List<string> { schedule };
+        foreach (string id in exercises) store.Data.exercises[id.Substring(0, 1)] = new List<string> { id };
+    };
+
+    static OblavanSessions Session => AppRun.Find("Main Camera").GetComponent<OblavanSessions>();
+    static bool Showing(string path) => GameObject.Find(path) != null;
+    static bool RatingShown => AppRun.Find("Main Camera/ratingCanvasObj").activeInHierarchy;
+
+    /// <summary>Presses start once the overview has come in.</summary>
+    static void StartExercise(AppRun run)
+    {
+        Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel") && Showing("OverviewCanvas/TextPanel") && !RatingShown, 60));
+        run.Run(1);
+        run.Type("call \"Main Camera\" OblavanSessions.StartExercise");
+    }
+
+    static void DoExercise(AppRun run)
+    {
+        StartExercise(run);
+        Assert.True(run.RunUntil(() => RatingShown, 300));
+    }
+
+    static void Rate(AppRun run, int index)
+    {
+        run.Type("call \"Main Camera\" OblavanSessions.ToggleRatingButton " + index);
+        run.Type("call \"Main Camera\" OblavanSessions.StartRatingProcess");
+    }
+
+    [Fact]
+    public void PaidMemberDoesTodaysTwoExercisesAndReachesTheWeeklyCommitment()
+    {
+        using var run = OpenSession(Today("DF", "D101", "F101"));
+        DoExercise(run);
+        Rate(run, 2);
+        DoExercise(run);
+        Rate(run, 1);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("WeeklyCommitment_Screen") && !AppRun.SceneLoaded("OblavanSessions_Screen")));
+
+        var account = run.Server.Store.Find("alice");
+        Assert.Equal(new[] { ("D101", 2f), ("F101", 1f) }, account.ratings.Select(r => (r.codeID, r.rating)));
+        Assert.Equal(2, account.profile.todaysExerciseCount);
+        Assert.Empty(account.strikes.SelectMany(s => s.entries));
+        Assert.True(WeeklyCommitmentScreen.fromSessions);
+    }
+
+    [Theory]
+    [InlineData(0, false)]
+    [InlineData(2, true)]
+    public void RatingAboveFourGoesThroughTheHurtStrikes(int strikesBefore, bool locked)
+    {
+        using var run = OpenSession(store =>
+        {
+            Today("DF", "D101", "F101")(store);
+            store.Edit("alice", a => a.strikes.Last().entries.AddRange(Enumerable.Range(0, strikesBefore).Select(i => new StandIn.StrikeEntry { exCode = "D101", sessionNumber = 1 })));
+        });
+        DoExercise(run);
+        Rate(run, 5);
+        Assert.True(AppRun.Find("Main Camera/unableToPerformExercisePopupObj").activeInHierarchy);
+        run.Run(1);
+        Assert.Empty(run.Server.Store.Find("alice").ratings);
+
+        run.Type("call \"Main Camera\" OblavanSessions.SaveRatings");
+        Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 1));
+        var account = run.Server.Store.Find("alice");
+        Assert.Equal(5f, account.ratings[0].rating);
+        Assert.Equal(strikesBefore + 1, account.strikes.Last().entries.Count);
+        Assert.Equal("D101", account.strikes.Last().entries.Last().exCode);
+
+        if (locked)
+        {
+            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OblavanSessions_Screen")));
+            Assert.NotEqual(0, MCP.ratingHurtStrikesInfo.lock_status);
+        }
+        else
+        {
+            Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel") && !RatingShown));
+            Assert.Equal("F101", Session.currentActivityV2.id);
+            Assert.Equal(0, MCP.ratingHurtStrikesInfo.lock_status);
+        }
+    }
+
+    /// <summary>The exercise's components and code reach the avatar's animator, whose states set the props the
+    /// avatar's setters then show.</summary>
+    [Theory]
+    [InlineData("DF", "D101", "O1Enable")]
+    [InlineData("FD", "F101", "A1Enable")]
+    [InlineData("SD", "S104", "ChairShow TableShow PenShow")]
+    [InlineData("SD", "S103", "ChairShow TableShow MugShow")]
+    [InlineData("FD", "F105", "BeanBag1Show BeanBag2Show BeanBagRootStandingCorrect")]
+    [InlineData("FD", "F107", "EyesClosed")]
+    [InlineData("FD", "F103", "ArrowShow")]
+    public void ExerciseSetsUpTheAvatar(string schedule, string exercise, string bools)
+    {
+        using var run = OpenSession(Today(schedule, exercise, schedule[1] + "101"));
+        StartExercise(run);
+        string[] names = bools.Split(' ');
+        Assert.True(run.RunUntil(() => Session.currentAnimator.isInitialized && names.All(Session.currentAnimator.GetBool), 120));
+        run.Run(0.5f);
+        var props = new Dictionary<string, string>
+        {
+            ["ChairShow"] = "Female01_Rig/Chair", ["TableShow"] = "Female01_Rig/Female01_table_Mesh", ["MugShow"] = "Female01_Rig/Female01_Mesh_Mug",
+            ["PenShow"] = "Female01_Rig/PenHand", ["BeanBag1Show"] = "Female01_Rig/Beanbag1", ["BeanBag2Show"] = "Female01_Rig/Beanbag2",
+            ["ArrowShow"] = "Female01/arrowObject",
+        };
+        Transform avatar = Session.currentAnimator.transform.parent;
+        foreach (var prop in props)
+            Assert.Equal(names.Contains(prop.Key), avatar.Find(prop.Value).gameObject.activeInHierarchy);
+        Assert.True(run.RunUntil(() => RatingShown, 300));
+    }
+}
