@@ -131,4 +131,51 @@ public class SessionTests
             Assert.Equal(names.Contains(prop.Key), avatar.Find(prop.Value).gameObject.activeInHierarchy);
         Assert.True(run.RunUntil(() => RatingShown, 300));
     }
+
+    [Theory]
+    [InlineData(0, "OnEquipmentPopupAcknowledged", 1, "D102", "D101")]
+    [InlineData(1, "OnNoEquipmentButtonClicked", 0, "D101", "D102")]
+    public void EquipmentPopupSwitchesBetweenTheExerciseAndItsAlternative(int modeBefore, string button, int modeAfter, string before, string after)
+    {
+        using var run = OpenSession(store =>
+        {
+            Today("DF", "F101")(store);
+            store.Data.exercises["D"] = new List<string> { "D101", "D102" };
+            store.Edit("alice", a => a.profile.equipmentMode = modeBefore);
+        });
+        // The popup comes with the end of the start-up chain, when the waiting popup goes.
+        Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel") && !AppRun.Find("Main Camera/waitingPopup").activeInHierarchy));
+        run.Run(0.1f);
+        Assert.Equal(before, Session.currentActivityV2.id);
+        Assert.Equal(modeBefore == 0, AppRun.Find("Main Camera/equipmentPopup").activeInHierarchy);
+
+        run.Type("call \"Main Camera\" OblavanSessions." + button);
+        Assert.True(run.RunUntil(() => Session.currentActivityV2.id == after));
+        Assert.Equal(modeAfter, run.Server.Store.Find("alice").profile.equipmentMode);
+        Assert.Equal(modeAfter == 0, AppRun.Find("Main Camera/equipmentPopup").activeInHierarchy);
+        DoExercise(run);
+        Rate(run, 2);
+        Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 1));
+        Assert.Equal(after, run.Server.Store.Find("alice").ratings[0].codeID);
+    }
+
+    [Fact]
+    public void FirstBoostTeachesTheMentalTaskThenTheExerciseIsRatedWithItsBoost()
+    {
+        using var run = OpenSession(store =>
+        {
+            Today("DF", "D101", "F101")(store);
+            store.Edit("alice", a => a.ratings.AddRange(Enumerable.Range(1, 2).Select(day => new StandIn.Rating { codeID = "D101", rating = 2, timeStamp = DateTime.Now.AddDays(-day) })));
+        });
+        StartExercise(run);
+        Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").profile.seenOblavanBoost == 1, 300));
+        Assert.True(AppRun.Find("MentalTaskCanvas").activeInHierarchy);
+        Assert.Contains(AppRun.Find("Main Camera/mentalTasksTextObj").GetComponent<TMPro.TextMeshProUGUI>().text,
+            System.IO.File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources/Text/mentaltasks_list_v2.txt")));
+        run.Type("call \"Main Camera\" OblavanSessions.StartExercise");
+        Assert.True(run.RunUntil(() => RatingShown, 300));
+        Rate(run, 2);
+        Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 3));
+        Assert.Equal(1, run.Server.Store.Find("alice").ratings.Last().oblavanBoostOn);
+    }
 }
