@@ -178,4 +178,25 @@ public class SessionTests
         Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 3));
         Assert.Equal(1, run.Server.Store.Find("alice").ratings.Last().oblavanBoostOn);
     }
+
+    [Fact]
+    public void PausingThenLeavingMidExerciseGoesHomeWithoutARating()
+    {
+        using var run = OpenSession(Today("DF", "D101", "F101"));
+        StartExercise(run);
+        Assert.True(run.RunUntil(() => Showing("ActivityCanvas/MainDisplayElements") && Session.currentAnimator.GetBool("DExercise")));
+        run.Run(2);
+        run.Type("call \"Main Camera\" OblavanSessions.PauseButtonSet");
+        run.Type("call \"Main Camera\" OblavanSessions.PauseSessions");
+        Assert.True(AppRun.Find("Main Camera/pauseCanvas").activeInHierarchy);
+        Assert.Equal(0f, Time.timeScale);
+
+        run.Type("call \"Main Camera\" OblavanSessions.Back");
+        Assert.True(AppRun.Find("Main Camera/leavingSessionsCanvas").activeInHierarchy);
+        run.Type("call \"Main Camera\" OblavanSessions.LeaveSessions");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OblavanSessions_Screen")));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(run.Server.Store.Find("alice").ratings);
+        Assert.False(AvatarController.Instance.currentAvatar.activeSelf);
+    }
 }
