@@ -29,6 +29,18 @@ public sealed class AppRun : IDisposable
             Server = StandInServer.Start(0, Path.Combine(m_Folder, "server-data.json"));
             seed?.Invoke(Server.Store);
         }
+        Launch(startScene);
+    }
+
+    /// <summary>Quits the program and starts it again at Splash_Screen over the same data folder (its PlayerPrefs kept); the server keeps running.</summary>
+    public void Restart()
+    {
+        Player.Shutdown();
+        Launch("Splash_Screen");
+    }
+
+    void Launch(string startScene)
+    {
         ResetStatics(typeof(MCP).Assembly);
         ResetStatics(typeof(OneSignalSDK.OneSignal).Assembly);
         // The settings file points at this machine's server; the test's server has its own port.

@@ -1,0 +1,281 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class InviteRemindersSettingsTests
+{
+    static AppRun LoggedIn(Action<StandIn.Account> edit = null)
+    {
+        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); if (edit != null) store.Edit("alice", edit); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        return run;
+    }
+
+    static StandIn.Account Alice(AppRun run) => run.Server.Store.Find("alice");
+
+    static string Shown(string path) => AppRun.Find(path).GetComponent<TMP_Text>().text;
+
+    // SideGizmo's menu lives on the dashboard; these do what its OnInviteButtonPress, OnSettingsButtonPress and
+    // OnRemindersButtonPress do.
+    static void OpenInvite(AppRun run)
+    {
+        Transform inviteCanvas = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/InviteCanvas"));
+        inviteCanvas.name = "InviteCanvas";
+        run.Run(AppRun.FrameSeconds);
+    }
+
+    static void OpenSettings(AppRun run)
+    {
+        Transform settingsCanvas = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/SettingsCanvas"));
+        settingsCanvas.name = "SettingsCanvas";
+        run.Run(AppRun.FrameSeconds);
+        Assert.True(run.RunUntil(() => !Settings_Screen.inInitPhase));
+    }
+
+    static void OpenReminders(AppRun run)
+    {
+        GameObject reminders = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI Elements/RemindersPopup"));
+        if (GameObject.Find("Canvas") != null) reminders.transform.SetParent(GameObject.Find("Canvas").transform);
+        if (GameObject.Find("RootCanvas") != null) reminders.transform.SetParent(GameObject.Find("RootCanvas").transform);
+        run.Run(AppRun.FrameSeconds);
+        Assert.True(run.RunUntil(() => !RemindersPopup.inInitPhase && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
+    }
+
+    /// <summary>The prefab's send button calls OnSendClicked: a persistent listener, which the scene list does not hold.</summary>
+    static void WireSendButton()
+    {
+        var screen = AppRun.Find("InviteCanvas").GetComponent<Invite_Screen>();
+        AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().onClick.AddListener(screen.OnSendClicked);
+    }
+
+    static void FillInvite(AppRun run, string first, string last, string email, int product)
+    {
+        run.Type("set InviteCanvas/firstNameField " + first);
+        run.Type("set InviteCanvas/lastNameField " + last);
+        run.Type("set InviteCanvas/emailField " + email);
+        run.Type("set InviteCanvas/productSelection " + product);
+        run.Type("call InviteCanvas Invite_Screen.OnProductValueChanged " + product);
+    }
+
+    [Fact]
+    public void InviteSentIsStoredWithTheRecipientGiven()
+    {
+        using var run = LoggedIn();
+        OpenInvite(run);
+        WireSendButton();
+        FillInvite(run, "Bob", "Smith", "bob.smith@example.com", 1);
+        Assert.True(AppRun.Find("InviteCanvas/emailField/Valid").activeSelf);
+        run.Type("click InviteCanvas/sendEmailInviteButton");
+        Assert.True(run.RunUntil(() => Alice(run).invites.Count == 1 && AppRun.Find("InviteCanvas/firstNameField").GetComponent<TMP_InputField>().text == ""));
+        var invite = Alice(run).invites[0];
+        Assert.Equal("Bob Smith", invite.recipientName);
+        Assert.Equal("bob.smith@example.com", invite.recipientEmail);
+        Assert.False(AppRun.Find("InviteCanvas/progressPanel/Sending").activeSelf);
+        Assert.True(AppRun.Find("InviteCanvas/progressPanel/DismissButton").activeSelf);
+
+        run.Type("call InviteCanvas Invite_Screen.DismissProgressPanel");
+        Assert.True(AppRun.Find("InviteCanvas/invitePanel").activeSelf);
+        run.Type("call InviteCanvas Invite_Screen.Cancel");
+        Assert.Null(GameObject.Find("InviteCanvas"));
+    }
+
+    [Theory]
+    [InlineData("Bob", "Smith", "", 1, "emailField/Empty")]
+    [InlineData("Bob", "Smith", "bob@example", 1, "emailField/Invalid")]
+    [InlineData("", "Smith", "bob@example.com", 1, "firstNameField/Empty")]
+    [InlineData("Bob", "Smith  Jones", "bob@example.com", 1, "lastNameField/Invalid")]
+    [InlineData("Bob", "Smith", "bob@example.com", 0, "emailField/Valid")]
+    public void IncompleteInviteIsRefused(string first, string last, string email, int product, string marker)
+    {
+        using var run = LoggedIn();
+        OpenInvite(run);
+        WireSendButton();
+        FillInvite(run, first, last, email, product);
+        Assert.True(AppRun.Find("InviteCanvas/" + marker).activeSelf);
+        Assert.False(AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().interactable);
+        run.Type("click InviteCanvas/sendEmailInviteButton");
+        run.Run(1);
+        Assert.Empty(Alice(run).invites);
+        Assert.True(AppRun.Find("InviteCanvas/invitePanel").activeSelf);
+    }
+
+    [Theory]
+    [InlineData("InviteCanvas", "Invite_Screen.OpenFacebookShare", "facebookShareSiteURL")]
+    [InlineData("InviteCanvas", "Invite_Screen.OpenTwitterShare", "twitterShareSiteURL")]
+    [InlineData("SupportPopup", "SupportPopup.OpenSupportLink", "supportLink")]
+    [InlineData("SupportPopup", "SupportPopup.OpenInstructions", "programInstructionsLink")]
+    public void LinkButtonsOpenTheMembersPage(string screen, string method, string linkId)
+    {
+        using var run = LoggedIn();
+        Application.OpenedURLs.Clear();
+        if (screen == "InviteCanvas") OpenInvite(run);
+        else
+        {
+            run.Type("call UICamera HomeScreen.OpenSupport");
+            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
+        }
+        run.Type("call " + screen + " " + method);
+        string opened = Assert.Single(Application.OpenedURLs);
+        Assert.StartsWith(MCP.portalSiteURL + linkId + "/", opened);
+        Assert.EndsWith("member=" + Alice(run).guid, opened);
+    }
+
+    [Theory]
+    [InlineData("ClosePopup", null)]
+    [InlineData("OpenWelcomeVideo", "NewVideoPlayer")]
+    public void SupportClosesOrOpensTheWelcomeVideo(string method, string sceneLoaded)
+    {
+        using var run = LoggedIn();
+        run.Type("call UICamera HomeScreen.OpenSupport");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
+        run.Type("call SupportPopup SupportPopup." + method);
+        Assert.True(run.RunUntil(() => !AppRun.SceneLoaded("ContactScreen") && (sceneLoaded == null || AppRun.SceneLoaded(sceneLoaded))));
+        Assert.Equal(sceneLoaded != null, NewVideoPlayerController.rewatchVideo);
+    }
+
+    [Fact]
+    public void ReminderTimeChangedIsStored()
+    {
+        using var run = LoggedIn();
+        // The desktop build has no native picker: its picker is the typed time field, which a debug build shows.
+        MCP.isDebug = true;
+        OpenReminders(run);
+        Assert.Equal("18:00", Shown("RemindersPopup(Clone)/timeTexts 1"));
+        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions2");
+        Assert.True(AppRun.Find("timeDebugInputFieldParent").activeSelf);
+        run.Type("set timeDebugInputField 23:59");
+        run.Type("call RemindersPopup(Clone) RemindersPopup.DebugTimeFieldSelectProcess");
+        Assert.True(run.RunUntil(() => Alice(run).reminderEvents.Any(e => e.action == "reschedule")));
+        Assert.Equal("23:59", Alice(run).reminders.Single(r => r.id == "sessions2").reminder_time);
+        Assert.Equal("09:00", Alice(run).reminders.Single(r => r.id == "sessions1").reminder_time);
+        Assert.Equal(new[] { "cancel sessions2", "reschedule sessions2" }, Alice(run).reminderEvents.Select(e => e.action + " " + e.sessionsMode));
+        Assert.Equal("23:59", Shown("RemindersPopup(Clone)/timeTexts 1"));
+        Assert.False(AppRun.Find("timeDebugInputFieldParent").activeSelf);
+    }
+
+    [Theory]
+    [InlineData(false, "09:00")]
+    [InlineData(true, "19:00")]
+    public void FirstReminderLaterThanTheSecondIsRefusedUnlessOnMaintenance(bool maintenance, string stored)
+    {
+        using var run = LoggedIn(a => { if (maintenance) { a.nextProductGuid = "4"; a.currentCourse.maintenance = true; } });
+        MCP.isDebug = true;
+        OpenReminders(run);
+        Assert.Equal(!maintenance, AppRun.Find("RemindersPopup(Clone)/sessionTwoReminderObj").activeSelf);
+        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions1");
+        run.Type("set timeDebugInputField 19:00");
+        run.Type("call RemindersPopup(Clone) RemindersPopup.DebugTimeFieldSelectProcess");
+        run.Run(1);
+        Assert.Equal(stored, Alice(run).reminders.Single(r => r.id == "sessions1").reminder_time);
+        Assert.Equal(stored, Shown("RemindersPopup(Clone)/timeTexts 0"));
+        Assert.Equal(!maintenance, AppRun.Find("RemindersPopup(Clone)/errorTextObj").activeSelf);
+    }
+
+    [Fact]
+    public void ReleaseDesktopBuildOffersNoTimePicker()
+    {
+        using var run = LoggedIn();
+        Assert.False(MCP.isDebug);
+        OpenReminders(run);
+        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions1");
+        Assert.False(AppRun.Find("timeDebugInputFieldParent").activeSelf);
+    }
+
+    [Fact]
+    public void ReminderSwitchedOffIsStoredAndItsNotificationCancelled()
+    {
+        using var run = LoggedIn();
+        OpenReminders(run);
+        run.Type("call RemindersPopup(Clone) RemindersPopup.ToggleReminderIsActive sessions1");
+        Assert.True(run.RunUntil(() => Alice(run).reminderEvents.Count == 1 && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
+        Assert.Equal(0, Alice(run).reminders.Single(r => r.id == "sessions1").is_active);
+        Assert.Equal(1, Alice(run).reminders.Single(r => r.id == "sessions2").is_active);
+        Assert.Equal("cancel sessions1", Alice(run).reminderEvents.Select(e => e.action + " " + e.sessionsMode).Single());
+        Assert.Equal(SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.GreyDark, 1f), AppRun.Find("RemindersPopup(Clone)/toggleButtons 0").GetComponent<Image>().color);
+    }
+
+    [Theory]
+    [InlineData("maintenance")]
+    [InlineData("four sessions done")]
+    public void TimePickerOffersTomorrowMorningWhenNoSessionIsLeftToday(string why)
+    {
+        using var run = LoggedIn(a =>
+        {
+            if (why == "maintenance") { a.nextProductGuid = "4"; a.currentCourse.maintenance = true; }
+            else { a.profile.todaysExerciseCount = 4; a.profile.todaysExerciseCountDate = DateTime.Today; }
+        });
+        OpenReminders(run);
+        Assert.Equal(DateTime.Today.AddDays(1).AddHours(9), AppRun.Find("TimeParent").GetComponent<DateAndTimePicker>().reminderDateTime);
+        Assert.Equal(MCP.Text("reminder_tomorrow_tablet"), Shown("TimeParent/dayTitle"));
+        Assert.Equal("09 : 00 AM", Shown("TimeParent/timeTitle"));
+    }
+
+    static string ControlValue(string path)
+    {
+        Component control = AppRun.Find(path).GetComponents<Component>().First(c => c is Toggle || c is Slider || c is TMP_Dropdown);
+        if (control is Toggle toggle) return toggle.isOn.ToString().ToLowerInvariant();
+        if (control is Slider slider) return slider.value.ToString("0.##", CultureInfo.InvariantCulture);
+        return ((TMP_Dropdown)control).value.ToString();
+    }
+
+    [Theory]
+    [InlineData("muteObj", "false", "ToggleSoundEnabled")]
+    [InlineData("musicMuteObj", "false", "OnMusicToggle")]
+    [InlineData("volumeObj", "0.2", "SliderChangeClick Sound")]
+    [InlineData("musicObj", "0.9", "SliderChangeClick Music")]
+    [InlineData("screenSizeDropdown", "3", "OnScreenSizeSelected 3")]
+    public void SettingChangedSurvivesARestart(string control, string value, string handler)
+    {
+        using var run = LoggedIn();
+        OpenSettings(run);
+        Assert.NotEqual(value, ControlValue("SettingsCanvas/" + control));
+        run.Type("set SettingsCanvas/" + control + " " + value);
+        run.Type("call SettingsCanvas Settings_Screen." + handler);
+
+        run.Restart();
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        OpenSettings(run);
+        Assert.Equal(value, ControlValue("SettingsCanvas/" + control));
+    }
+
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(-1, false)]
+    public void EquipmentToggleIsStoredOnlyWhenTheProfileHasAMode(int mode, bool offered)
+    {
+        using var run = LoggedIn(a => a.profile.equipmentMode = mode);
+        OpenSettings(run);
+        Assert.Equal(offered, AppRun.Find("SettingsCanvas/equipmentObj").activeSelf);
+        run.Type("set SettingsCanvas/equipmentObj false");
+        run.Type("call SettingsCanvas Settings_Screen.OnEquipmentToggle");
+        run.Run(1);
+        int expected = offered ? 0 : mode;
+        Assert.Equal(expected, Alice(run).profile.equipmentMode);
+        Assert.Equal(expected, MCP.userInfo.memberProfile.equipmentMode);
+    }
+
+    [Fact]
+    public void DesktopBuildKeepsPushNotificationsOff()
+    {
+        using var run = LoggedIn();
+        Assert.False(OneSignalManager.Instance.doNotifications);
+        OpenSettings(run);
+        Assert.False(AppRun.Find("SettingsCanvas/notificationsObj").activeSelf);
+        run.Type("call SettingsCanvas Settings_Screen.OnNotificationToggle");
+        OpenReminders(run);
+        run.Run(1);
+        Assert.False(AppRun.Find("SettingsCanvas/notificationsObj").activeSelf);
+        Assert.True(AppRun.Find("SettingsCanvas/crossButton").activeSelf);
+        Assert.False(AppRun.Find("SettingsCanvas/waitingPopup").activeSelf);
+        Assert.Equal(RemindersPopupMode.ABLE_TO_DO_REMINDERS, RemindersPopup.mode);
+        Assert.True(AppRun.Find("RemindersPopup(Clone)/notificationsEnabledPanel").activeSelf);
+        Assert.Null(OneSignalSDK.OneSignal.AppId);
+        Assert.Empty(Alice(run).pushDevices);
+    }
+}
