@@ -41,6 +41,7 @@ public sealed class AppRun : IDisposable
 
     void Launch(string startScene)
     {
+        ResetStatics(typeof(GameObject).Assembly);
         ResetStatics(typeof(MCP).Assembly);
         ResetStatics(typeof(OneSignalSDK.OneSignal).Assembly);
         // The settings file points at this machine's server; the test's server has its own port.
