@@ -116,6 +116,7 @@ namespace StandIn
                 account.personalisation = JsonSerializer.Deserialize<Personalisation>(JsonSerializer.Serialize(Data.defaultPersonalisation, FileOptions), FileOptions);
                 account.personalisation.dataGUID = Guid.NewGuid().ToString();
                 account.personalisation.dateTimeAddedServerTime = now;
+                account.personalisation.dateTimeAddedDeviceTime = MemberRules.Sql(now);
             }
             if (account.strikes.Count == 0)
                 account.strikes.Add(new StrikeRow { strike_guid = Guid.NewGuid().ToString(), started = now });
