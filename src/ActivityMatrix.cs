@@ -531,6 +531,7 @@ public class ActivityMatrix : MonoBehaviour {
 
                     for (int i = 0; i < info.Length; i++)
                     {
+                        NameConverter(info[i]);
                     
                         //Show the activity matrix in the editor.
                         if (GUI.Button(new Rect(xOffset, yOffset, Screen.width * 0.3f, Screen.height * 0.1f), tempActivityMatrix.matrixName + "  Ver: "  + tempActivityMatrix.versionNumber, "RedButtonWrap"))
