@@ -58,7 +58,9 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return null;
             }
-            var op = new AsyncOperation { finish = () => Player.LoadSceneNow(sceneName, mode == LoadSceneMode.Additive) };
+            // A load takes at least a frame: in the frame it is asked for, its progress is still 0.
+            int askedIn = Time.frameCount;
+            var op = new AsyncOperation { finish = () => Player.LoadSceneNow(sceneName, mode == LoadSceneMode.Additive), ready = () => Time.frameCount > askedIn };
             Player.PendingOperations.Add(op);
             return op;
         }

@@ -1,0 +1,71 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DebugToolsTests
+{
+    static string Shown(string path) => AppRun.Find(path).GetComponent<TextMeshProUGUI>().text;
+
+    static AppRun LoggedIn(MCP.AppBuild build)
+    {
+        var run = new AppRun(seed: store => store.AddAccount("alice", "secret"), beforeBoot: () => MCP.appBuild = build);
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        return run;
+    }
+
+    [Theory]
+    [InlineData("3", 3)]
+    // Zero or less still submits once; what is not a number submits nothing.
+    [InlineData("0", 1)]
+    [InlineData("-2", 1)]
+    [InlineData("three", 0)]
+    public void RatingTestsRunOfRatingsIsStoredOnTheServer(string count, int stored)
+    {
+        using var run = LoggedIn(MCP.AppBuild.Debug);
+        // The test scene is opened over the logged-in run, as it is in the editor.
+        SceneManager.LoadScene("RatingTest", LoadSceneMode.Additive);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("RatingTest")));
+        run.Type("set testField " + count);
+        run.Type("call Canvas RatingTest.RatingStressTest");
+        run.Run(2);
+
+        var ratings = run.Server.Store.Find("alice").ratings;
+        Assert.Equal(stored, ratings.Count);
+        Assert.All(ratings, r => Assert.Equal(("SXXX", 4, 0, 3f, "1.44.012 XXX", "BLAH"), (r.codeID, r.level, r.difficulty, r.rating, r.deviceModel, r.exerciseLevelGUID)));
+        Assert.Equal(stored > 0 ? "Completed " + stored : "", Shown("Canvas/statusText"));
+    }
+
+    [Fact]
+    public void TheOverlayShowsTheLoggedInSessionsRequestsAndItsLogoutCountdown()
+    {
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"), beforeBoot: () => MCP.appBuild = MCP.AppBuild.Debug);
+        run.LogIn("alice", "secret");
+        // The login's reply line, against this run's server, while the network panel shows.
+        Assert.True(run.RunUntil(() => AppRun.Find("MCP/DebugCanvas/networkDataInfo").activeInHierarchy
+            && Shown("MCP/DebugCanvas/networkDataInfo").Contains("[SUCCESS] " + MCP.checkLoginURL)));
+        Assert.StartsWith(run.Server.SiteURL, MCP.checkLoginURL);
+
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        run.Run(10);
+        // Once the scene has loaded, its loading line is gone.
+        Assert.False(AppRun.Find("MCP/DebugCanvas/sceneLoadingTextObj").activeSelf);
+        var idle = GameObject.Find("MCP").GetComponent<Idle>();
+        Assert.InRange(idle.SecondsTillLogout, idle.secondsBeforeLogout - 15, idle.secondsBeforeLogout - 9);
+        Assert.Equal("Logout: " + idle.SecondsTillLogout.ToString("F0") + " sec", Shown("MCP/DebugCanvas/logoutText"));
+    }
+
+    [Theory]
+    [InlineData(MCP.AppBuild.Debug, true)]
+    [InlineData(MCP.AppBuild.Staging, true)]
+    [InlineData(MCP.AppBuild.Production, false)]
+    public void TheDebugToolsShowOnlyInADebugOrStagingBuild(MCP.AppBuild build, bool shown)
+    {
+        using var run = LoggedIn(build);
+        run.Run(1);
+        Assert.Equal(shown, MCP.isDebug);
+        Assert.Equal(shown, AppRun.Find("MCP/DebugCanvas").activeInHierarchy);
+        Assert.Equal(shown, AppRun.Find("UICamera").GetComponent<HomeScreen>().debugInsightButtonObj.activeSelf);
+    }
+}
