@@ -32,9 +32,13 @@ public class Device
         "wait SECONDS                      let the app run\n" +
         "quit";
 
+    /// <summary>Why the last line could not be done, or null when it was.</summary>
+    public string LastError { get; private set; }
+
     /// <summary>Runs one typed line; false when it asks to quit. A path with spaces is written in quotes: "Main Camera/Child".</summary>
     public bool Run(string line)
     {
+        LastError = null;
         string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
         string rest = words.Length > 1 ? words[1] : "";
@@ -69,11 +73,12 @@ public class Device
                     GUI.Type(p[0], p.Length > 1 ? p[1] : "");
                     break;
                 }
-                default: m_Out.WriteLine("Unknown command: " + words[0] + " (help lists them)"); break;
+                default: LastError = "Unknown command: " + words[0]; m_Out.WriteLine(LastError + " (help lists them)"); break;
             }
         }
         catch (Exception e) when (e is ArgumentException || e is FormatException || e is MissingMemberException || e is InvalidOperationException)
         {
+            LastError = e.Message;
             m_Out.WriteLine("! " + e.Message);
         }
         return true;

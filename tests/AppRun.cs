@@ -19,12 +19,14 @@ public sealed class AppRun : IDisposable
     public readonly StandInServer Server;
     public readonly Device Device = new Device(Console.Out);
     readonly string m_Folder = Path.Combine(Path.GetTempPath(), "app-run-" + Guid.NewGuid().ToString("N"));
+    readonly Action m_BeforeBoot;
 
     /// <summary>Starts the server stand-in (unless withServer is false) and the program at startScene; beforeBoot runs
     /// once the app's static state is reset, before the first scene loads (e.g. to set the build).</summary>
     public AppRun(bool withServer = true, string startScene = "Splash_Screen", Action<ServerStore> seed = null, Action beforeBoot = null)
     {
         Directory.CreateDirectory(m_Folder);
+        m_BeforeBoot = beforeBoot;
         if (withServer)
         {
             Server = StandInServer.Start(0, Path.Combine(m_Folder, "server-data.json"));
@@ -48,7 +50,7 @@ public sealed class AppRun : IDisposable
         // The settings file points at this machine's server; the test's server has its own port.
         MCP.debugServer = MCP.stagingServer = MCP.productionServer = Server?.SiteURL ?? "http://127.0.0.1:9/";
         Player.SettleRequests = true;
-        beforeBoot?.Invoke();
+        m_BeforeBoot?.Invoke();
         Player.Boot(Path.Combine(AppContext.BaseDirectory, "SceneList.json"), startScene, Path.Combine(m_Folder, "app"));
     }
 
@@ -69,6 +71,7 @@ public sealed class AppRun : IDisposable
     public void Type(string line)
     {
         Assert.True(Device.Run(line));
+        Assert.Null(Device.LastError);
         Player.Step(FrameSeconds);
     }
 

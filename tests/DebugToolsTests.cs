@@ -28,13 +28,13 @@ public class DebugToolsTests
         SceneManager.LoadScene("RatingTest", LoadSceneMode.Additive);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("RatingTest")));
         run.Type("set testField " + count);
-        run.Type("call Canvas RatingTest.RatingStressTest");
+        run.Type("call RatingTestCanvas RatingTest.RatingStressTest");
         run.Run(2);
 
         var ratings = run.Server.Store.Find("alice").ratings;
         Assert.Equal(stored, ratings.Count);
         Assert.All(ratings, r => Assert.Equal(("SXXX", 4, 0, 3f, "1.44.012 XXX", "BLAH"), (r.codeID, r.level, r.difficulty, r.rating, r.deviceModel, r.exerciseLevelGUID)));
-        Assert.Equal(stored > 0 ? "Completed " + stored : "", Shown("Canvas/statusText"));
+        Assert.Equal(stored > 0 ? "Completed " + stored : "", Shown("RatingTestCanvas/statusText"));
     }
 
     [Fact]
