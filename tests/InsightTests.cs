@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class InsightTests
+{
+    const string Manager = "\"Main Camera\" InsightManager.";
+
+    /// <summary>Logs in as a member the test marked paid, waits for HomeScreen, then opens the insight as HomeScreen.OpenInsight does.</summary>
+    static AppRun OpenInsight(string appType = "3")
+    {
+        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret", appType); store.MarkPaid("alice"); });
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen") && MCP.userInfo.memberProfile != null));
+        // The checks OpenInsight makes before it loads the insight.
+        Assert.True(MCP.ratingHurtStrikesInfo == null || MCP.ratingHurtStrikesInfo.lock_status == 0);
+        Assert.False(SolriVioUtility.IsOrderOver());
+        Assert.False(PurchasePopupScript.ProcessPaymentPopup(PurchasePopupScript.PurchasePopupContext.PAYMENT_FAILED_OR_NOT_PAID, AppRun.Find("MainCanvas").transform));
+        InsightManager.resumeApplied = false;
+        AppRun.Find("UICamera").GetComponent<HomeScreen>().StartCoroutine(SolriVioUtility.LoadMenu("InsightIntro_Screen", false, false, true, false, ""));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && InsightManager.Instance != null));
+        s_ErrorsBefore = Player.Errors.Count;
+        return run;
+    }
+
+    static int s_ErrorsBefore;
+
+    /// <summary>The exceptions logged since the insight opened.</summary>
+    static List<Exception> InsightErrors => Player.Errors.Skip(s_ErrorsBefore).ToList();
+
+    static InsightManager Insight => InsightManager.Instance;
+
+    /// <summary>From the welcome page through the device page (device and input chosen) to the first assessment's brain-skills page.</summary>
+    static void ChooseDeviceAndStart(AppRun run)
+    {
+        run.Type("call " + Manager + "NextScreen");
+        Assert.Equal(1, Insight.currentScreenIndex);
+        run.Type("call " + Manager + "ToggleDevice 1");
+        run.Type("call " + Manager + "ToggleInput 2");
+        run.Type("call " + Manager + "NextScreen");
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 2 && AppRun.SceneLoaded(InsightManager.BuildSpecific_GetInsightSceneNames()[0])));
+    }
+
+    /// <summary>Brain-skills page, then each instruction line (paging the demo), to the practice or main screen.</summary>
+    static void ReadInstructions(AppRun run, string scene)
+    {
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
+        run.Type("call " + Manager + "NextScreen");
+        Assert.Equal(3, Insight.currentScreenIndex);
+        while (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "NextInstruction");
+    }
+
+    static List<JsonNode> Uploads(AppRun run, int assessment) =>
+        run.Server.Store.Find("alice").insightUploads.Where(u => u.assessment == assessment).Select(u => JsonNode.Parse(u.json)).ToList();
+
+    /// <summary>Short-term memory: the picture shows for its time, then each question is answered and submitted.</summary>
+    static List<string> ShortTermMemory(AppRun run)
+    {
+        ReadInstructions(run, "ShortTermMemoryAssessment");
+        Assert.Equal(5, Insight.currentScreenIndex);
+        Assert.True(run.RunUntil(() => GameObject.Find("MemoryCanvas/questionParentObj") != null));
+        var given = new List<string>();
+        for (int q = 0; q < 10; q++)
+        {
+            string answer = (q % 4 + 1).ToString();
+            run.Type("call MemoryCanvas MemoryAssessment.SelectAnswer " + answer);
+            run.Type("call MemoryCanvas MemoryAssessment.SubmitAnswer");
+            given.Add(answer);
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("ShortTermMemoryAssessment")));
+        return given;
+    }
+
+    /// <summary>The complete page's Next: the server's next assessment loads and its brain-skills page shows.</summary>
+    static void NextAssessment(AppRun run, string scene)
+    {
+        Assert.Equal(6, Insight.currentScreenIndex);
+        run.Type("call " + Manager + "NextScreen");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
+    }
+
+    static string Text(string path) => AppRun.Find(path).GetComponent<TMP_Text>().text;
+
+    /// <summary>The box that shows the attention stimulus (1-4) and the stimulus, or 0 when none shows.</summary>
+    static (int box, string stimulus) AttentionStimulus()
+    {
+        for (int box = 1; box <= 4; box++)
+        {
+            GameObject answer = GameObject.Find("AttentionCanvas/Grid/Box" + box + "/Answer");
+            if (answer != null && answer.GetComponent<TMP_Text>().text.Length > 0) return (box, answer.GetComponent<TMP_Text>().text);
+        }
+        return (0, null);
+    }
+
+    static readonly Dictionary<string, string> AttentionButtons = new Dictionary<string, string>
+        { ["V"] = "vowelButtonGameObject", ["C"] = "consonantButtonGameObject", ["E"] = "evenButtonGameObject", ["O"] = "oddButtonGameObject" };
+
+    /// <summary>Attention: 30 practice trials answered right, then the scored trials, some answered wrong and the no-go
+    /// (black border) ones left to run out; begin is pressed whenever the round pauses.</summary>
+    static List<string> Attention(AppRun run)
+    {
+        ReadInstructions(run, "AttentionAssessmentBaseGame");
+        Assert.Equal(4, Insight.currentScreenIndex);
+        const string begin = "call AttentionCanvas AttentionAssessmentDevelopment.NextState";
+        run.Type(begin);
+        var given = new List<string>();
+        int answered = 0;
+        while (Insight.currentScreenIndex == 4 || Insight.currentScreenIndex == 5 && Uploads(run, 1).Count == 0)
+        {
+            var (box, stimulus) = AttentionStimulus();
+            if (box == 0)
+            {
+                Assert.True(run.RunUntil(() => GameObject.Find("AttentionCanvas/beginButtonObj") != null || Uploads(run, 1).Count > 0));
+                if (Uploads(run, 1).Count == 0) run.Type(begin);
+                continue;
+            }
+            string trial = Text("AttentionCanvas/trialNumber");
+            if (AppRun.Find("AttentionCanvas/Grid").GetComponent<Image>().color == Color.black)
+            {
+                Assert.True(run.RunUntil(() => Text("AttentionCanvas/trialNumber") != trial, 6));
+                given.Add("NG");
+            }
+            else
+            {
+                bool letter = box <= 2;
+                bool yes = letter ? "AEIOU".Contains(stimulus[0]) : "02468".Contains(stimulus[1]);
+                if (Insight.currentScreenIndex == 5 && ++answered % 5 == 0) yes = !yes;
+                string answer = letter ? (yes ? "V" : "C") : (yes ? "E" : "O");
+                run.Type("click AttentionCanvas/" + AttentionButtons[answer]);
+                given.Add(answer);
+            }
+            run.Run(2 * AppRun.FrameSeconds);
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("AttentionAssessmentBaseGame")));
+        return given;
+    }
+
+    [Fact]
+    public void AdultBatteryUploadsEachAssessmentsAnswersAndEndsOnOverview()
+    {
+        using var run = OpenInsight();
+        ChooseDeviceAndStart(run);
+        var stm = ShortTermMemory(run);
+        var upload = Assert.Single(Uploads(run, 51));
+        Assert.Equal(stm, upload["questionInfo"].AsArray().Select(q => (string)q["givenAnswer"]).ToList());
+
+        NextAssessment(run, "AttentionAssessmentBaseGame");
+        var attention = Attention(run);
+        upload = Assert.Single(Uploads(run, 1));
+        Assert.Equal(150, upload.AsArray().Count);
+        Assert.Equal(attention, upload.AsArray().Select(t => (string)t["givenAnswer"]).ToList());
+        Assert.Empty(InsightErrors);
+    }
+}
