@@ -141,6 +141,79 @@ public class InsightTests
         return given;
     }
 
+    /// <summary>Corsi blocks: the blocks that light up, in order.</summary>
+    static Func<List<int>> WatchBlocks()
+    {
+        CorsiBlocks corsi = AppRun.Find("CorsiCanvas").GetComponent<CorsiBlocks>();
+        var lit = new bool[corsi.blockObjs.Count];
+        var shown = new List<int>();
+        return () =>
+        {
+            for (int i = 0; i < lit.Length; i++)
+            {
+                bool now = corsi.blockObjs[i].GetComponent<Image>().sprite == corsi.highlightedSprite[0];
+                if (now && !lit[i]) shown.Add(i + 1);
+                lit[i] = now;
+            }
+            return shown;
+        };
+    }
+
+    /// <summary>Digit span: the numbers spoken, in order.</summary>
+    static Func<List<int>> ListenForDigits()
+    {
+        AudioSource speech = SoundManager.Instance.GetSpeechAudioSource();
+        bool was = false;
+        var heard = new List<int>();
+        return () =>
+        {
+            bool now = speech.isPlaying && speech.clip.name.StartsWith("insight_numbers_");
+            if (now && !was) heard.Add(int.Parse(speech.clip.name.Substring("insight_numbers_".Length)));
+            was = now;
+            return heard;
+        };
+    }
+
+    /// <summary>A span task (Corsi blocks, digit span): each trial's sequence is taken in as the screen gives it, then tapped back
+    /// in the order it asks for; practice trials right, main trial n right or wrong as right(n) says. Returns the answers tapped.</summary>
+    static List<List<int>> SpanTask(AppRun run, string scene, string canvas, string component, int assessment, Func<Func<List<int>>> watch, Func<int, bool> right)
+    {
+        ReadInstructions(run, scene);
+        Assert.Equal(4, Insight.currentScreenIndex);
+        var given = new List<List<int>>();
+        int mainTrial = 0;
+        string call = "call " + canvas + " " + component + ".";
+        run.Type(call + "NextButton");
+        while (Uploads(run, assessment).Count == 0)
+        {
+            Func<List<int>> shown = watch();
+            Assert.True(run.RunUntil(() =>
+            {
+                shown();
+                return Uploads(run, assessment).Count > 0 || GameObject.Find(canvas + "/nextButton") != null
+                    || AppRun.Find(canvas + "/blockObjs 0").GetComponent<Button>().interactable;
+            }));
+            if (Uploads(run, assessment).Count > 0) break;
+            if (GameObject.Find(canvas + "/nextButton") != null) { run.Type(call + "NextButton"); continue; }
+            var answer = shown().ToList();
+            if (Text(canvas + "/orderTextObj") == MCP.Text("insight_assessment02_practice01_sidebaraction02")) answer.Reverse();
+            if (Insight.currentScreenIndex == 5 && !right(mainTrial++)) answer[answer.Count - 1] = answer[answer.Count - 1] % 9 + 1;
+            foreach (int item in answer) run.Type(call + "SelectAnswer " + item);
+            run.Type(call + "NextButton");
+            given.Add(answer);
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
+        return given;
+    }
+
+    /// <summary>The trials of a span upload that were answered, with the upload's highest spans.</summary>
+    static (List<List<int>> answers, JsonArray trials, string forward, string reverse) SpanUpload(AppRun run, int assessment)
+    {
+        var upload = Assert.Single(run.Server.Store.Find("alice").insightUploads.Where(u => u.assessment == assessment));
+        JsonArray trials = JsonNode.Parse(upload.json).AsArray();
+        return (trials.Select(t => t["answerGiven"].AsArray().Select(a => (int)a).ToList()).ToList(), trials, upload.highestForward, upload.highestReverse);
+    }
+
     [Fact]
     public void AdultBatteryUploadsEachAssessmentsAnswersAndEndsOnOverview()
     {
@@ -155,6 +228,20 @@ public class InsightTests
         upload = Assert.Single(Uploads(run, 1));
         Assert.Equal(150, upload.AsArray().Count);
         Assert.Equal(attention, upload.AsArray().Select(t => (string)t["givenAnswer"]).ToList());
+
+        // Level 2 passed on its first reverse trial, level 3 failed on both reverse trials.
+        var pattern = new[] { true, false, true, true, true, false, false };
+        NextAssessment(run, "DigitSpan");
+        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", "DigitSpan", 7, ListenForDigits, n => pattern[n]);
+        var span = SpanUpload(run, 7);
+        Assert.Equal(digits, span.answers);
+        Assert.Equal(("3", "2"), (span.forward, span.reverse));
+
+        NextAssessment(run, "CorsiBlocks");
+        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", "CorsiBlocks", 2, WatchBlocks, n => pattern[n]);
+        span = SpanUpload(run, 2);
+        Assert.Equal(blocks, span.answers);
+        Assert.Equal(("3", "2"), (span.forward, span.reverse));
         Assert.Empty(InsightErrors);
     }
 }
