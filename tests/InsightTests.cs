@@ -214,6 +214,39 @@ public class InsightTests
         return (trials.Select(t => t["answerGiven"].AsArray().Select(a => (int)a).ToList()).ToList(), trials, upload.highestForward, upload.highestReverse);
     }
 
+    const string BalanceCall = "call BalanceCanvas/Controls BalanceAssessment.";
+
+    /// <summary>One balance stance: started, then stopped when the timer shows the seconds held (30 stops by itself).</summary>
+    static void HoldStance(AppRun run, int seconds, string leg)
+    {
+        run.Type(BalanceCall + "ToggleTimer");
+        if (seconds < 30)
+        {
+            Assert.True(run.RunUntil(() => Text("BalanceCanvas/Controls/timerTextObj") == seconds.ToString()));
+            Animator avatar = AvatarController.Instance.transform.GetChild(0).GetChild(0).GetComponent<Animator>();
+            Assert.Equal(leg, avatar.CurrentStateName());
+            run.Type(BalanceCall + "ToggleTimer");
+        }
+        Assert.True(run.RunUntil(() => AppRun.Find("BalanceCanvas/Controls/nextButton").GetComponent<Button>().interactable, 40));
+    }
+
+    /// <summary>Balance: the practice stance, then the four stances held for the given seconds (the last corrected up one second), each confirmed with Next.</summary>
+    static void Balance(AppRun run, int[] holds)
+    {
+        ReadInstructions(run, "BalanceAssessment");
+        Assert.Equal(4, Insight.currentScreenIndex);
+        HoldStance(run, 2, "RightLeg");
+        run.Type(BalanceCall + "NextState");
+        Assert.Equal(5, Insight.currentScreenIndex);
+        for (int i = 0; i < holds.Length; i++)
+        {
+            HoldStance(run, holds[i], i % 2 == 0 ? "LeftLeg" : "RightLeg");
+            if (i == holds.Length - 1) run.Type(BalanceCall + "IncreaseTimer");
+            run.Type(BalanceCall + "NextState");
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("BalanceAssessment")));
+    }
+
     [Fact]
     public void AdultBatteryUploadsEachAssessmentsAnswersAndEndsOnOverview()
     {
@@ -242,6 +275,16 @@ public class InsightTests
         span = SpanUpload(run, 2);
         Assert.Equal(blocks, span.answers);
         Assert.Equal(("3", "2"), (span.forward, span.reverse));
+
+        NextAssessment(run, "BalanceAssessment");
+        Balance(run, new[] { 30, 12, 5, 3 });
+        upload = Assert.Single(Uploads(run, 4));
+        Assert.Equal(new[] { "L O", "R O", "L C", "R C" }, upload.AsArray().Select(t => (string)t["leg"] + " " + (string)t["eyes"]));
+        var held = upload.AsArray().Select(t => float.Parse((string)t["trialTime"], System.Globalization.CultureInfo.InvariantCulture)).ToList();
+        Assert.Equal(30f, held[0]);
+        Assert.InRange(held[1], 11.5f, 12.5f);
+        Assert.InRange(held[2], 4.5f, 5.5f);
+        Assert.InRange(held[3], 3.5f, 4.5f);
         Assert.Empty(InsightErrors);
     }
 }
