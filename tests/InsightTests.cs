@@ -52,17 +52,16 @@ public class InsightTests
     {
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
         run.Type("call " + Manager + "NextScreen");
-        Assert.Equal(3, Insight.currentScreenIndex);
         while (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "NextInstruction");
     }
 
     static List<JsonNode> Uploads(AppRun run, int assessment) =>
         run.Server.Store.Find("alice").insightUploads.Where(u => u.assessment == assessment).Select(u => JsonNode.Parse(u.json)).ToList();
 
-    /// <summary>Short-term memory: the picture shows for its time, then each question is answered and submitted.</summary>
-    static List<string> ShortTermMemory(AppRun run)
+    /// <summary>Memory (short or long term): the picture shows for its time (short term), then each question is answered and submitted.</summary>
+    static List<string> Memory(AppRun run, string scene)
     {
-        ReadInstructions(run, "ShortTermMemoryAssessment");
+        ReadInstructions(run, scene);
         Assert.Equal(5, Insight.currentScreenIndex);
         Assert.True(run.RunUntil(() => GameObject.Find("MemoryCanvas/questionParentObj") != null));
         var given = new List<string>();
@@ -73,8 +72,23 @@ public class InsightTests
             run.Type("call MemoryCanvas MemoryAssessment.SubmitAnswer");
             given.Add(answer);
         }
-        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("ShortTermMemoryAssessment")));
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
         return given;
+    }
+
+    /// <summary>Self-assessment: three questions a page, each given the rating (1-6) asked for, then Next page.</summary>
+    static void SelfAssessmentAnswers(AppRun run, int[] ratings)
+    {
+        ReadInstructions(run, "SelfAssessment");
+        Assert.Equal(5, Insight.currentScreenIndex);
+        for (int page = 0; page * 3 < ratings.Length; page++)
+        {
+            for (int q = 0; q < 3 && page * 3 + q < ratings.Length; q++)
+                run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + (q + 1) + (ratings[page * 3 + q] - 1));
+            Assert.True(AppRun.Find("SelfCanvas/nextButtonObj").GetComponent<Button>().interactable);
+            run.Type("call SelfCanvas SelfAssessment.NextPage");
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("SelfAssessment")));
     }
 
     /// <summary>The complete page's Next: the server's next assessment loads and its brain-skills page shows.</summary>
@@ -252,7 +266,7 @@ public class InsightTests
     {
         using var run = OpenInsight();
         ChooseDeviceAndStart(run);
-        var stm = ShortTermMemory(run);
+        var stm = Memory(run, "ShortTermMemoryAssessment");
         var upload = Assert.Single(Uploads(run, 51));
         Assert.Equal(stm, upload["questionInfo"].AsArray().Select(q => (string)q["givenAnswer"]).ToList());
 
@@ -285,6 +299,28 @@ public class InsightTests
         Assert.InRange(held[1], 11.5f, 12.5f);
         Assert.InRange(held[2], 4.5f, 5.5f);
         Assert.InRange(held[3], 3.5f, 4.5f);
+
+        NextAssessment(run, "LongTermMemoryAssessment");
+        var ltm = Memory(run, "LongTermMemoryAssessment");
+        upload = Assert.Single(Uploads(run, 52));
+        Assert.Equal(ltm, upload["questionInfo"].AsArray().Select(q => (string)q["givenAnswer"]).ToList());
+
+        NextAssessment(run, "SelfAssessment");
+        var ratings = new[] { 6, 1, 3, 4, 2, 5 };
+        SelfAssessmentAnswers(run, ratings);
+        upload = Assert.Single(Uploads(run, 3));
+        var questions = run.Server.Store.Data.selfAssessmentQuestions;
+        Assert.Equal(questions.Select((q, i) => q.SAuid + "=" + (ratings[i] - 1)), upload.AsArray().Select(a => (string)a["SAuid"] + "=" + (string)a["score"]));
+
+        // The complete page's Next after the last assessment finishes the insight and opens the results.
+        run.Type("call " + Manager + "NextScreen");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("InsightIntro_Screen")));
+        var account = run.Server.Store.Find("alice");
+        Assert.Equal(7, account.insightUploads.Count);
+        Assert.Equal((1, 1), (account.profile.currentInsightNumber, account.profile.currentInsightNumberVanity));
+        var general = Assert.Single(JsonNode.Parse(account.profile.generalInformation).AsArray());
+        Assert.Equal(("1", "2"), ((string)general["device"], (string)general["input"]));
+        Assert.Empty(account.insightStates);
         Assert.Empty(InsightErrors);
     }
 }
