@@ -190,7 +190,7 @@ public class InsightTests
 
     /// <summary>A span task (Corsi blocks, digit span): each trial's sequence is taken in as the screen gives it, then tapped back
     /// in the order it asks for; practice trials right, main trial n right or wrong as right(n) says. Returns the answers tapped.</summary>
-    static List<List<int>> SpanTask(AppRun run, string scene, string canvas, string component, int assessment, Func<Func<List<int>>> watch, Func<int, bool> right)
+    static List<List<int>> SpanTask(AppRun run, string scene, string canvas, string component, int assessment, Func<Func<List<int>>> watch, Func<int, bool> right, bool allReverse = false)
     {
         ReadInstructions(run, scene);
         Assert.Equal(4, Insight.currentScreenIndex);
@@ -210,7 +210,7 @@ public class InsightTests
             if (Uploads(run, assessment).Count > 0) break;
             if (GameObject.Find(canvas + "/nextButton") != null) { run.Type(call + "NextButton"); continue; }
             var answer = shown().ToList();
-            if (Text(canvas + "/orderTextObj") == MCP.Text("insight_assessment02_practice01_sidebaraction02")) answer.Reverse();
+            if (allReverse || Text(canvas + "/orderTextObj") == MCP.Text("insight_assessment02_practice01_sidebaraction02")) answer.Reverse();
             if (Insight.currentScreenIndex == 5 && !right(mainTrial++)) answer[answer.Count - 1] = answer[answer.Count - 1] % 9 + 1;
             foreach (int item in answer) run.Type(call + "SelectAnswer " + item);
             run.Type(call + "NextButton");
@@ -259,6 +259,101 @@ public class InsightTests
             run.Type(BalanceCall + "NextState");
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("BalanceAssessment")));
+    }
+
+    /// <summary>Junior memory: after the pictures have shown (short term), the answer pictures are picked by their names,
+    /// then Submit. Returns the pictures picked.</summary>
+    static List<string> JuniorMemory(AppRun run, string scene, Func<List<string>, List<string>, List<string>> pick)
+    {
+        ReadInstructions(run, scene);
+        Assert.Equal(5, Insight.currentScreenIndex);
+        var junior = AppRun.Find("JuniorMemoryCanvas").GetComponent<MemoryAssessmentJunior>();
+        // The pictures the scene shows are the stimuli the question file names for this insight.
+        var shown = junior.questionInfo.insightStimuliNeeded;
+        Assert.True(run.RunUntil(() => junior.submitButtonObj.gameObject.activeInHierarchy));
+        var choices = junior.displayList1.Select(d => d.name).ToList();
+        var picked = pick(shown, choices);
+        foreach (string name in picked) run.Type("call JuniorMemoryCanvas MemoryAssessmentJunior.SelectAnswer " + choices.IndexOf(name));
+        run.Type("call JuniorMemoryCanvas MemoryAssessmentJunior.SubmitAnswerProcess");
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
+        return picked;
+    }
+
+    /// <summary>A picture task (task switching, go/no-go): the practice trials answered right, the main ones right but every
+    /// fourth wrong, each as answer(wrong) reads the screen (null: let the trial run out); begin pressed when it shows.
+    /// Returns the answers given ("NG" for a trial left to run out).</summary>
+    static List<string> PictureTask(AppRun run, string scene, string canvas, string component, int assessment, Func<bool, string> answer)
+    {
+        ReadInstructions(run, scene);
+        Assert.Equal(4, Insight.currentScreenIndex);
+        string call = "call " + canvas + " " + component + ".";
+        run.Type(call + "NextState");
+        var given = new List<string>();
+        int main = 0;
+        while (Uploads(run, assessment).Count == 0)
+        {
+            if (GameObject.Find(canvas + "/beginButtonObj") != null) { run.Type(call + "NextState"); run.Run(2 * AppRun.FrameSeconds); continue; }
+            string trial = Text(canvas + "/trialNumber");
+            string a = answer(Insight.currentScreenIndex == 5 && ++main % 4 == 0);
+            if (a == null)
+            {
+                Assert.True(run.RunUntil(() => Text(canvas + "/trialNumber") != trial || Uploads(run, assessment).Count > 0, 6));
+                given.Add("NG");
+            }
+            else
+            {
+                run.Type(call + "SelectAnswer " + a);
+                given.Add(a);
+            }
+            run.Run(2 * AppRun.FrameSeconds);
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
+        return given;
+    }
+
+    /// <summary>Task switching: a picture at the top asks animal or fruit, at the bottom large or small (its size).</summary>
+    static string TaskSwitchingAnswer(bool wrong)
+    {
+        var task = AppRun.Find("TaskSwitchingCanvas").GetComponent<TaskSwitchingAssessment>();
+        bool top = task.topImageObj.name != "Display";
+        GameObject picture = top ? task.topImageObj : task.bottomImageObj;
+        bool yes = top ? task.blockInfo.First(b => b.imageRef == picture.name).isAnimal == "1" : picture.transform.localScale.x > 0.5f;
+        if (wrong) yes = !yes;
+        return top ? (yes ? "Animal" : "Fruit") : (yes ? "Large" : "Small");
+    }
+
+    /// <summary>Go/no-go: a dog or a cat is tapped as such, the black cat is let run out.</summary>
+    static string GoNoGoAnswer(bool wrong)
+    {
+        string picture = AppRun.Find("GoNoGoCanvas").GetComponent<GoNoGoAssessment>().topImageObj.GetComponent<Image>().sprite.name;
+        if (picture == "blackcat") return wrong ? "Dog" : null;
+        bool dog = picture.StartsWith("dog");
+        return dog != wrong ? "Dog" : "Cat";
+    }
+
+    /// <summary>Reading: each word shown is answered with its picture (right in practice, every fifth wrong after), until it posts.</summary>
+    static List<string> Reading(AppRun run)
+    {
+        ReadInstructions(run, "ReadingAssessment");
+        Assert.Equal(4, Insight.currentScreenIndex);
+        var reading = AppRun.Find("ReadingCanvas").GetComponent<ReadingAssessment>();
+        const string call = "call ReadingCanvas ReadingAssessment.";
+        run.Type(call + "NextState");
+        var given = new List<string>();
+        int main = 0;
+        while (Uploads(run, 10).Count == 0)
+        {
+            Assert.True(run.RunUntil(() => reading.centerTextbox.activeInHierarchy || GameObject.Find("ReadingCanvas/beginButtonObj") != null || Uploads(run, 10).Count > 0));
+            if (Uploads(run, 10).Count > 0) break;
+            if (!reading.centerTextbox.activeInHierarchy) { run.Type(call + "NextState"); continue; }
+            string word = reading.centerTextbox.GetComponent<TMP_Text>().text;
+            int answer = int.Parse(reading.blockInfo.First(b => b.stimulus_word == word).correct_answer);
+            if (Insight.currentScreenIndex == 5 && ++main % 5 == 0) answer = answer % 5 + 1;
+            run.Type(call + "SelectAnswer " + answer);
+            given.Add(answer.ToString());
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("ReadingAssessment")));
+        return given;
     }
 
     [Fact]
@@ -321,6 +416,67 @@ public class InsightTests
         var general = Assert.Single(JsonNode.Parse(account.profile.generalInformation).AsArray());
         Assert.Equal(("1", "2"), ((string)general["device"], (string)general["input"]));
         Assert.Empty(account.insightStates);
+        Assert.Empty(InsightErrors);
+    }
+
+    [Fact]
+    public void JuniorBatteryUploadsEachAssessmentsAnswersAndEndsOnOverview()
+    {
+        using var run = OpenInsight("5");
+        ChooseDeviceAndStart(run);
+        Assert.Equal(new[] { "ShortTermMemoryAssessmentJunior", "TaskSwitchingAssessment", "GoNoGoAssessment", "DigitSpan", "CorsiBlocks", "BalanceAssessment",
+            "LongTermMemoryAssessmentJunior", "ReadingAssessment", "SelfAssessment" }, InsightManager.BuildSpecific_GetInsightSceneNames());
+
+        // Four of the six pictures shown and two that were not.
+        var picked = JuniorMemory(run, "ShortTermMemoryAssessmentJunior", (pictures, choices) => pictures.Take(4).Concat(choices.Except(pictures).Take(2)).ToList());
+        var memory = Assert.Single(Uploads(run, 121))["questionInfo"];
+        Assert.Equal(picked, memory["givenAnswers"].AsArray().Select(a => (string)a));
+        Assert.Equal("3", (string)memory["numberCorrect"]);
+
+        NextAssessment(run, "TaskSwitchingAssessment");
+        var switching = PictureTask(run, "TaskSwitchingAssessment", "TaskSwitchingCanvas", "TaskSwitchingAssessment", 8, TaskSwitchingAnswer);
+        Assert.Equal(switching, Assert.Single(Uploads(run, 8)).AsArray().Select(t => (string)t["givenAnswer"]));
+
+        NextAssessment(run, "GoNoGoAssessment");
+        var goNoGo = PictureTask(run, "GoNoGoAssessment", "GoNoGoCanvas", "GoNoGoAssessment", 9, GoNoGoAnswer);
+        Assert.Equal(goNoGo, Assert.Single(Uploads(run, 9)).AsArray().Select(t => (string)t["givenAnswer"]));
+
+        // Junior span tasks are reverse only: level 2 passed on its second trial, level 3 failed twice.
+        var pattern = new[] { false, true, false, false };
+        NextAssessment(run, "DigitSpan");
+        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", "DigitSpan", 7, ListenForDigits, n => pattern[n], allReverse: true);
+        var span = SpanUpload(run, 7);
+        Assert.Equal(digits, span.answers);
+        Assert.Equal(("0", "2"), (span.forward, span.reverse));
+
+        NextAssessment(run, "CorsiBlocks");
+        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", "CorsiBlocks", 2, WatchBlocks, n => pattern[n], allReverse: true);
+        span = SpanUpload(run, 2);
+        Assert.Equal(blocks, span.answers);
+        Assert.Equal(("0", "2"), (span.forward, span.reverse));
+
+        NextAssessment(run, "BalanceAssessment");
+        Balance(run, new[] { 30, 30, 8, 6 });
+        Assert.Single(Uploads(run, 4));
+
+        // Every picture given: the six shown and six that were not.
+        NextAssessment(run, "LongTermMemoryAssessmentJunior");
+        picked = JuniorMemory(run, "LongTermMemoryAssessmentJunior", (pictures, choices) => choices);
+        memory = Assert.Single(Uploads(run, 122))["questionInfo"];
+        Assert.Equal(picked, memory["givenAnswers"].AsArray().Select(a => (string)a));
+        Assert.Equal("3", (string)memory["numberCorrect"]);
+
+        NextAssessment(run, "ReadingAssessment");
+        var reading = Reading(run);
+        Assert.Equal(reading, Assert.Single(Uploads(run, 10))["captureData"].AsArray().Select(t => (string)t["given_answer"]));
+
+        NextAssessment(run, "SelfAssessment");
+        SelfAssessmentAnswers(run, new[] { 1, 2, 3, 4, 5, 6 });
+        Assert.Single(Uploads(run, 3));
+
+        run.Type("call " + Manager + "NextScreen");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("InsightIntro_Screen")));
+        Assert.Equal(9, run.Server.Store.Find("alice").insightUploads.Count);
         Assert.Empty(InsightErrors);
     }
 }
