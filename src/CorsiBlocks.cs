@@ -1157,8 +1157,6 @@ public class CorsiBlocks : MonoBehaviour, IInsightAssessment
 
                 // Select first forwards trial for that level
                 SelectEarlierBlockIndex(true);
-
-                return false;
             }
         }
         // Move to next question or level

@@ -1290,7 +1290,6 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
                 practiceFeedbackText.gameObject.SetActive(true);
 
                 SelectEarlierBlockIndex(true);
-                return false;
             }
         }
         else

@@ -13,9 +13,15 @@ public class InsightTests
     const string Manager = "\"Main Camera\" InsightManager.";
 
     /// <summary>Logs in as a member the test marked paid, waits for HomeScreen, then opens the insight as HomeScreen.OpenInsight does.</summary>
-    static AppRun OpenInsight(string appType = "3")
+    static AppRun OpenInsight(string appType = "3", params int[] uploaded)
     {
-        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret", appType); store.MarkPaid("alice"); });
+        var run = new AppRun(seed: store =>
+        {
+            store.AddAccount("alice", "secret", appType);
+            store.MarkPaid("alice");
+            // Assessments of this insight already uploaded: the server's sanity number starts the member at the first one without.
+            store.Edit("alice", a => a.insightUploads.AddRange(uploaded.Select(kind => new StandIn.InsightUpload { assessment = kind, json = "[]" })));
+        });
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen") && MCP.userInfo.memberProfile != null));
         // The checks OpenInsight makes before it loads the insight.
@@ -44,7 +50,7 @@ public class InsightTests
         run.Type("call " + Manager + "ToggleDevice 1");
         run.Type("call " + Manager + "ToggleInput 2");
         run.Type("call " + Manager + "NextScreen");
-        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 2 && AppRun.SceneLoaded(InsightManager.BuildSpecific_GetInsightSceneNames()[0])));
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf && InsightManager.BuildSpecific_GetInsightSceneNames().Any(AppRun.SceneLoaded)));
     }
 
     /// <summary>Brain-skills page, then each instruction line (paging the demo), to the practice or main screen.</summary>
@@ -478,5 +484,51 @@ public class InsightTests
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("InsightIntro_Screen")));
         Assert.Equal(9, run.Server.Store.Find("alice").insightUploads.Count);
         Assert.Empty(InsightErrors);
+    }
+
+    /// <summary>The Corsi and digit-span level rules: a level passes on a right reverse trial (first or second), forward trials
+    /// never end the run, two wrong reverse trials at a level end it, and the highest spans are those of the last right trial
+    /// while that direction has not failed at its level.</summary>
+    [Theory]
+    // Every trial right: each level shows S1, S2, R1 and the run ends past the top level (Corsi 8, digit span 12).
+    [InlineData("CorsiBlocks", 2, "", 21, "8", "8")]
+    [InlineData("DigitSpan", 7, "", 33, "12", "12")]
+    // Both forward trials wrong, the first reverse right: level 3 then fails on both reverse trials.
+    [InlineData("CorsiBlocks", 2, "0011100", 7, "3", "2")]
+    // Level 2's first reverse wrong, its second right; level 3's second forward and both reverse wrong.
+    [InlineData("DigitSpan", 7, "11011000", 8, "3", "2")]
+    // Level 2 failed at once on both reverse trials after right forward trials.
+    [InlineData("DigitSpan", 7, "1100", 4, "2", "0")]
+    public void SpanTaskLevelsFollowTheAnswers(string scene, int assessment, string rightOrWrong, int mainTrials, string forward, string reverse)
+    {
+        int[] before = scene == "CorsiBlocks" ? new[] { 51, 1, 7 } : new[] { 51, 1 };
+        using var run = OpenInsight("3", before);
+        ChooseDeviceAndStart(run);
+        Assert.True(AppRun.SceneLoaded(scene));
+        string canvas = scene == "CorsiBlocks" ? "CorsiCanvas" : "DigitCanvas";
+        Func<Func<List<int>>> watch = scene == "CorsiBlocks" ? WatchBlocks : ListenForDigits;
+        var given = SpanTask(run, scene, canvas, scene, assessment, watch, n => n >= rightOrWrong.Length || rightOrWrong[n] == '1');
+        var span = SpanUpload(run, assessment);
+        Assert.Equal(given, span.answers);
+        Assert.Equal(2 + mainTrials, given.Count);
+        Assert.Equal((forward, reverse), (span.forward, span.reverse));
+        Assert.Equal(given.Select((g, i) => i < 2 || i - 2 >= rightOrWrong.Length || rightOrWrong[i - 2] == '1' ? "1" : "0"), span.trials.Select(t => (string)t["isCorrect"]));
+    }
+
+    /// <summary>Junior picture memory scores the pictures picked that were shown less half (rounded down) of those that were
+    /// not, kept within 0 to 6.</summary>
+    [Theory]
+    [InlineData(6, 0, "6")]
+    [InlineData(5, 3, "4")]
+    [InlineData(2, 5, "0")]
+    [InlineData(1, 4, "0")]
+    public void JuniorMemoryScoreIsClamped(int shownPicked, int notShownPicked, string numberCorrect)
+    {
+        using var run = OpenInsight("5");
+        ChooseDeviceAndStart(run);
+        var picked = JuniorMemory(run, "ShortTermMemoryAssessmentJunior", (pictures, choices) => pictures.Take(shownPicked).Concat(choices.Except(pictures).Take(notShownPicked)).ToList());
+        var memory = Assert.Single(Uploads(run, 121))["questionInfo"];
+        Assert.Equal(picked, memory["givenAnswers"].AsArray().Select(a => (string)a));
+        Assert.Equal(numberCorrect, (string)memory["numberCorrect"]);
     }
 }
