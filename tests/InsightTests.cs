@@ -12,25 +12,34 @@ public class InsightTests
 {
     const string Manager = "\"Main Camera\" InsightManager.";
 
-    /// <summary>Logs in as a member the test marked paid, waits for HomeScreen, then opens the insight as HomeScreen.OpenInsight does.</summary>
-    static AppRun OpenInsight(string appType = "3", params int[] uploaded)
+    /// <summary>Logs in as a member the test marked paid (with the account changes given), waits for the dashboard (HomeScreen,
+    /// or OnboardingChecklist during the tutorial), reads the saved insight state as the dashboard does, then opens the insight
+    /// as HomeScreen.OpenInsight does once its checks pass.</summary>
+    static AppRun OpenInsight(string appType = "3", Action<StandIn.Account> account = null, params int[] uploaded)
     {
         var run = new AppRun(seed: store =>
         {
             store.AddAccount("alice", "secret", appType);
             store.MarkPaid("alice");
             // Assessments of this insight already uploaded: the server's sanity number starts the member at the first one without.
-            store.Edit("alice", a => a.insightUploads.AddRange(uploaded.Select(kind => new StandIn.InsightUpload { assessment = kind, json = "[]" })));
+            store.Edit("alice", a =>
+            {
+                account?.Invoke(a);
+                a.insightUploads.AddRange(uploaded.Select(kind => new StandIn.InsightUpload { insightNumber = a.profile.currentInsightNumberVanity, assessment = kind, json = "[]" }));
+            });
         });
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen") && MCP.userInfo.memberProfile != null));
+        Assert.True(run.RunUntil(() => (AppRun.SceneLoaded("HomeScreen") || AppRun.SceneLoaded("OnboardingChecklist")) && !AppRun.SceneLoaded("Login_Screen")));
+        var mcp = AppRun.Find("MCP").GetComponent<MCP>();
+        bool stateRead = false;
+        mcp.StartCoroutine(MCP.GetCurrentInsightState(() => stateRead = true, (retry, success) => { }));
+        Assert.True(run.RunUntil(() => stateRead));
         // The checks OpenInsight makes before it loads the insight.
         Assert.True(MCP.ratingHurtStrikesInfo == null || MCP.ratingHurtStrikesInfo.lock_status == 0);
         Assert.False(SolriVioUtility.IsOrderOver());
         Assert.False(PurchasePopupScript.ProcessPaymentPopup(PurchasePopupScript.PurchasePopupContext.PAYMENT_FAILED_OR_NOT_PAID, AppRun.Find("MainCanvas").transform));
-        InsightManager.resumeApplied = false;
-        AppRun.Find("UICamera").GetComponent<HomeScreen>().StartCoroutine(SolriVioUtility.LoadMenu("InsightIntro_Screen", false, false, true, false, ""));
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && InsightManager.Instance != null));
+        mcp.StartCoroutine(SolriVioUtility.LoadMenu("InsightIntro_Screen", false, false, true, false, ""));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OnboardingChecklist") && InsightManager.Instance != null));
         s_ErrorsBefore = Player.Errors.Count;
         return run;
     }
@@ -502,7 +511,7 @@ public class InsightTests
     public void SpanTaskLevelsFollowTheAnswers(string scene, int assessment, string rightOrWrong, int mainTrials, string forward, string reverse)
     {
         int[] before = scene == "CorsiBlocks" ? new[] { 51, 1, 7 } : new[] { 51, 1 };
-        using var run = OpenInsight("3", before);
+        using var run = OpenInsight("3", null, before);
         ChooseDeviceAndStart(run);
         Assert.True(AppRun.SceneLoaded(scene));
         string canvas = scene == "CorsiBlocks" ? "CorsiCanvas" : "DigitCanvas";
@@ -530,5 +539,87 @@ public class InsightTests
         var memory = Assert.Single(Uploads(run, 121))["questionInfo"];
         Assert.Equal(picked, memory["givenAnswers"].AsArray().Select(a => (string)a));
         Assert.Equal(numberCorrect, (string)memory["numberCorrect"]);
+    }
+
+    /// <summary>Each app type's list, as the app builds it and the server's sanity number indexes it: after the long-term memory
+    /// comes reading for youth and junior members on their first insight, else the self-assessment.</summary>
+    [Theory]
+    [InlineData("3", 0, new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment")]
+    [InlineData("4", 0, new[] { 51, 1, 7, 2, 4, 52 }, "ReadingAssessment")]
+    [InlineData("4", 1, new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment")]
+    [InlineData("5", 0, new[] { 121, 8, 9, 7, 2, 4, 122 }, "ReadingAssessment")]
+    [InlineData("5", 1, new[] { 121, 8, 9, 7, 2, 4, 122 }, "SelfAssessment")]
+    public void ReadingComesOnlyOnAYoungMembersFirstInsight(string appType, int insightNumber, int[] uploaded, string next)
+    {
+        using var run = OpenInsight(appType, a => a.profile.currentInsightNumber = a.profile.currentInsightNumberVanity = insightNumber, uploaded);
+        ChooseDeviceAndStart(run);
+        Assert.True(AppRun.SceneLoaded(next));
+        Assert.Equal(uploaded.Length, Insight.currentInsightIndex);
+        Assert.Empty(InsightErrors);
+    }
+
+    /// <summary>A member who left an insight part way resumes where the server's sanity number says: on the saved assessment's
+    /// brain-skills page, on the next assessment when the saved one was uploaded, and on the self-assessment again when it was
+    /// the last (it has no practice to resume).</summary>
+    [Theory]
+    [InlineData("2", "1", new[] { 51 }, "AttentionAssessmentBaseGame", 1)]
+    [InlineData("6", "0", new[] { 51 }, "AttentionAssessmentBaseGame", 1)]
+    [InlineData("6", "6", new[] { 51, 1, 7, 2, 4, 52, 3 }, "SelfAssessment", 6)]
+    public void ResumesWhereTheMemberLeftOff(string screen, string assessment, int[] uploaded, string scene, int index)
+    {
+        using var run = OpenInsight("3", a => a.insightStates["0"] = new StandIn.InsightPlace { currentScreen = screen, currentAssessment = assessment }, uploaded);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
+        Assert.Equal(index, Insight.currentInsightIndex);
+        Assert.Equal(Enumerable.Range(0, 9).Select(i => i <= index), Insight.insightNumberObjects.Select(n => n.activeSelf));
+        var place = run.Server.Store.Find("alice").insightStates["0"];
+        Assert.Equal(("2", index.ToString()), (place.currentScreen, place.currentAssessment));
+        Assert.Empty(InsightErrors);
+    }
+
+    /// <summary>Leaving: the popup pauses the insight (time stopped) until closed; ending the insight goes home with time running.</summary>
+    [Fact]
+    public void LeavePopupPausesTheInsightAndEndingItGoesHome()
+    {
+        using var run = OpenInsight();
+        ChooseDeviceAndStart(run);
+        run.Type("call LeaveButton LeaveInsight.OpenPopup");
+        Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
+        Assert.Equal(0f, Time.timeScale);
+        run.Type("call LeavingPopupPanel LeaveInsight.ClosePopup");
+        Assert.True(run.RunUntil(() => !AppRun.SceneLoaded("LeaveInsightPopup")));
+        Assert.Equal(1f, Time.timeScale);
+
+        run.Type("call LeaveButton LeaveInsight.OpenPopup");
+        Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
+        run.Type("call LeavingPopupPanel LeaveInsight.CloseInsight");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("ShortTermMemoryAssessment")
+            && !AppRun.SceneLoaded("LeaveInsightPopup")));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(run.Server.Store.Find("alice").insightUploads);
+    }
+
+    /// <summary>The simplified flow passes the device page with its fixed codes and asks the self-assessment alone; the finished
+    /// insight opens the results, or the onboarding checklist (at its next step) during the tutorial.</summary>
+    [Theory]
+    [InlineData("0", "Overview", "0")]
+    [InlineData("2", "OnboardingChecklist", "3")]
+    public void SimplifiedInsightIsTheSelfAssessmentAlone(string tutorialStep, string results, string nextTutorialStep)
+    {
+        using var run = OpenInsight("3", a => { a.simplifiedInsightRequired = true; a.profile.tutorialStep = tutorialStep; });
+        Assert.Equal(new[] { "SelfAssessment" }, InsightManager.BuildSpecific_GetInsightSceneNames());
+        run.Type("call " + Manager + "NextScreen");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("SelfAssessment") && Insight.currentScreenIndex == 5));
+        for (int page = 0; page < 2; page++)
+        {
+            for (int q = 1; q <= 3; q++) run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + q + (q + page));
+            run.Type("call SelfCanvas SelfAssessment.NextPage");
+        }
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(results) && !AppRun.SceneLoaded("InsightIntro_Screen")));
+        var account = run.Server.Store.Find("alice");
+        var upload = Assert.Single(account.insightUploads);
+        Assert.Equal(3, upload.assessment);
+        Assert.Equal(new[] { "1", "2", "3", "2", "3", "4" }, JsonNode.Parse(upload.json).AsArray().Select(a => (string)a["score"]));
+        Assert.Equal(("4", "3"), (account.profile.previousDevice, account.profile.previousInput));
+        Assert.Equal((1, nextTutorialStep), (account.profile.currentInsightNumberVanity, account.profile.tutorialStep));
     }
 }
