@@ -67,6 +67,15 @@ public class InsightTests
     {
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
         run.Type("call " + Manager + "NextScreen");
+        if (Insight.currentScreenIndex == 3)
+        {
+            // The demo plays (its pause button) through a loop, and the instructions page back and forth.
+            var demo = (MonoBehaviour)AppRun.Find("DemoCanvas/Demo").GetComponent<IDemoInsightAssessment>();
+            run.Type("call DemoCanvas/Demo " + demo.GetType().Name + ".TogglePause");
+            run.Run(20);
+            run.Type("call " + Manager + "NextInstruction");
+            if (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "PreviousInstruction");
+        }
         while (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "NextInstruction");
     }
 
@@ -140,7 +149,7 @@ public class InsightTests
         run.Type(begin);
         var given = new List<string>();
         int answered = 0;
-        while (Insight.currentScreenIndex == 4 || Insight.currentScreenIndex == 5 && Uploads(run, 1).Count == 0)
+        while (Uploads(run, 1).Count == 0)
         {
             var (box, stimulus) = AttentionStimulus();
             if (box == 0)
@@ -192,11 +201,13 @@ public class InsightTests
     static Func<List<int>> ListenForDigits()
     {
         AudioSource speech = SoundManager.Instance.GetSpeechAudioSource();
-        bool was = false;
+        bool Number() => speech.isPlaying && speech.clip.name.StartsWith("insight_numbers_");
+        // A number still playing from the demo is not this trial's.
+        bool was = Number();
         var heard = new List<int>();
         return () =>
         {
-            bool now = speech.isPlaying && speech.clip.name.StartsWith("insight_numbers_");
+            bool now = Number();
             if (now && !was) heard.Add(int.Parse(speech.clip.name.Substring("insight_numbers_".Length)));
             was = now;
             return heard;
@@ -576,11 +587,16 @@ public class InsightTests
         Assert.Empty(InsightErrors);
     }
 
-    /// <summary>Leaving: the popup pauses the insight (time stopped) until closed; ending the insight goes home with time running.</summary>
-    [Fact]
-    public void LeavePopupPausesTheInsightAndEndingItGoesHome()
+    /// <summary>Leaving: the popup pauses the insight (time stopped) until closed; ending the insight from it, or quitting after
+    /// an error, goes back to the dashboard (the onboarding checklist during the tutorial) with time running and nothing posted.</summary>
+    [Theory]
+    [InlineData("0", "call LeavingPopupPanel LeaveInsight.CloseInsight", "HomeScreen")]
+    [InlineData("2", "call LeavingPopupPanel LeaveInsight.CloseInsight", "OnboardingChecklist")]
+    [InlineData("0", "call " + Manager + "QuitInsightFromError", "HomeScreen")]
+    [InlineData("2", "call " + Manager + "QuitInsightFromError", "OnboardingChecklist")]
+    public void LeavingTheInsightGoesBackToTheDashboard(string tutorialStep, string leave, string dashboard)
     {
-        using var run = OpenInsight();
+        using var run = OpenInsight("3", a => a.profile.tutorialStep = tutorialStep);
         ChooseDeviceAndStart(run);
         run.Type("call LeaveButton LeaveInsight.OpenPopup");
         Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
@@ -591,8 +607,9 @@ public class InsightTests
 
         run.Type("call LeaveButton LeaveInsight.OpenPopup");
         Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
-        run.Type("call LeavingPopupPanel LeaveInsight.CloseInsight");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("ShortTermMemoryAssessment")
+        if (leave.Contains("QuitInsightFromError")) run.Type("call LeavingPopupPanel LeaveInsight.ClosePopup");
+        run.Type(leave);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(dashboard) && !AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("ShortTermMemoryAssessment")
             && !AppRun.SceneLoaded("LeaveInsightPopup")));
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(run.Server.Store.Find("alice").insightUploads);
@@ -621,5 +638,30 @@ public class InsightTests
         Assert.Equal(new[] { "1", "2", "3", "2", "3", "4" }, JsonNode.Parse(upload.json).AsArray().Select(a => (string)a["score"]));
         Assert.Equal(("4", "3"), (account.profile.previousDevice, account.profile.previousInput));
         Assert.Equal((1, nextTutorialStep), (account.profile.currentInsightNumberVanity, account.profile.tutorialStep));
+    }
+
+    /// <summary>The debug skip button of an assessment posts the bundled fake answers (src/Resources/Test/Insight) in the
+    /// assessment's own upload shape, one entry per trial, and the insight moves on to the complete page.</summary>
+    [Theory]
+    [InlineData("3", new int[0], "ShortTermMemoryAssessment", "MemoryCanvas MemoryAssessment", 51, 10)]
+    [InlineData("3", new[] { 51 }, "AttentionAssessmentBaseGame", "AttentionCanvas AttentionAssessmentDevelopment", 1, 150)]
+    [InlineData("3", new[] { 51, 1 }, "DigitSpan", "DigitCanvas DigitSpan", 7, 46)]
+    [InlineData("3", new[] { 51, 1, 7 }, "CorsiBlocks", "CorsiCanvas CorsiBlocks", 2, 30)]
+    [InlineData("3", new[] { 51, 1, 7, 2 }, "BalanceAssessment", "BalanceCanvas/Controls BalanceAssessment", 4, 4)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4 }, "LongTermMemoryAssessment", "MemoryCanvas MemoryAssessment", 52, 10)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment", "SelfCanvas SelfAssessment", 3, 6)]
+    [InlineData("5", new[] { 121 }, "TaskSwitchingAssessment", "TaskSwitchingCanvas TaskSwitchingAssessment", 8, 72)]
+    [InlineData("5", new[] { 121, 8 }, "GoNoGoAssessment", "GoNoGoCanvas GoNoGoAssessment", 9, 92)]
+    public void DebugSkipPostsTheBundledFakeAnswers(string appType, int[] uploaded, string scene, string component, int assessment, int entries)
+    {
+        using var run = OpenInsight(appType, null, uploaded);
+        ChooseDeviceAndStart(run);
+        ReadInstructions(run, scene);
+        run.Type("call " + component + ".SkipAllAssessment");
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
+        var upload = Assert.Single(run.Server.Store.Find("alice").insightUploads, u => u.assessment == assessment);
+        JsonNode json = JsonNode.Parse(upload.json);
+        Assert.Equal(entries, (json is JsonObject o ? o["questionInfo"] : json).AsArray().Count);
+        Assert.Empty(InsightErrors);
     }
 }
