@@ -13,7 +13,7 @@ public class InsightTests
     const string Manager = "\"Main Camera\" InsightManager.";
 
     /// <summary>Logs in as a member the test marked paid (with the account changes given), waits for the dashboard (HomeScreen,
-    /// or OnboardingChecklist during the tutorial), reads the saved insight state as the dashboard does, then opens the insight
+    /// or OnboardingChecklist during the tutorial), reads what the dashboard reads for it, then opens the insight
     /// as HomeScreen.OpenInsight does once its checks pass.</summary>
     static AppRun OpenInsight(string appType = "3", Action<StandIn.Account> account = null, params int[] uploaded)
     {
@@ -30,10 +30,17 @@ public class InsightTests
         });
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => (AppRun.SceneLoaded("HomeScreen") || AppRun.SceneLoaded("OnboardingChecklist")) && !AppRun.SceneLoaded("Login_Screen")));
+        // What the dashboard reads before the insight: whether reading was done, the previous self-assessment, the saved place.
         var mcp = AppRun.Find("MCP").GetComponent<MCP>();
-        bool stateRead = false;
-        mcp.StartCoroutine(MCP.GetCurrentInsightState(() => stateRead = true, (retry, success) => { }));
-        Assert.True(run.RunUntil(() => stateRead));
+        void Read(Func<Action, System.Collections.IEnumerator> request)
+        {
+            bool read = false;
+            mcp.StartCoroutine(request(() => read = true));
+            Assert.True(run.RunUntil(() => read));
+        }
+        Read(done => MCP.GetHasUserDoneReadingAssessment(done, (retry, success) => { }));
+        if (MCP.userInfo.memberProfile.currentInsightNumberVanity > 0) Read(done => MCP.GetPreviousSelfAssessmentResults(done, (retry, success) => { }));
+        Read(done => MCP.GetCurrentInsightState(done, (retry, success) => { }));
         // The checks OpenInsight makes before it loads the insight.
         Assert.True(MCP.ratingHurtStrikesInfo == null || MCP.ratingHurtStrikesInfo.lock_status == 0);
         Assert.False(SolriVioUtility.IsOrderOver());
@@ -662,6 +669,33 @@ public class InsightTests
         var upload = Assert.Single(run.Server.Store.Find("alice").insightUploads, u => u.assessment == assessment);
         JsonNode json = JsonNode.Parse(upload.json);
         Assert.Equal(entries, (json is JsonObject o ? o["questionInfo"] : json).AsArray().Count);
+        Assert.Empty(InsightErrors);
+    }
+
+    /// <summary>On a later insight the self-assessment marks each question's previous rating.</summary>
+    [Fact]
+    public void SelfAssessmentMarksEachQuestionsPreviousRating()
+    {
+        var previous = new[] { 5, 0, 2, 3, 1, 4 };
+        string answers = System.Text.Json.JsonSerializer.Serialize(new StandIn.ServerData().selfAssessmentQuestions.Select((q, i) => new { q.SAuid, score = previous[i].ToString() }));
+        using var run = OpenInsight("3", a =>
+        {
+            a.profile.currentInsightNumber = a.profile.currentInsightNumberVanity = 1;
+            a.insightUploads.Add(new StandIn.InsightUpload { insightNumber = 0, assessment = 3, json = answers });
+        }, 51, 1, 7, 2, 4, 52);
+        ChooseDeviceAndStart(run);
+        ReadInstructions(run, "SelfAssessment");
+        for (int page = 0; page < 2; page++)
+        {
+            for (int q = 0; q < 3; q++)
+            {
+                var marked = Enumerable.Range(1, 6).Where(r => GameObject.Find("SelfCanvas/QuestionArea/Question" + (q + 1) + "/" + r + "/Watermark") != null);
+                Assert.Equal(new[] { previous[page * 3 + q] + 1 }, marked);
+                run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + (q + 1) + "0");
+            }
+            run.Type("call SelfCanvas SelfAssessment.NextPage");
+        }
+        Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6));
         Assert.Empty(InsightErrors);
     }
 }
