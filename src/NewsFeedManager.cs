@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 /// <summary>
-/// On the "MCP" object: opens and closes the news feed on the current screen's main canvas, and
+/// On the "MCP" object: opens and closes the news feed on the home screen's main canvas, and
 /// fetches its items and marks them viewed on the server.
 /// </summary>
 public class NewsFeedManager : MonoBehaviour
@@ -16,7 +16,7 @@ public class NewsFeedManager : MonoBehaviour
 	private GameObject newsFeed;
 
 	/// <summary>
-	/// Opens the feed on "MainCanvas" and loads its items, or closes the open one.
+	/// Opens the feed on the home screen's main canvas and loads its items, or closes the open one.
 	/// </summary>
 	public void ToggleNewsFeed()
 	{
@@ -27,7 +27,7 @@ public class NewsFeedManager : MonoBehaviour
 			return;
 		}
 
-		newsFeed = Instantiate(Resources.Load<GameObject>("Prefabs/NewsFeed"), GameObject.Find("MainCanvas").transform);
+		newsFeed = Instantiate(Resources.Load<GameObject>("Prefabs/NewsFeed"), FindObjectOfType<HomeScreen>().mainCanvas.transform);
 		newsFeed.name = "NewsFeed";
 		isOn = true;
 		newsFeed.GetComponent<NewsFeed>().GetNewsFeedContentOnOpen();

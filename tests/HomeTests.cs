@@ -61,7 +61,7 @@ public class HomeTests
         Assert.Equal("42%", Shown("UICamera/commitmentValue"));
         // The second insight falls due 30 days after the course start.
         Assert.Equal("20", Shown("UICamera/insightDialValue"));
-        Assert.Equal(MCP.Text("home_welcome_text01").Replace("{firstname}", "Alice"), Shown("MainCanvas/SpeechBubble/speechBubbleText"));
+        Assert.Equal(MCP.Text("home_welcome_text01").Replace("{firstname}", "Alice"), Shown("HomeCanvas/SpeechBubble/speechBubbleText"));
     }
 
     [Fact]

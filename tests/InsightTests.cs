@@ -44,7 +44,7 @@ public class InsightTests
         // The checks OpenInsight makes before it loads the insight.
         Assert.True(MCP.ratingHurtStrikesInfo == null || MCP.ratingHurtStrikesInfo.lock_status == 0);
         Assert.False(SolriVioUtility.IsOrderOver());
-        Assert.False(PurchasePopupScript.ProcessPaymentPopup(PurchasePopupScript.PurchasePopupContext.PAYMENT_FAILED_OR_NOT_PAID, AppRun.Find("MainCanvas").transform));
+        Assert.False(PurchasePopupScript.ProcessPaymentPopup(PurchasePopupScript.PurchasePopupContext.PAYMENT_FAILED_OR_NOT_PAID, AppRun.Find(AppRun.SceneLoaded("HomeScreen") ? "HomeCanvas" : "ChecklistCanvas").transform));
         mcp.StartCoroutine(SolriVioUtility.LoadMenu("InsightIntro_Screen", false, false, true, false, ""));
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OnboardingChecklist") && InsightManager.Instance != null));
         s_ErrorsBefore = Player.Errors.Count;

@@ -187,7 +187,7 @@ public class ResultsTests
 
         run.Type("click FAQButton");
         Assert.True(AppRun.Find("videoConfirmationPopup").activeSelf);
-        run.Type("call MainCanvas SubcategoryHistory_Target.OpenFAQVideoLink");
+        run.Type("call HistoryCanvas SubcategoryHistory_Target.OpenFAQVideoLink");
         Assert.Equal(MCP.portalSiteURL + "videos/con", Application.OpenedURLs.Last());
         Assert.False(AppRun.Find("videoConfirmationPopup").activeSelf);
 
@@ -256,7 +256,7 @@ public class ResultsTests
         else
         {
             OpenOverview(run);
-            run.Type("call MainCanvas Overview_Targets.StartTutorialButton");
+            run.Type("call OverviewCanvas Overview_Targets.StartTutorialButton");
         }
 
         // The narrated pointer moves onto the concentration bar, clicks it and opens its history.
