@@ -152,11 +152,12 @@ public class Device
             return;
         }
         Input.Type(value);
-        if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.ActivateInputField(); tmp.text = value; tmp.DeactivateInputField(); }
-        else if (go.GetComponent<InputField>() is InputField input) { input.text = value; input.onEndEdit.Invoke(value); }
-        else if (go.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = bool.Parse(value);
-        else if (go.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
-        else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown) dropdown.value = int.Parse(value);
+        // GetComponents, not GetComponent: a placeholder would add what is asked for.
+        if (go.GetComponents<TMP_InputField>().FirstOrDefault() is TMP_InputField tmp) { tmp.ActivateInputField(); tmp.text = value; tmp.DeactivateInputField(); }
+        else if (go.GetComponents<InputField>().FirstOrDefault() is InputField input) { input.text = value; input.onEndEdit.Invoke(value); }
+        else if (go.GetComponents<Toggle>().FirstOrDefault() is Toggle toggle) toggle.isOn = bool.Parse(value);
+        else if (go.GetComponents<Slider>().FirstOrDefault() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+        else if (go.GetComponents<TMP_Dropdown>().FirstOrDefault() is TMP_Dropdown dropdown) dropdown.value = int.Parse(value);
         else throw new ArgumentException(PathOf(go) + " takes no text");
     }
 

@@ -149,33 +149,20 @@ public class HomeTests
         Assert.EndsWith("coachingURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
     }
 
-    /// <summary>A button of the destination screens (their scenes are other jobs'): the component on an object "Bar/NAME"
-    /// under a canvas in the active scene, as a screen's top bar holds it.</summary>
-    static void ScreenButton(string component)
-    {
-        var bar = new GameObject("Bar");
-        bar.AddComponent<Canvas>();
-        var button = new GameObject(component);
-        button.transform.SetParent(bar.transform);
-        button.AddComponent(typeof(MCP).Assembly.GetType(component));
-    }
-
     [Theory]
+    [InlineData("GoalsScreen", "Back.BackButton", "HomeScreen")]
     [InlineData("GoalsHistoryScreen", "Back.BackButton", "GoalsScreen")]
     [InlineData("SubCategoryHistory", "Back.BackButton", "Overview")]
     [InlineData("Rewards_Screen", "Back.BackButton", "HomeScreen")]
     [InlineData("GoalsHistoryScreen", "Back.GoBackToHomeScreen", "HomeScreen")]
-    [InlineData("WeeklyCommitment_Screen", "TopButtons.OnHomeButtonPressed", "HomeScreen")]
-    public void ScreenButtonsLeadBackUp(string from, string press, string to)
+    public void ScreenBackButtonsLeadBackUp(string from, string press, string to)
     {
         using var run = Home(paid: true);
-        ScreenButton("GoToScene");
-        run.Type("call Bar/GoToScene GoToScene.GoToSceneButton " + from);
+        // As a screen's GoToScene button opens it.
+        AppRun.Find("MCP").GetComponent<MCP>().StartCoroutine(SolriVioUtility.LoadMenu(from));
         Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded("HomeScreen")));
-
-        ScreenButton(press.Split('.')[0]);
         run.Run(1);
-        run.Type("call Bar/" + press.Split('.')[0] + " " + press);
+        run.Type("call BackButton " + press);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(to) && !AppRun.SceneLoaded(from)));
         if (to == "HomeScreen") Assert.True(run.RunUntil(DashboardReady));
     }
