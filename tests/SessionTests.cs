@@ -6,15 +6,13 @@ using Xunit;
 
 public class SessionTests
 {
-    /// <summary>Logs in a member the test marked paid and opens today's session as the home screen's sessions button does.</summary>
+    /// <summary>Logs in a member the test marked paid and opens today's session with the home screen's sessions button.</summary>
     static AppRun OpenSession(Action<StandIn.ServerStore> seed = null)
     {
         var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.MarkPaid("alice"); seed?.Invoke(store); });
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
-        if (AvatarController.Instance.currentAvatar != null && AvatarController.Instance.GetCurrentAvatarIndex() != 0)
-            AvatarController.Instance.transform.GetChild(0).GetChild(0).GetComponent<Animator>().transform.parent.gameObject.SetActive(false);
-        AppRun.Find("UICamera").GetComponent<HomeScreen>().StartCoroutine(SolriVioUtility.LoadMenu("OblavanSessions_Screen", true, false, true));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen") && GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true));
+        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OblavanSessions_Screen") && !AppRun.SceneLoaded("HomeScreen")));
         return run;
     }
@@ -29,6 +27,7 @@ public class SessionTests
     static OblavanSessions Session => AppRun.Find("Main Camera").GetComponent<OblavanSessions>();
     static bool Showing(string path) => GameObject.Find(path) != null;
     static bool RatingShown => AppRun.Find("Main Camera/ratingCanvasObj").activeInHierarchy;
+    static string ExerciseShown => AppRun.Find("Main Camera/activityIDTextObjs 0").GetComponent<TMPro.TextMeshProUGUI>().text;
 
     /// <summary>Presses start once the overview has come in.</summary>
     static void StartExercise(AppRun run)
@@ -198,5 +197,25 @@ public class SessionTests
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(run.Server.Store.Find("alice").ratings);
         Assert.False(AvatarController.Instance.currentAvatar.activeSelf);
+    }
+
+    [Fact]
+    public void ExerciseTesterGoesStraightToSessionsSearchesAnExerciseAndRestartsWithoutSaving()
+    {
+        using var run = new AppRun(seed: store => { store.AddAccount("tester", "secret"); store.Edit("tester", a => a.exerciseTester = true); });
+        run.LogIn("tester", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OblavanSessions_Screen") && !AppRun.SceneLoaded("Login_Screen")));
+        Assert.False(AppRun.SceneLoaded("HomeScreen"));
+        Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel"), 60));
+        Assert.Equal("D101", ExerciseShown);
+
+        run.Type("set searchInputObj F101");
+        run.Type("call \"Main Camera\" OblavanSessions.SearchForExercise false");
+        Assert.Equal("F101", ExerciseShown);
+        DoExercise(run);
+        Rate(run, 2);
+        Assert.True(run.RunUntil(() => !RatingShown && Showing("OverviewCanvas/MiddlePanel")));
+        Assert.Equal("F101", ExerciseShown);
+        Assert.Empty(run.Server.Store.Find("tester").ratings);
     }
 }
