@@ -98,4 +98,36 @@ public class LoginTests
         Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").sentMessages.Exists(m => m.kind == "log" && m.body.Contains("earlier error"))));
         Assert.Equal("1", run.Server.Store.Find("alice").notifications[0].hasTripped);
     }
+
+    [Fact]
+    public void RememberedMemberIsFilledInAfterARestartAndLogsInWithTheStoredHash()
+    {
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
+        run.Type("call \"Main Camera\" Login_Screen.OnRememberMeClicked");
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
+
+        run.Restart();
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
+        Assert.Equal("alice", AppRun.Find("usernameInputObj").GetComponent<TMP_InputField>().text);
+        Assert.Equal("******", AppRun.Find("passwordInputObj").GetComponent<TMP_InputField>().text);
+        run.Type("key Return");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+    }
+
+    [Theory]
+    [InlineData("alice", "", false)]
+    [InlineData("", "secret", false)]
+    [InlineData("alice", "secret", true)]
+    public void LoginButtonIsOnOnlyWithBothFieldsFilled(string username, string password, bool on)
+    {
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
+        run.Run(1);
+        if (username.Length > 0) run.Type("set usernameInputObj " + username);
+        if (password.Length > 0) run.Type("set passwordInputObj " + password);
+        run.Type("call \"Main Camera\" Login_Screen.CheckIfLoginButtonActive");
+        Assert.Equal(on, AppRun.Find("loginButton").GetComponent<UnityEngine.UI.Button>().interactable);
+    }
 }
