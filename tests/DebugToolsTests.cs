@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -62,10 +63,37 @@ public class DebugToolsTests
     [InlineData(MCP.AppBuild.Production, false)]
     public void TheDebugToolsShowOnlyInADebugOrStagingBuild(MCP.AppBuild build, bool shown)
     {
-        using var run = LoggedIn(build);
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"), beforeBoot: () => MCP.appBuild = build);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null));
+        // The login screen's server switch is DebugOnly.
+        Assert.Equal(shown, AppRun.Find("debugButton").activeInHierarchy);
+        Assert.Equal(shown, AppRun.Find("cortexInputField").activeInHierarchy);
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
         run.Run(1);
         Assert.Equal(shown, MCP.isDebug);
         Assert.Equal(shown, AppRun.Find("MCP/DebugCanvas").activeInHierarchy);
         Assert.Equal(shown, AppRun.Find("UICamera").GetComponent<HomeScreen>().debugInsightButtonObj.activeSelf);
+    }
+
+    [Fact]
+    public void PostProcessingTweakerFlipsEachEnvironmentsDepthOfFieldAndColourGrading()
+    {
+        using var run = LoggedIn(MCP.AppBuild.Debug);
+        Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectOfType<TopButtons>()?.isInit == true));
+        run.Type("call UICamera HomeScreen.OpenPersonalise");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("AvatarPersonalisation") && !AppRun.SceneLoaded("HomeScreen")));
+        var volumes = AppRun.Find("Environments").GetComponentsInChildren<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(true);
+        Assert.Equal(12, volumes.Length);
+        bool DepthOfField(UnityEngine.Rendering.PostProcessing.PostProcessVolume v) =>
+            v.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.DepthOfField d) && d.active;
+        bool ColourGrading(UnityEngine.Rendering.PostProcessing.PostProcessVolume v) =>
+            v.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.ColorGrading g) && g.active;
+        var depthBefore = volumes.Select(DepthOfField).ToArray();
+        run.Type("call \"Main Camera\" DebugPostProcessingTweaker.ToggleDepthOfField");
+        Assert.Equal(depthBefore.Select(on => !on), volumes.Select(DepthOfField));
+        var gradingBefore = volumes.Select(ColourGrading).ToArray();
+        run.Type("call \"Main Camera\" DebugPostProcessingTweaker.ToggleColourGrading");
+        Assert.Equal(gradingBefore.Select(on => !on), volumes.Select(ColourGrading));
     }
 }
