@@ -218,4 +218,25 @@ public class SessionTests
         Assert.Equal("F101", ExerciseShown);
         Assert.Empty(run.Server.Store.Find("tester").ratings);
     }
+
+    [Fact]
+    public void MusicAndPromptTogglesAreKeptAndThePosterTogglesOnAPosterGroup()
+    {
+        using var run = OpenSession(Today("FD", "F103", "D101"));
+        StartExercise(run);
+        Assert.True(run.RunUntil(() => Showing("ActivityCanvas/MainDisplayElements") && Session.currentAnimator.GetBool("FExercise")));
+        var poster = AppRun.Find("posterDisplayManager").GetComponent<OblavanSessions_PosterDisplay>();
+        Assert.False(poster.IsPosterDisplayOn());
+        run.Type("call \"Main Camera\" OblavanSessions.TogglePoster");
+        Assert.True(poster.IsPosterDisplayOn());
+        run.Type("call \"Main Camera\" OblavanSessions.TogglePoster");
+        Assert.False(poster.IsPosterDisplayOn());
+
+        string music = MCP.PlayerPrefsManager.GetPlayerPrefsIdentifier(MCP.PlayerPrefsManager.PlayerPrefsIdentifier.MUSIC_IN_SESSIONS);
+        string prompts = MCP.PlayerPrefsManager.GetPlayerPrefsIdentifier(MCP.PlayerPrefsManager.PlayerPrefsIdentifier.PROMPTS_IN_SESSIONS);
+        int musicBefore = PlayerPrefs.GetInt(music, 1), promptsBefore = PlayerPrefs.GetInt(prompts);
+        run.Type("call \"Main Camera\" OblavanSessions.ToggleMusic");
+        run.Type("call \"Main Camera\" OblavanSessions.TogglePrompts");
+        Assert.Equal((1 - musicBefore, 1 - promptsBefore), (PlayerPrefs.GetInt(music), PlayerPrefs.GetInt(prompts)));
+    }
 }
