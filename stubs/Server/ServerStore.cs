@@ -23,7 +23,9 @@ namespace StandIn
         {
             m_File = Path.GetFullPath(dataFile);
             Data = File.Exists(m_File) ? JsonSerializer.Deserialize<ServerData>(File.ReadAllText(m_File), FileOptions) : new ServerData();
-            foreach (Account account in Data.accounts) Complete(account);
+            // Paid, and the exercise tester's way past payment, are never taken from the file: only a caller in this
+            // process (a test's MarkPaid or Edit) sets them.
+            foreach (Account account in Data.accounts) { account.hasPaid = "0"; account.exerciseTester = false; Complete(account); }
             Save();
         }
 
