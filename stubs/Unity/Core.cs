@@ -20,7 +20,6 @@ namespace UnityEngine
         internal bool m_Placeholder;
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
-        public int GetInstanceID() => m_Id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
@@ -36,22 +35,16 @@ namespace UnityEngine
         public override int GetHashCode() => m_Id;
 
         public static void Destroy(Object obj) => Player.Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => Player.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => Player.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => Player.KeepOnLoad(target);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent);
+        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Player.LiveObjects(type, false).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Player.LiveObjects(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Player.LiveObjects(typeof(T), includeInactive).Cast<T>().ToArray();
     }
 
     public sealed class GameObject : Object
@@ -65,10 +58,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null, true) { }
-        public GameObject(string name, params Type[] components) : this(name, null, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, SceneData scene, bool live)
         {
             this.name = name;
@@ -84,8 +73,6 @@ namespace UnityEngine
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (transform.m_Parent == null || transform.m_Parent.gameObject.activeInHierarchy);
         internal bool IsLive => !m_Destroyed && transform.root.gameObject.m_Scene != null;
-        public Scene scene => new Scene(transform.root.gameObject.m_Scene);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -118,8 +105,6 @@ namespace UnityEngine
             if (m_Placeholder && !type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type)) return AddComponent(type);
             return null;
         }
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -135,12 +120,6 @@ namespace UnityEngine
             transform.SelfAndDescendants(includeInactive).SelectMany(go => go.m_Components).Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
             transform.SelfAndDescendants(includeInactive).SelectMany(go => go.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.m_Parent)
-                foreach (var c in t.gameObject.m_Components) if (!c.m_Destroyed && c is T r) return r;
-            return default;
-        }
         public T[] GetComponentsInParent<T>()
         {
             var list = new List<T>();
@@ -149,17 +128,7 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (var c in m_Components.ToArray())
-                if (c is MonoBehaviour mb) Messages.Call(mb, methodName, value);
-        }
-
         public static GameObject Find(string name) => Player.FindActive(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Player.LiveGameObjects(false).FirstOrDefault(g => g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Player.LiveGameObjects(false).Where(g => g.tag == tag).ToArray();
     }
 
     public class Component : Object
@@ -168,22 +137,13 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject.transform;
         public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
+        public string tag => m_GameObject.tag;
         public bool CompareTag(string t) => m_GameObject.tag == t;
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName, null);
-        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -206,7 +166,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_Awoken, m_Started, m_StartQueued;
-        public bool useGUILayout = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -216,24 +175,12 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            return Coroutines.Start(this, routine, null);
-        }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var e = Messages.Call(this, methodName, value) as IEnumerator;
-            return e == null ? null : Coroutines.Start(this, e, methodName);
+            return Coroutines.Start(this, routine);
         }
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.root == routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
-
-        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-        public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
+        /// <summary>Unity stops by name only a coroutine StartCoroutine(string) started; src starts none by name, so none stops.</summary>
+        public void StopCoroutine(string methodName) { }
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -246,7 +193,7 @@ namespace UnityEngine
         [SerializeField] internal Quaternion m_LocalRotation = Quaternion.identity;
         [SerializeField] internal Vector3 m_LocalScale = Vector3.one;
 
-        public Transform parent { get => m_Parent; set => SetParent(value, true); }
+        public Transform parent => m_Parent;
         public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => m_Children.Count;
         public Transform GetChild(int index)
@@ -271,7 +218,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -309,7 +255,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in m_Children.ToList()) c.SetParent(null); }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -335,9 +280,7 @@ namespace UnityEngine
             set => m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
         }
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -345,16 +288,12 @@ namespace UnityEngine
             Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
         }
-        public void Translate(Vector3 t) => position += rotation * t;
-        public void Rotate(Vector3 eulers) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 d = worldPosition - position;
@@ -370,7 +309,6 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchoredPosition { get => m_LocalPosition; set => m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
-        public Vector3 anchoredPosition3D { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Vector2 offsetMin
         {
             get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
@@ -382,7 +320,6 @@ namespace UnityEngine
             set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
-        public enum Axis { Horizontal, Vertical }
         public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
         /// <summary>Anchors to one edge of the parent: inset from it, and size along that axis.</summary>
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
@@ -393,15 +330,6 @@ namespace UnityEngine
             else { anchorMin = new Vector2(anchorMin.x, end); anchorMax = new Vector2(anchorMax.x, end); sizeDelta = new Vector2(sizeDelta.x, size); }
             float offset = (end == 0f ? 1 : -1) * (inset + size * (end == 0f ? pivot[horizontal ? 0 : 1] : 1 - pivot[horizontal ? 0 : 1]));
             anchoredPosition = horizontal ? new Vector2(offset, anchoredPosition.y) : new Vector2(anchoredPosition.x, offset);
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
     }
 
@@ -417,7 +345,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         /// <summary>The frame (and whether the end-of-frame phase) in which it last yielded: a yield never resumes in the same pass.</summary>
@@ -428,32 +355,6 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float until;
-        public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -461,8 +362,6 @@ namespace UnityEngine
         internal Action finish;
         bool finished;
         public bool allowSceneActivation = true;
-        public int priority;
-        public event Action<AsyncOperation> completed;
         public virtual bool isDone => finished;
         public virtual float progress => isDone ? 1f : (ready() ? 0.9f : 0f);
         /// <summary>Called by the player loop each frame: finishes the operation once it is ready and allowed.</summary>
@@ -471,7 +370,6 @@ namespace UnityEngine
             if (finished || !ready() || !allowSceneActivation) return;
             finished = true;
             finish?.Invoke();
-            completed?.Invoke(this);
         }
     }
 }

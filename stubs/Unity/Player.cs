@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: scenes, message order (Awake, OnEnable, Start, Update,
-// LateUpdate, OnDisable, OnDestroy), coroutines, Invoke and the frame clock. The host and the
+// LateUpdate, OnDisable, OnDestroy), coroutines and the frame clock. The host and the
 // tests drive it: Boot once, then Step a frame at a time.
 using System;
 using System.Collections;
@@ -65,11 +65,11 @@ namespace UnityEngine.StandIn
         public static void Shutdown()
         {
             if (!Running) return;
-            foreach (var mb in s_Behaviours.ToList()) Messages.Call(mb, "OnApplicationQuit", null);
+            foreach (var mb in s_Behaviours.ToList()) Messages.Call(mb, "OnApplicationQuit");
             foreach (var scene in Scenes.ToList()) foreach (var go in scene.roots.ToList()) DestroyNow(go);
             PlayerPrefs.Save();
             Scenes.Clear(); s_Behaviours.Clear(); s_StartQueue.Clear(); s_Destroys.Clear(); PendingOperations.Clear();
-            FrameHooks.Clear(); Coroutines.Clear(); Invokes.Clear(); Resources.Clear(); Errors.Clear();
+            FrameHooks.Clear(); Coroutines.Clear(); Resources.Clear(); Errors.Clear();
             ActiveSceneData = null;
             Running = false;
         }
@@ -82,14 +82,13 @@ namespace UnityEngine.StandIn
             foreach (var op in PendingOperations.ToList()) { op.Poll(); if (op.isDone) PendingOperations.Remove(op); }
             RunStarts();
             foreach (var mb in s_Behaviours.ToList())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "Update", null);
-            Invokes.Run();
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "Update");
             Coroutines.Resume(Coroutines.Phase.Update);
             foreach (var hook in FrameHooks.ToList()) hook();
             foreach (var mb in s_Behaviours.ToList())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "LateUpdate", null);
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "LateUpdate");
             foreach (var mb in s_Behaviours.ToList())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "OnGUI", null);
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "OnGUI");
             GUI.EndFrame();
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             foreach (var d in s_Destroys.ToList())
@@ -108,7 +107,7 @@ namespace UnityEngine.StandIn
                     mb.m_StartQueued = false;
                     if (mb.m_Destroyed || mb.m_Started || !mb.isActiveAndEnabled) continue;
                     mb.m_Started = true;
-                    if (Messages.Call(mb, "Start", null) is IEnumerator e) Coroutines.Start(mb, e, null);
+                    if (Messages.Call(mb, "Start") is IEnumerator e) Coroutines.Start(mb, e);
                 }
             }
         }
@@ -120,13 +119,13 @@ namespace UnityEngine.StandIn
             if (mb.m_Awoken) return;
             mb.m_Awoken = true;
             s_Behaviours.Add(mb);
-            Messages.Call(mb, "Awake", null);
+            Messages.Call(mb, "Awake");
         }
 
         static void Enable(MonoBehaviour mb)
         {
             if (mb.m_Destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy) return;
-            Messages.Call(mb, "OnEnable", null);
+            Messages.Call(mb, "OnEnable");
             if (!mb.m_Started && !mb.m_StartQueued) { mb.m_StartQueued = true; s_StartQueue.Add(mb); }
         }
 
@@ -152,7 +151,7 @@ namespace UnityEngine.StandIn
                 if (c is IActivationListener l) l.OnActivated(false);
                 if (!(c is MonoBehaviour mb) || !mb.m_Awoken || mb.m_Destroyed) continue;
                 Coroutines.Stop(mb, _ => true);
-                if (mb.enabled) Messages.Call(mb, "OnDisable", null);
+                if (mb.enabled) Messages.Call(mb, "OnDisable");
             }
             foreach (var child in go.transform.m_Children.ToList()) if (child.gameObject.m_ActiveSelf) Deactivate(child.gameObject);
         }
@@ -171,7 +170,7 @@ namespace UnityEngine.StandIn
         internal static void EnabledChanged(MonoBehaviour mb, bool enabled)
         {
             if (enabled) { Awaken(mb); Enable(mb); }
-            else if (mb.m_Awoken) Messages.Call(mb, "OnDisable", null);
+            else if (mb.m_Awoken) Messages.Call(mb, "OnDisable");
         }
 
         internal static void ParentChanged(GameObject go, bool wasLive, bool wasActive)
@@ -214,9 +213,8 @@ namespace UnityEngine.StandIn
             if (c is MonoBehaviour mb && mb.m_Awoken)
             {
                 Coroutines.Stop(mb, _ => true);
-                Invokes.Cancel(mb, null);
-                if (active && mb.enabled) Messages.Call(mb, "OnDisable", null);
-                Messages.Call(mb, "OnDestroy", null);
+                if (active && mb.enabled) Messages.Call(mb, "OnDisable");
+                Messages.Call(mb, "OnDestroy");
                 s_Behaviours.Remove(mb);
             }
             c.m_Destroyed = true;
@@ -296,7 +294,7 @@ namespace UnityEngine.StandIn
     /// <summary>Implemented by the stand-in's own components that act while their object is active (an Animator, a playing AudioSource).</summary>
     internal interface IActivationListener { void OnActivated(bool active); }
 
-    /// <summary>Calls a message (Awake, Update, a method named in Invoke or SendMessage) by name, as Unity does.</summary>
+    /// <summary>Calls a message (Awake, Update...) by name, as Unity does.</summary>
     internal static class Messages
     {
         static readonly Dictionary<(Type, string), MethodInfo> s_Cache = new Dictionary<(Type, string), MethodInfo>();
@@ -307,19 +305,19 @@ namespace UnityEngine.StandIn
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(x => x.Name == name && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 0);
                 if (m != null) break;
             }
             return s_Cache[(type, name)] = m;
         }
 
-        internal static object Call(MonoBehaviour mb, string name, object arg)
+        internal static object Call(MonoBehaviour mb, string name)
         {
             var m = Find(mb.GetType(), name);
             if (m == null) return null;
             try
             {
-                return m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+                return m.Invoke(mb, null);
             }
             catch (TargetInvocationException e)
             {
@@ -337,9 +335,9 @@ namespace UnityEngine.StandIn
 
         internal static void Clear() => s_Running.Clear();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, root = routine };
             c.stack.Push(routine);
             s_Running.Add(c);
             Advance(c);
@@ -415,31 +413,6 @@ namespace UnityEngine.StandIn
                 Advance(c);
             }
             s_InEndOfFrame = false;
-        }
-    }
-
-    internal static class Invokes
-    {
-        sealed class Entry { public MonoBehaviour owner; public string method; public float at; public float repeat; }
-        static readonly List<Entry> s_Entries = new List<Entry>();
-
-        internal static void Clear() => s_Entries.Clear();
-        internal static void Add(MonoBehaviour owner, string method, float time, float repeat) =>
-            s_Entries.Add(new Entry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-        internal static void Cancel(MonoBehaviour owner, string method) =>
-            s_Entries.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Entries.Any(e => e.owner == (object)owner && e.method == method);
-
-        internal static void Run()
-        {
-            foreach (var e in s_Entries.Where(e => e.at <= Time.time).ToList())
-            {
-                if (e.owner.m_Destroyed) { s_Entries.Remove(e); continue; }
-                if (!e.owner.isActiveAndEnabled && e.repeat < 0) continue;
-                if (e.repeat >= 0) e.at += Math.Max(e.repeat, 0.0001f); else s_Entries.Remove(e);
-                Messages.Call(e.owner, e.method, null);
-            }
         }
     }
 }

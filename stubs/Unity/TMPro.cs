@@ -11,7 +11,6 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16 }
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, Center = 514, Left = 513, Right = 516 }
     public class TMP_FontAsset : ScriptableObject { }
 
     public struct TMP_LinkInfo
@@ -23,10 +22,9 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        public int linkCount => linkInfo.Length;
     }
 
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         [SerializeField] string m_Text = "";
         TMP_TextInfo m_TextInfo = new TMP_TextInfo();
@@ -41,19 +39,15 @@ namespace TMPro
         }
         public TMP_FontAsset font;
         public float fontSize = 36f;
-        public float fontSizeMin = 18f, fontSizeMax = 72f;
         public bool enableAutoSizing;
         public FontStyles fontStyle;
-        public TextAlignmentOptions alignment;
         public Vector4 margin;
-        public bool richText = true;
         public bool extraPadding;
         public Color outlineColor;
         public float outlineWidth;
         public float alpha { get => color.a; set => color = new Color(color.r, color.g, color.b, value); }
-        public TMP_TextInfo textInfo { get => m_TextInfo; set => m_TextInfo = value; }
+        public TMP_TextInfo textInfo => m_TextInfo;
         public void SetText(string value) => text = value;
-        public void ForceMeshUpdate() { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -72,33 +66,19 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
-        public enum ContentType { Standard = 0, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SelectionEvent onSelect = new SelectionEvent();
-        public SelectionEvent onDeselect = new SelectionEvent();
-        public TMP_Text textComponent;
-        public Graphic placeholder;
         public InputType inputType;
-        public ContentType contentType;
-        public int characterLimit;
-        public bool readOnly;
         public Color caretColor = Color.black;
         [SerializeField] string m_Text = "";
         public bool isFocused { get; private set; }
         public string text
         {
             get => m_Text;
-            set { string v = value ?? ""; if (v == m_Text) return; m_Text = v; onValueChanged.Invoke(v); }
+            set => m_Text = value ?? "";
         }
-        public void SetTextWithoutNotify(string value) => m_Text = value ?? "";
-        public void ActivateInputField() { isFocused = true; onSelect.Invoke(m_Text); }
-        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); onDeselect.Invoke(m_Text); }
-        public override void Select() { base.Select(); ActivateInputField(); }
+        public void ActivateInputField() => isFocused = true;
+        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); }
     }
 
     public class TMP_Dropdown : Selectable
@@ -107,7 +87,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
@@ -128,7 +107,6 @@ namespace TMPro
                 onValueChanged.Invoke(v);
             }
         }
-        public void SetValueWithoutNotify(int v) { m_Value = v; RefreshShownValue(); }
         public void AddOptions(List<string> list) { options.AddRange(list.Select(s => new OptionData(s))); RefreshShownValue(); }
         public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
