@@ -22,25 +22,17 @@ namespace UnityEngine
             m_Data = doc.RootElement.Clone();
         }
         internal bool HasData => m_Data.ValueKind == JsonValueKind.Object;
-        /// <summary>One clip per state of the controller, named after it and lasting its length.</summary>
+        /// <summary>One clip per state of the controller, named after it.</summary>
         public AnimationClip[] animationClips => !HasData ? new AnimationClip[0] :
             m_Data.GetProperty("layers").EnumerateArray().SelectMany(l => l.GetProperty("states").EnumerateObject())
-                .Select(s => new AnimationClip { name = s.Name, length = s.Value.TryGetProperty("length", out var len) ? len.GetSingle() : 1f }).ToArray();
+                .Select(s => new AnimationClip { name = s.Name }).ToArray();
     }
 
     public struct AnimatorStateInfo
     {
         internal string m_Name;
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public float speedMultiplier { get; internal set; }
-        public bool loop { get; internal set; }
         public int shortNameHash => Animator.StringToHash(m_Name ?? "");
-        public int fullPathHash => Animator.StringToHash("Base Layer." + (m_Name ?? ""));
-        public int tagHash => 0;
-        public bool IsName(string name) => name == m_Name || name == "Base Layer." + m_Name;
-        public bool IsTag(string tag) => false;
     }
 
     public struct AnimatorTransitionInfo
@@ -80,8 +72,6 @@ namespace UnityEngine
         List<Layer> m_Layers = new List<Layer>();
         bool m_Initialized;
         public float speed = 1f;
-        public bool applyRootMotion;
-        public bool keepAnimatorControllerStateOnDisable;
 
         public static int StringToHash(string name)
         {
@@ -288,8 +278,7 @@ namespace UnityEngine
 
         AnimatorStateInfo Info(State s, float time) => new AnimatorStateInfo
         {
-            m_Name = s.name, length = s.length, loop = s.loop, speed = s.speed,
-            speedMultiplier = s.speedParameter != null ? GetFloat(s.speedParameter) : 1f,
+            m_Name = s.name,
             normalizedTime = s.length > 0 ? time / s.length : 0f,
         };
 
@@ -299,31 +288,12 @@ namespace UnityEngine
             var l = m_Layers[layerIndex];
             return Info(l.current, l.time);
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            if (layerIndex >= m_Layers.Count || m_Layers[layerIndex].next == null) return default;
-            var l = m_Layers[layerIndex];
-            return Info(l.next, l.nextTime);
-        }
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
         {
             if (layerIndex >= m_Layers.Count || m_Layers[layerIndex].next == null) return default;
             var l = m_Layers[layerIndex];
             return new AnimatorTransitionInfo { normalizedTime = Math.Max(1e-4f, Math.Min(0.9999f, l.transitionTime / Math.Max(l.transitionDuration, 1e-4f))) };
         }
-        public bool IsInTransition(int layerIndex) => layerIndex < m_Layers.Count && m_Layers[layerIndex].next != null;
-
-        public void Play(string stateName) => Play(stateName, 0, 0f);
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            if (layer >= m_Layers.Count || !m_Layers[layer].states.TryGetValue(stateName, out var s)) { Debug.LogWarning("Animator.Play: state '" + stateName + "' not found"); return; }
-            var l = m_Layers[layer];
-            State old = l.current;
-            l.next = null; l.current = s; l.time = normalizedTime * s.length;
-            foreach (var b in old.behaviours) b.OnStateExit(this, Info(old, 0), layer);
-            foreach (var b in s.behaviours) b.OnStateEnter(this, Info(s, l.time), layer);
-        }
-        public void Rebind() { if (isInitialized) Begin(); }
 
         public bool GetBool(string name) => Value(name) != 0f;
         public void SetBool(string name, bool value) => m_Params[name] = value ? 1f : 0f;

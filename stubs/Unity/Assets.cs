@@ -13,58 +13,21 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; } = "";
-        public byte[] bytes { get; internal set; } = new byte[0];
-        public TextAsset() { }
-        public TextAsset(string text) { this.text = text; bytes = Encoding.UTF8.GetBytes(text); }
         public override string ToString() => text;
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; } = 64;
-        public virtual int height { get; set; } = 64;
-        public FilterMode filterMode { get; set; }
-    }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
-    public class Texture2D : Texture
-    {
-        Color[] m_Pixels;
-        public Texture2D() : this(64, 64) { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; m_Pixels = new Color[width * height]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? m_Pixels[y * width + x] : Color.clear;
-        public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public void Apply() { }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-        public byte[] EncodeToPNG() => new byte[0];
-    }
-
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-    }
+    public class Texture : Object { }
+    public class Texture2D : Texture { }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; } = new Texture2D();
-        public Rect rect => new Rect(0, 0, texture.width, texture.height);
-        public Vector2 pivot { get; private set; } = new Vector2(32, 32);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, pivot = pivot, name = texture != null ? texture.name : "" };
+        public Texture2D texture { get; } = new Texture2D();
     }
 
     /// <summary>A clip without sound: a placeholder that lasts its length on the frame clock.</summary>
     public class AudioClip : Object
     {
         public float length = 1f;
-        public int frequency = 44100;
-        public int channels = 1;
-        public int samples => (int)(length * frequency);
-        public bool GetData(float[] data, int offsetSamples) { Array.Clear(data, 0, data.Length); return true; }
         public bool UnloadAudioData() => true;
     }
 
@@ -78,29 +41,18 @@ namespace UnityEngine
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        public Shader shader;
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-        public Material(Material source)
-        {
-            shader = source.shader; name = source.name;
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Textures = new Dictionary<string, Texture>(source.m_Textures);
-        }
+        public Material(Shader shader) { name = shader?.name ?? ""; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => m_Textures.TryGetValue("_MainTex", out var t) ? t : null; set => m_Textures["_MainTex"] = value; }
         public void SetFloat(string property, float value) => m_Floats[property] = value;
-        public float GetFloat(string property) => m_Floats.TryGetValue(property, out var v) ? v : 0f;
+        float GetFloat(string property) => m_Floats.TryGetValue(property, out var v) ? v : 0f;
         public void SetColor(string property, Color value) => m_Colors[property] = value;
         public Color GetColor(string property) => m_Colors.TryGetValue(property, out var v) ? v : Color.white;
-        public void SetTexture(string property, Texture value) => m_Textures[property] = value;
-        public Texture GetTexture(string property) => m_Textures.TryGetValue(property, out var t) ? t : null;
-        public bool HasProperty(string property) => true;
         public bool HasColor(string property) => true;
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public void SetTextureOffset(string property, Vector2 offset) { m_Floats[property + "_ST.offset.x"] = offset.x; m_Floats[property + "_ST.offset.y"] = offset.y; }
-        public Vector2 GetTextureOffset(string property) => new Vector2(GetFloat(property + "_ST.offset.x"), GetFloat(property + "_ST.offset.y"));
+        Vector2 GetTextureOffset(string property) => new Vector2(GetFloat(property + "_ST.offset.x"), GetFloat(property + "_ST.offset.y"));
         public void SetTextureScale(string property, Vector2 scale) { m_Floats[property + "_ST.scale.x"] = scale.x; m_Floats[property + "_ST.scale.y"] = scale.y; }
     }
 
@@ -138,7 +90,7 @@ namespace UnityEngine
             {
                 if (file == null) return null;
                 byte[] data = File.ReadAllBytes(file);
-                asset = new TextAsset { text = Encoding.UTF8.GetString(data).TrimStart('\uFEFF'), bytes = data };
+                asset = new TextAsset { text = Encoding.UTF8.GetString(data).TrimStart('\uFEFF') };
             }
             else if (type == typeof(RuntimeAnimatorController) && file != null)
                 asset = new RuntimeAnimatorController(File.ReadAllText(file));
@@ -155,14 +107,6 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync(string path) => Request(Load(path));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => Request(Load<T>(path));
         static ResourceRequest Request(Object asset) => new ResourceRequest { asset = asset };
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string dir = Path.Combine(Player.ResourcesFolder, path);
-            if (!Directory.Exists(dir)) return new T[0];
-            return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta"))
-                .Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/'))).Where(a => a != null).ToArray();
-        }
 
         public static Object[] LoadAll(string path, Type systemTypeInstance) =>
             Directory.Exists(Path.Combine(Player.ResourcesFolder, path))
@@ -192,6 +136,6 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
-    public class AnimationClip : Object { public float length = 1f; }
+    public class AnimationClip : Object { }
     public static class AudioSettings { public static int outputSampleRate => 48000; }
 }

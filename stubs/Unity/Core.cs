@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -120,13 +119,6 @@ namespace UnityEngine
             transform.SelfAndDescendants(includeInactive).SelectMany(go => go.m_Components).Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
             transform.SelfAndDescendants(includeInactive).SelectMany(go => go.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.m_Parent)
-                list.AddRange(t.gameObject.m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>());
-            return list.ToArray();
-        }
 
         public static GameObject Find(string name) => Player.FindActive(name);
     }
@@ -143,7 +135,6 @@ namespace UnityEngine
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
     }
 
     public class Behaviour : Component

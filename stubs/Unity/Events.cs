@@ -26,9 +26,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_Listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => m_Listeners.Remove(call);
         public void RemoveAllListeners() => m_Listeners.Clear();
-        public int ListenerCount => m_Listeners.Count;
         public void Invoke() => Raise(m_Listeners.ToArray());
     }
 
@@ -37,8 +35,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => m_Listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Listeners.Remove(call);
-        public void RemoveAllListeners() => m_Listeners.Clear();
         public void Invoke(T0 arg0) => Raise(m_Listeners.ToArray(), arg0);
     }
 }

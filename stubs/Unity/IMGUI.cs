@@ -14,22 +14,18 @@ namespace UnityEngine
         public GUIContent(string text) { this.text = text ?? ""; }
     }
 
-    public class GUIStyleState { public Color textColor = Color.black; public Texture2D background; }
+    public class GUIStyleState { public Color textColor = Color.black; }
 
     public class GUIStyle
     {
         public string name = "";
         public Font font;
         public int fontSize;
-        public FontStyle fontStyle;
         public TextAnchor alignment;
         public bool wordWrap;
-        public bool richText;
         public GUIStyleState normal = new GUIStyleState();
-        public GUIStyle() { }
         /// <summary>A style named by a string is the current skin's style of that name.</summary>
         public static implicit operator GUIStyle(string styleName) => GUI.skin.GetStyle(styleName);
-        public GUIStyle(GUIStyle other) { name = other.name; font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText; }
 
         float LineHeight => (fontSize > 0 ? fontSize : 12) * 1.2f;
         float CharWidth => (fontSize > 0 ? fontSize : 12) * 0.5f;
@@ -52,10 +48,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, GUIStyle> m_Styles = new Dictionary<string, GUIStyle>();
         public GUIStyle label = new GUIStyle { name = "label", fontSize = 12 };
-        public GUIStyle button = new GUIStyle { name = "button", fontSize = 12 };
-        public GUIStyle box = new GUIStyle { name = "box", fontSize = 12 };
-        public GUIStyle textField = new GUIStyle { name = "textfield", fontSize = 12 };
-        public GUIStyle toggle = new GUIStyle { name = "toggle", fontSize = 12 };
         /// <summary>A style the skin names; one it has not got is a word-wrapped style at the skin's font size.</summary>
         public GUIStyle GetStyle(string styleName)
         {
@@ -82,8 +74,6 @@ namespace UnityEngine
 
         public static GUISkin skin { get => s_Skin ??= new GUISkin(); set => s_Skin = value; }
         public static bool enabled { get; set; } = true;
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
 
         /// <summary>What the last OnGUI pass drew, one line a control: "button Load", "field 2 = text", "label ...".</summary>
         public static IReadOnlyList<string> LastFrame { get; private set; } = new List<string>();
@@ -110,20 +100,11 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) => s_Drawn.Add("label " + text);
         public static void Label(Rect position, string text, GUIStyle style) => Label(position, text);
-        public static void Label(Rect position, GUIContent content) => Label(position, content.text);
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Label(position, content.text);
-        public static void Label(Rect position, Texture image) => s_Drawn.Add("image " + image?.name);
         public static void Box(Rect position, string text) => s_Drawn.Add("box " + text);
         public static void Box(Rect position, string text, GUIStyle style) => Box(position, text);
-        public static void Box(Rect position, GUIContent content) => Box(position, content.text);
-        public static void Box(Rect position, GUIContent content, GUIStyle style) => Box(position, content.text);
 
         public static bool Button(Rect position, string text) { s_Drawn.Add("button " + text); return Take(text); }
         public static bool Button(Rect position, string text, GUIStyle style) => Button(position, text);
-        public static bool Button(Rect position, GUIContent content) => Button(position, content.text);
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => Button(position, content.text);
-        public static bool Button(Rect position, Texture image) => Button(position, image?.name ?? "");
-        public static bool Button(Rect position, Texture image, GUIStyle style) => Button(position, image?.name ?? "");
 
         public static bool Toggle(Rect position, bool value, string text)
         {
@@ -131,8 +112,6 @@ namespace UnityEngine
             return Take(text) ? !value : value;
         }
         public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => Toggle(position, value, text);
-        public static bool Toggle(Rect position, bool value, GUIContent content) => Toggle(position, value, content.text);
-        public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) => Toggle(position, value, content.text);
 
         public static string TextField(Rect position, string text)
         {
@@ -143,10 +122,7 @@ namespace UnityEngine
             return text;
         }
         public static string TextField(Rect position, string text, GUIStyle style) => TextField(position, text);
-        public static string TextField(Rect position, string text, int maxLength) => TextField(position, text);
-        public static string TextField(Rect position, string text, int maxLength, GUIStyle style) => TextField(position, text);
         public static string TextArea(Rect position, string text) => TextField(position, text);
-        public static string TextArea(Rect position, string text, GUIStyle style) => TextField(position, text);
 
         public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount)
         {
@@ -160,13 +136,10 @@ namespace UnityEngine
         public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) => SelectionGrid(position, selected, texts, xCount);
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
-        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) => scrollPosition;
         public static void EndScrollView() { }
         public static void BeginGroup(Rect position) { }
-        public static void BeginGroup(Rect position, GUIStyle style) { }
         public static void EndGroup() { }
         public static void SetNextControlName(string name) => s_NextName = name;
         public static string GetNameOfFocusedControl() => s_Focused;
-        public static void FocusControl(string name) => s_Focused = name ?? "";
     }
 }

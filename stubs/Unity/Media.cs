@@ -1,18 +1,13 @@
 // Stand-in for Unity's audio and video: no sound and no pixels. An AudioSource "plays" its clip
 // for the clip's length, and a VideoPlayer its video for a placeholder length, on the frame clock.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Audio;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
+    public class AudioListener : Behaviour { }
 
     public class AudioSource : Behaviour, IActivationListener
     {
@@ -20,19 +15,12 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
-        public float spatialBlend;
         public AudioMixerGroup outputAudioMixerGroup;
         float m_Started = -1f, m_PausedAt = -1f;
 
         float Elapsed => m_PausedAt >= 0 ? m_PausedAt : Time.unscaledTime - m_Started;
         public bool isPlaying => m_Started >= 0 && m_PausedAt < 0 && isActiveAndEnabled && clip != null && (loop || Elapsed < clip.length);
-        public float time
-        {
-            get => m_Started < 0 || clip == null ? 0f : (loop ? Elapsed % Math.Max(clip.length, 1e-4f) : Math.Min(Elapsed, clip.length));
-            set { if (m_Started >= 0) m_Started = Time.unscaledTime - value; }
-        }
 
         public void Play()
         {
@@ -42,10 +30,6 @@ namespace UnityEngine
         public void Stop() { m_Started = -1f; m_PausedAt = -1f; }
         public void Pause() { if (m_Started >= 0 && m_PausedAt < 0) m_PausedAt = Elapsed; }
         public void UnPause() { if (m_PausedAt >= 0) { m_Started = Time.unscaledTime - m_PausedAt; m_PausedAt = -1f; } }
-        public void PlayOneShot(AudioClip oneShot) { }
-        public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
-        public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
 
         void IActivationListener.OnActivated(bool active)
         {
@@ -53,32 +37,28 @@ namespace UnityEngine
             else if (playOnAwake && clip != null && enabled) Play();
         }
     }
-    public enum FFTWindow { Rectangular = 0, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object { public AudioMixer audioMixer { get; internal set; } }
+    public class AudioMixerGroup : Object { }
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
         public void TransitionTo(float timeToReach) { }
     }
 
-    /// <summary>The mixer's groups are the ones SoundManager routes to; its exposed levels are a value store.</summary>
+    /// <summary>The mixer's groups are the ones SoundManager routes to; nothing plays, so its exposed levels are not kept.</summary>
     public class AudioMixer : Object
     {
         static readonly string[] s_Groups = { "Master", "Music", "Sessions_Music", "Speech", "SFX" };
-        readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         AudioMixerGroup[] m_Groups;
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            m_Groups ??= s_Groups.Select(n => new AudioMixerGroup { name = n, audioMixer = this }).ToArray();
+            m_Groups ??= s_Groups.Select(n => new AudioMixerGroup { name = n }).ToArray();
             return m_Groups.Where(g => g.name.IndexOf(subPath ?? "", StringComparison.OrdinalIgnoreCase) >= 0).ToArray();
         }
-        public AudioMixerSnapshot FindSnapshot(string name) => new AudioMixerSnapshot { name = name, audioMixer = this };
-        public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_Floats.TryGetValue(name, out value);
+        public AudioMixerSnapshot FindSnapshot(string name) => new AudioMixerSnapshot { name = name };
+        public bool SetFloat(string name, float value) => true;
     }
 }
 
@@ -86,7 +66,6 @@ namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0, Url = 1 }
     public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
-    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
 
     public class VideoClip : Object { public double length = 5.0; }
 
@@ -96,26 +75,25 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public event EventHandler prepareCompleted, started, loopPointReached, seekCompleted;
+        public event EventHandler prepareCompleted, started, loopPointReached;
+        /// <summary>Raised after a seek; src never seeks (sets time or frame), so nothing raises it.</summary>
+        public event EventHandler seekCompleted { add { } remove { } }
         public event ErrorEventHandler errorReceived;
         public event FrameReadyEventHandler frameReady;
 
         public VideoSource source;
         public VideoAudioOutputMode audioOutputMode;
-        public VideoRenderMode renderMode;
         public VideoClip clip;
         public string url;
         public bool playOnAwake = true;
         public bool isLooping;
-        public RenderTexture targetTexture;
         public bool sendFrameReadyEvents;
         bool m_Prepared, m_Playing, m_StartedRaised;
         double m_Time;
 
-        public bool isPrepared => m_Prepared;
         public bool isPlaying => m_Playing;
         public double length => clip != null ? clip.length : new VideoClip().length;
-        public double time { get => m_Time; set { m_Time = Math.Max(0, Math.Min(value, length)); seekCompleted?.Invoke(this); } }
+        public double time => m_Time;
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }

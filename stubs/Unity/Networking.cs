@@ -14,8 +14,6 @@ namespace UnityEngine.Networking
     {
         string sectionName { get; }
         byte[] sectionData { get; }
-        string fileName { get; }
-        string contentType { get; }
     }
 
     public class MultipartFormDataSection : IMultipartFormSection
@@ -27,15 +25,12 @@ namespace UnityEngine.Networking
         }
         public string sectionName { get; }
         public byte[] sectionData { get; }
-        public string fileName => null;
-        public string contentType => "text/plain; encoding=utf-8";
     }
 
     public class DownloadHandler
     {
         internal byte[] m_Data = new byte[0];
         public string text => Encoding.UTF8.GetString(m_Data);
-        public byte[] data => m_Data;
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -48,20 +43,15 @@ namespace UnityEngine.Networking
     {
         static readonly HttpClient s_Client = new HttpClient();
         static readonly List<Task> s_InFlight = new List<Task>();
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         readonly List<IMultipartFormSection> m_Form;
         Task m_Task;
         public string url { get; set; }
         public string method { get; set; }
-        public int timeout { get; set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public Result result { get; private set; } = Result.InProgress;
         public bool isDone => m_Task != null && m_Task.IsCompleted;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
         /// <summary>The requests sent so far, for a test to read what the app posted.</summary>
         public static readonly List<(string url, Dictionary<string, string> form)> Sent = new List<(string, Dictionary<string, string>)>();
 
@@ -88,16 +78,14 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 100));
+                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(100));
                 using HttpResponseMessage response = await s_Client.SendAsync(message, cts.Token).ConfigureAwait(false);
                 responseCode = (long)response.StatusCode;
                 downloadHandler.m_Data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                if (response.IsSuccessStatusCode) result = Result.Success;
-                else { result = Result.ProtocolError; error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase; }
+                if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
             {
-                result = Result.ConnectionError;
                 error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
         }

@@ -7,17 +7,15 @@ namespace UnityEngine
 {
     public delegate void AndroidJavaRunnable();
 
-    public class AndroidJavaException : Exception { public AndroidJavaException(string message) : base(message) { } }
+    public class AndroidJavaException : Exception { }
 
     public class AndroidJavaObject : IDisposable
     {
         public AndroidJavaObject(string className, params object[] args) { }
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default;
-        public T Get<T>(string fieldName) => default;
         public T GetStatic<T>(string fieldName) => default;
         public T CallStatic<T>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
         public void Dispose() { }
     }
 
@@ -28,8 +26,7 @@ namespace UnityEngine
 
     public class AndroidJavaProxy
     {
-        public readonly string javaInterface;
-        public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
+        public AndroidJavaProxy(string javaInterface) { }
     }
 }
 

@@ -281,7 +281,6 @@ namespace UnityEngine.StandIn
             scene.isLoaded = false;
             Scenes.Remove(scene);
             if (ActiveSceneData == scene) ActiveSceneData = Scenes.FirstOrDefault(s => s != s_DontDestroy);
-            SceneManagement.SceneManager.RaiseUnloaded(scene);
         }
 
         internal static void Log(Exception e)

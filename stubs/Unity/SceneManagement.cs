@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
         public string path => m_Data == null ? null : "Assets/Scenes/" + m_Data.name + ".unity";
         public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public int rootCount => m_Data?.roots.Count ?? 0;
-        public bool IsValid() => m_Data != null;
         public GameObject[] GetRootGameObjects() => m_Data?.roots.ToArray() ?? new GameObject[0];
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -31,7 +29,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         /// <summary>Loaded scenes, without the DontDestroyOnLoad scene, as Unity counts them.</summary>
         static SceneData[] Loaded => Player.Scenes.Where(s => s.buildIndex >= 0 && s.isLoaded).ToArray();
@@ -76,6 +73,5 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static void RaiseLoaded(SceneData scene, bool additive) => sceneLoaded?.Invoke(new Scene(scene), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
-        internal static void RaiseUnloaded(SceneData scene) => sceneUnloaded?.Invoke(new Scene(scene));
     }
 }

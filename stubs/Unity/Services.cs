@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
         /// <summary>Seconds of real time since the player started.</summary>
         public static float realtimeSinceStartup { get; private set; }
@@ -36,7 +35,6 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
     public enum SystemLanguage { English = 10 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
     public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
@@ -49,10 +47,8 @@ namespace UnityEngine
         public static readonly List<string> OpenedURLs = new List<string>();
         public static bool isEditor => false;
         public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.OSXPlayer;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string unityVersion => "2021.3.0f1";
-        public static string version => "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static string persistentDataPath => Folder("persistent");
@@ -86,13 +82,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void Log(object message, Object context) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
-        public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
-        public static void LogError(object message, Object context) => Write(message, LogType.Error);
         public static void LogException(Exception e) => Write(e, LogType.Exception);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 
         static void Write(object message, LogType type)
@@ -109,7 +101,6 @@ namespace UnityEngine
     public struct Resolution
     {
         public int width, height;
-        public int refreshRate;
         public override string ToString() => width + " x " + height;
     }
 
@@ -122,9 +113,8 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
         public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
     }
 
     public static class QualitySettings { public static int vSyncCount { get; set; } }
@@ -132,8 +122,8 @@ namespace UnityEngine
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
     public static class Cursor
     {
-        public static Texture2D Current { get; private set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) => Current = texture;
+        /// <summary>The pointer's image is only drawn.</summary>
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) { }
     }
 
     public static class SystemInfo
@@ -149,16 +139,14 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly HashSet<int> s_Mouse = new HashSet<int>();
         public static Vector3 mousePosition { get; set; }
         public static string inputString { get; private set; } = "";
         public static bool multiTouchEnabled { get; set; }
-        public static int touchCount => 0;
 
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool anyKeyDown => s_Down.Count > 0 || s_Mouse.Count > 0 || inputString.Length > 0;
-        public static bool GetKey(KeyCode key) => s_Held.Contains(key) || s_Down.Contains(key);
+        public static bool GetKey(KeyCode key) => s_Down.Contains(key);
         public static bool GetMouseButtonDown(int button) => s_Mouse.Contains(button);
 
         /// <summary>A key press that the next frame's Update sees (the host's "key" line, a test's own press).</summary>
@@ -167,7 +155,6 @@ namespace UnityEngine
             s_Down.Add(key);
             if (key == KeyCode.Return || key == KeyCode.KeypadEnter) inputString += "\r";
         }
-        public static void HoldKey(KeyCode key, bool held) { if (held) s_Held.Add(key); else s_Held.Remove(key); }
         public static void Click(int button, Vector3 position) { mousePosition = position; s_Mouse.Add(button); }
         public static void Type(string text) { inputString += text; }
         internal static void EndFrame() { s_Down.Clear(); s_Mouse.Clear(); inputString = ""; }
@@ -191,7 +178,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => s_Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (s_Values.Remove(key)) Save(); }
-        public static void DeleteAll() { s_Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
