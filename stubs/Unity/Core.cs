@@ -240,7 +240,15 @@ namespace UnityEngine
         public int GetSiblingIndex() => m_Parent == null ? (m_GameObject.m_Scene?.roots.IndexOf(m_GameObject) ?? 0) : m_Parent.m_Children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
-            if (m_Parent == null) return;
+            if (m_Parent == null)
+            {
+                // A root's siblings are its scene's other roots.
+                var roots = m_GameObject.m_Scene?.roots;
+                if (roots == null) return;
+                roots.Remove(m_GameObject);
+                roots.Insert(Mathf.Clamp(index, 0, roots.Count), m_GameObject);
+                return;
+            }
             m_Parent.m_Children.Remove(this);
             m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
         }
