@@ -94,7 +94,6 @@ public partial class MCP : MonoBehaviour
     public static class HealthConditions { }
 
     public enum LogType {
-        INFO = 0,
         ERROR = 1,
     }
 
@@ -138,10 +137,7 @@ public partial class MCP : MonoBehaviour
 
     public static void Log(string entry, LogType logType)
     {
-        if (logType == LogType.ERROR)
-            Debug.LogError(entry);
-        else
-            Log(entry);
+        Debug.LogError(entry);
     }
 
     /// <summary>
