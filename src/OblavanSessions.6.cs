@@ -23,7 +23,6 @@ public partial class OblavanSessions : MonoBehaviour
         Overview,
         Activity,
         Rate,
-        Tutorial,
         MentalTask,
         MentalTaskTutorial,
         Exit
