@@ -34,6 +34,9 @@ public class Device
 
     /// <summary>Why the last line could not be done, or null when it was.</summary>
     public string LastError { get; private set; }
+    float m_WaitUntil;
+    /// <summary>True while a "wait" line lets the app run: until then the host takes no other line.</summary>
+    public bool Waiting => Time.unscaledTime < m_WaitUntil;
 
     /// <summary>Runs one typed line; false when it asks to quit. A path with spaces is written in quotes: "Main Camera/Child".</summary>
     public bool Run(string line)
@@ -59,24 +62,26 @@ public class Device
                 case "link":
                 {
                     int cut = rest.LastIndexOf(' ');
-                    TMP_TextUtilities.PointedText = Find(rest.Substring(0, cut).Trim('"')).GetComponent<TMP_Text>();
-                    TMP_TextUtilities.PointedLink = int.Parse(rest.Substring(cut + 1));
-                    // The pointer is over the text, where a ray from the camera meets the text's collider.
-                    if (Camera.main != null) Input.mousePosition = Camera.main.WorldToScreenPoint(TMP_TextUtilities.PointedText.transform.position);
-                    Input.Click(0, Input.mousePosition);
+                    GameObject text = Find(rest.Substring(0, cut).Trim('"'));
+                    if (text.GetComponents<TMP_Text>().Length == 0) throw new ArgumentException(PathOf(text) + " has no text");
+                    Input.Click(0, text, int.Parse(rest.Substring(cut + 1)));
                     break;
                 }
-                case "gui": GUI.Press(rest); break;
+                case "gui": if (!GUI.Press(rest)) throw new ArgumentException("No GUI button or toggle " + rest + " is showing"); break;
                 case "type":
                 {
                     string[] p = rest.Split(' ', 2);
                     GUI.Type(p[0], p.Length > 1 ? p[1] : "");
                     break;
                 }
+                case "wait":
+                    if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) throw new FormatException("wait takes SECONDS, not " + rest);
+                    m_WaitUntil = Time.unscaledTime + seconds;
+                    break;
                 default: LastError = "Unknown command: " + words[0]; m_Out.WriteLine(LastError + " (help lists them)"); break;
             }
         }
-        catch (Exception e) when (e is ArgumentException || e is FormatException || e is MissingMemberException || e is InvalidOperationException)
+        catch (Exception e)
         {
             LastError = e.Message;
             m_Out.WriteLine("! " + e.Message);
@@ -104,7 +109,7 @@ public class Device
     public static void Click(GameObject target)
     {
         if (!target.activeInHierarchy) throw new InvalidOperationException(PathOf(target) + " is not showing");
-        Input.Click(0, Input.mousePosition);
+        Input.Click(0, target);
         if (!ExecuteEvents.ClickAfterUpdate(target)) throw new InvalidOperationException(PathOf(target) + " has nothing to click");
     }
 
@@ -123,14 +128,23 @@ public class Device
         string[] p = new[] { path }.Concat(rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries)).ToArray();
         GameObject go = Find(p[0]);
         string[] cm = p[1].Split('.');
-        Component component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == cm[0])
-            ?? throw new ArgumentException(p[0] + " has no " + cm[0]);
+        Component component = ComponentNamed(go, cm[0]) ?? throw new ArgumentException(p[0] + " has no " + cm[0]);
         string[] args = p.Length > 2 ? p[2].Split(' ') : new string[0];
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(m => m.Name == cm[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(x => !x.IsOptional) <= args.Length)
             ?? throw new MissingMemberException(cm[0], cm[1]);
-        Input.Click(0, Input.mousePosition);
-        method.Invoke(component, method.GetParameters().Select((prm, i) => i < args.Length ? Parse(args[i], prm.ParameterType) : prm.DefaultValue).ToArray());
+        object[] values = method.GetParameters().Select((prm, i) => i < args.Length ? Parse(args[i], prm.ParameterType) : prm.DefaultValue).ToArray();
+        Input.Click(0, null);
+        // As a button's listener runs: an exception the method throws is logged, as for "click".
+        Player.Guard(() => method.Invoke(component, values));
+    }
+
+    /// <summary>The object's component of that type, else one of a type derived from it (each transform is a RectTransform).</summary>
+    static Component ComponentNamed(GameObject go, string typeName)
+    {
+        Component[] all = go.GetComponents<Component>();
+        return all.FirstOrDefault(c => c.GetType().Name == typeName)
+            ?? all.FirstOrDefault(c => { for (Type t = c.GetType().BaseType; t != null; t = t.BaseType) if (t.Name == typeName) return true; return false; });
     }
 
     void Set(string line)
@@ -138,10 +152,9 @@ public class Device
         var (path, value) = PathAndRest(line);
         GameObject go = Find(path);
         string[] fv = value.Split(' ', 2);
-        if (fv[0].Contains('.') && go.GetComponents<Component>().Any(c => c.GetType().Name == fv[0].Split('.')[0]))
+        if (fv[0].Contains('.') && ComponentNamed(go, fv[0].Split('.')[0]) is Component c)
         {
             string[] cf = fv[0].Split('.');
-            Component c = go.GetComponents<Component>().First(x => x.GetType().Name == cf[0]);
             FieldInfo f = c.GetType().GetField(cf[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (f != null) f.SetValue(c, Parse(fv.Length > 1 ? fv[1] : "", f.FieldType));
             else

@@ -33,16 +33,12 @@ public static class Program
         FileDialog.Ask = question => { Console.WriteLine(question); return lines.Take(); };
         var device = new Device(Console.Out);
         var clock = Stopwatch.StartNew();
-        double next = 0, waitUntil = 0;
+        double next = 0;
         bool running = true;
         while (running && !Application.QuitRequested)
         {
             // One typed line a frame, as a user's actions come in separate frames.
-            if (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out string line))
-            {
-                if (line.StartsWith("wait ")) waitUntil = clock.Elapsed.TotalSeconds + double.Parse(line.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
-                else running = device.Run(line);
-            }
+            if (!device.Waiting && lines.TryTake(out string line)) running = device.Run(line);
             Player.Step(FrameSeconds);
             next = Math.Max(next + FrameSeconds, clock.Elapsed.TotalSeconds - 1);
             double sleep = next - clock.Elapsed.TotalSeconds;

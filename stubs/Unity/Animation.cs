@@ -28,6 +28,8 @@ namespace UnityEngine
                 .Select(s => new AnimationClip { name = s.Name }).ToArray();
     }
 
+    public class AnimationClip : Object { }
+
     public struct AnimatorStateInfo
     {
         internal string m_Name;
@@ -196,7 +198,7 @@ namespace UnityEngine
                 var layer = m_Layers[i];
                 layer.next = null; layer.time = 0;
                 layer.current = layer.states[layer.defaultState];
-                foreach (var b in layer.current.behaviours) b.OnStateEnter(this, Info(layer.current, 0), i);
+                foreach (var b in layer.current.behaviours) Player.Guard(() => b.OnStateEnter(this, Info(layer.current, 0), i));
             }
         }
 
@@ -223,12 +225,12 @@ namespace UnityEngine
             {
                 layer.nextTime += dt * StateSpeed(layer.next);
                 layer.transitionTime += dt;
-                foreach (var b in layer.next.behaviours) b.OnStateUpdate(this, Info(layer.next, layer.nextTime), index);
-                foreach (var b in layer.current.behaviours) b.OnStateUpdate(this, Info(layer.current, layer.time), index);
+                foreach (var b in layer.next.behaviours) Player.Guard(() => b.OnStateUpdate(this, Info(layer.next, layer.nextTime), index));
+                foreach (var b in layer.current.behaviours) Player.Guard(() => b.OnStateUpdate(this, Info(layer.current, layer.time), index));
                 if (layer.transitionTime >= layer.transitionDuration) EndTransition(layer, index);
                 return;
             }
-            foreach (var b in layer.current.behaviours) b.OnStateUpdate(this, Info(layer.current, layer.time), index);
+            foreach (var b in layer.current.behaviours) Player.Guard(() => b.OnStateUpdate(this, Info(layer.current, layer.time), index));
             if (layer.next != null) return;
             float now = layer.time / layer.current.length;
             var t = layer.transitions.FirstOrDefault(x => x.from == "Any" && x.to != layer.current.name && Conditions(x))
@@ -241,7 +243,7 @@ namespace UnityEngine
             foreach (string c in t.when) { string p = c.TrimStart('!').Split(' ')[0]; if (m_TriggerNames.Contains(p) || (!m_Defaults.ContainsKey(p) && m_Triggers.Contains(p))) { m_Triggers.Remove(p); m_Params[p] = 0f; } }
             layer.next = layer.states[t.to];
             layer.nextTime = 0; layer.transitionTime = 0; layer.transitionDuration = t.duration;
-            foreach (var b in layer.next.behaviours) b.OnStateEnter(this, Info(layer.next, 0), index);
+            foreach (var b in layer.next.behaviours) Player.Guard(() => b.OnStateEnter(this, Info(layer.next, 0), index));
             if (t.duration <= 0) EndTransition(layer, index);
         }
 
@@ -250,7 +252,7 @@ namespace UnityEngine
             State old = layer.current;
             float oldTime = layer.time;
             layer.current = layer.next; layer.time = layer.nextTime; layer.next = null;
-            foreach (var b in old.behaviours) b.OnStateExit(this, Info(old, oldTime), index);
+            foreach (var b in old.behaviours) Player.Guard(() => b.OnStateExit(this, Info(old, oldTime), index));
         }
 
         static bool ExitReached(Transition t, State s, float before, float now, bool immediate)

@@ -133,9 +133,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine
-{
-    public class AnimationClip : Object { }
-    public static class AudioSettings { public static int outputSampleRate => 48000; }
-}

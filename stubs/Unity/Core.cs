@@ -15,8 +15,6 @@ namespace UnityEngine
         readonly int m_Id = ++s_NextId;
         string m_Name = "";
         internal bool m_Destroyed;
-        /// <summary>Made for a missing asset or field: answers GetComponent and Find by adding what is asked.</summary>
-        internal bool m_Placeholder;
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
         public override string ToString() => name + " (" + GetType().Name + ")";
@@ -52,6 +50,8 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         /// <summary>The scene a root object lies in; null for an asset (a prefab not in any scene).</summary>
         internal SceneData m_Scene;
+        /// <summary>Made for a missing asset or field: answers GetComponent and Find by adding what is asked.</summary>
+        internal bool m_Placeholder;
         public string tag = "Untagged";
         public int layer;
 

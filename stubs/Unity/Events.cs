@@ -13,11 +13,7 @@ namespace UnityEngine.Events
         /// <summary>Listeners run as Unity runs them: an exception in one is logged and the rest still run.</summary>
         protected static void Raise(Delegate[] listeners, params object[] args)
         {
-            foreach (var l in listeners)
-            {
-                try { l.DynamicInvoke(args); }
-                catch (System.Reflection.TargetInvocationException e) { StandIn.Player.Log(e.InnerException ?? e); }
-            }
+            foreach (var l in listeners) StandIn.Player.Guard(() => l.DynamicInvoke(args));
         }
     }
 

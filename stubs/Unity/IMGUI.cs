@@ -1,6 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUIStyle, GUIContent, GUISkin, Event): each
-// OnGUI pass records the controls it draws; a button the host pressed answers true once, a
-// toggle it flipped and a field it typed into return the new value in the next pass.
+// OnGUI repaint pass records the controls it draws; a button the host pressed answers true once
+// and a toggle it flipped its new value, in a pass for the press before the repaint pass; a field
+// it typed into returns the new value in the next pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -75,12 +76,34 @@ namespace UnityEngine
         public static GUISkin skin { get => s_Skin ??= new GUISkin(); set => s_Skin = value; }
         public static bool enabled { get; set; } = true;
 
-        /// <summary>What the last OnGUI pass drew, one line a control: "button Load", "field 2 = text", "label ...".</summary>
+        /// <summary>What the last repaint pass drew, one line a control: "button Load", "field 2 = text", "label ...".</summary>
         public static IReadOnlyList<string> LastFrame { get; private set; } = new List<string>();
-        /// <summary>The host presses a button or flips a toggle by its label: the next pass answers it.</summary>
-        public static void Press(string label) => s_Pressed.Enqueue(label);
+        /// <summary>The host presses a button, toggle or choice by its label: the next frame answers it. False when the last frame drew none.</summary>
+        public static bool Press(string label)
+        {
+            if (!Pressable(LastFrame, label)) return false;
+            s_Pressed.Enqueue(label);
+            return true;
+        }
+        static bool Pressable(IEnumerable<string> frame, string label) =>
+            frame.Any(l => l == "button " + label || ((l.StartsWith("toggle [") || l.StartsWith("choice [")) && l.Substring("toggle [x] ".Length) == label));
         /// <summary>The host types into a text field, named by SetNextControlName or by its number in the pass.</summary>
         public static void Type(string field, string text) => s_Typed[field] = text;
+
+        /// <summary>A press waiting is an input event: Unity runs an OnGUI pass for it before the frame's repaint pass, so the
+        /// repaint pass (what LastFrame keeps) draws what the press changed.</summary>
+        internal static bool StartEventPass()
+        {
+            if (s_Pressed.Count == 0) return false;
+            Event.current.type = EventType.MouseUp;
+            return true;
+        }
+        internal static void EndEventPass()
+        {
+            s_Drawn = new List<string>();
+            s_Field = 0;
+            Event.current.type = EventType.Repaint;
+        }
 
         internal static void EndFrame()
         {
@@ -88,7 +111,7 @@ namespace UnityEngine
             s_Drawn = new List<string>();
             s_Field = 0;
             // A press waits for a pass that draws its control; one nothing drew in a pass that ran is dropped.
-            if (LastFrame.Count > 0 && s_Pressed.Count > 0 && !LastFrame.Any(l => l.EndsWith(" " + s_Pressed.Peek()))) s_Pressed.Dequeue();
+            if (LastFrame.Count > 0 && s_Pressed.Count > 0 && !Pressable(LastFrame, s_Pressed.Peek())) s_Pressed.Dequeue();
         }
 
         static bool Take(string label)

@@ -8,6 +8,7 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
     public class AudioListener : Behaviour { }
+    public static class AudioSettings { public static int outputSampleRate => 48000; }
 
     public class AudioSource : Behaviour, IActivationListener
     {
@@ -76,10 +77,11 @@ namespace UnityEngine.Video
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
         public event EventHandler prepareCompleted, started, loopPointReached;
-        /// <summary>Raised after a seek; src never seeks (sets time or frame), so nothing raises it.</summary>
+        /// <summary>Raised after a seek, and for each frame once sendFrameReadyEvents is set; src never seeks (sets time or
+        /// frame) nor sets it, so nothing raises them.</summary>
         public event EventHandler seekCompleted { add { } remove { } }
+        public event FrameReadyEventHandler frameReady { add { } remove { } }
         public event ErrorEventHandler errorReceived;
-        public event FrameReadyEventHandler frameReady;
 
         public VideoSource source;
         public VideoAudioOutputMode audioOutputMode;
@@ -87,7 +89,6 @@ namespace UnityEngine.Video
         public string url;
         public bool playOnAwake = true;
         public bool isLooping;
-        public bool sendFrameReadyEvents;
         bool m_Prepared, m_Playing, m_StartedRaised;
         double m_Time;
 
@@ -100,17 +101,17 @@ namespace UnityEngine.Video
 
         public void Prepare()
         {
-            if (source == VideoSource.Url && string.IsNullOrEmpty(url)) { errorReceived?.Invoke(this, "No URL"); return; }
+            if (source == VideoSource.Url && string.IsNullOrEmpty(url)) { Player.Guard(() => errorReceived?.Invoke(this, "No URL")); return; }
             Hook();
             m_Prepared = true;
-            prepareCompleted?.Invoke(this);
+            Player.Guard(() => prepareCompleted?.Invoke(this));
         }
         public void Play()
         {
             if (!m_Prepared) Prepare();
             Hook();
             m_Playing = true;
-            if (!m_StartedRaised) { m_StartedRaised = true; started?.Invoke(this); }
+            if (!m_StartedRaised) { m_StartedRaised = true; Player.Guard(() => started?.Invoke(this)); }
         }
         public void Pause() => m_Playing = false;
         public void Stop() { m_Playing = false; m_Time = 0; m_StartedRaised = false; }
@@ -121,10 +122,9 @@ namespace UnityEngine.Video
             if (m_Destroyed) { Player.FrameHooks.Remove(Tick); return; }
             if (!m_Playing || !isActiveAndEnabled) return;
             m_Time += Time.unscaledDeltaTime;
-            if (sendFrameReadyEvents) frameReady?.Invoke(this, (long)(m_Time * 30));
             if (m_Time < length) return;
             if (isLooping) m_Time = 0; else { m_Playing = false; m_Time = length; }
-            loopPointReached?.Invoke(this);
+            Player.Guard(() => loopPointReached?.Invoke(this));
         }
     }
 }

@@ -42,6 +42,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient s_Client = new HttpClient();
+        /// <summary>Requests not known to have finished, pruned at each send; like Sent, only the player loop's thread touches it.</summary>
         static readonly List<Task> s_InFlight = new List<Task>();
 
         readonly List<IMultipartFormSection> m_Form;
@@ -67,10 +68,11 @@ namespace UnityEngine.Networking
                 var content = new MultipartFormDataContent();
                 foreach (var s in m_Form) content.Add(new ByteArrayContent(s.sectionData), s.sectionName);
                 message.Content = content;
-                lock (Sent) Sent.Add((url, m_Form.GroupBy(s => s.sectionName).ToDictionary(g => g.Key, g => Encoding.UTF8.GetString(g.Last().sectionData))));
+                Sent.Add((url, m_Form.GroupBy(s => s.sectionName).ToDictionary(g => g.Key, g => Encoding.UTF8.GetString(g.Last().sectionData))));
             }
             m_Task = Send(message);
-            lock (s_InFlight) s_InFlight.Add(m_Task);
+            s_InFlight.RemoveAll(t => t.IsCompleted);
+            s_InFlight.Add(m_Task);
             return new UnityWebRequestAsyncOperation { webRequest = this };
         }
 
@@ -78,8 +80,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(100));
-                using HttpResponseMessage response = await s_Client.SendAsync(message, cts.Token).ConfigureAwait(false);
+                using HttpResponseMessage response = await s_Client.SendAsync(message).ConfigureAwait(false);
                 responseCode = (long)response.StatusCode;
                 downloadHandler.m_Data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
@@ -93,9 +94,7 @@ namespace UnityEngine.Networking
         /// <summary>Blocks until every request sent so far has finished (the stepped player loop's SettleRequests).</summary>
         internal static void WaitForAll(TimeSpan limit)
         {
-            Task[] pending;
-            lock (s_InFlight) { s_InFlight.RemoveAll(t => t.IsCompleted); pending = s_InFlight.ToArray(); }
-            if (pending.Length > 0) Task.WaitAll(pending, limit);
+            if (s_InFlight.Count > 0) Task.WaitAll(s_InFlight.ToArray(), limit);
         }
 
         public void Dispose() { }

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -33,11 +32,12 @@ namespace UnityEngine.StandIn
         static readonly List<(Object obj, float at)> s_Destroys = new List<(Object, float)>();
         internal static readonly List<AsyncOperation> PendingOperations = new List<AsyncOperation>();
         internal static readonly List<Action> FrameHooks = new List<Action>();
-        static readonly Stopwatch s_Clock = new Stopwatch();
 
-        /// <summary>Every exception the project's code threw inside a message or coroutine, as Unity would log it.</summary>
+        /// <summary>Every exception the project's code threw inside a message, coroutine or callback, as Unity would log it.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
-        /// <summary>When true, Step first waits for web requests in flight, so a frame-stepped run does not depend on network timing.</summary>
+        /// <summary>When true, Step waits for web requests in flight at its start (those sent between steps, as by a typed line)
+        /// and at its end (those its frame sent), so a frame-stepped run does not depend on network timing and the server has
+        /// handled every request by the time a test looks between steps.</summary>
         public static bool SettleRequests;
         public static string DataFolder { get; private set; }
         static string s_ResourcesFolder;
@@ -51,10 +51,9 @@ namespace UnityEngine.StandIn
             Directory.CreateDirectory(DataFolder);
             ResourcesFolder = resourcesFolder;
             SceneList.Load(sceneListPath);
-            lock (Networking.UnityWebRequest.Sent) Networking.UnityWebRequest.Sent.Clear();
+            Networking.UnityWebRequest.Sent.Clear();
             PlayerPrefs.Load();
             Time.Reset();
-            s_Clock.Restart();
             Running = true;
             s_DontDestroy = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };
             Scenes.Add(s_DontDestroy);
@@ -78,22 +77,29 @@ namespace UnityEngine.StandIn
         public static void Step(float deltaTime)
         {
             if (SettleRequests) Networking.UnityWebRequest.WaitForAll(TimeSpan.FromSeconds(30));
-            Time.Advance(deltaTime, (float)s_Clock.Elapsed.TotalSeconds);
+            Time.Advance(deltaTime);
             foreach (var op in PendingOperations.ToList()) { op.Poll(); if (op.isDone) PendingOperations.Remove(op); }
             RunStarts();
             foreach (var mb in s_Behaviours.ToList())
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "Update");
             Coroutines.Resume(Coroutines.Phase.Update);
-            foreach (var hook in FrameHooks.ToList()) hook();
+            foreach (var hook in FrameHooks.ToList()) Guard(hook);
             foreach (var mb in s_Behaviours.ToList())
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "LateUpdate");
-            foreach (var mb in s_Behaviours.ToList())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "OnGUI");
+            if (GUI.StartEventPass()) { CallOnGUI(); GUI.EndEventPass(); }
+            CallOnGUI();
             GUI.EndFrame();
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             foreach (var d in s_Destroys.ToList())
                 if (d.at <= Time.time) { s_Destroys.Remove(d); DestroyNow(d.obj); }
             Input.EndFrame();
+            if (SettleRequests) Networking.UnityWebRequest.WaitForAll(TimeSpan.FromSeconds(30));
+        }
+
+        static void CallOnGUI()
+        {
+            foreach (var mb in s_Behaviours.ToList())
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "OnGUI");
         }
 
         static void RunStarts()
@@ -140,7 +146,9 @@ namespace UnityEngine.StandIn
                     Awaken(mb);
                     Enable(mb);
                 }
-            foreach (var go in objects) foreach (var c in go.m_Components) if (c is IActivationListener l) l.OnActivated(true);
+            foreach (var go in objects)
+                foreach (var c in go.m_Components)
+                    if (c is IActivationListener l && !c.m_Destroyed && go.activeInHierarchy) l.OnActivated(true);
         }
 
         /// <summary>OnDisable for an object tree that has just stopped being active; children inactive themselves were already off.</summary>
@@ -287,6 +295,13 @@ namespace UnityEngine.StandIn
         {
             Errors.Add(e);
             Debug.LogException(e);
+        }
+
+        /// <summary>Runs the project's code as Unity does: an exception it throws is logged and the frame goes on.</summary>
+        public static void Guard(Action code)
+        {
+            try { code(); }
+            catch (Exception e) { Log(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e); }
         }
     }
 

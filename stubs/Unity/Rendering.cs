@@ -9,7 +9,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        static Camera s_Main;
+        /// <summary>The first enabled camera tagged MainCamera; kept while it still is one, as Unity keeps it.</summary>
+        public static Camera main => s_Main != null && s_Main.isActiveAndEnabled && s_Main.CompareTag("MainCamera") ? s_Main
+            : s_Main = Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public float fieldOfView = 60f;
         public Color backgroundColor = Color.black;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;

@@ -72,6 +72,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        internal static void RaiseLoaded(SceneData scene, bool additive) => sceneLoaded?.Invoke(new Scene(scene), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+        internal static void RaiseLoaded(SceneData scene, bool additive) =>
+            Player.Guard(() => sceneLoaded?.Invoke(new Scene(scene), additive ? LoadSceneMode.Additive : LoadSceneMode.Single));
     }
 }

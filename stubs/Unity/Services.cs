@@ -19,18 +19,17 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
-        /// <summary>Seconds of real time since the player started.</summary>
-        public static float realtimeSinceStartup { get; private set; }
+        /// <summary>Seconds since the player started, on the frame clock without timeScale (the start paces frames in real time).</summary>
+        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Math.Max(0f, value); }
 
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0; frameCount = 0; s_TimeScale = 1f; }
-        internal static void Advance(float dt, float realtime)
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; s_TimeScale = 1f; }
+        internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt;
             unscaledTime += dt;
             deltaTime = dt * s_TimeScale;
             time += deltaTime;
-            realtimeSinceStartup = realtime;
             frameCount++;
         }
     }
@@ -140,7 +139,11 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
         static readonly HashSet<int> s_Mouse = new HashSet<int>();
-        public static Vector3 mousePosition { get; set; }
+        /// <summary>Nothing is drawn, so the pointer has no place on a screen: what it is on is the object a click pointed at.</summary>
+        public static Vector3 mousePosition => Vector3.zero;
+        /// <summary>The object the last click pointed at and the link of its text it is on (-1 for none), until the frame that sees the press ends.</summary>
+        internal static GameObject PointedObject;
+        internal static int PointedLink = -1;
         public static string inputString { get; private set; } = "";
         public static bool multiTouchEnabled { get; set; }
 
@@ -155,9 +158,10 @@ namespace UnityEngine
             s_Down.Add(key);
             if (key == KeyCode.Return || key == KeyCode.KeypadEnter) inputString += "\r";
         }
-        public static void Click(int button, Vector3 position) { mousePosition = position; s_Mouse.Add(button); }
+        /// <summary>A click that the next frame sees, pointing at target (null for none) and, on a text, at its link of that index.</summary>
+        public static void Click(int button, GameObject target, int link = -1) { s_Mouse.Add(button); PointedObject = target; PointedLink = link; }
         public static void Type(string text) { inputString += text; }
-        internal static void EndFrame() { s_Down.Clear(); s_Mouse.Clear(); inputString = ""; }
+        internal static void EndFrame() { s_Down.Clear(); s_Mouse.Clear(); inputString = ""; PointedObject = null; PointedLink = -1; }
     }
 
     /// <summary>Kept in a JSON file in the run's data folder, written on every change.</summary>
@@ -199,12 +203,12 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        /// <summary>Nothing in the stand-in has 2D physics colliders, so a ray hits nothing unless a collider is on the screen point.</summary>
+        /// <summary>Nothing is placed on a screen, so a ray from the pointer hits the 2D collider of the object a click pointed at, if it has one.</summary>
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
-            var hit = Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => (Vector2)c.transform.position == origin);
-            return new RaycastHit2D { collider = hit };
+            GameObject on = Input.PointedObject;
+            return new RaycastHit2D { collider = on != null && on.activeInHierarchy ? on.GetComponents<Collider2D>().FirstOrDefault(c => c.enabled) : null };
         }
     }
 }

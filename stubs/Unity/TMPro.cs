@@ -27,16 +27,7 @@ namespace TMPro
     public abstract class TMP_Text : Graphic
     {
         [SerializeField] string m_Text = "";
-        TMP_TextInfo m_TextInfo = new TMP_TextInfo();
-        public virtual string text
-        {
-            get => m_Text;
-            set
-            {
-                m_Text = value ?? "";
-                m_TextInfo.linkInfo = Regex.Matches(m_Text, "<link=\"?([^\">]*)\"?>").Select(m => new TMP_LinkInfo { m_Id = m.Groups[1].Value }).ToArray();
-            }
-        }
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public TMP_FontAsset font;
         public float fontSize = 36f;
         public bool enableAutoSizing;
@@ -46,7 +37,11 @@ namespace TMPro
         public Color outlineColor;
         public float outlineWidth;
         public float alpha { get => color.a; set => color = new Color(color.r, color.g, color.b, value); }
-        public TMP_TextInfo textInfo => m_TextInfo;
+        /// <summary>The links of the text as it is now, from its link tags.</summary>
+        public TMP_TextInfo textInfo => new TMP_TextInfo
+        {
+            linkInfo = Regex.Matches(m_Text, "<link=\"?([^\">]*)\"?>").Select(m => new TMP_LinkInfo { m_Id = m.Groups[1].Value }).ToArray()
+        };
         public void SetText(string value) => text = value;
     }
 
@@ -55,12 +50,9 @@ namespace TMPro
 
     public static class TMP_TextUtilities
     {
-        /// <summary>The link the host's pointer is on: the index into that text's links, or -1 when it points elsewhere.</summary>
+        /// <summary>The link the host's pointer is on (its "link" line): the index into that text's links, or -1 when it points elsewhere.</summary>
         public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera) =>
-            PointedText == text ? PointedLink : -1;
-        /// <summary>Set by the host's "link" line: the text and the index of the link the pointer is on.</summary>
-        public static TMP_Text PointedText;
-        public static int PointedLink = -1;
+            text != null && Input.PointedObject == text.gameObject ? Input.PointedLink : -1;
     }
 
     public class TMP_InputField : Selectable

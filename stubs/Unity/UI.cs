@@ -147,11 +147,11 @@ namespace UnityEngine.UI
     }
     public class GraphicRaycaster : Behaviour
     {
-        /// <summary>Nothing is drawn, so a ray finds what the pointer is on only where the host has pointed at an object.</summary>
+        /// <summary>Nothing is drawn, so a ray finds what the pointer is on only where a click of the host has pointed at an object.</summary>
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
-            if (eventData.pointerEnter != null && eventData.pointerEnter.transform.IsChildOf(transform))
-                resultAppendList.Add(new RaycastResult { gameObject = eventData.pointerEnter });
+            GameObject on = Input.PointedObject;
+            if (on != null && on.activeInHierarchy && on.transform.IsChildOf(transform)) resultAppendList.Add(new RaycastResult { gameObject = on });
         }
     }
 }
@@ -180,7 +180,6 @@ namespace UnityEngine.EventSystems
         /// <summary>The event system is kept by Unity only for members src does not call.</summary>
         public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position;
-        public GameObject pointerEnter;
     }
 
     public struct RaycastResult
@@ -195,7 +194,7 @@ namespace UnityEngine.EventSystems
     {
         public static bool Click(GameObject target)
         {
-            var data = new PointerEventData(null) { pointerEnter = target, position = Input.mousePosition };
+            var data = new PointerEventData(null) { position = Input.mousePosition };
             bool handled = false;
             foreach (var h in target.GetComponents<IPointerDownHandler>()) { h.OnPointerDown(data); handled = true; }
             foreach (var h in target.GetComponents<IPointerUpHandler>()) { h.OnPointerUp(data); handled = true; }
@@ -212,12 +211,7 @@ namespace UnityEngine.EventSystems
         {
             if (target.GetComponents<IPointerDownHandler>().Length + target.GetComponents<IPointerUpHandler>().Length + target.GetComponents<IPointerClickHandler>().Length == 0) return false;
             Action hook = null;
-            hook = () =>
-            {
-                StandIn.Player.FrameHooks.Remove(hook);
-                try { Click(target); }
-                catch (Exception e) { StandIn.Player.Log(e); }
-            };
+            hook = () => { StandIn.Player.FrameHooks.Remove(hook); Click(target); };
             StandIn.Player.FrameHooks.Add(hook);
             return true;
         }
