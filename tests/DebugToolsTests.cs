@@ -42,11 +42,17 @@ public class DebugToolsTests
     public void TheOverlayShowsTheLoggedInSessionsRequestsAndItsLogoutCountdown()
     {
         using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"), beforeBoot: () => MCP.appBuild = MCP.AppBuild.Debug);
-        run.LogIn("alice", "secret");
+        // Typed here rather than by LogIn, which goes on to the next screen and so past the login's reply line.
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
+        run.Type("set usernameInputObj alice");
+        run.Type("set passwordInputObj secret");
+        run.Type("key Return");
         // The login's reply line, against this run's server, while the network panel shows.
         Assert.True(run.RunUntil(() => AppRun.Find("MCP/DebugCanvas/networkDataInfo").activeInHierarchy
             && Shown("MCP/DebugCanvas/networkDataInfo").Contains("[SUCCESS] " + MCP.checkLoginURL)));
         Assert.StartsWith(run.Server.SiteURL, MCP.checkLoginURL);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("EULA_Screen") && MCP.appEULADisclaimerData != null));
+        run.Type("call \"Main Camera\" EULA_Screen.Agree");
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
         run.Run(10);

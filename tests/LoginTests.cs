@@ -42,16 +42,16 @@ public class LoginTests
     }
 
     [Fact]
-    public void MemberWhoHasNotAgreedAgreesOnTheEulaScreenThenGoesHome()
+    public void NewMemberAgreesOnTheEulaScreenThenGoesHome()
     {
-        using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.Edit("alice", a => { a.eulaAgreed = false; a.disclaimerAgreed = false; }); });
-        run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("EULA_Screen") && MCP.appEULADisclaimerData != null));
-        Assert.Equal(MCP.appEULADisclaimerData.eulaText, Shown("eulaText"));
+        using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
+        run.LogIn("alice", "secret", agreeToEula: false);
+        Assert.True(AppRun.SceneLoaded("EULA_Screen"));
+        Assert.Equal(run.Server.Store.Read(d => d.eula.eulaText), Shown("eulaText"));
         run.Type("call \"Main Camera\" EULA_Screen.Agree");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
         var account = run.Server.Store.Find("alice");
-        Assert.True(account.eulaAgreed && account.disclaimerAgreed);
+        Assert.Equal(run.Server.Store.Read(d => (d.eula.eulaVersion, d.eula.disclaimerVersion)), (account.eulaVersion, account.disclaimerVersion));
     }
 
     [Fact]

@@ -54,7 +54,7 @@ namespace OneSignalSDK
 
 namespace OneSignalSDK.Notifications.Models
 {
-    public enum NotificationPermission { Default = -1, NotDetermined = 0, Denied = 1, Authorized = 2, Provisional = 3, Ephemeral = 4 }
+    public enum NotificationPermission { Default = -1, NotDetermined = 0, Denied = 1, Authorized = 2 }
 }
 
 namespace OneSignalSDK.User.Models

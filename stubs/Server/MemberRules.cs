@@ -169,7 +169,7 @@ namespace StandIn
             [51] = "ShortTermMemoryAssessment", [1] = "AttentionAssessmentBaseGame", [7] = "DigitSpan", [2] = "CorsiBlocks",
             [4] = "BalanceAssessment", [52] = "LongTermMemoryAssessment", [10] = "ReadingAssessment", [3] = "SelfAssessment",
             [121] = "ShortTermMemoryAssessmentJunior", [8] = "TaskSwitchingAssessment", [9] = "GoNoGoAssessment",
-            [122] = "LongTermMemoryAssessmentJunior", [6] = "TimingAssessment",
+            [122] = "LongTermMemoryAssessmentJunior",
         };
 
         /// <summary>The last upload of each assessment for each insight number.</summary>
@@ -178,7 +178,7 @@ namespace StandIn
 
         /// <summary>
         /// An upload's score out of 100:
-        /// - trial lists (attention, task switching, go/no-go, timing, memory, reading, Corsi and
+        /// - trial lists (attention, task switching, go/no-go, memory, reading, Corsi and
         ///   digit span blocks): the share of correct answers among the trials that are not
         ///   practice (isPractice/is_practice "1" or trialType "P");
         /// - junior memory: numberCorrect out of the correct answers asked for;

@@ -32,8 +32,6 @@ namespace StandIn
                 maintenance_start_date = r.Member.maintenanceStartDate,
             }));
             Map("CourseData/StartNextCourse.php", StartNextCourse, writes: true);
-            // Assigned by the app but never posted to; it does what StartNextCourse does.
-            Map("CourseData/UpdateNextCourse.php", StartNextCourse, writes: true);
             Map("CourseData/GetDaysOnCourse.php", r => Json(new
             {
                 days_on_course = MemberRules.DaysOnCourse(r.Member, r.Now),
@@ -93,8 +91,8 @@ namespace StandIn
             maintenance_start_date = a.maintenanceStartDate,
             currentCourseInfo = CourseInfo(a, a.currentCourse),
             nextCourseInfo = CourseInfo(a, a.nextCourse),
-            eulaAgreed = a.eulaAgreed,
-            disclaimerAgreed = a.disclaimerAgreed,
+            eulaAgreed = Agreed(a.eulaVersion, Data.eula.eulaVersion),
+            disclaimerAgreed = Agreed(a.disclaimerVersion, Data.eula.disclaimerVersion),
             guid = a.guid,
             memberProfile = MemberProfile(a, now),
             userAppType = ServerAppType(a.appType),
@@ -236,20 +234,15 @@ namespace StandIn
             return r.Member.orderStartState.ToString();
         }
 
+        /// <summary>Keeps the version the member agreed to: the one the app showed.</summary>
         string Agree(Request r, bool eula)
         {
-            if (eula)
-            {
-                r.Member.eulaAgreed = true;
-                r.Member.eulaVersion = r["version"];
-            }
-            else
-            {
-                r.Member.disclaimerAgreed = true;
-                r.Member.disclaimerVersion = r["version"];
-            }
+            if (eula) r.Member.eulaVersion = r["version"];
+            else r.Member.disclaimerVersion = r["version"];
             return "1";
         }
+
+        static bool Agreed(string agreedVersion, string currentVersion) => !string.IsNullOrEmpty(agreedVersion) && agreedVersion == currentVersion;
 
         /// <summary>
         /// The kept links, each "{postfix}" link once per app-type postfix (1 to 5), and the video
@@ -298,12 +291,8 @@ namespace StandIn
                 5 => "junior v3.89-1.57",
                 _ => "women v3.89-2.51",
             };
-            string folder = Path.Combine(m_Resources, "Text");
-            string[] extensions = { ".txt", ".json", ".bytes", ".csv" };
-            string file = Directory.Exists(folder)
-                ? Directory.GetFiles(folder).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name && extensions.Contains(Path.GetExtension(f)))
-                : null;
-            if (file == null) throw new Refusal(404, "NO_TEXT_FILE");
+            string file = Path.Combine(m_Resources, "Text", name + ".txt");
+            if (!File.Exists(file)) throw new Refusal(404, "NO_TEXT_FILE");
             return File.ReadAllText(file).TrimStart('\uFEFF');
         }
     }

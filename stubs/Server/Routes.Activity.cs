@@ -16,7 +16,7 @@ namespace StandIn
         {
             Map("Activity/ExercisePicker/ExercisePicker.php", ExercisePicker, writes: true);
             Map("Activity/GetActivityData.php", GetActivityData, writes: true);
-            Map("Activity/GetActivitySchedule.php", r => Json(Schedule(r.Member)));
+            Map("Activity/GetActivitySchedule.php", GetActivitySchedule);
             Map("Activity/AreOblavanBoostsActive.php", AreOblavanBoostsActive);
             Map("Activity/UpdateSeenOblavanBoost.php", r => (r.Member.profile.seenOblavanBoost = r.Int("seenOblavanBoost", 1)).ToString(), writes: true);
             Map("Activity/SubmitActivityRating.php", SubmitActivityRating, writes: true);
@@ -73,7 +73,7 @@ namespace StandIn
             Account a = r.Member;
             if (a.activity.guid == null) ExercisePicker(r);
             List<string> Ids(string kind) => Data.exercises.TryGetValue(kind, out List<string> ids) && ids.Count > 0 ? ids : new List<string> { "0" };
-            int level(string kind) => MemberRules.Level(Data, a, kind);
+            int dLevel = MemberRules.Level(Data, a, "D"), fLevel = MemberRules.Level(Data, a, "F"), sLevel = MemberRules.Level(Data, a, "S");
             return Json(new
             {
                 id = a.activity.id,
@@ -84,23 +84,27 @@ namespace StandIn
                 exerciseD_AltIDs = string.Join(",", MemberRules.Alternatives(Ids("D"))),
                 exerciseF_AltIDs = string.Join(",", MemberRules.Alternatives(Ids("F"))),
                 exerciseS_AltIDs = string.Join(",", MemberRules.Alternatives(Ids("S"))),
-                DLevel = level("D"),
-                FLevel = level("F"),
-                SLevel = level("S"),
+                DLevel = dLevel,
+                FLevel = fLevel,
+                SLevel = sLevel,
                 numRatingsForUpdate = Math.Max(1, Data.ratingsPerLevel),
                 scheduleID = int.TryParse(a.scheduleId, out int schedule) ? schedule : 1,
                 seenOblavanBoost = a.profile.seenOblavanBoost,
                 numDRatingsSubmitted = MemberRules.RatingsOfKind(a, "D"),
                 numFRatingsSubmitted = MemberRules.RatingsOfKind(a, "F"),
                 numSRatingsSubmitted = MemberRules.RatingsOfKind(a, "S"),
-                exerciseDLevelGUID = MemberRules.LevelGuid(a, "D", level("D")),
-                exerciseFLevelGUID = MemberRules.LevelGuid(a, "F", level("F")),
-                exerciseSLevelGUID = MemberRules.LevelGuid(a, "S", level("S")),
+                exerciseDLevelGUID = MemberRules.LevelGuid(a, "D", dLevel),
+                exerciseFLevelGUID = MemberRules.LevelGuid(a, "F", fLevel),
+                exerciseSLevelGUID = MemberRules.LevelGuid(a, "S", sLevel),
             });
         }
 
-        List<string> Schedule(Account a) =>
-            Data.schedules.TryGetValue(a.scheduleId ?? "1", out List<string> days) ? days : Data.schedules.Values.FirstOrDefault() ?? new List<string>();
+        /// <summary>
+        /// The schedule the app asks for: the scheduleID GetActivityData gave it. The app cannot run a
+        /// session on an empty schedule, so an unknown ID is refused (the app retries, then offers a retry).
+        /// </summary>
+        string GetActivitySchedule(Request r) =>
+            Data.schedules.TryGetValue(r["ActivityScheduleID"] ?? "", out List<string> days) ? Json(days) : throw new Refusal(404, "NO_SCHEDULE");
 
         /// <summary>"1,0"-style: an activity's boost (a mental task on top) is on once the member has rated that exercise ratingsBeforeBoost times.</summary>
         string AreOblavanBoostsActive(Request r)
@@ -132,19 +136,8 @@ namespace StandIn
             return r.Member.ratings.Count.ToString();
         }
 
-        /// <summary>Every stored rating, oldest first ("[]" when there are none, which the app checks for).</summary>
-        string RetrieveActivityRating(Request r) => Json(r.Member.ratings.OrderBy(x => x.timeStamp).Select(x => new
-        {
-            timeStamp = Sql(x.timeStamp),
-            oblavanDay = x.oblavanDay.ToString(),
-            sessionNumber = x.sessionNumber.ToString(),
-            codeID = x.codeID,
-            level = x.level.ToString(),
-            difficulty = x.difficulty.ToString(),
-            rating = x.rating.ToString("f2", System.Globalization.CultureInfo.InvariantCulture),
-            comment = x.deviceModel,
-            exerciseLevelGUID = x.exerciseLevelGUID,
-        }));
+        /// <summary>Every stored rating's time, oldest first ("[]" when there are none, which the app checks for); the app reads nothing else.</summary>
+        string RetrieveActivityRating(Request r) => Json(r.Member.ratings.OrderBy(x => x.timeStamp).Select(x => new { timeStamp = Sql(x.timeStamp) }));
 
         string GetRatingHurtStrikesInfo(Request r)
         {

@@ -12,7 +12,7 @@ namespace StandIn
         static readonly Dictionary<string, int> UploadPaths = new Dictionary<string, int>
         {
             ["PostAttentionData.php"] = 1, ["PostCorsiData.php"] = 2, ["PostSelfAssessmentData.php"] = 3, ["PostBalanceData.php"] = 4,
-            ["PostShortMemoryAssessmentData.php"] = 51, ["PostLongMemoryAssessmentData.php"] = 52, ["PostTimingAssessmentData.php"] = 6,
+            ["PostShortMemoryAssessmentData.php"] = 51, ["PostLongMemoryAssessmentData.php"] = 52,
             ["PostDigitSpanData.php"] = 7, ["PostTaskSwitchingData.php"] = 8, ["PostGoNoGoData.php"] = 9, ["PostReadingData.php"] = 10,
             ["PostShortMemoryAssessmentJuniorData.php"] = 121, ["PostLongMemoryAssessmentJuniorData.php"] = 122,
         };
@@ -27,7 +27,6 @@ namespace StandIn
             Map("MemberProfile/UpdateInsightNumber.php", UpdateInsightNumber, writes: true);
             Map("Insight/MissedInsightCheck.php", MissedInsightCheck);
             Map("Insight/GetInsightAssessmentSanityNumber.php", GetInsightAssessmentSanityNumber);
-            Map("Insight/GetDaysSinceLastInsight.php", r => MemberRules.DaysSinceLastInsight(r.Member, r.Now).ToString());
             Map("Insight/HasUserDoneReadingAssessment.php", r => r.Member.insightUploads.Any(u => u.assessment == 10) ? "1" : "0");
             Map("Insight/CollectSAQuestions.php", r => Json(Data.selfAssessmentQuestions), member: false);
             Map("Insight/GetPreviousSelfAssessmentResults.php", GetPreviousSelfAssessmentResults);
@@ -91,7 +90,7 @@ namespace StandIn
             return Json(new
             {
                 processed = true,
-                insightDueDateChecked = due.ToString(MemberRules.DateFormat),
+                insightDueDateChecked = due.ToString(MemberRules.DateFormat, System.Globalization.CultureInfo.InvariantCulture),
                 daysSinceLastDueDate = sinceDue,
                 daysOverdue = overdue,
                 missedInsight = a.profile.currentInsightNumberVanity > 0 && overdue > Data.insightGraceDays,

@@ -104,7 +104,7 @@ namespace StandIn
                 GeneralEntry entry = general.FirstOrDefault(g => g.insightNumber == insight);
                 indices.Add(index);
                 numbers.Add(insight + 1);
-                dates.Add(upload.received.ToString(MemberRules.DateFormat));
+                dates.Add(upload.received.ToString(MemberRules.DateFormat, System.Globalization.CultureInfo.InvariantCulture));
                 commitments.Add(entry?.commitment ?? MemberRules.Commitment(r.Member, upload.received, Data.insightIntervalDays));
                 devices.Add(int.TryParse(entry?.device ?? upload.device, out int device) ? device : 0);
                 inputs.Add(int.TryParse(entry?.input ?? upload.input, out int input) ? input : 0);

@@ -74,12 +74,15 @@ namespace StandIn
                 {
                     return (refusal.Status, refusal.Message);
                 }
+                catch (Exception error)
+                {
+                    Console.Error.WriteLine(path + ": " + error);
+                    return (500, error.Message);
+                }
             }
         }
 
         static string Json(object value) => JsonSerializer.Serialize(value, AnswerOptions);
-
-        static string Sql(DateTime time) => MemberRules.Sql(time);
 
         static string Sql(DateTime? time) => time.HasValue ? MemberRules.Sql(time.Value) : null;
 

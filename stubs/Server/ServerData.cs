@@ -162,7 +162,7 @@ namespace StandIn
         public static List<ResultCategory> Defaults() => new List<ResultCategory>
         {
             Make("stm", 1, 1, 51, 121), Make("ler", 2, 1, 52, 122), Make("wrk", 3, 1, 7), Make("vis", 4, 1, 2),
-            Make("con", 5, 2, 1), Make("inh", 6, 2, 9), Make("tsw", 7, 2, 8), Make("rsp", 8, 2, 6),
+            Make("con", 5, 2, 1), Make("inh", 6, 2, 9), Make("tsw", 7, 2, 8),
             Make("bal", 9, 3, 4), Make("rea", 10, 3, 10),
         };
 
@@ -230,8 +230,7 @@ namespace StandIn
         public string accountType = "normal";
         public string accountOrigin = "app";
         public string referringUrl = "";
-        public bool eulaAgreed = true;
-        public bool disclaimerAgreed = true;
+        /// <summary>The EULA and disclaimer versions the member agreed to; agreed means the current version's.</summary>
         public string eulaVersion;
         public string disclaimerVersion;
         public bool exerciseTester;
@@ -349,7 +348,7 @@ namespace StandIn
     {
         /// <summary>The member's insight number (vanity) when it was uploaded.</summary>
         public int insightNumber;
-        /// <summary>The assessment's upload number: 1 attention, 2 Corsi, 3 self-assessment, 4 balance, 51/52 memory, 6 timing, 7 digit span, 8 task switching, 9 go/no-go, 10 reading, 121/122 junior memory.</summary>
+        /// <summary>The assessment's upload number: 1 attention, 2 Corsi, 3 self-assessment, 4 balance, 51/52 memory, 7 digit span, 8 task switching, 9 go/no-go, 10 reading, 121/122 junior memory.</summary>
         public int assessment;
         public string json;
         public string highestForward;

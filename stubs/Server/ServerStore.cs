@@ -23,9 +23,7 @@ namespace StandIn
         {
             m_File = Path.GetFullPath(dataFile);
             Data = File.Exists(m_File) ? JsonSerializer.Deserialize<ServerData>(File.ReadAllText(m_File), FileOptions) : new ServerData();
-            // Paid, and the exercise tester's way past payment, are never taken from the file: only a caller in this
-            // process (a test's MarkPaid or Edit) sets them.
-            foreach (Account account in Data.accounts) { account.hasPaid = "0"; account.exerciseTester = false; Complete(account); }
+            foreach (Account account in Data.accounts) { Complete(account); NotFromFile(account); }
             Save();
         }
 
@@ -65,11 +63,15 @@ namespace StandIn
             lock (Sync) return read(Data);
         }
 
-        public Account Find(string username) =>
-            username == null ? null : Data.accounts.FirstOrDefault(a => string.Equals(a.username, username, StringComparison.OrdinalIgnoreCase));
+        public Account Find(string username)
+        {
+            lock (Sync) return username == null ? null : Data.accounts.FirstOrDefault(a => string.Equals(a.username, username, StringComparison.OrdinalIgnoreCase));
+        }
 
-        public Account FindByGuid(string guid) =>
-            guid == null ? null : Data.accounts.FirstOrDefault(a => a.guid == guid);
+        public Account FindByGuid(string guid)
+        {
+            lock (Sync) return guid == null ? null : Data.accounts.FirstOrDefault(a => a.guid == guid);
+        }
 
         public void Save()
         {
@@ -81,6 +83,27 @@ namespace StandIn
                 File.WriteAllText(temp, JsonSerializer.Serialize(Data, FileOptions));
                 File.Move(temp, m_File, true);
             }
+        }
+
+        /// <summary>
+        /// What the file never sets, as for a new account: paid, the exercise tester's way past payment,
+        /// the EULA and disclaimer agreed, and whatever would put off the end of the course (a longer
+        /// or other kind of course, a start after today, a next course, maintenance, another member
+        /// type). Only a caller in this process (a test's MarkPaid or Edit) sets them.
+        /// </summary>
+        static void NotFromFile(Account account)
+        {
+            var fresh = new Account();
+            account.hasPaid = fresh.hasPaid;
+            account.exerciseTester = fresh.exerciseTester;
+            account.eulaVersion = account.disclaimerVersion = null;
+            account.memberType = fresh.memberType;
+            account.nextCourse = null;
+            account.nextProductGuid = account.maintenanceStartDate = null;
+            Course course = account.currentCourse;
+            DateTime start = course.startDate < DateTime.Today ? course.startDate : DateTime.Today;
+            account.currentCourse = new Course { id = course.id, orderGuid = course.orderGuid, dateOrdered = course.dateOrdered, startDate = start };
+            if (account.firstCourseStart > start) account.firstCourseStart = start;
         }
 
         /// <summary>
