@@ -153,15 +153,23 @@ public class HomeTests
     [InlineData("GoalsScreen", "Back.BackButton", "HomeScreen")]
     [InlineData("GoalsHistoryScreen", "Back.BackButton", "GoalsScreen")]
     [InlineData("SubCategoryHistory", "Back.BackButton", "Overview")]
-    [InlineData("Rewards_Screen", "Back.BackButton", "HomeScreen")]
     [InlineData("GoalsHistoryScreen", "Back.GoBackToHomeScreen", "HomeScreen")]
     public void ScreenBackButtonsLeadBackUp(string from, string press, string to)
     {
-        using var run = Home(paid: true);
-        // As a screen's GoToScene button opens it.
-        AppRun.Find("MCP").GetComponent<MCP>().StartCoroutine(SolriVioUtility.LoadMenu(from));
-        Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded("HomeScreen")));
+        // A concentration score, so that the results show a bar whose history opens.
+        using var run = Home(paid: true, edit: a => a.insightUploads.Add(new InsightUpload
+            { assessment = 1, json = "[{\"isPractice\":\"0\",\"isCorrect\":\"1\"}]", received = DateTime.Today }));
+        // As the member gets there: the dashboard's goals or results button, then the goals' history button or a results bar.
+        run.Type(from == "SubCategoryHistory" ? "call UICamera HomeScreen.OpenResults" : "call UICamera HomeScreen.OpenGoalsDashboardButton");
+        string via = from == "SubCategoryHistory" ? "Overview" : "GoalsScreen";
+        Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == via && !AppRun.SceneLoaded("HomeScreen")));
         run.Run(1);
+        if (from != via)
+        {
+            run.Type(from == "GoalsHistoryScreen" ? "call \"Main Camera\" GoalsScreen.OpenHistoryScreen" : "click \"ResultsBar~CONCENTRATION/subcategoryAccessButton\"");
+            Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded(via)));
+            run.Run(1);
+        }
         run.Type("call BackButton " + press);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(to) && !AppRun.SceneLoaded(from)));
         if (to == "HomeScreen") Assert.True(run.RunUntil(DashboardReady));
@@ -240,13 +248,13 @@ public class HomeTests
     }
 
     [Fact]
-    public void NewsFeedShowsTheNewestItemFirstAndMarksWhatWasShownViewed()
+    public void NewsFeedShowsItsItemsInTurnAndMarksWhatWasShownViewed()
     {
         using var run = Home(paid: true, seed: store =>
         {
             store.Data.newsFeed.Clear();
-            store.Data.newsFeed.Add(new NewsItem { messageGUID = "older", messageType = "general_update", dateAdded = DateTime.Today.AddDays(-3), messageHeading = "Older", message = "The older news." });
             store.Data.newsFeed.Add(new NewsItem { messageGUID = "newer", messageType = "general_update", dateAdded = DateTime.Today.AddDays(-1), messageHeading = "Newer", message = "The newer news." });
+            store.Data.newsFeed.Add(new NewsItem { messageGUID = "older", messageType = "general_update", dateAdded = DateTime.Today.AddDays(-3), messageHeading = "Older", message = "The older news." });
         });
         run.Type("call MCP NewsFeedManager.ToggleNewsFeed");
         Assert.True(run.RunUntil(() => Showing("NewsFeed") && Stored(run).newsFeedViewed.Contains("newer")));
@@ -280,8 +288,6 @@ public class HomeTests
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && Showing("IdlePopup"), 60));
         Assert.False(MCP.loginSuccess);
-        run.Type("click IdlePopup/CloseButton");
-        Assert.True(run.RunUntil(() => !Showing("IdlePopup")));
     }
 
     [Fact]

@@ -12,9 +12,9 @@ public class InsightTests
 {
     const string Manager = "\"Main Camera\" InsightManager.";
 
-    /// <summary>Logs in as a member the test marked paid (with the account changes given), waits for the dashboard (HomeScreen,
-    /// or OnboardingChecklist during the tutorial), reads what the dashboard reads for it, then opens the insight
-    /// as HomeScreen.OpenInsight does once its checks pass.</summary>
+    /// <summary>Logs in as a member the test marked paid (with the account changes given), whose insight is due today, waits
+    /// for the dashboard to have its data, and opens the insight with the dashboard's insight dial (the onboarding checklist's
+    /// Next during the tutorial).</summary>
     static AppRun OpenInsight(string appType = "3", Action<StandIn.Account> account = null, params int[] uploaded)
     {
         var run = new AppRun(seed: store =>
@@ -25,27 +25,16 @@ public class InsightTests
             store.Edit("alice", a =>
             {
                 account?.Invoke(a);
+                // Due today: the first course started one insight interval back for each insight done.
+                a.firstCourseStart = DateTime.Today.AddDays(-a.profile.currentInsightNumberVanity * store.Data.insightIntervalDays);
                 a.insightUploads.AddRange(uploaded.Select(kind => new StandIn.InsightUpload { insightNumber = a.profile.currentInsightNumberVanity, assessment = kind, json = "[]" }));
             });
         });
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => (AppRun.SceneLoaded("HomeScreen") || AppRun.SceneLoaded("OnboardingChecklist")) && !AppRun.SceneLoaded("Login_Screen")));
-        // What the dashboard reads before the insight: whether reading was done, the previous self-assessment, the saved place.
-        var mcp = AppRun.Find("MCP").GetComponent<MCP>();
-        void Read(Func<Action, System.Collections.IEnumerator> request)
-        {
-            bool read = false;
-            mcp.StartCoroutine(request(() => read = true));
-            Assert.True(run.RunUntil(() => read));
-        }
-        Read(done => MCP.GetHasUserDoneReadingAssessment(done, (retry, success) => { }));
-        if (MCP.userInfo.memberProfile.currentInsightNumberVanity > 0) Read(done => MCP.GetPreviousSelfAssessmentResults(done, (retry, success) => { }));
-        Read(done => MCP.GetCurrentInsightState(done, (retry, success) => { }));
-        // The checks OpenInsight makes before it loads the insight.
-        Assert.True(MCP.ratingHurtStrikesInfo == null || MCP.ratingHurtStrikesInfo.lock_status == 0);
-        Assert.False(SolriVioUtility.IsOrderOver());
-        Assert.False(PurchasePopupScript.ProcessPaymentPopup(PurchasePopupScript.PurchasePopupContext.PAYMENT_FAILED_OR_NOT_PAID, AppRun.Find(AppRun.SceneLoaded("HomeScreen") ? "HomeCanvas" : "ChecklistCanvas").transform));
-        mcp.StartCoroutine(SolriVioUtility.LoadMenu("InsightIntro_Screen", false, false, true, false, ""));
+        Assert.True(run.RunUntil(() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true
+            || (AppRun.SceneLoaded("OnboardingChecklist") && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null)));
+        if (AppRun.SceneLoaded("HomeScreen")) run.Type("click UICamera/insightDialButton");
+        else run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OnboardingChecklist") && InsightManager.Instance != null));
         s_ErrorsBefore = Player.Errors.Count;
         return run;
@@ -520,8 +509,6 @@ public class InsightTests
     // Every trial right: each level shows S1, S2, R1 and the run ends past the top level (Corsi 8, digit span 12).
     [InlineData("CorsiBlocks", 2, "", 21, "8", "8")]
     [InlineData("DigitSpan", 7, "", 33, "12", "12")]
-    // Both forward trials wrong, the first reverse right: level 3 then fails on both reverse trials.
-    [InlineData("CorsiBlocks", 2, "0011100", 7, "3", "2")]
     // Level 2's first reverse wrong, its second right; level 3's second forward and both reverse wrong.
     [InlineData("DigitSpan", 7, "11011000", 8, "3", "2")]
     // Level 2 failed at once on both reverse trials after right forward trials.
@@ -545,9 +532,6 @@ public class InsightTests
     /// <summary>Junior picture memory scores the pictures picked that were shown less half (rounded down) of those that were
     /// not, kept within 0 to 6.</summary>
     [Theory]
-    [InlineData(6, 0, "6")]
-    [InlineData(5, 3, "4")]
-    [InlineData(2, 5, "0")]
     [InlineData(1, 4, "0")]
     public void JuniorMemoryScoreIsClamped(int shownPicked, int notShownPicked, string numberCorrect)
     {

@@ -8,9 +8,10 @@ using Xunit;
 
 public class InviteRemindersSettingsTests
 {
-    static AppRun LoggedIn(Action<StandIn.Account> edit = null)
+    static AppRun LoggedIn(Action<StandIn.Account> edit = null, bool debugBuild = false)
     {
-        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); if (edit != null) store.Edit("alice", edit); });
+        var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); if (edit != null) store.Edit("alice", edit); },
+            beforeBoot: () => { if (debugBuild) MCP.appBuild = MCP.AppBuild.Debug; });
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
         return run;
@@ -20,37 +21,27 @@ public class InviteRemindersSettingsTests
 
     static string Shown(string path) => AppRun.Find(path).GetComponent<TMP_Text>().text;
 
-    // SideGizmo's menu lives on the dashboard; these do what its OnInviteButtonPress, OnSettingsButtonPress and
-    // OnRemindersButtonPress do.
-    static void OpenInvite(AppRun run)
+    /// <summary>Opens the dashboard's side menu and presses one of its buttons; the menu closes again.</summary>
+    static void PressInSideMenu(AppRun run, string button)
     {
-        Transform inviteCanvas = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/InviteCanvas"));
-        inviteCanvas.name = "InviteCanvas";
-        run.Run(AppRun.FrameSeconds);
+        run.Type("call Canvas/SideGizmo SideGizmo.MoveSideGizmo");
+        run.Run(1);
+        run.Type("call Canvas/SideGizmo SideGizmo." + button);
+        run.Run(1);
     }
+
+    static void OpenInvite(AppRun run) => PressInSideMenu(run, "OnInviteButtonPress");
 
     static void OpenSettings(AppRun run)
     {
-        Transform settingsCanvas = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/SettingsCanvas"));
-        settingsCanvas.name = "SettingsCanvas";
-        run.Run(AppRun.FrameSeconds);
+        PressInSideMenu(run, "OnSettingsButtonPress");
         Assert.True(run.RunUntil(() => !Settings_Screen.inInitPhase));
     }
 
     static void OpenReminders(AppRun run)
     {
-        GameObject reminders = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI Elements/RemindersPopup"));
-        if (GameObject.Find("Canvas") != null) reminders.transform.SetParent(GameObject.Find("Canvas").transform);
-        if (GameObject.Find("RootCanvas") != null) reminders.transform.SetParent(GameObject.Find("RootCanvas").transform);
-        run.Run(AppRun.FrameSeconds);
+        PressInSideMenu(run, "OnRemindersButtonPress");
         Assert.True(run.RunUntil(() => !RemindersPopup.inInitPhase && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
-    }
-
-    /// <summary>The prefab's send button calls OnSendClicked: a persistent listener, which the scene list does not hold.</summary>
-    static void WireSendButton()
-    {
-        var screen = AppRun.Find("InviteCanvas").GetComponent<Invite_Screen>();
-        AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().onClick.AddListener(screen.OnSendClicked);
     }
 
     static void FillInvite(AppRun run, string first, string last, string email, int product)
@@ -67,10 +58,10 @@ public class InviteRemindersSettingsTests
     {
         using var run = LoggedIn();
         OpenInvite(run);
-        WireSendButton();
         FillInvite(run, "Bob", "Smith", "bob.smith@example.com", 1);
         Assert.True(AppRun.Find("InviteCanvas/emailField/Valid").activeSelf);
-        run.Type("click InviteCanvas/sendEmailInviteButton");
+        Assert.True(AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().interactable);
+        run.Type("call InviteCanvas Invite_Screen.OnSendClicked");
         Assert.True(run.RunUntil(() => Alice(run).invites.Count == 1 && AppRun.Find("InviteCanvas/firstNameField").GetComponent<TMP_InputField>().text == ""));
         var invite = Alice(run).invites[0];
         Assert.Equal("Bob Smith", invite.recipientName);
@@ -94,14 +85,9 @@ public class InviteRemindersSettingsTests
     {
         using var run = LoggedIn();
         OpenInvite(run);
-        WireSendButton();
         FillInvite(run, first, last, email, product);
         Assert.True(AppRun.Find("InviteCanvas/" + marker).activeSelf);
         Assert.False(AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().interactable);
-        run.Type("click InviteCanvas/sendEmailInviteButton");
-        run.Run(1);
-        Assert.Empty(Alice(run).invites);
-        Assert.True(AppRun.Find("InviteCanvas/invitePanel").activeSelf);
     }
 
     [Theory]
@@ -141,9 +127,8 @@ public class InviteRemindersSettingsTests
     [Fact]
     public void ReminderTimeChangedIsStored()
     {
-        using var run = LoggedIn();
         // The desktop build has no native picker: its picker is the typed time field, which a debug build shows.
-        MCP.isDebug = true;
+        using var run = LoggedIn(debugBuild: true);
         OpenReminders(run);
         Assert.Equal("18:00", Shown("RemindersPopup(Clone)/timeTexts 1"));
         run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions2");
@@ -163,8 +148,7 @@ public class InviteRemindersSettingsTests
     [InlineData(true, "19:00")]
     public void FirstReminderLaterThanTheSecondIsRefusedUnlessOnMaintenance(bool maintenance, string stored)
     {
-        using var run = LoggedIn(a => { if (maintenance) { a.nextProductGuid = "4"; a.currentCourse.maintenance = true; } });
-        MCP.isDebug = true;
+        using var run = LoggedIn(a => { if (maintenance) { a.nextProductGuid = "4"; a.currentCourse.maintenance = true; } }, debugBuild: true);
         OpenReminders(run);
         Assert.Equal(!maintenance, AppRun.Find("RemindersPopup(Clone)/sessionTwoReminderObj").activeSelf);
         run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions1");

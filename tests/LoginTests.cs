@@ -117,17 +117,31 @@ public class LoginTests
     }
 
     [Theory]
-    [InlineData("alice", "", false)]
-    [InlineData("", "secret", false)]
-    [InlineData("alice", "secret", true)]
-    public void LoginButtonIsOnOnlyWithBothFieldsFilled(string username, string password, bool on)
+    [InlineData("alice", "", true, false)]
+    // Both filled while the server has not yet answered the version check.
+    [InlineData("alice", "secret", false, false)]
+    [InlineData("alice", "secret", true, true)]
+    public void LoginButtonIsOnOnlyWithBothFieldsFilledOnceTheVersionIsChecked(string username, string password, bool versionChecked, bool on)
     {
         using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
-        run.Run(1);
-        if (username.Length > 0) run.Type("set usernameInputObj " + username);
-        if (password.Length > 0) run.Type("set passwordInputObj " + password);
-        run.Type("call \"Main Camera\" Login_Screen.CheckIfLoginButtonActive");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null
+            && UnityEngine.Networking.UnityWebRequest.Sent.Exists(r => r.url == MCP.checkVersionURL)));
+        // The server's answer is taken in on a later frame.
+        Assert.Null(MCP.cortexVersion);
+        if (versionChecked)
+        {
+            Assert.True(run.RunUntil(() => MCP.cortexVersion != null));
+            run.Run(1);
+        }
+        // Unchecked, the lines are typed before a frame passes.
+        void Type(string line)
+        {
+            if (versionChecked) run.Type(line);
+            else Assert.True(run.Device.Run(line) && run.Device.LastError == null);
+        }
+        if (username.Length > 0) Type("set usernameInputObj " + username);
+        if (password.Length > 0) Type("set passwordInputObj " + password);
+        Type("call \"Main Camera\" Login_Screen.CheckIfLoginButtonActive");
         Assert.Equal(on, AppRun.Find("loginButton").GetComponent<UnityEngine.UI.Button>().interactable);
     }
 }

@@ -10,12 +10,13 @@ public class OnboardingPersonalisationTests
     const string Checklist = "call \"Main Camera\" OnboardingChecklist.";
     const string Personalise = "call \"Main Camera\" PersonalisationManager.";
 
-    static AppRun LogInAt(string tutorialStep, Action<StandIn.Account> edit = null)
+    static AppRun LogInAt(string tutorialStep, Action<StandIn.Account> edit = null, bool paid = false)
     {
         var run = new AppRun(seed: store =>
         {
             store.AddAccount("alice", "secret");
             store.Edit("alice", a => { a.profile.tutorialStep = tutorialStep; edit?.Invoke(a); });
+            if (paid) store.MarkPaid("alice");
         });
         run.LogIn("alice", "secret");
         return run;
@@ -81,12 +82,11 @@ public class OnboardingPersonalisationTests
 
     [Theory]
     [InlineData("1", false, false, "TTTT")]
-    [InlineData("3", false, false, "DDTT")]
     [InlineData("2", true, false, "DTLL")]
     [InlineData("3", true, true, "DDTT")]
     public void ChecklistTicksTheStepsDoneAndLocksLaterOnesForUnpaidFreeInsight(string step, bool freeInsight, bool paid, string statuses)
     {
-        using var run = LogInAt(step, a => { if (freeInsight) FreeInsight(a); if (paid) a.hasPaid = "1"; });
+        using var run = LogInAt(step, a => { if (freeInsight) FreeInsight(a); }, paid);
         Assert.True(run.RunUntil(ChecklistShown));
         string Text(char s) => MCP.Text(s == 'D' ? "onboarding_checklist_status01" : s == 'T' ? "onboarding_checklist_status02" : "onboarding_checklist_status03");
         Assert.Equal(statuses.Select(Text), Enumerable.Range(1, 4).Select(Status));

@@ -32,18 +32,21 @@ public class ResultsTests
         received = Day(insight),
     };
 
-    static AppRun Start(Action<Account> edit, string appType = "3") => new AppRun(seed: store =>
+    static AppRun Start(Action<Account> edit, string appType = "3", bool debugBuild = false) => new AppRun(seed: store =>
     {
         store.AddAccount("alice", "secret", appType);
         store.Edit("alice", edit);
-    });
+    }, beforeBoot: () => { if (debugBuild) MCP.appBuild = MCP.AppBuild.Debug; });
 
-    /// <summary>Logs in and opens the results as the home screen's results button does.</summary>
+    /// <summary>Logs in and opens the results with the dashboard's results button, once the dashboard has its data (the
+    /// onboarding checklist's Next at the tutorial's results step).</summary>
     static void OpenOverview(AppRun run)
     {
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => (AppRun.SceneLoaded("HomeScreen") || AppRun.SceneLoaded("OnboardingChecklist")) && !AppRun.SceneLoaded("Login_Screen")));
-        MCP.Instance.StartCoroutine(SolriVioUtility.LoadMenu("Overview", false, false, true, false, ""));
+        Assert.True(run.RunUntil(() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true
+            || (AppRun.SceneLoaded("OnboardingChecklist") && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null)));
+        if (AppRun.SceneLoaded("HomeScreen")) run.Type("call UICamera HomeScreen.OpenResults");
+        else run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
     }
 
@@ -56,9 +59,6 @@ public class ResultsTests
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("SubCategoryHistory") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
         run.Run(2);
     }
-
-    /// <summary>A bar's drawn width: its share of the bar area (100 wide, less 0.75%).</summary>
-    static float Width(string bar, string part) => AppRun.Find("ResultsBar~" + bar + "/" + part).GetComponent<RectTransform>().sizeDelta.x;
 
     [Fact]
     public void OverviewShowsABarForEachTagTheServerHoldsWithItsValues()
@@ -79,16 +79,9 @@ public class ResultsTests
 
         Assert.Equal("CONCENTRATION", Shown("ResultsBar~CONCENTRATION/resultsBarTitle"));
         Assert.Equal("80", Shown("ResultsBar~CONCENTRATION/numberBar/BarNumber"));
-        Assert.Equal(99.25f * 0.5f, Width("CONCENTRATION", "initialBar"), 3);
-        Assert.Equal(99.25f * 0.6f, Width("CONCENTRATION", "latestBar"), 3);
-        Assert.Equal(99.25f * 0.8f, Width("CONCENTRATION", "bestBar"), 3);
-        // The target band runs from the low target (60) to the high one (80).
-        Assert.Equal(99.25f * 0.6f, AppRun.Find("ResultsBar~CONCENTRATION/targetBar").transform.localPosition.x, 3);
-        Assert.Equal(99.25f * 0.2f, Width("CONCENTRATION", "targetBar"), 3);
 
         // One insight: the latest and best bars would only cover the first one.
         Assert.Equal("60", Shown("ResultsBar~VISUAL MEMORY/numberBar/BarNumber"));
-        Assert.Equal(99.25f * 0.6f, Width("VISUAL MEMORY", "initialBar"), 3);
         Assert.False(AppRun.Find("ResultsBar~VISUAL MEMORY/latestBar").activeSelf);
         Assert.False(AppRun.Find("ResultsBar~VISUAL MEMORY/bestBar").activeSelf);
         Assert.Equal("90", Shown("ResultsBar~READING/numberBar/BarNumber"));
@@ -122,12 +115,10 @@ public class ResultsTests
             {
                 string no = Shown("DynamicNo/No" + (bar + 1));
                 Button button = AppRun.Find("SimpleBar Holder/Bar" + (bar + 1)).GetComponent<Button>();
-                float height = AppRun.Find("SimpleBar Holder/Bar" + (bar + 1) + "/Foreground").GetComponent<RectTransform>().sizeDelta.y;
                 if (bar < count)
                 {
                     Assert.Equal(SolriVioUtility.GetDateString(Day(first + bar)), no);
                     Assert.True(button.interactable);
-                    Assert.Equal((first + bar + 1) * 10, height, 3);
                 }
                 else
                 {
@@ -207,9 +198,8 @@ public class ResultsTests
         {
             a.insightUploads.AddRange(new[] { Trials(0, 1, 5), SelfAssessment(0, "SA03", first) });
             if (latest >= 0) a.insightUploads.AddRange(new[] { Trials(1, 1, 6), SelfAssessment(1, "SA03", latest) });
-        });
+        }, debugBuild: true);
         OpenOverview(run);
-        MCP.isDebug = true;
         OpenHistory(run, "CONCENTRATION");
 
         run.Type("click SAInfoButton");

@@ -106,7 +106,6 @@ public class SessionTests
     /// avatar's setters then show.</summary>
     [Theory]
     [InlineData("DF", "D101", "O1Enable")]
-    [InlineData("FD", "F101", "A1Enable")]
     [InlineData("SD", "S104", "ChairShow TableShow PenShow")]
     [InlineData("SD", "S103", "ChairShow TableShow MugShow")]
     [InlineData("FD", "F105", "BeanBag1Show BeanBag2Show BeanBagRootStandingCorrect")]

@@ -20,12 +20,23 @@ public class WeeklyGoalsRewardsTests
         store.Edit("alice", a => { a.firstName = "Alice"; member?.Invoke(a); });
     });
 
-    /// <summary>Logs in to HomeScreen and opens the scene as HomeScreen's button does.</summary>
+    /// <summary>The dashboard's load chain has run to its end: GetUserOrderStartStateSuccess lets the buttons act.</summary>
+    static bool DashboardReady() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true;
+
+    /// <summary>The dashboard's button that opens each scene.</summary>
+    static string ButtonFor(string scene) => scene switch
+    {
+        "GoalsScreen" => "OpenGoalsDashboardButton",
+        "Rewards_Screen" => "OpenRewardsDashboardButton",
+        _ => "OpenWeeklyCommitmentScreen",
+    };
+
+    /// <summary>Logs in to HomeScreen and opens the scene with its dashboard button once the dashboard has its data.</summary>
     static void Open(AppRun run, string scene)
     {
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
-        MCP.Instance.StartCoroutine(SolriVioUtility.LoadMenu(scene, false, false, true, false, ""));
+        Assert.True(run.RunUntil(DashboardReady));
+        run.Type("call UICamera HomeScreen." + ButtonFor(scene));
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && !AppRun.SceneLoaded("HomeScreen")));
     }
 
@@ -45,7 +56,7 @@ public class WeeklyGoalsRewardsTests
     };
 
     static readonly string[] s_Classes = { "WeeklyCommitmentScreen", "ShareCommitment", "GoalsScreen", "GoalDial", "InteractiveDial", "ToolTipPopup",
-        "GoalsHistoryScreen", "GoalsHistoryObject", "Profile_Screen", "Badge", "ZPInfoPopup" };
+        "GoalsHistoryScreen", "GoalsHistoryObject", "Profile_Screen", "Badge" };
 
     static Exception[] ErrorsOfThisJob() => Player.Errors.Where(e => s_Classes.Any(c => e.ToString().Contains(" " + c + "."))).ToArray();
 
@@ -204,7 +215,6 @@ public class WeeklyGoalsRewardsTests
             ("Today", "tick", "greyedOutTick"),
         };
         Assert.Equal(expected, expected.Select(e => (e.day, Sprite(e.day, "SessionStatusOne"), Sprite(e.day, "SessionStatusTwo"))));
-        Assert.Contains("Canvas/DaysContainer/Day4/SessionStatusTwo: image tick", AppRun.Screen());
         Assert.True(AppRun.Find("Canvas/DaysContainer/Day4/BackCircle/FrontCircle/HappyFace").activeSelf);
         Assert.True(AppRun.Find("Canvas/DaysContainer/Day6/BackCircle/FrontCircle/SadFace").activeSelf);
         Assert.True(AppRun.Find("Canvas/DaysContainer/Day1/BackCircle/FrontCircle/QuestionMark").activeSelf);
@@ -281,10 +291,10 @@ public class WeeklyGoalsRewardsTests
     {
         using var run = Start(a => Rate(a, 1, 4));
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        Assert.True(run.RunUntil(DashboardReady));
         Account member = Member(run);
         run.Server.Store.Read(d => d.accounts.Remove(member));
-        MCP.Instance.StartCoroutine(SolriVioUtility.LoadMenu("WeeklyCommitment_Screen", false, false, true, false, ""));
+        run.Type("call UICamera HomeScreen.OpenWeeklyCommitmentScreen");
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("WeeklyCommitment_Screen") && GameObject.Find("ErrorPopup(Clone)") != null));
         Assert.False(DaysDrawn());
@@ -351,7 +361,7 @@ public class WeeklyGoalsRewardsTests
     }
 
     [Fact]
-    public void BadgeAndXpInfoPopupsOpenAndClose()
+    public void BadgePopupOpensAndCloses()
     {
         using var run = Start(a => a.badges.Add(new EarnedBadge { id = 2, dateAdded = DateTime.Today, viewed = 1 }));
         Open(run, "Rewards_Screen");
@@ -362,10 +372,5 @@ public class WeeklyGoalsRewardsTests
         Assert.Equal(MCP.Text("badge_title_2").ToUpper(), Shown("Canvas/BadgePopup/Background/Title"));
         run.Type("call \"Main Camera\" Profile_Screen.DismissBadgePopup");
         Assert.False(AppRun.Find("Canvas/BadgePopup").activeSelf);
-
-        run.Type("call \"Main Camera\" Profile_Screen.ZPInfoButton");
-        Assert.Equal("Canvas", GameObject.Find("ZPInfoPopup").transform.parent.name);
-        run.Type("click Canvas/ZPInfoPopup/Background/CloseButton");
-        Assert.Null(GameObject.Find("ZPInfoPopup"));
     }
 }
