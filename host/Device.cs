@@ -22,9 +22,9 @@ public class Device
     public const string Help =
         "list                              objects, texts, inputs and buttons the loaded scenes show\n" +
         "scenes                            the loaded scenes\n" +
-        "click PATH                        click the object at PATH (a button, a toggle)\n" +
-        "call PATH Component.Method [ARG]  call a public method of a component, as its button would\n" +
-        "set PATH TEXT                     type TEXT into an input field (or set a toggle, slider, dropdown)\n" +
+        "click PATH                        click the object at PATH (a button, a toggle): its listeners run\n" +
+        "set PATH TEXT                     type TEXT into an input field (or set a toggle, slider, dropdown): its listeners run\n" +
+        "call PATH Component.Method [ARG]  call a public method of a component, for what no control on screen reaches\n" +
         "set PATH Component.field VALUE    set a field of a component\n" +
         "key KEYCODE                       press a key (Return, Space, Alpha1, F12, ...)\n" +
         "link PATH INDEX                   click link INDEX of the text at PATH\n" +

@@ -75,20 +75,20 @@ public sealed class AppRun : IDisposable
         Player.Step(FrameSeconds);
     }
 
-    /// <summary>Waits for the login form and types the username and password, then Return. When the login goes on to
+    /// <summary>Waits for the login form, types the username and password and clicks the login button. When the login goes on to
     /// the EULA screen, waits for its text and agrees there as the member would, until it closes (unless agreeToEula is false).</summary>
     public void LogIn(string username, string password, bool agreeToEula = true)
     {
         Assert.True(RunUntil(() => SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
         Type("set usernameInputObj " + username);
         Type("set passwordInputObj " + password);
-        Type("key Return");
+        Type("click loginButton");
         RunUntil(() => new[] { "EULA_Screen", "OnboardingChecklist", "HomeScreen", "OblavanSessions_Screen" }.Any(SceneLoaded)
             || GameObject.Find("incorrectUsernameOrPasswordObj") != null || GameObject.Find("loginProblemPopupObj") != null);
         if (!SceneLoaded("EULA_Screen")) return;
         Assert.True(RunUntil(() => MCP.appEULADisclaimerData != null));
         if (!agreeToEula) return;
-        Type("call \"Main Camera\" EULA_Screen.Agree");
+        Type("click agreeButton");
         Assert.True(RunUntil(() => !SceneLoaded("EULA_Screen")));
     }
 

@@ -51,7 +51,7 @@ public class DebugToolsTests
             && Shown("MCP/DebugCanvas/networkDataInfo").Contains("[SUCCESS] " + MCP.checkLoginURL)));
         Assert.StartsWith(run.Server.SiteURL, MCP.checkLoginURL);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("EULA_Screen") && MCP.appEULADisclaimerData != null));
-        run.Type("call \"Main Camera\" EULA_Screen.Agree");
+        run.Type("click agreeButton");
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
         run.Run(10);

@@ -48,7 +48,7 @@ public class LoginTests
         run.LogIn("alice", "secret", agreeToEula: false);
         Assert.True(AppRun.SceneLoaded("EULA_Screen"));
         Assert.Equal(run.Server.Store.Read(d => d.eula.eulaText), Shown("eulaText"));
-        run.Type("call \"Main Camera\" EULA_Screen.Agree");
+        run.Type("click agreeButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
         var account = run.Server.Store.Find("alice");
         Assert.Equal(run.Server.Store.Read(d => (d.eula.eulaVersion, d.eula.disclaimerVersion)), (account.eulaVersion, account.disclaimerVersion));
@@ -104,7 +104,7 @@ public class LoginTests
     {
         using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null && MCP.cortexVersion != null));
-        run.Type("call \"Main Camera\" Login_Screen.OnRememberMeClicked");
+        run.Type("click rememberMeButtonObj");
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen")));
 
@@ -121,7 +121,7 @@ public class LoginTests
     // Both filled while the server has not yet answered the version check.
     [InlineData("alice", "secret", false, false)]
     [InlineData("alice", "secret", true, true)]
-    public void LoginButtonIsOnOnlyWithBothFieldsFilledOnceTheVersionIsChecked(string username, string password, bool versionChecked, bool on)
+    public void TypingTurnsTheLoginButtonOnOnlyWithBothFieldsFilledOnceTheVersionIsChecked(string username, string password, bool versionChecked, bool on)
     {
         using var run = new AppRun(seed: store => store.AddAccount("alice", "secret"));
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("loginParentObj") != null
@@ -141,7 +141,6 @@ public class LoginTests
         }
         if (username.Length > 0) Type("set usernameInputObj " + username);
         if (password.Length > 0) Type("set passwordInputObj " + password);
-        Type("call \"Main Camera\" Login_Screen.CheckIfLoginButtonActive");
         Assert.Equal(on, AppRun.Find("loginButton").GetComponent<UnityEngine.UI.Button>().interactable);
     }
 }

@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events: runtime listeners, raised in the order they were added.
+// Stand-in for UnityEngine.Events: the listeners a scene keeps (persistent calls, from the scene
+// list) run first, in order, then the runtime listeners, in the order they were added.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -10,9 +12,22 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        /// <summary>Listeners run as Unity runs them: an exception in one is logged and the rest still run.</summary>
-        protected static void Raise(Delegate[] listeners, params object[] args)
+        /// <summary>A listener as a scene keeps it: a component's method, called with a fixed argument, none, or the event's own value.</summary>
+        internal sealed class PersistentCall
         {
+            internal Component target;
+            internal MethodInfo method;
+            internal object[] arguments;
+            internal bool dynamic;
+        }
+
+        internal readonly List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        /// <summary>Listeners run as Unity runs them: an exception in one is logged and the rest still run; a destroyed target is skipped.</summary>
+        protected void Raise(Delegate[] listeners, params object[] args)
+        {
+            foreach (var p in m_PersistentCalls.ToArray())
+                if (p.target != null) StandIn.Player.Guard(() => p.method.Invoke(p.target, p.dynamic ? args : p.arguments));
             foreach (var l in listeners) StandIn.Player.Guard(() => l.DynamicInvoke(args));
         }
     }
@@ -22,6 +37,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_Listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
+        /// <summary>Removes the runtime listeners; the scene's own stay, as in Unity.</summary>
         public void RemoveAllListeners() => m_Listeners.Clear();
         public void Invoke() => Raise(m_Listeners.ToArray());
     }

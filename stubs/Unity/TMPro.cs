@@ -59,15 +59,23 @@ namespace TMPro
     {
         public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new SubmitEvent();
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
         public InputType inputType;
         public Color caretColor = Color.black;
         [SerializeField] string m_Text = "";
         public bool isFocused { get; private set; }
+        /// <summary>A change raises onValueChanged, as typing and setting the text do in Unity.</summary>
         public string text
         {
             get => m_Text;
-            set => m_Text = value ?? "";
+            set
+            {
+                if (m_Text == (value ?? "")) return;
+                m_Text = value ?? "";
+                onValueChanged.Invoke(m_Text);
+            }
         }
         public void ActivateInputField() => isFocused = true;
         public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); }

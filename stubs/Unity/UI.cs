@@ -80,8 +80,20 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] bool m_IsOn;
-        public bool isOn { get => m_IsOn; set => m_IsOn = value; }
+        /// <summary>A change raises onValueChanged, as in Unity.</summary>
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
         public void OnPointerClick(PointerEventData eventData)
         {
             if (!isActiveAndEnabled || !interactable) return;
@@ -93,6 +105,8 @@ namespace UnityEngine.UI
     {
         public float minValue = 0f, maxValue = 1f;
         public bool wholeNumbers;
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged = new SliderEvent();
         [SerializeField] float m_Value;
         public float value
         {
@@ -100,7 +114,10 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, minValue, maxValue);
-                m_Value = wholeNumbers ? Mathf.Round(v) : v;
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (m_Value == v) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
             }
         }
         public float normalizedValue { get => Mathf.InverseLerp(minValue, maxValue, value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
@@ -122,9 +139,20 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new SubmitEvent();
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
         [SerializeField] string m_Text = "";
-        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                if (m_Text == (value ?? "")) return;
+                m_Text = value ?? "";
+                onValueChanged.Invoke(m_Text);
+            }
+        }
     }
 
     public abstract class LayoutGroup : Behaviour
