@@ -1,7 +1,8 @@
 // The start: does Unity's part for the app. It loads the scene list, starts the player loop at
-// Splash_Screen (or at the Toolbox scene, for the activity-matrix tools, when given "Toolbox"),
-// paces frames in real time, and reads typed lines as the device (see Device.cs). The console is
-// the only screen: the app's own log and what "list" shows.
+// Splash_Screen (or at the scene of the scene list given as the first argument, as a Unity user
+// plays one scene in the editor: "Toolbox" for the activity-matrix tools), paces frames in real
+// time, and reads typed lines as the device (see Device.cs). The console is the only screen: the
+// app's own log and what "list" shows.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -16,7 +17,7 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        string start = args.Length > 0 && args[0] == "Toolbox" ? "Toolbox" : "Splash_Screen";
+        string start = args.Length > 0 ? args[0] : "Splash_Screen";
         string dataFolder = Path.Combine(Directory.GetCurrentDirectory(), "run", "app");
         Player.Boot(Path.Combine(AppContext.BaseDirectory, "SceneList.json"), start, dataFolder);
         Console.WriteLine("[host] " + start + " started; data in " + dataFolder + "; type help for commands");

@@ -23,6 +23,7 @@ public partial class OblavanSessions : MonoBehaviour
         Overview,
         Activity,
         Rate,
+        Tutorial,
         MentalTask,
         MentalTaskTutorial,
         Exit

@@ -28,7 +28,7 @@ public class DebugToolsTests
         SceneManager.LoadScene("RatingTest", LoadSceneMode.Additive);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("RatingTest")));
         run.Type("set testField " + count);
-        run.Type("call RatingTestCanvas RatingTest.RatingStressTest");
+        run.Type("click stressTestButton");
         run.Run(2);
 
         var ratings = run.Server.Store.Find("alice").ratings;
