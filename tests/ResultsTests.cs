@@ -178,7 +178,10 @@ public class ResultsTests
 
         run.Type("click FAQButton");
         Assert.True(AppRun.Find("videoConfirmationPopup").activeSelf);
-        run.Type("call HistoryCanvas SubcategoryHistory_Target.OpenFAQVideoLink");
+        run.Type("click videoConfirmationPopup/closeButton");
+        Assert.False(AppRun.Find("videoConfirmationPopup").activeSelf);
+        run.Type("click FAQButton");
+        run.Type("click openVideoButton");
         Assert.Equal(MCP.portalSiteURL + "videos/con", Application.OpenedURLs.Last());
         Assert.False(AppRun.Find("videoConfirmationPopup").activeSelf);
 
@@ -209,6 +212,9 @@ public class ResultsTests
         Assert.Equal(latest >= 0 ? MCP.Text("insight_selfassessment_answer0" + (latest + 1)) : "-", Shown("SAInfoRow/LatestInsight"));
         Assert.Equal(latest >= 0 ? "Insight 2" : "-", Shown("Labels/LatestInsight"));
         Assert.Equal(status, Shown("SAInfoRow/Status"));
+
+        run.Type("click saInfoPopup/Background/closeButton");
+        Assert.False(AppRun.Find("saInfoPopup").activeSelf);
     }
 
     [Theory]
@@ -221,6 +227,43 @@ public class ResultsTests
         OpenOverview(run);
         run.Run(3);
         Assert.Equal(earned, run.Server.Store.Find("alice").badges.Any(b => b.id == 6));
+    }
+
+    [Fact]
+    public void ThePDFReportButtonOpensItsPopupWhoseButtonOpensTheReportOnThePortal()
+    {
+        using var run = Start(a => a.insightUploads.Add(Trials(0, 1, 5)));
+        OpenOverview(run);
+        Assert.True(run.RunUntil(() => AppRun.Find("insightPDFButton").activeSelf));
+
+        run.Type("click insightPDFButton");
+        Assert.True(AppRun.Find("insightPDFReportPopup").activeSelf);
+        run.Type("click insightPDFReportPopup/closeButton");
+        Assert.False(AppRun.Find("insightPDFReportPopup").activeSelf);
+
+        run.Type("click insightPDFButton");
+        run.Type("click openReportButton");
+        Assert.Equal(MCP.portalSiteURL + "insightPDFReportURL/3?member=" + run.Server.Store.Find("alice").guid, Application.OpenedURLs.Last());
+        Assert.False(AppRun.Find("insightPDFReportPopup").activeSelf);
+    }
+
+    [Fact]
+    public void BackLeadsFromTheHistoryToTheOverviewAndFromThereHomeAndTheHomeButtonHome()
+    {
+        using var run = Start(a => a.insightUploads.Add(Trials(0, 1, 5)));
+        OpenOverview(run);
+        OpenHistory(run, "CONCENTRATION");
+        run.Type("click BackButton");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
+
+        OpenHistory(run, "CONCENTRATION");
+        run.Type("click homeHighlighter");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && SceneCount() == 1 && GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true));
+
+        run.Type("call UICamera HomeScreen.OpenResults");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
+        run.Type("click BackButton");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && SceneCount() == 1));
     }
 
     [Theory]
@@ -246,7 +289,7 @@ public class ResultsTests
         else
         {
             OpenOverview(run);
-            run.Type("call OverviewCanvas Overview_Targets.StartTutorialButton");
+            run.Type("click startTutorialButton");
         }
 
         // The narrated pointer moves onto the concentration bar, clicks it and opens its history.

@@ -34,7 +34,7 @@ public class ToolboxTests
        ""limbs"":{""legs"":true,""wobbleboard"":true,""chairPos"":0,""beanBags"":0},""posterData"":[]}
     ]}";
 
-    /// <summary>Starts at the Toolbox scene and loads the matrix through the editor's file dialog, as its load button does.</summary>
+    /// <summary>Starts at the Toolbox scene and loads the matrix through the editor's file dialog, with its load button.</summary>
     static AppRun LoadedEditor(out string path)
     {
         var run = new AppRun(withServer: false, startScene: "Toolbox");
@@ -42,14 +42,15 @@ public class ToolboxTests
         File.WriteAllText(file, Matrix);
         FileDialog.Ask = question => file;
         run.Run(0.2f);
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.LoadMatrix");
+        run.Type("click loadMatrixButton");
         return run;
     }
 
     static void Search(AppRun run, string query)
     {
+        // Put in the field as typed there: a device line holds no newline.
         AppRun.Find("queryField").GetComponent<TMP_InputField>().text = query;
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.QuerySearch");
+        run.Type("click searchButton");
     }
 
     static string[] Results() =>
@@ -60,9 +61,9 @@ public class ToolboxTests
     public void QueryOverALoadedMatrixFindsItsExercisesAndNoOthers()
     {
         using var run = LoadedEditor(out _);
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.EnableSearchPopup");
+        run.Type("click searchModeButton");
         run.Type("set queryField LEVEL MORE_THAN \"2\"");
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.QuerySearch");
+        run.Type("click searchButton");
         Assert.Equal(new[] { "D102", "F201", "S301" }, Results());
         Assert.False(AppRun.Find("queryErrorPopup").activeSelf);
     }
@@ -75,12 +76,12 @@ public class ToolboxTests
         FileDialog.Ask = question => saved;
         // A save needs a new version; the version field is committed as the add popup opens.
         run.Type("set versionField 2");
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.EnableAddNewExercisePopup");
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.SelectNewExercise F");
+        run.Type("click addNewExerciseButton");
+        run.Type("click focusButton");
         string code = AppRun.Find("newCodeText").GetComponent<TextMeshProUGUI>().text;
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.CreateNewExercise");
+        run.Type("click addNewExercisePopupCreateButton");
         run.Type("set displayNotesField Bring a chair");
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.SaveMatrix");
+        run.Type("click saveMatrixButton");
 
         var matrix = JsonMapper.ToObject<ActivityMatrixEditor.ActivityMatrix_MELNETRA>(File.ReadAllText(saved));
         Assert.Equal("2", matrix.versionNumber);
@@ -117,7 +118,7 @@ public class ToolboxTests
     public void EachComparisonKeepsTheExercisesItHoldsFor(string query, string expected)
     {
         using var run = LoadedEditor(out _);
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.EnableSearchPopup");
+        run.Type("click searchModeButton");
         Search(run, query);
         Assert.False(AppRun.Find("queryErrorPopup").activeSelf);
         Assert.Equal(expected.Split(' '), Results());
@@ -138,7 +139,7 @@ public class ToolboxTests
     public void AQueryThatCannotBeReadOrRunShowsWhereAndListsNothing(string query, string heading, int line)
     {
         using var run = LoadedEditor(out _);
-        run.Type("call ActivityMatrixEditor ActivityMatrixEditor.EnableSearchPopup");
+        run.Type("click searchModeButton");
         Search(run, "ID CONTAINS \"1\"");
         Search(run, query);
         Assert.True(AppRun.Find("queryErrorPopup").activeSelf);
