@@ -16,4 +16,22 @@ public class ForceInsightPopup : MonoBehaviour
 		popup.SetActive(true);
 		return popup;
 	}
+
+	/// <summary>
+	/// The close button: removes the popup, whichever caller showed it. A HomeScreen that kept it
+	/// then holds a destroyed object, as after its own CloseForceInsightPopup.
+	/// </summary>
+	public void ClosePopup()
+	{
+		Destroy(gameObject);
+	}
+
+	/// <summary>
+	/// The insight button: closes the popup and opens the insight as the dashboard opens it.
+	/// </summary>
+	public void OpenInsight()
+	{
+		ClosePopup();
+		FindObjectOfType<HomeScreen>().OpenInsight();
+	}
 }

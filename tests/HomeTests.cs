@@ -75,7 +75,7 @@ public class HomeTests
     }
 
     [Theory]
-    [InlineData("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed", "OblavanSessions_Screen")]
+    [InlineData("click TopButtons/activitiesButton", "OblavanSessions_Screen")]
     [InlineData("click UICamera/insightDialButton", "InsightIntro_Screen")]
     public void UnpaidAccountOpeningSessionsOrTheInsightGetsThePayPopup(string open, string screen)
     {
@@ -83,7 +83,7 @@ public class HomeTests
         string guid = Stored(run).guid;
         // The dashboard greets an unpaid member with the popup; closed, it comes back on the way in.
         Assert.True(Showing("PleasePayPopup"));
-        run.Type("call PleasePayPopup PurchasePopupScript.closePurchasePop");
+        run.Type("click PleasePayPopup/Background/PrevButton");
         Assert.True(run.RunUntil(() => !Showing("PleasePayPopup")));
 
         run.Type(open);
@@ -93,9 +93,9 @@ public class HomeTests
         Assert.Equal("HomeScreen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(MCP.Text("onboarding_dashboard_paymentpopover05_title"), Shown("PleasePayPopup/Background/Title"));
 
-        run.Type("call PleasePayPopup PurchasePopupScript.OnNextButtonClicked");
+        run.Type("click PleasePayPopup/Background/Buttons/NextButton");
         Assert.EndsWith("paymentURL/3?member=" + guid, Application.OpenedURLs.Last());
-        run.Type("call PleasePayPopup PurchasePopupScript.openBookACall");
+        run.Type("click PleasePayPopup/Background/Buttons/NextButton2");
         Assert.EndsWith("bookACallURL/3?member=" + guid, Application.OpenedURLs.Last());
     }
 
@@ -103,13 +103,13 @@ public class HomeTests
     public void LogOutReturnsToSplashAndASecondLoginWorks()
     {
         using var run = Home(paid: true);
-        run.Type("call Canvas/TopButtons TopButtons.OnLogoutButtonPressed");
-        run.Type("call \"LogoutPopup(Clone)/Popup\" LogoutPopup.DismissLogoutPopup");
+        run.Type("click TopButtons/logoutButton");
+        run.Type("click \"LogoutPopup(Clone)/Popup/dismissButton\"");
         Assert.True(run.RunUntil(() => !Showing("LogoutPopup(Clone)")));
         Assert.True(MCP.loginSuccess);
 
-        run.Type("call Canvas/TopButtons TopButtons.OnLogoutButtonPressed");
-        run.Type("call \"LogoutPopup(Clone)/Popup\" LogoutPopup.Logout");
+        run.Type("click TopButtons/logoutButton");
+        run.Type("click \"LogoutPopup(Clone)/Popup/confirmButton\"");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Splash_Screen") && !AppRun.SceneLoaded("HomeScreen")));
         Assert.False(MCP.loginSuccess);
 
@@ -120,17 +120,18 @@ public class HomeTests
     }
 
     [Theory]
-    [InlineData("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed", "OblavanSessions_Screen")]
+    [InlineData("click TopButtons/activitiesButton", "OblavanSessions_Screen")]
     [InlineData("click UICamera/insightDialButton", "InsightIntro_Screen")]
-    [InlineData("call UICamera HomeScreen.OpenGoalsDashboardButton", "GoalsScreen")]
-    [InlineData("call UICamera HomeScreen.OpenResults", "Overview")]
-    [InlineData("call UICamera HomeScreen.OpenRewards", "Rewards_Screen")]
-    [InlineData("call UICamera HomeScreen.OpenPersonalise", "AvatarPersonalisation")]
-    [InlineData("call UICamera HomeScreen.OpenWeeklyCommitmentScreen", "WeeklyCommitment_Screen")]
-    [InlineData("call UICamera HomeScreen.EnterOnboarding", "OnboardingChecklist")]
+    [InlineData("click HomeCanvas/goalsButton", "GoalsScreen")]
+    [InlineData("click HomeCanvas/resultsButton", "Overview")]
+    [InlineData("click HomeCanvas/rewardsButton", "Rewards_Screen")]
+    [InlineData("click HomeCanvas/personaliseButton", "AvatarPersonalisation")]
+    [InlineData("click HomeCanvas/weeklyCommitmentButton", "WeeklyCommitment_Screen")]
+    [InlineData("click HomeCanvas/onboardingButton", "OnboardingChecklist")]
     public void DashboardButtonOpensItsScreen(string press, string screen)
     {
-        using var run = Home(paid: true);
+        // The rewards button shows only in the apps with rewards (adult, youth, junior).
+        using var run = Home(paid: true, edit: screen == "Rewards_Screen" ? a => a.appType = "8" : null);
         run.Type(press);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(screen) && !AppRun.SceneLoaded("HomeScreen")));
         Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == screen));
@@ -142,10 +143,10 @@ public class HomeTests
     public void SupportOpensOverTheDashboardAndCoachingOpensItsLink()
     {
         using var run = Home(paid: true);
-        run.Type("call UICamera HomeScreen.OpenSupportDashboardButton");
+        run.Type("click HomeCanvas/supportButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
         Assert.True(AppRun.SceneLoaded("HomeScreen"));
-        run.Type("call UICamera HomeScreen.OpenCoachingDashboardButton");
+        run.Type("click HomeCanvas/coachingButton");
         Assert.EndsWith("coachingURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
     }
 
@@ -160,7 +161,7 @@ public class HomeTests
         using var run = Home(paid: true, edit: a => a.insightUploads.Add(new InsightUpload
             { assessment = 1, json = "[{\"isPractice\":\"0\",\"isCorrect\":\"1\"}]", received = DateTime.Today }));
         // As the member gets there: the dashboard's goals or results button, then the goals' history button or a results bar.
-        run.Type(from == "SubCategoryHistory" ? "call UICamera HomeScreen.OpenResults" : "call UICamera HomeScreen.OpenGoalsDashboardButton");
+        run.Type(from == "SubCategoryHistory" ? "click HomeCanvas/resultsButton" : "click HomeCanvas/goalsButton");
         string via = from == "SubCategoryHistory" ? "Overview" : "GoalsScreen";
         Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == via && !AppRun.SceneLoaded("HomeScreen")));
         run.Run(1);
@@ -185,8 +186,8 @@ public class HomeTests
             id = 1, notification_guid = "goals-1", type = "set_goals", title = "Set your goals", body_text = "Pick three goals.",
             action_button_text = "Go", dismiss_button_text = "Later",
         }));
-        Assert.True(AppRun.Find("UICamera/goalsButton/NotificationPip").transform.localScale.x > 0);
-        run.Type("call UICamera HomeScreen.OpenGoalsDashboardButton");
+        Assert.True(AppRun.Find("HomeCanvas/goalsButton/NotificationPip").transform.localScale.x > 0);
+        run.Type("click HomeCanvas/goalsButton");
         Assert.Equal("Set your goals", Shown("AppDashboardNotificationPopup/Background/Title"));
         Assert.Equal("Later", Shown("AppDashboardNotificationPopup/Background/PrevButton/Text"));
 
@@ -194,7 +195,7 @@ public class HomeTests
         Assert.True(run.RunUntil(() => !Showing("AppDashboardNotificationPopup") && MCP.appDashboardNotificationData.Count == 0
                                        && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == screen));
         Assert.Equal(1, Stored(run).dashboardNotifications.Single().actioned);
-        if (screen == "HomeScreen") Assert.Equal(Vector3.zero, AppRun.Find("UICamera/goalsButton/NotificationPip").transform.localScale);
+        if (screen == "HomeScreen") Assert.Equal(Vector3.zero, AppRun.Find("HomeCanvas/goalsButton/NotificationPip").transform.localScale);
     }
 
     [Theory]
@@ -209,7 +210,7 @@ public class HomeTests
             while (a.strikes.Count < rows) a.strikes.Add(new StrikeRow { strike_guid = "row" + a.strikes.Count });
             for (int i = 0; i < 3; i++) a.strikes[rows - 1].entries.Add(new StrikeEntry { exCode = "D101", sessionNumber = i });
         });
-        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
+        run.Type("click TopButtons/activitiesButton");
         Assert.True(run.RunUntil(() => Showing("RatingHurtStrikesPopup")));
         Assert.Equal(MCP.Text(titleId), Shown("RatingHurtStrikesPopup/Background/Title"));
 
@@ -228,7 +229,7 @@ public class HomeTests
         using var run = Home(paid: true, edit: a => a.orderStartState = (int)MCP.OrderStartState.ORDER_WAITING_FOR_START);
         Assert.True(Showing("orderStartPopup"));
         Assert.Equal(MCP.Text("challenge_fullstart_popovertitle01"), Shown("orderStartPopup/Background/Title"));
-        run.Type("call UICamera HomeScreen.CloseOrderStartPopup");
+        run.Type("click orderStartPopup/Background/NextButton");
         Assert.True(run.RunUntil(() => Stored(run).orderStartState == (int)MCP.OrderStartState.ORDER_RUNNING_NO_ACTION_NEEDED));
         Assert.False(Showing("orderStartPopup"));
     }
@@ -238,13 +239,25 @@ public class HomeTests
     {
         using var run = Home(paid: true, edit: a => a.orderStartState = (int)MCP.OrderStartState.COMPULSORY_INSIGHT_NEEDED);
         Assert.True(Showing("ForceInsightPopup"));
-        run.Type("call UICamera HomeScreen.CloseForceInsightPopup");
+        Assert.Equal(MCP.Text("insight_forced_popup_title"), Shown("ForceInsightPopup/Title"));
+        Assert.Equal(MCP.Text("insight_forced_popup_body"), Shown("ForceInsightPopup/Description"));
+        run.Type("click ForceInsightPopup/closeButton");
         Assert.True(run.RunUntil(() => !Showing("ForceInsightPopup")));
 
-        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
+        // The sessions button shows it again (the top bar's own copy) and opens no session; this one closes too.
+        run.Type("click TopButtons/activitiesButton");
         Assert.True(run.RunUntil(() => Showing("ForceInsightPopup")));
         run.Run(2);
         Assert.False(AppRun.SceneLoaded("OblavanSessions_Screen"));
+        Assert.Equal(MCP.Text("insight_forced_popup_title"), Shown("ForceInsightPopup/Title"));
+        run.Type("click ForceInsightPopup/closeButton");
+        Assert.True(run.RunUntil(() => !Showing("ForceInsightPopup")));
+
+        // Its insight button opens the insight, as the dashboard does.
+        run.Type("click TopButtons/activitiesButton");
+        Assert.True(run.RunUntil(() => Showing("ForceInsightPopup")));
+        run.Type("click ForceInsightPopup/insightButton");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen")));
     }
 
     [Fact]
@@ -262,13 +275,13 @@ public class HomeTests
         Assert.Equal("1/2", Shown("NewsFeed/counterText"));
         Assert.DoesNotContain("older", Stored(run).newsFeedViewed);
 
-        run.Type("call NewsFeed NewsFeed.MoveOnNewsFeed");
+        run.Type("click NewsFeed/nextCounterButton");
         Assert.True(run.RunUntil(() => Stored(run).newsFeedViewed.Contains("older")));
         Assert.Equal("The older news.", Shown("NewsFeed/outputText"));
         Assert.Equal("2/2", Shown("NewsFeed/counterText"));
         run.Run(1);
 
-        run.Type("call NewsFeed NewsFeed.CloseNewsFeed");
+        run.Type("click NewsFeed/closeButton");
         Assert.True(run.RunUntil(() => !Showing("NewsFeed")));
         Assert.False(MCP.newsFeedManager.isOn);
     }
@@ -294,14 +307,16 @@ public class HomeTests
     public void SideMenuOpensInviteSettingsRemindersAndTheAccountPage()
     {
         using var run = Home(paid: true);
-        run.Type("call Canvas/SideGizmo SideGizmo.MoveSideGizmo");
+        run.Type("click SideGizmo/menuButton");
         run.Run(1);
-        run.Type("call Canvas/SideGizmo SideGizmo.OnAccountButtonPress");
+        run.Type("click SideGizmo/accountButton");
         Assert.EndsWith("accountURL/3?member=" + Stored(run).guid, Application.OpenedURLs.Last());
-        run.Type("call Canvas/SideGizmo SideGizmo.OnInviteButtonPress");
+        run.Type("click SideGizmo/inviteButton");
         Assert.True(Showing("InviteCanvas"));
-        run.Type("call Canvas/SideGizmo SideGizmo.OnSettingsButtonPress");
+        run.Type("click SideGizmo/settingsButton");
         Assert.True(Showing("SettingsCanvas"));
+        // The reminders button shows only on mobile builds: on this desktop one only a call reaches its handler.
+        Assert.False(AppRun.Find("SideGizmo/remindersButton").activeSelf);
         run.Type("call Canvas/SideGizmo SideGizmo.OnRemindersButtonPress");
         Assert.True(Showing("Canvas/RemindersPopup(Clone)"));
     }
