@@ -94,10 +94,10 @@ public class DebugToolsTests
         bool ColourGrading(UnityEngine.Rendering.PostProcessing.PostProcessVolume v) =>
             v.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.ColorGrading g) && g.active;
         var depthBefore = volumes.Select(DepthOfField).ToArray();
-        run.Type("call \"Main Camera\" DebugPostProcessingTweaker.ToggleDepthOfField");
+        run.Type("click depthOfFieldButton");
         Assert.Equal(depthBefore.Select(on => !on), volumes.Select(DepthOfField));
         var gradingBefore = volumes.Select(ColourGrading).ToArray();
-        run.Type("call \"Main Camera\" DebugPostProcessingTweaker.ToggleColourGrading");
+        run.Type("click colourGradingButton");
         Assert.Equal(gradingBefore.Select(on => !on), volumes.Select(ColourGrading));
     }
 }

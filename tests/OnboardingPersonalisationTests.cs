@@ -7,9 +7,6 @@ using Xunit;
 
 public class OnboardingPersonalisationTests
 {
-    const string Checklist = "call \"Main Camera\" OnboardingChecklist.";
-    const string Personalise = "call \"Main Camera\" PersonalisationManager.";
-
     static AppRun LogInAt(string tutorialStep, Action<StandIn.Account> edit = null, bool paid = false)
     {
         var run = new AppRun(seed: store =>
@@ -56,7 +53,7 @@ public class OnboardingPersonalisationTests
         Assert.True(run.RunUntil(ChecklistShown));
         Assert.Equal(MCP.Text("onboarding_checklist_status02"), Status(1));
 
-        run.Type(Checklist + "GoToNextScene");
+        run.Type("click nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("NewVideoPlayer") && !AppRun.SceneLoaded("OnboardingChecklist")));
         Assert.Null(GameObject.Find("skipButton"));
         Assert.Equal("1", run.Server.Store.Find("alice").profile.tutorialStep);
@@ -71,9 +68,15 @@ public class OnboardingPersonalisationTests
     {
         using var run = LogInAt("2");
         Assert.True(run.RunUntil(ChecklistShown));
-        run.Type(Checklist + "TryPlayVideo");
+        run.Type("click videoPlayButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("NewVideoPlayer") && !AppRun.SceneLoaded("OnboardingChecklist") && GameObject.Find("skipButton") != null));
-        run.Type("call \"Main Camera\" NewVideoPlayerController.SkipVideo");
+        // A press on the video shows its controls; pausing stops the clip where it is.
+        var video = UnityEngine.Object.FindObjectOfType<NewVideoPlayerController>().videoPlayer;
+        Assert.True(run.RunUntil(() => video.isPlaying));
+        run.Type("click toggleControlsButton");
+        run.Type("click playPauseButton");
+        Assert.False(video.isPlaying);
+        run.Type("click skipButton");
         // Before the clip (5 seconds) could have ended by itself.
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("NewVideoPlayer"), 3));
         Assert.True(run.RunUntil(ChecklistShown));
@@ -98,18 +101,18 @@ public class OnboardingPersonalisationTests
         using var run = LogInAt("3", FreeInsight);
         Assert.True(run.RunUntil(LockedOut));
         Assert.Null(GameObject.Find("checklistPanel"));
-        run.Type(Checklist + "GoToNextScene");
+        run.Type("click nextButton");
         run.Run(25);
         Assert.False(AppRun.SceneLoaded("Overview"));
         Assert.Null(GameObject.Find("paymentRecievedPopup"));
 
         run.Server.Store.MarkPaid("alice");
         Assert.True(run.RunUntil(() => GameObject.Find("paymentRecievedPopup") != null, 11));
-        run.Type(Checklist + "OnPaymentReceivedPopupDismissed");
+        run.Type("click popupDismissButton");
         Assert.NotNull(GameObject.Find("lockoutProceedPanel"));
         Assert.Null(GameObject.Find("lockoutSignupPanel"));
 
-        run.Type(Checklist + "OnLockoutProceed");
+        run.Type("click proceedButton");
         Assert.True(run.RunUntil(ChecklistShown));
         Assert.Equal("next", run.Server.Store.Find("alice").currentCourse.id);
         Assert.NotEqual(MCP.ProductType.FREE_INSIGHT, MCP.userInfo.currentCourseInfo.GetProductType());
@@ -123,20 +126,20 @@ public class OnboardingPersonalisationTests
     {
         using var run = LogInAt(step);
         Assert.True(run.RunUntil(ChecklistShown));
-        run.Type(Checklist + "GoToNextScene");
+        run.Type("click nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene)));
         Assert.Equal(resultsTutorial, MCP.insightResultTutorialRunning);
     }
 
     [Theory]
-    [InlineData("OnOnlineReportClicked", "freeInsightinsightPDFReportURL")]
-    [InlineData("OnMoreInfoClicked", "freeInsightLockoutMoreInfoURL")]
-    [InlineData("OnSignUpClicked", "freeInsightLockoutSignupURL")]
-    public void LockoutLinksOpenTheMembersPageForTheAppType(string method, string link)
+    [InlineData("onlineReportButton", "freeInsightinsightPDFReportURL")]
+    [InlineData("moreInfoButton", "freeInsightLockoutMoreInfoURL")]
+    [InlineData("signUpButton", "freeInsightLockoutSignupURL")]
+    public void LockoutLinksOpenTheMembersPageForTheAppType(string button, string link)
     {
         using var run = LogInAt("3", FreeInsight);
         Assert.True(run.RunUntil(LockedOut));
-        run.Type(Checklist + method);
+        run.Type("click " + button);
         Assert.Equal(MCP.portalSiteURL + link + "/3?member=" + run.Server.Store.Find("alice").guid, Application.OpenedURLs.Last());
     }
 
@@ -147,18 +150,17 @@ public class OnboardingPersonalisationTests
         using (var run = LogInAt("0"))
         {
             OpenPersonalisation(run);
-            run.Type(Personalise + "ChangeStyle 1");
+            run.Type("click styleNextButton");
             Assert.True(run.RunUntil(() => PersonalisationShown() && AvatarController.Instance.currentAvatar.name == "ClothedFemaleAvatarV1(Clone)"));
-            run.Type(Personalise + "ChangeTargetArea 1");
-            run.Type(Personalise + "ChangeStyle 1");
-            run.Type(Personalise + "ChangeColourPaletteSlot 2");
+            run.Type("click targetAreaNextButton");
+            run.Type("click styleNextButton");
+            run.Type("click colourPalette/Slot2");
             run.Type("set \"Main Camera/slider\" 0.75");
-            run.Type(Personalise + "ChangeColourSliderValue");
-            run.Type(Personalise + "ChangeEnvironment beach");
+            run.Type("click beachButton");
             Assert.True(AppRun.Find("Environments/TropicalIsland2").activeSelf);
-            run.Type(Personalise + "SaveButtonClick");
+            run.Type("click saveButton");
             Assert.NotNull(GameObject.Find("savePopup"));
-            run.Type(Personalise + "Save");
+            run.Type("click savePopup/confirmSaveButton");
             Assert.True(run.RunUntil(() => GameObject.Find("loadingPopup") == null));
 
             var saved = run.Server.Store.Find("alice").personalisation;
@@ -189,16 +191,16 @@ public class OnboardingPersonalisationTests
         using var run = LogInAt("0");
         OpenPersonalisation(run);
         string guid = run.Server.Store.Find("alice").personalisation.dataGUID;
-        run.Type(Personalise + "ChangeTargetArea -1");
-        run.Type(Personalise + "ChangeTargetArea -1");
-        run.Type(Personalise + "ChangeStyle 1");
-        run.Type(Personalise + "ChangeEnvironment sport");
+        run.Type("click targetAreaPrevButton");
+        run.Type("click targetAreaPrevButton");
+        run.Type("click styleNextButton");
+        run.Type("click sportButton");
         Assert.True(AvatarPart("AvatarBottoms_Leggings").gameObject.activeSelf);
         Assert.True(AppRun.Find("Environments/Sport2").activeSelf);
 
-        run.Type(Personalise + "DiscardButtonClick");
+        run.Type("click undoButton");
         Assert.NotNull(GameObject.Find("undoPopup"));
-        run.Type(Personalise + "Discard");
+        run.Type("click undoPopup/confirmUndoButton");
         Assert.True(run.RunUntil(PersonalisationShown));
         Assert.True(AvatarPart("AvatarBottoms_Shorts").gameObject.activeSelf);
         Assert.False(AvatarPart("AvatarBottoms_Leggings").gameObject.activeSelf);
@@ -208,18 +210,18 @@ public class OnboardingPersonalisationTests
     }
 
     [Theory]
-    [InlineData("Save", "sport")]
-    [InlineData("SavePopupDismiss", "zen")]
+    [InlineData("confirmSaveButton", "sport")]
+    [InlineData("dismissButton", "zen")]
     public void LeavingWithUnsavedChangesAsksThenSavesOrDropsThem(string answer, string environmentAfter)
     {
         using var run = LogInAt("0");
         OpenPersonalisation(run);
-        run.Type(Personalise + "ChangeEnvironment sport");
-        run.Type(Personalise + "BackProcess");
+        run.Type("click sportButton");
+        run.Type("click back");
         Assert.NotNull(GameObject.Find("savePopup"));
         Assert.True(AppRun.SceneLoaded("AvatarPersonalisation"));
 
-        run.Type(Personalise + answer);
+        run.Type("click savePopup/" + answer);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("AvatarPersonalisation")));
         Assert.Equal(environmentAfter, run.Server.Store.Find("alice").personalisation.environmentType);
         Assert.Equal(environmentAfter, MCP.appPersonalisationData.environmentType);
@@ -236,16 +238,13 @@ public class OnboardingPersonalisationTests
         // Avatar 7 is a character-creator rig whose meshes the missing asset does not hold; the next one is not.
         if (AvatarController.Instance.GetCurrentAvatarIndex() == 7)
         {
-            run.Type("call \"Main Camera\" DebugAvatarPersonaliser.DebugChangeAvatar");
+            run.Type("click changeAvatarButton");
             Assert.True(run.RunUntil(() => AvatarController.Instance.GetCurrentAvatarIndex() == 1 && AvatarController.Instance.currentAvatar.activeSelf));
         }
 
         run.Type("set colourTargetDropdown 1");
-        run.Type("call \"Main Camera\" DebugAvatarPersonaliser.DebugColourTargetDropdownUpdate");
         run.Type("set redColour 200");
-        run.Type("call \"Main Camera\" DebugAvatarPersonaliser.DebugSliderUpdateColour");
         run.Type("set blueColourValueInputField 51");
-        run.Type("call \"Main Camera\" DebugAvatarPersonaliser.DebugInputFieldUpdateColour");
         Assert.Equal("200", AppRun.Find("redColourValueInputField").GetComponent<TMP_InputField>().text);
 
         Transform meshes = AvatarPart("Female01:Meshes_GRP");
