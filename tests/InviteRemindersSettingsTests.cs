@@ -262,4 +262,22 @@ public class InviteRemindersSettingsTests
         Assert.Null(OneSignalSDK.OneSignal.AppId);
         Assert.Empty(Alice(run).pushDevices);
     }
+
+    [Fact]
+    public void EachWindowSizeLabelNamesTheSizeItGives()
+    {
+        using var run = LoggedIn();
+        OpenSettings(run);
+        var chosen = new (string label, int width)[4];
+        for (int i = 0; i < 4; i++)
+        {
+            run.Type("set SettingsCanvas/screenSizeDropdown " + i);
+            run.Type("call SettingsCanvas Settings_Screen.OnScreenSizeSelected " + i);
+            var dropdown = AppRun.Find("SettingsCanvas/screenSizeDropdown").GetComponent<TMP_Dropdown>();
+            chosen[i] = (dropdown.options[dropdown.value].text, Screen.width);
+        }
+        // Settings_Screen's options run full screen, large, medium, small: the largest window first.
+        Assert.Equal(new[] { "Full screen", "Large window", "Medium window", "Small window" }, chosen.Select(c => c.label));
+        Assert.Equal(chosen.Select(c => c.width).OrderByDescending(w => w).Distinct(), chosen.Select(c => c.width));
+    }
 }

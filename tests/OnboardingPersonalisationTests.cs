@@ -149,6 +149,7 @@ public class OnboardingPersonalisationTests
             OpenPersonalisation(run);
             run.Type(Personalise + "ChangeStyle 1");
             Assert.True(run.RunUntil(() => PersonalisationShown() && AvatarController.Instance.currentAvatar.name == "ClothedFemaleAvatarV1(Clone)"));
+            Assert.Equal("Female", AppRun.Find("Main Camera/styleText").GetComponent<TextMeshProUGUI>().text);
             run.Type(Personalise + "ChangeTargetArea 1");
             run.Type(Personalise + "ChangeStyle 1");
             run.Type(Personalise + "ChangeColourPaletteSlot 2");
@@ -194,6 +195,7 @@ public class OnboardingPersonalisationTests
         run.Type(Personalise + "ChangeStyle 1");
         run.Type(Personalise + "ChangeEnvironment sport");
         Assert.True(AvatarPart("AvatarBottoms_Leggings").gameObject.activeSelf);
+        Assert.Equal("Leggings", AppRun.Find("Main Camera/styleText").GetComponent<TextMeshProUGUI>().text);
         Assert.True(AppRun.Find("Environments/Sport2").activeSelf);
 
         run.Type(Personalise + "DiscardButtonClick");

@@ -373,4 +373,32 @@ public class WeeklyGoalsRewardsTests
         run.Type("call \"Main Camera\" Profile_Screen.DismissBadgePopup");
         Assert.False(AppRun.Find("Canvas/BadgePopup").activeSelf);
     }
+
+    [Fact]
+    public void GoalAreasShowTheirNamesInTheDropdownAndOnTheDials()
+    {
+        using var run = Start(a => a.goals.Add(Goal(0, "Walk more", SolriVioUtility.GetInvalidDate(), 10)));
+        Open(run, "GoalsScreen");
+        Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsDescription") == "Walk more"));
+        var areas = AppRun.Find("Canvas/GoalPopup/Background/AreaOption/AreaDropdown").GetComponent<TMP_Dropdown>().options.Select(o => o.text).ToArray();
+        Assert.Equal(5, areas.Length);
+        Assert.All(areas, text => Assert.DoesNotContain("#", text));
+        Assert.Equal(MCP.Text("goals_area02"), Shown("Canvas/GoalParent/Goal1/goalsTitle"));
+        Assert.DoesNotContain("#", Shown("Canvas/GoalParent/Goal1/goalsTitle"));
+        Assert.All(GoalsScreen.goalCatList.descTags, tag => Assert.DoesNotContain("#", MCP.Text(tag)));
+    }
+
+    [Fact]
+    public void EveryBadgeHasATitleAndDescription()
+    {
+        using var run = Start(a => a.badges.Add(new EarnedBadge { id = 64, dateAdded = DateTime.Today, viewed = 1 }));
+        Open(run, "Rewards_Screen");
+        Assert.True(run.RunUntil(() => Badges().childCount > 0));
+        Assert.All(MCP.badgeProcessingData, b => Assert.DoesNotContain("#", MCP.Text(b.title_id) + MCP.Text(b.description_id)));
+
+        run.Type("call Canvas/BadgeContent/Badge64 Badge.OpenBadgePopupProcess");
+        Assert.Equal(MCP.Text("badge_title_64").ToUpper(), Shown("Canvas/BadgePopup/Background/Title"));
+        Assert.DoesNotContain("#", Shown("Canvas/BadgePopup/Background/Title"));
+        Assert.DoesNotContain("#", Shown("Canvas/BadgePopup/Background/BadgeDescription"));
+    }
 }

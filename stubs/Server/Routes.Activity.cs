@@ -215,7 +215,11 @@ namespace StandIn
             });
         }
 
-        /// <summary>Awards every badge whose condition the member now meets; answers how many were new.</summary>
+        /// <summary>
+        /// Awards every badge whose condition the member now meets, each with the rewards-type
+        /// dashboard notification the app's home screen shows (its pip and popup); answers how
+        /// many were new.
+        /// </summary>
         string UpdateBadgeCollection(Request r)
         {
             Account a = r.Member;
@@ -246,10 +250,25 @@ namespace StandIn
                 };
                 if (reached < needed) continue;
                 a.badges.Add(new EarnedBadge { id = badge.id, dateAdded = r.Now, viewed = 0 });
+                a.dashboardNotifications.Add(BadgeNotification(a, badge, r.Now));
                 awarded++;
             }
             return awarded.ToString();
         }
+
+        /// <summary>The rewards notification of one awarded badge (content_id is the badge's id).</summary>
+        static DashboardNotification BadgeNotification(Account a, BadgeDefinition badge, DateTime now) => new DashboardNotification
+        {
+            id = a.dashboardNotifications.Select(n => n.id).DefaultIfEmpty(0).Max() + 1,
+            notification_guid = Guid.NewGuid().ToString(),
+            type = "rewards",
+            content_id = badge.id,
+            datetimeadded_servertime = now,
+            title = "New badge",
+            body_text = "You have earned a new badge. See it with your other rewards.",
+            action_button_text = "See rewards",
+            dismiss_button_text = "Not now",
+        };
 
         /// <summary>A new goal starts its history at 0, and is open until date_complete moves off the app's invalid date (1955-11-05).</summary>
         string AddGoal(Request r)

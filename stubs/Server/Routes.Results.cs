@@ -20,11 +20,12 @@ namespace StandIn
             Map("Insight/Results_Collectors/GetSelfAssessmentComparisonResults.php", GetSelfAssessmentComparisonResults, member: false);
         }
 
-        /// <summary>A category's score for each insight number that has one, in insight order.</summary>
+        /// <summary>A category's score for each insight number that has one, in insight order (from the uploads it is scored from for the member's app type).</summary>
         SortedDictionary<int, (double score, InsightUpload upload)> Scores(Account a, ResultCategory category)
         {
             var scores = new SortedDictionary<int, (double, InsightUpload)>();
-            foreach (InsightUpload upload in MemberRules.LatestUploads(a).Where(u => category.assessments.Contains(u.assessment)))
+            var from = category.AssessmentsFor(a.appType).ToList();
+            foreach (InsightUpload upload in MemberRules.LatestUploads(a).Where(u => from.Contains(u.assessment)))
                 if (MemberRules.Score(upload) is double score) scores[upload.insightNumber] = (score, upload);
             return scores;
         }

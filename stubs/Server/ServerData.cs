@@ -4,6 +4,7 @@
 // anything but the accounts' username and password.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace StandIn
 {
@@ -148,12 +149,15 @@ namespace StandIn
 
     /// <summary>
     /// One results bar: the assessment uploads (insight numbers of InsightManager.PostInsightData)
-    /// it is scored from, its localisation number, the title section it sits under, and its targets.
+    /// it is scored from, those it is also scored from for members of an app type, its
+    /// localisation number, the title section it sits under, and its targets.
     /// </summary>
     public sealed class ResultCategory
     {
         public string tag;
         public List<int> assessments;
+        /// <summary>App type (the app's numbering) -> further uploads scored for its members.</summary>
+        public Dictionary<string, List<int>> assessmentsByAppType = new Dictionary<string, List<int>>();
         public int number;
         public int titleIndex;
         public float lowTarget = 60;
@@ -162,9 +166,23 @@ namespace StandIn
         public static List<ResultCategory> Defaults() => new List<ResultCategory>
         {
             Make("stm", 1, 1, 51, 121), Make("ler", 2, 1, 52, 122), Make("wrk", 3, 1, 7), Make("vis", 4, 1, 2),
-            Make("con", 5, 2, 1), Make("inh", 6, 2, 9), Make("tsw", 7, 2, 8),
+            // Juniors never do the attention task: their concentration is scored from their go/no-go
+            // task, so that every member's results carry the concentration bar the results tutorial
+            // points at (Overview_Targets.PlayTutorial).
+            Make("con", 5, 2, 1).With("5", 9), Make("inh", 6, 2, 9), Make("tsw", 7, 2, 8),
             Make("bal", 9, 3, 4), Make("rea", 10, 3, 10),
         };
+
+        /// <summary>The uploads this bar is scored from for a member of the app type.</summary>
+        public IEnumerable<int> AssessmentsFor(string appType) =>
+            assessmentsByAppType != null && appType != null && assessmentsByAppType.TryGetValue(appType, out List<int> more) && more != null
+                ? assessments.Concat(more) : assessments;
+
+        ResultCategory With(string appType, params int[] more)
+        {
+            assessmentsByAppType[appType] = new List<int>(more);
+            return this;
+        }
 
         static ResultCategory Make(string tag, int number, int title, params int[] assessments) =>
             new ResultCategory { tag = tag, number = number, titleIndex = title, assessments = new List<int>(assessments) };
