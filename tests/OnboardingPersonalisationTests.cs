@@ -152,6 +152,7 @@ public class OnboardingPersonalisationTests
             OpenPersonalisation(run);
             run.Type("click styleNextButton");
             Assert.True(run.RunUntil(() => PersonalisationShown() && AvatarController.Instance.currentAvatar.name == "ClothedFemaleAvatarV1(Clone)"));
+            Assert.Equal("Female", AppRun.Find("Main Camera/styleText").GetComponent<TextMeshProUGUI>().text);
             run.Type("click targetAreaNextButton");
             run.Type("click styleNextButton");
             run.Type("click colourPalette/Slot2");
@@ -196,6 +197,7 @@ public class OnboardingPersonalisationTests
         run.Type("click styleNextButton");
         run.Type("click sportButton");
         Assert.True(AvatarPart("AvatarBottoms_Leggings").gameObject.activeSelf);
+        Assert.Equal("Leggings", AppRun.Find("Main Camera/styleText").GetComponent<TextMeshProUGUI>().text);
         Assert.True(AppRun.Find("Environments/Sport2").activeSelf);
 
         run.Type("click undoButton");
