@@ -44,14 +44,20 @@ public class InviteRemindersSettingsTests
         Assert.True(run.RunUntil(() => !RemindersPopup.inInitPhase && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
     }
 
+    const string Form = "InviteCanvas/invitePanel/";
+
     static void FillInvite(AppRun run, string first, string last, string email, int product)
     {
-        run.Type("set InviteCanvas/firstNameField " + first);
-        run.Type("set InviteCanvas/lastNameField " + last);
-        run.Type("set InviteCanvas/emailField " + email);
-        run.Type("set InviteCanvas/productSelection " + product);
-        run.Type("call InviteCanvas Invite_Screen.OnProductValueChanged " + product);
+        run.Type("set " + Form + "firstNameField " + first);
+        run.Type("set " + Form + "lastNameField " + last);
+        run.Type("set " + Form + "emailField " + email);
+        run.Type("set " + Form + "productSelection " + product);
     }
+
+    const string Reminders = "RemindersPopup(Clone)/notificationsEnabledPanel/";
+
+    /// <summary>The reminder row of session 1 or 2.</summary>
+    static string Row(int session) => Reminders + (session == 1 ? "sessionOneReminderObj/" : "sessionTwoReminderObj/");
 
     [Fact]
     public void InviteSentIsStoredWithTheRecipientGiven()
@@ -59,19 +65,19 @@ public class InviteRemindersSettingsTests
         using var run = LoggedIn();
         OpenInvite(run);
         FillInvite(run, "Bob", "Smith", "bob.smith@example.com", 1);
-        Assert.True(AppRun.Find("InviteCanvas/emailField/Valid").activeSelf);
-        Assert.True(AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().interactable);
-        run.Type("call InviteCanvas Invite_Screen.OnSendClicked");
-        Assert.True(run.RunUntil(() => Alice(run).invites.Count == 1 && AppRun.Find("InviteCanvas/firstNameField").GetComponent<TMP_InputField>().text == ""));
+        Assert.True(AppRun.Find(Form + "emailField/Valid").activeSelf);
+        Assert.True(AppRun.Find(Form + "sendEmailInviteButton").GetComponent<Button>().interactable);
+        run.Type("click " + Form + "sendEmailInviteButton");
+        Assert.True(run.RunUntil(() => Alice(run).invites.Count == 1 && AppRun.Find(Form + "firstNameField").GetComponent<TMP_InputField>().text == ""));
         var invite = Alice(run).invites[0];
         Assert.Equal("Bob Smith", invite.recipientName);
         Assert.Equal("bob.smith@example.com", invite.recipientEmail);
         Assert.False(AppRun.Find("InviteCanvas/progressPanel/Sending").activeSelf);
         Assert.True(AppRun.Find("InviteCanvas/progressPanel/DismissButton").activeSelf);
 
-        run.Type("call InviteCanvas Invite_Screen.DismissProgressPanel");
+        run.Type("click InviteCanvas/progressPanel/DismissButton");
         Assert.True(AppRun.Find("InviteCanvas/invitePanel").activeSelf);
-        run.Type("call InviteCanvas Invite_Screen.Cancel");
+        run.Type("click " + Form + "cancelButton");
         Assert.Null(GameObject.Find("InviteCanvas"));
     }
 
@@ -86,16 +92,16 @@ public class InviteRemindersSettingsTests
         using var run = LoggedIn();
         OpenInvite(run);
         FillInvite(run, first, last, email, product);
-        Assert.True(AppRun.Find("InviteCanvas/" + marker).activeSelf);
-        Assert.False(AppRun.Find("InviteCanvas/sendEmailInviteButton").GetComponent<Button>().interactable);
+        Assert.True(AppRun.Find(Form + marker).activeSelf);
+        Assert.False(AppRun.Find(Form + "sendEmailInviteButton").GetComponent<Button>().interactable);
     }
 
     [Theory]
-    [InlineData("InviteCanvas", "Invite_Screen.OpenFacebookShare", "facebookShareSiteURL")]
-    [InlineData("InviteCanvas", "Invite_Screen.OpenTwitterShare", "twitterShareSiteURL")]
-    [InlineData("SupportPopup", "SupportPopup.OpenSupportLink", "supportLink")]
-    [InlineData("SupportPopup", "SupportPopup.OpenInstructions", "programInstructionsLink")]
-    public void LinkButtonsOpenTheMembersPage(string screen, string method, string linkId)
+    [InlineData("InviteCanvas", "invitePanel/facebookShareButton", "facebookShareSiteURL")]
+    [InlineData("InviteCanvas", "invitePanel/twitterShareButton", "twitterShareSiteURL")]
+    [InlineData("SupportPopup", "supportButton", "supportLink")]
+    [InlineData("SupportPopup", "informationButton", "programInstructionsLink")]
+    public void LinkButtonsOpenTheMembersPage(string screen, string button, string linkId)
     {
         using var run = LoggedIn();
         Application.OpenedURLs.Clear();
@@ -105,21 +111,21 @@ public class InviteRemindersSettingsTests
             run.Type("call UICamera HomeScreen.OpenSupport");
             Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
         }
-        run.Type("call " + screen + " " + method);
+        run.Type("click " + screen + "/" + button);
         string opened = Assert.Single(Application.OpenedURLs);
         Assert.StartsWith(MCP.portalSiteURL + linkId + "/", opened);
         Assert.EndsWith("member=" + Alice(run).guid, opened);
     }
 
     [Theory]
-    [InlineData("ClosePopup", null)]
-    [InlineData("OpenWelcomeVideo", "NewVideoPlayer")]
-    public void SupportClosesOrOpensTheWelcomeVideo(string method, string sceneLoaded)
+    [InlineData("closeButton", null)]
+    [InlineData("welcomeVideoButton", "NewVideoPlayer")]
+    public void SupportClosesOrOpensTheWelcomeVideo(string button, string sceneLoaded)
     {
         using var run = LoggedIn();
         run.Type("call UICamera HomeScreen.OpenSupport");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
-        run.Type("call SupportPopup SupportPopup." + method);
+        run.Type("click SupportPopup/" + button);
         Assert.True(run.RunUntil(() => !AppRun.SceneLoaded("ContactScreen") && (sceneLoaded == null || AppRun.SceneLoaded(sceneLoaded))));
         Assert.Equal(sceneLoaded != null, NewVideoPlayerController.rewatchVideo);
     }
@@ -130,16 +136,16 @@ public class InviteRemindersSettingsTests
         // The desktop build has no native picker: its picker is the typed time field, which a debug build shows.
         using var run = LoggedIn(debugBuild: true);
         OpenReminders(run);
-        Assert.Equal("18:00", Shown("RemindersPopup(Clone)/timeTexts 1"));
-        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions2");
+        Assert.Equal("18:00", Shown(Row(2) + "timeText"));
+        run.Type("click " + Row(2) + "editTimeButton");
         Assert.True(AppRun.Find("timeDebugInputFieldParent").activeSelf);
         run.Type("set timeDebugInputField 23:59");
-        run.Type("call RemindersPopup(Clone) RemindersPopup.DebugTimeFieldSelectProcess");
+        run.Type("click timeDebugInputFieldParent/saveButton");
         Assert.True(run.RunUntil(() => Alice(run).reminderEvents.Any(e => e.action == "reschedule")));
         Assert.Equal("23:59", Alice(run).reminders.Single(r => r.id == "sessions2").reminder_time);
         Assert.Equal("09:00", Alice(run).reminders.Single(r => r.id == "sessions1").reminder_time);
         Assert.Equal(new[] { "cancel sessions2", "reschedule sessions2" }, Alice(run).reminderEvents.Select(e => e.action + " " + e.sessionsMode));
-        Assert.Equal("23:59", Shown("RemindersPopup(Clone)/timeTexts 1"));
+        Assert.Equal("23:59", Shown(Row(2) + "timeText"));
         Assert.False(AppRun.Find("timeDebugInputFieldParent").activeSelf);
     }
 
@@ -150,13 +156,13 @@ public class InviteRemindersSettingsTests
     {
         using var run = LoggedIn(a => { if (maintenance) { a.nextProductGuid = "4"; a.currentCourse.maintenance = true; } }, debugBuild: true);
         OpenReminders(run);
-        Assert.Equal(!maintenance, AppRun.Find("RemindersPopup(Clone)/sessionTwoReminderObj").activeSelf);
-        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions1");
+        Assert.Equal(!maintenance, AppRun.Find(Reminders + "sessionTwoReminderObj").activeSelf);
+        run.Type("click " + Row(1) + "editTimeButton");
         run.Type("set timeDebugInputField 19:00");
-        run.Type("call RemindersPopup(Clone) RemindersPopup.DebugTimeFieldSelectProcess");
+        run.Type("click timeDebugInputFieldParent/saveButton");
         run.Run(1);
         Assert.Equal(stored, Alice(run).reminders.Single(r => r.id == "sessions1").reminder_time);
-        Assert.Equal(stored, Shown("RemindersPopup(Clone)/timeTexts 0"));
+        Assert.Equal(stored, Shown(Row(1) + "timeText"));
         Assert.Equal(!maintenance, AppRun.Find("RemindersPopup(Clone)/errorTextObj").activeSelf);
     }
 
@@ -166,7 +172,7 @@ public class InviteRemindersSettingsTests
         using var run = LoggedIn();
         Assert.False(MCP.isDebug);
         OpenReminders(run);
-        run.Type("call RemindersPopup(Clone) RemindersPopup.EditTimeWithPicker sessions1");
+        run.Type("click " + Row(1) + "editTimeButton");
         Assert.False(AppRun.Find("timeDebugInputFieldParent").activeSelf);
     }
 
@@ -175,12 +181,15 @@ public class InviteRemindersSettingsTests
     {
         using var run = LoggedIn();
         OpenReminders(run);
-        run.Type("call RemindersPopup(Clone) RemindersPopup.ToggleReminderIsActive sessions1");
+        run.Type("click " + Row(1) + "toggleButton");
         Assert.True(run.RunUntil(() => Alice(run).reminderEvents.Count == 1 && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
         Assert.Equal(0, Alice(run).reminders.Single(r => r.id == "sessions1").is_active);
         Assert.Equal(1, Alice(run).reminders.Single(r => r.id == "sessions2").is_active);
         Assert.Equal("cancel sessions1", Alice(run).reminderEvents.Select(e => e.action + " " + e.sessionsMode).Single());
-        Assert.Equal(SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.GreyDark, 1f), AppRun.Find("RemindersPopup(Clone)/toggleButtons 0").GetComponent<Image>().color);
+        Assert.Equal(SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.GreyDark, 1f), AppRun.Find(Row(1) + "toggleButton").GetComponent<Image>().color);
+
+        run.Type("click RemindersPopup(Clone)/closeButton");
+        Assert.Null(GameObject.Find("RemindersPopup(Clone)"));
     }
 
     [Theory]
@@ -208,18 +217,19 @@ public class InviteRemindersSettingsTests
     }
 
     [Theory]
-    [InlineData("muteObj", "false", "ToggleSoundEnabled")]
-    [InlineData("musicMuteObj", "false", "OnMusicToggle")]
-    [InlineData("volumeObj", "0.2", "SliderChangeClick Sound")]
-    [InlineData("musicObj", "0.9", "SliderChangeClick Music")]
-    [InlineData("screenSizeDropdown", "3", "OnScreenSizeSelected 3")]
-    public void SettingChangedSurvivesARestart(string control, string value, string handler)
+    [InlineData("muteObj", "false")]
+    [InlineData("musicMuteObj", "false")]
+    [InlineData("volumeObj", "0.2")]
+    [InlineData("musicObj", "0.9")]
+    [InlineData("screenSizeDropdown", "3")]
+    public void SettingChangedSurvivesARestart(string control, string value)
     {
         using var run = LoggedIn();
         OpenSettings(run);
         Assert.NotEqual(value, ControlValue("SettingsCanvas/" + control));
         run.Type("set SettingsCanvas/" + control + " " + value);
-        run.Type("call SettingsCanvas Settings_Screen." + handler);
+        run.Type("click SettingsCanvas/crossButton");
+        Assert.Null(GameObject.Find("SettingsCanvas"));
 
         run.Restart();
         run.LogIn("alice", "secret");
@@ -237,7 +247,6 @@ public class InviteRemindersSettingsTests
         OpenSettings(run);
         Assert.Equal(offered, AppRun.Find("SettingsCanvas/equipmentObj").activeSelf);
         run.Type("set SettingsCanvas/equipmentObj false");
-        run.Type("call SettingsCanvas Settings_Screen.OnEquipmentToggle");
         run.Run(1);
         int expected = offered ? 0 : mode;
         Assert.Equal(expected, Alice(run).profile.equipmentMode);
@@ -251,7 +260,8 @@ public class InviteRemindersSettingsTests
         Assert.False(OneSignalManager.Instance.doNotifications);
         OpenSettings(run);
         Assert.False(AppRun.Find("SettingsCanvas/notificationsObj").activeSelf);
-        run.Type("call SettingsCanvas Settings_Screen.OnNotificationToggle");
+        // The toggle stays hidden on the desktop build; switched on all the same, it sends nothing.
+        run.Type("set SettingsCanvas/notificationsObj true");
         OpenReminders(run);
         run.Run(1);
         Assert.False(AppRun.Find("SettingsCanvas/notificationsObj").activeSelf);

@@ -9,7 +9,11 @@ using Xunit;
 
 public class WeeklyGoalsRewardsTests
 {
-    const string Goals = "call \"Main Camera\" GoalsScreen.";
+    const string Popup = "Canvas/GoalPopup/Background/";
+    const string Confirmation = "Canvas/ConfirmationPopup/Background/";
+
+    /// <summary>Clicks the dial of goal slot number (0 to 2), which opens the goal popup for it.</summary>
+    static string ClickDial(int number) => "click Canvas/GoalParent/Goal" + (number + 1) + "/goalsButton";
 
     static string Shown(string path) => AppRun.Find(path).GetComponent<TextMeshProUGUI>().text;
 
@@ -69,22 +73,23 @@ public class WeeklyGoalsRewardsTests
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal2/goalsTitle") == MCP.Text("goals_overview_areatitle02")));
 
-        run.Type(Goals + "GoalDialClicked 1");
-        run.Type("set Canvas/GoalPopup/Background/AreaOption/AreaDropdown 2");
-        run.Type(Goals + "OnDropdownChanged");
-        run.Type("set Canvas/GoalPopup/Background/PGOption/DescriptionInput Walk every day");
-        run.Type(Goals + "OnEditFinished");
+        run.Type(ClickDial(1));
+        run.Type("set " + Popup + "AreaOption/AreaDropdown 2");
+        Assert.True(AppRun.Find(Popup + "PGOption/DescriptionInput").GetComponent<TMP_InputField>().interactable);
+        run.Type("set " + Popup + "PGOption/DescriptionInput Walk every day");
+        run.Type("click " + Popup + "SaveButton");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal2/goalsDescription") == "Walk every day"));
         GoalData added = Member(run).goals.Single();
         Assert.Equal((1, "goals_area03", "Walk every day"), (added.goal_number, added.goal_area, added.description));
         Assert.Equal(MCP.Text("goals_area03"), Shown("Canvas/GoalParent/Goal2/goalsTitle"));
 
-        run.Type(Goals + "GoalDialClicked 1");
-        run.Type("call Canvas/GoalPopup/Background/ProgressOption/Dial InteractiveDial.SetDialValue 100");
-        run.Type(Goals + "OnEditFinished");
-        Assert.Equal(MCP.Text("goals_complete_popovertitle01"), Shown("Canvas/ConfirmationPopup/Child 0/Child 0"));
+        // The dial is dragged by the pointer: no control sets it.
+        run.Type(ClickDial(1));
+        run.Type("call " + Popup + "ProgressOption/Dial InteractiveDial.SetDialValue 100");
+        run.Type("click " + Popup + "SaveButton");
+        Assert.Equal(MCP.Text("goals_complete_popovertitle01"), Shown(Confirmation + "Title"));
         Assert.Equal(SolriVioUtility.GetInvalidDate(), Member(run).goals.Single().date_complete);
-        run.Type(Goals + "UpdateGoal");
+        run.Type("click " + Confirmation + "ConfirmButton");
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("GoalsHistoryScreen") && GameObject.FindObjectOfType<GoalsHistoryObject>() != null));
         GoalData done = Member(run).goals.Single();
@@ -103,10 +108,10 @@ public class WeeklyGoalsRewardsTests
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsDial/TextSingle") == "10%"));
 
-        run.Type(Goals + "GoalDialClicked 0");
-        Assert.Equal("Read more", AppRun.Find("Canvas/GoalPopup/Background/PGOption/DescriptionInput").GetComponent<TMP_InputField>().text);
-        run.Type("call Canvas/GoalPopup/Background/ProgressOption/Dial InteractiveDial.SetDialValue 40");
-        run.Type(Goals + "OnEditFinished");
+        run.Type(ClickDial(0));
+        Assert.Equal("Read more", AppRun.Find(Popup + "PGOption/DescriptionInput").GetComponent<TMP_InputField>().text);
+        run.Type("call " + Popup + "ProgressOption/Dial InteractiveDial.SetDialValue 40");
+        run.Type("click " + Popup + "SaveButton");
 
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsDial/TextSingle") == "40%"));
         GoalData goal = Member(run).goals.Single();
@@ -122,13 +127,13 @@ public class WeeklyGoalsRewardsTests
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal3/goalsDescription") == "Sleep early"));
 
-        run.Type(Goals + "GoalDialClicked 2");
-        run.Type("call Canvas/GoalPopup/Background/ProgressOption/Dial InteractiveDial.SetDialValue 100");
-        run.Type(Goals + "OnEditFinished");
-        run.Type(Goals + "DismissConfirmationPopup");
+        run.Type(ClickDial(2));
+        run.Type("call " + Popup + "ProgressOption/Dial InteractiveDial.SetDialValue 100");
+        run.Type("click " + Popup + "SaveButton");
+        run.Type("click " + Confirmation + "CancelButton");
 
         Assert.False(AppRun.Find("Canvas/ConfirmationPopup").activeSelf);
-        Assert.Equal("60%", Shown("Canvas/GoalPopup/Background/ProgressOption/Dial/TextSingle"));
+        Assert.Equal("60%", Shown(Popup + "ProgressOption/Dial/TextSingle"));
         run.Run(1);
         GoalData goal = Member(run).goals.Single();
         Assert.Equal(SolriVioUtility.GetInvalidDate(), goal.date_complete);
@@ -142,10 +147,10 @@ public class WeeklyGoalsRewardsTests
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsDescription") == "Run 5k"));
 
-        run.Type(Goals + "GoalDialClicked 0");
-        run.Type(Goals + "DeleteGoal");
-        Assert.Equal(MCP.Text("goals_delete_popovertitle01"), Shown("Canvas/ConfirmationPopup/Child 0/Child 0"));
-        run.Type(Goals + "UpdateGoal");
+        run.Type(ClickDial(0));
+        run.Type("click " + Popup + "DeleteButton");
+        Assert.Equal(MCP.Text("goals_delete_popovertitle01"), Shown(Confirmation + "Title"));
+        run.Type("click " + Confirmation + "ConfirmButton");
 
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsDescription") == MCP.Text("goals_overview_descriptiontitle01")));
         Assert.True(Member(run).goals.Single().is_deleted);
@@ -162,7 +167,7 @@ public class WeeklyGoalsRewardsTests
         });
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal2/goalsDescription") == "Still open"));
-        run.Type(Goals + "OpenHistoryScreen");
+        run.Type("click Canvas/historyButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("GoalsHistoryScreen") && AppRun.Find("Canvas/Content").transform.childCount == 2));
         run.Run(1);
 
@@ -171,7 +176,7 @@ public class WeeklyGoalsRewardsTests
         Assert.Equal(SolriVioUtility.GetDateString(DateTime.Today.AddDays(-2)), rows[0].dateCompletedGameObject.text);
         Assert.False(AppRun.Find("Main Camera/noGoalsGameObject").activeSelf);
 
-        run.Type("call Canvas/BackButton Back.BackButton");
+        run.Type("click Canvas/BackButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("GoalsScreen") && !AppRun.SceneLoaded("GoalsHistoryScreen")));
     }
 
@@ -184,12 +189,15 @@ public class WeeklyGoalsRewardsTests
         using var run = Start();
         Open(run, "GoalsScreen");
         Assert.True(run.RunUntil(() => Shown("Canvas/GoalParent/Goal1/goalsTitle") == MCP.Text("goals_overview_areatitle01")));
-        run.Type(Goals + "GoalDialClicked 0");
+        run.Type(ClickDial(0));
 
-        run.Type("click Canvas/GoalPopup/Background/" + option + "/InfoButton");
+        run.Type("click " + Popup + option + "/InfoButton");
         Assert.True(AppRun.Find("Canvas/ToolTip").activeSelf);
         Assert.Equal(MCP.Text(title), Shown("Canvas/ToolTip/Container/Title"));
         Assert.Equal(MCP.Text(text), Shown("Canvas/ToolTip/Container/Text"));
+
+        run.Type("click " + Popup + "CloseButton");
+        Assert.False(AppRun.Find("Canvas/GoalPopup").activeSelf);
     }
 
     // ---- Weekly commitment ----
@@ -223,7 +231,7 @@ public class WeeklyGoalsRewardsTests
 
         Assert.True(run.RunUntil(() => AppRun.Find("Canvas/ContinueButton").activeSelf));
         Assert.False(AppRun.Find("Canvas/XPLevelPopup").activeSelf);
-        run.Type("call \"Main Camera\" WeeklyCommitmentScreen.GoToHomeScreen");
+        run.Type("click Canvas/ContinueButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("WeeklyCommitment_Screen")));
         Assert.Empty(ErrorsOfThisJob());
     }
@@ -280,7 +288,7 @@ public class WeeklyGoalsRewardsTests
         if (!shown) return;
 
         Application.OpenedURLs.Clear();
-        run.Type("call Canvas/ShareButton ShareCommitment.ShareWeeklyCommitment");
+        run.Type("click Canvas/ShareButton");
         string url = Assert.Single(Application.OpenedURLs);
         Assert.Contains("/facebookShareCommitmentURL/2?", url);
         Assert.EndsWith("&name=Alice&percent=" + MCP.commitmentDone + "%25", url);
@@ -334,6 +342,12 @@ public class WeeklyGoalsRewardsTests
         Assert.Equal(MCP.Text("badges_xplevel_text01") + " 1", Shown("Main Camera/levelText"));
         Assert.Equal(MCP.Text("badges_xplevel_text02").ToUpper() + " 70", Shown("Main Camera/xpRequiredText"));
         Assert.True(AppRun.Find("Main Camera/infoButton").activeSelf);
+        run.Type("click \"Main Camera/infoButton\"");
+        Assert.True(AppRun.Find("Canvas/ZPInfoPopup").activeSelf);
+        run.Type("click Canvas/ZPInfoPopup/Background/CloseButton");
+        Assert.Null(GameObject.Find("ZPInfoPopup"));
+        run.Type("click Canvas/BackButton");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Rewards_Screen")));
         Assert.Empty(ErrorsOfThisJob());
     }
 
@@ -367,10 +381,10 @@ public class WeeklyGoalsRewardsTests
         Open(run, "Rewards_Screen");
         Assert.True(run.RunUntil(() => Badges().childCount > 0));
 
-        run.Type("call Canvas/BadgeContent/Badge2 Badge.OpenBadgePopupProcess");
+        run.Type("click Canvas/BadgeContent/Badge2");
         Assert.True(AppRun.Find("Canvas/BadgePopup").activeSelf);
         Assert.Equal(MCP.Text("badge_title_2").ToUpper(), Shown("Canvas/BadgePopup/Background/Title"));
-        run.Type("call \"Main Camera\" Profile_Screen.DismissBadgePopup");
+        run.Type("click Canvas/BadgePopup/Background/DismissButton");
         Assert.False(AppRun.Find("Canvas/BadgePopup").activeSelf);
     }
 }
