@@ -27,14 +27,17 @@ public class SessionTests
     static OblavanSessions Session => AppRun.Find("Main Camera").GetComponent<OblavanSessions>();
     static bool Showing(string path) => GameObject.Find(path) != null;
     static bool RatingShown => AppRun.Find("Main Camera/ratingCanvasObj").activeInHierarchy;
+    static UnityEngine.UI.Button RatingNext => AppRun.Find("Main Camera/ratingCanvasObj/RatingNextButton").GetComponent<UnityEngine.UI.Button>();
+    static readonly string[] RatingBoxes = { "TooEasyButton", "EasyButton", "JustRightButton", "HardButton", "TooHardButton", "ItHurtButton" };
     static string ExerciseShown => AppRun.Find("Main Camera/activityIDTextObjs 0").GetComponent<TMPro.TextMeshProUGUI>().text;
 
-    /// <summary>Presses start once the overview has come in.</summary>
+    /// <summary>Presses start once the overview has come in and the start button is on (it waits for the first launch's spoken introduction).</summary>
     static void StartExercise(AppRun run)
     {
         Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel") && Showing("OverviewCanvas/TextPanel") && !RatingShown, 60));
         run.Run(1);
-        run.Type("call \"Main Camera\" OblavanSessions.StartExercise");
+        Assert.True(run.RunUntil(() => AppRun.Find("OverviewCanvas/MiddlePanel/overviewStartButton").GetComponent<UnityEngine.UI.Button>().interactable, 60));
+        run.Type("click OverviewCanvas/MiddlePanel/overviewStartButton");
     }
 
     static void DoExercise(AppRun run)
@@ -43,10 +46,14 @@ public class SessionTests
         Assert.True(run.RunUntil(() => RatingShown, 300));
     }
 
+    /// <summary>Ticks a rating box: the Next button, off until then, turns on; then presses Next.</summary>
     static void Rate(AppRun run, int index)
     {
-        run.Type("call \"Main Camera\" OblavanSessions.ToggleRatingButton " + index);
-        run.Type("call \"Main Camera\" OblavanSessions.StartRatingProcess");
+        Assert.False(RatingNext.interactable);
+        run.Type("click \"Main Camera/ratingCanvasObj/RatingBoxes/" + RatingBoxes[index] + "\"");
+        Assert.True(AppRun.Find("Main Camera/ratingCanvasObj/RatingBoxes/" + RatingBoxes[index] + "/Ticked").activeInHierarchy);
+        Assert.True(RatingNext.interactable);
+        run.Type("click \"Main Camera/ratingCanvasObj/RatingNextButton\"");
     }
 
     [Fact]
@@ -82,7 +89,7 @@ public class SessionTests
         run.Run(1);
         Assert.Empty(run.Server.Store.Find("alice").ratings);
 
-        run.Type("call \"Main Camera\" OblavanSessions.SaveRatings");
+        run.Type("click \"Main Camera/unableToPerformExercisePopupObj/confirmButton\"");
         Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 1));
         var account = run.Server.Store.Find("alice");
         Assert.Equal(5f, account.ratings[0].rating);
@@ -131,8 +138,8 @@ public class SessionTests
     }
 
     [Theory]
-    [InlineData(0, "OnEquipmentPopupAcknowledged", 1, "D102", "D101")]
-    [InlineData(1, "OnNoEquipmentButtonClicked", 0, "D101", "D102")]
+    [InlineData(0, "Main Camera/equipmentPopup/equipmentOnButton", 1, "D102", "D101")]
+    [InlineData(1, "OverviewCanvas/MiddlePanel/equipmentOffButton", 0, "D101", "D102")]
     public void EquipmentPopupSwitchesBetweenTheExerciseAndItsAlternative(int modeBefore, string button, int modeAfter, string before, string after)
     {
         using var run = OpenSession(store =>
@@ -147,7 +154,7 @@ public class SessionTests
         Assert.Equal(before, Session.currentActivityV2.id);
         Assert.Equal(modeBefore == 0, AppRun.Find("Main Camera/equipmentPopup").activeInHierarchy);
 
-        run.Type("call \"Main Camera\" OblavanSessions." + button);
+        run.Type("click \"" + button + "\"");
         Assert.True(run.RunUntil(() => Session.currentActivityV2.id == after));
         Assert.Equal(modeAfter, run.Server.Store.Find("alice").profile.equipmentMode);
         Assert.Equal(modeAfter == 0, AppRun.Find("Main Camera/equipmentPopup").activeInHierarchy);
@@ -170,7 +177,7 @@ public class SessionTests
         Assert.True(AppRun.Find("MentalTaskCanvas").activeInHierarchy);
         Assert.Contains(AppRun.Find("Main Camera/mentalTasksTextObj").GetComponent<TMPro.TextMeshProUGUI>().text,
             System.IO.File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources/Text/mentaltasks_list_v2.txt")));
-        run.Type("call \"Main Camera\" OblavanSessions.StartExercise");
+        run.Type("click MentalTaskCanvas/StartButton");
         Assert.True(run.RunUntil(() => RatingShown, 300));
         Rate(run, 2);
         Assert.True(run.RunUntil(() => run.Server.Store.Find("alice").ratings.Count == 3));
@@ -184,14 +191,14 @@ public class SessionTests
         StartExercise(run);
         Assert.True(run.RunUntil(() => Showing("ActivityCanvas/MainDisplayElements") && Session.currentAnimator.GetBool("DExercise")));
         run.Run(2);
-        run.Type("call \"Main Camera\" OblavanSessions.PauseButtonSet");
-        run.Type("call \"Main Camera\" OblavanSessions.PauseSessions");
+        run.Type("click \"Main Camera/pauseButton\"");
+        run.Run(AppRun.FrameSeconds);
         Assert.True(AppRun.Find("Main Camera/pauseCanvas").activeInHierarchy);
         Assert.Equal(0f, Time.timeScale);
 
-        run.Type("call \"Main Camera\" OblavanSessions.Back");
+        run.Type("click \"Main Camera/pauseCanvas/pauseQuitButtonObj\"");
         Assert.True(AppRun.Find("Main Camera/leavingSessionsCanvas").activeInHierarchy);
-        run.Type("call \"Main Camera\" OblavanSessions.LeaveSessions");
+        run.Type("click \"Main Camera/leavingSessionsCanvas/leaveButton\"");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OblavanSessions_Screen")));
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(run.Server.Store.Find("alice").ratings);
@@ -209,7 +216,7 @@ public class SessionTests
         Assert.Equal("D101", ExerciseShown);
 
         run.Type("set searchInputObj F101");
-        run.Type("call \"Main Camera\" OblavanSessions.SearchForExercise false");
+        run.Type("click \"Main Camera/searchButton\"");
         Assert.Equal("F101", ExerciseShown);
         DoExercise(run);
         Rate(run, 2);
@@ -226,16 +233,16 @@ public class SessionTests
         Assert.True(run.RunUntil(() => Showing("ActivityCanvas/MainDisplayElements") && Session.currentAnimator.GetBool("FExercise")));
         var poster = AppRun.Find("posterDisplayManager").GetComponent<OblavanSessions_PosterDisplay>();
         Assert.False(poster.IsPosterDisplayOn());
-        run.Type("call \"Main Camera\" OblavanSessions.TogglePoster");
+        run.Type("click \"Main Camera/posterToggleButton\"");
         Assert.True(poster.IsPosterDisplayOn());
-        run.Type("call \"Main Camera\" OblavanSessions.TogglePoster");
+        run.Type("click \"Main Camera/posterToggleButton\"");
         Assert.False(poster.IsPosterDisplayOn());
 
         string music = MCP.PlayerPrefsManager.GetPlayerPrefsIdentifier(MCP.PlayerPrefsManager.PlayerPrefsIdentifier.MUSIC_IN_SESSIONS);
         string prompts = MCP.PlayerPrefsManager.GetPlayerPrefsIdentifier(MCP.PlayerPrefsManager.PlayerPrefsIdentifier.PROMPTS_IN_SESSIONS);
         int musicBefore = PlayerPrefs.GetInt(music, 1), promptsBefore = PlayerPrefs.GetInt(prompts);
-        run.Type("call \"Main Camera\" OblavanSessions.ToggleMusic");
-        run.Type("call \"Main Camera\" OblavanSessions.TogglePrompts");
+        run.Type("click \"Main Camera/musicButtonImage\"");
+        run.Type("click \"Main Camera/promptsAudioButtonImage\"");
         Assert.Equal((1 - musicBefore, 1 - promptsBefore), (PlayerPrefs.GetInt(music), PlayerPrefs.GetInt(prompts)));
     }
 }
