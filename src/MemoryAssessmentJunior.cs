@@ -224,7 +224,7 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
 
         // One stimulus name is read for each image child, in hierarchy order. insightStimuliNeeded
         // needs at least as many entries as there are images, or the lookup throws.
-        Image[] imageDisplayChildren = imageDisplayObj.GetComponentsInChildren<Image>();
+        Image[] imageDisplayChildren = imageDisplayObj.GetComponentsInChildren<Image>(true);
         for (int i = 0; i < imageDisplayChildren.Length; i++)
         {
             imageDisplayChildren[i].sprite = stimuliSprites[questionInfo.insightStimuliNeeded[i].ToLower()];

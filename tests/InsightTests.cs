@@ -78,7 +78,8 @@ public class InsightTests
     static List<JsonNode> Uploads(AppRun run, int assessment) =>
         run.Server.Store.Find("alice").insightUploads.Where(u => u.assessment == assessment).Select(u => JsonNode.Parse(u.json)).ToList();
 
-    /// <summary>Memory (short or long term): the picture shows for its time (short term), then each question is answered and submitted.</summary>
+    /// <summary>Memory (short or long term): the picture shows for its time (short term), then each question is answered with its
+    /// answer's toggle and submitted.</summary>
     static List<string> Memory(AppRun run, string scene)
     {
         ReadInstructions(run, scene);
@@ -88,8 +89,8 @@ public class InsightTests
         for (int q = 0; q < 10; q++)
         {
             string answer = (q % 4 + 1).ToString();
-            run.Type("call MemoryCanvas MemoryAssessment.SelectAnswer " + answer);
-            run.Type("call MemoryCanvas MemoryAssessment.SubmitAnswer");
+            run.Type("click MemoryCanvas/questionParentObj/Answer" + answer);
+            run.Type("click MemoryCanvas/submitButtonObj");
             given.Add(answer);
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
@@ -283,8 +284,9 @@ public class InsightTests
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("BalanceAssessment")));
     }
 
-    /// <summary>Junior memory: after the pictures have shown (short term), the answer pictures are picked by their names,
-    /// then Submit. Returns the pictures picked.</summary>
+    /// <summary>Junior memory: while the timer runs (short term) the six pictures show, named and pictured, and no answer choice
+    /// does; at the question the twelve choices show instead, and the answer pictures are clicked by their names, then Submit.
+    /// Returns the pictures picked.</summary>
     static List<string> JuniorMemory(AppRun run, string scene, Func<List<string>, List<string>, List<string>> pick)
     {
         ReadInstructions(run, scene);
@@ -292,11 +294,31 @@ public class InsightTests
         var junior = AppRun.Find("JuniorMemoryCanvas").GetComponent<MemoryAssessmentJunior>();
         // The pictures the scene shows are the stimuli the question file names for this insight.
         var shown = junior.questionInfo.insightStimuliNeeded;
+        static string Picture(string name) => "picrecall_" + name.ToLower();
+        if (scene == "ShortTermMemoryAssessmentJunior")
+        {
+            Assert.True(run.RunUntil(() => junior.imageDisplayObj.activeInHierarchy));
+            run.Run(5);
+            Assert.True(junior.imageDisplayObj.activeInHierarchy);
+            var pictures = junior.imageDisplayObj.GetComponentsInChildren<Image>();
+            Assert.Equal(shown, pictures.Select(p => p.name));
+            Assert.Equal(shown.Select(Picture), pictures.Select(p => p.sprite?.name));
+            Assert.DoesNotContain(junior.answerStimuliDisplayObj, p => p.activeInHierarchy);
+            Assert.False(junior.submitButtonObj.gameObject.activeInHierarchy);
+        }
         Assert.True(run.RunUntil(() => junior.submitButtonObj.gameObject.activeInHierarchy));
-        var choices = junior.displayList1.Select(d => d.name).ToList();
+        Assert.False(junior.imageDisplayObj.activeInHierarchy);
+        GameObject panel = Assert.Single(junior.answerStimuliDisplayObj, p => p.activeInHierarchy);
+        var choices = panel.GetComponentsInChildren<Button>().Select(b => b.name).ToList();
+        Assert.Equal(junior.questionInfo.insightAnswerStimuliNeeded, choices);
+        Assert.Equal(choices.Select(Picture), panel.GetComponentsInChildren<Button>().Select(b => b.GetComponent<Image>().sprite?.name));
         var picked = pick(shown, choices);
-        foreach (string name in picked) run.Type("call JuniorMemoryCanvas MemoryAssessmentJunior.SelectAnswer " + choices.IndexOf(name));
-        run.Type("call JuniorMemoryCanvas MemoryAssessmentJunior.SubmitAnswerProcess");
+        foreach (string name in picked)
+        {
+            run.Type("click JuniorMemoryCanvas/" + panel.name + "/" + name);
+            Assert.True(AppRun.Find("JuniorMemoryCanvas/" + panel.name + "/" + name + "/Tick").GetComponent<Toggle>().isOn);
+        }
+        run.Type("click JuniorMemoryCanvas/submitButtonObj");
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
         return picked;
     }
@@ -304,17 +326,18 @@ public class InsightTests
     /// <summary>A picture task (task switching, go/no-go): the practice trials answered right, the main ones right but every
     /// fourth wrong, each as answer(wrong) reads the screen (null: let the trial run out); begin pressed when it shows.
     /// Returns the answers given ("NG" for a trial left to run out).</summary>
-    static List<string> PictureTask(AppRun run, string scene, string canvas, string component, int assessment, Func<bool, string> answer)
+    static List<string> PictureTask(AppRun run, string scene, string canvas, int assessment, Func<bool, string> answer)
     {
         ReadInstructions(run, scene);
         Assert.Equal(4, Insight.currentScreenIndex);
-        string call = "call " + canvas + " " + component + ".";
-        run.Type(call + "NextState");
+        string begin = "click " + canvas + "/beginButtonObj";
+        run.Type(begin);
+        run.Run(2 * AppRun.FrameSeconds);
         var given = new List<string>();
         int main = 0;
         while (Uploads(run, assessment).Count == 0)
         {
-            if (GameObject.Find(canvas + "/beginButtonObj") != null) { run.Type(call + "NextState"); run.Run(2 * AppRun.FrameSeconds); continue; }
+            if (GameObject.Find(canvas + "/beginButtonObj") != null) { run.Type(begin); run.Run(2 * AppRun.FrameSeconds); continue; }
             string trial = Text(canvas + "/trialNumber");
             string a = answer(Insight.currentScreenIndex == 5 && ++main % 4 == 0);
             if (a == null)
@@ -324,7 +347,8 @@ public class InsightTests
             }
             else
             {
-                run.Type(call + "SelectAnswer " + a);
+                // Each answer has its button: dogButtonObj, catButtonObj, animalButtonObj, fruitButtonObj, largeButtonObj, smallButtonObj.
+                run.Type("click " + canvas + "/" + a.ToLower() + "ButtonObj");
                 given.Add(a);
             }
             run.Run(2 * AppRun.FrameSeconds);
@@ -359,19 +383,23 @@ public class InsightTests
         ReadInstructions(run, "ReadingAssessment");
         Assert.Equal(4, Insight.currentScreenIndex);
         var reading = AppRun.Find("ReadingCanvas").GetComponent<ReadingAssessment>();
-        const string call = "call ReadingCanvas ReadingAssessment.";
-        run.Type(call + "NextState");
+        const string begin = "click ReadingCanvas/beginButtonObj";
+        // The five answer buttons, for groups 1 to 5.
+        string[] buttons = { "topMiddleButton", "topLeftButton", "topRightButton", "bottomLeftButton", "bottomRightButton" };
+        // A word is answered once the buttons take it (the last practice word stays a frame after they lock).
+        bool Word() => reading.centerTextbox.activeInHierarchy && reading.topMiddleButton.interactable;
+        run.Type(begin);
         var given = new List<string>();
         int main = 0;
         while (Uploads(run, 10).Count == 0)
         {
-            Assert.True(run.RunUntil(() => reading.centerTextbox.activeInHierarchy || GameObject.Find("ReadingCanvas/beginButtonObj") != null || Uploads(run, 10).Count > 0));
+            Assert.True(run.RunUntil(() => Word() || GameObject.Find("ReadingCanvas/beginButtonObj") != null || Uploads(run, 10).Count > 0));
             if (Uploads(run, 10).Count > 0) break;
-            if (!reading.centerTextbox.activeInHierarchy) { run.Type(call + "NextState"); continue; }
+            if (!Word()) { run.Type(begin); continue; }
             string word = reading.centerTextbox.GetComponent<TMP_Text>().text;
             int answer = int.Parse(reading.blockInfo.First(b => b.stimulus_word == word).correct_answer);
             if (Insight.currentScreenIndex == 5 && ++main % 5 == 0) answer = answer % 5 + 1;
-            run.Type(call + "SelectAnswer " + answer);
+            run.Type("click ReadingCanvas/" + buttons[answer - 1]);
             given.Add(answer.ToString());
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("ReadingAssessment")));
@@ -456,11 +484,11 @@ public class InsightTests
         Assert.Equal("3", (string)memory["numberCorrect"]);
 
         NextAssessment(run, "TaskSwitchingAssessment");
-        var switching = PictureTask(run, "TaskSwitchingAssessment", "TaskSwitchingCanvas", "TaskSwitchingAssessment", 8, TaskSwitchingAnswer);
+        var switching = PictureTask(run, "TaskSwitchingAssessment", "TaskSwitchingCanvas", 8, TaskSwitchingAnswer);
         Assert.Equal(switching, Assert.Single(Uploads(run, 8)).AsArray().Select(t => (string)t["givenAnswer"]));
 
         NextAssessment(run, "GoNoGoAssessment");
-        var goNoGo = PictureTask(run, "GoNoGoAssessment", "GoNoGoCanvas", "GoNoGoAssessment", 9, GoNoGoAnswer);
+        var goNoGo = PictureTask(run, "GoNoGoAssessment", "GoNoGoCanvas", 9, GoNoGoAnswer);
         Assert.Equal(goNoGo, Assert.Single(Uploads(run, 9)).AsArray().Select(t => (string)t["givenAnswer"]));
 
         // Junior span tasks are reverse only: level 2 passed on its second trial, level 3 failed twice.
