@@ -85,7 +85,7 @@ public class DebugToolsTests
     {
         using var run = LoggedIn(MCP.AppBuild.Debug);
         Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectOfType<TopButtons>()?.isInit == true));
-        run.Type("call UICamera HomeScreen.OpenPersonalise");
+        run.Type("click personaliseButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("AvatarPersonalisation") && !AppRun.SceneLoaded("HomeScreen")));
         var volumes = AppRun.Find("Environments").GetComponentsInChildren<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(true);
         Assert.Equal(12, volumes.Length);

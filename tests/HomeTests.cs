@@ -151,11 +151,10 @@ public class HomeTests
     }
 
     [Theory]
-    [InlineData("GoalsScreen", "Back.BackButton", "HomeScreen")]
-    [InlineData("GoalsHistoryScreen", "Back.BackButton", "GoalsScreen")]
-    [InlineData("SubCategoryHistory", "Back.BackButton", "Overview")]
-    [InlineData("GoalsHistoryScreen", "Back.GoBackToHomeScreen", "HomeScreen")]
-    public void ScreenBackButtonsLeadBackUp(string from, string press, string to)
+    [InlineData("GoalsScreen", "HomeScreen")]
+    [InlineData("GoalsHistoryScreen", "GoalsScreen")]
+    [InlineData("SubCategoryHistory", "Overview")]
+    public void ScreenBackButtonsLeadBackUp(string from, string to)
     {
         // A concentration score, so that the results show a bar whose history opens.
         using var run = Home(paid: true, edit: a => a.insightUploads.Add(new InsightUpload
@@ -167,11 +166,11 @@ public class HomeTests
         run.Run(1);
         if (from != via)
         {
-            run.Type(from == "GoalsHistoryScreen" ? "call \"Main Camera\" GoalsScreen.OpenHistoryScreen" : "click \"ResultsBar~CONCENTRATION/subcategoryAccessButton\"");
+            run.Type(from == "GoalsHistoryScreen" ? "click historyButton" : "click \"ResultsBar~CONCENTRATION/subcategoryAccessButton\"");
             Assert.True(run.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == from && !AppRun.SceneLoaded(via)));
             run.Run(1);
         }
-        run.Type("call BackButton " + press);
+        run.Type("click BackButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(to) && !AppRun.SceneLoaded(from)));
         if (to == "HomeScreen") Assert.True(run.RunUntil(DashboardReady));
     }

@@ -13,7 +13,9 @@ public class InviteRemindersSettingsTests
         var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); if (edit != null) store.Edit("alice", edit); },
             beforeBoot: () => { if (debugBuild) MCP.appBuild = MCP.AppBuild.Debug; });
         run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
+        // The dashboard's buttons answer once it has its data.
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")
+                                       && GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true));
         return run;
     }
 
@@ -21,26 +23,27 @@ public class InviteRemindersSettingsTests
 
     static string Shown(string path) => AppRun.Find(path).GetComponent<TMP_Text>().text;
 
-    /// <summary>Opens the dashboard's side menu and presses one of its buttons; the menu closes again.</summary>
-    static void PressInSideMenu(AppRun run, string button)
+    /// <summary>Opens the dashboard's side menu and presses one of its buttons (a device line); the menu closes again.</summary>
+    static void PressInSideMenu(AppRun run, string press)
     {
-        run.Type("call Canvas/SideGizmo SideGizmo.MoveSideGizmo");
+        run.Type("click SideGizmo/menuButton");
         run.Run(1);
-        run.Type("call Canvas/SideGizmo SideGizmo." + button);
+        run.Type(press);
         run.Run(1);
     }
 
-    static void OpenInvite(AppRun run) => PressInSideMenu(run, "OnInviteButtonPress");
+    static void OpenInvite(AppRun run) => PressInSideMenu(run, "click SideGizmo/inviteButton");
 
     static void OpenSettings(AppRun run)
     {
-        PressInSideMenu(run, "OnSettingsButtonPress");
+        PressInSideMenu(run, "click SideGizmo/settingsButton");
         Assert.True(run.RunUntil(() => !Settings_Screen.inInitPhase));
     }
 
     static void OpenReminders(AppRun run)
     {
-        PressInSideMenu(run, "OnRemindersButtonPress");
+        // The side menu's reminders button shows only on mobile builds: on this desktop one only a call reaches its handler.
+        PressInSideMenu(run, "call Canvas/SideGizmo SideGizmo.OnRemindersButtonPress");
         Assert.True(run.RunUntil(() => !RemindersPopup.inInitPhase && !AppRun.Find("RemindersPopup(Clone)/waitingPopup").activeSelf));
     }
 
@@ -108,7 +111,7 @@ public class InviteRemindersSettingsTests
         if (screen == "InviteCanvas") OpenInvite(run);
         else
         {
-            run.Type("call UICamera HomeScreen.OpenSupport");
+            run.Type("click supportButton");
             Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
         }
         run.Type("click " + screen + "/" + button);
@@ -123,7 +126,7 @@ public class InviteRemindersSettingsTests
     public void SupportClosesOrOpensTheWelcomeVideo(string button, string sceneLoaded)
     {
         using var run = LoggedIn();
-        run.Type("call UICamera HomeScreen.OpenSupport");
+        run.Type("click supportButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("ContactScreen")));
         run.Type("click SupportPopup/" + button);
         Assert.True(run.RunUntil(() => !AppRun.SceneLoaded("ContactScreen") && (sceneLoaded == null || AppRun.SceneLoaded(sceneLoaded))));
@@ -282,7 +285,6 @@ public class InviteRemindersSettingsTests
         for (int i = 0; i < 4; i++)
         {
             run.Type("set SettingsCanvas/screenSizeDropdown " + i);
-            run.Type("call SettingsCanvas Settings_Screen.OnScreenSizeSelected " + i);
             var dropdown = AppRun.Find("SettingsCanvas/screenSizeDropdown").GetComponent<TMP_Dropdown>();
             chosen[i] = (dropdown.options[dropdown.value].text, Screen.width);
         }

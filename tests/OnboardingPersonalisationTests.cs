@@ -40,7 +40,7 @@ public class OnboardingPersonalisationTests
     {
         // The dashboard's buttons answer once it has its data.
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && UnityEngine.Object.FindObjectOfType<TopButtons>()?.isInit == true));
-        run.Type("call UICamera HomeScreen.OpenPersonalise");
+        run.Type("click personaliseButton");
         Assert.True(run.RunUntil(PersonalisationShown));
     }
 

@@ -45,8 +45,8 @@ public class ResultsTests
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true
             || (AppRun.SceneLoaded("OnboardingChecklist") && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null)));
-        if (AppRun.SceneLoaded("HomeScreen")) run.Type("call UICamera HomeScreen.OpenResults");
-        else run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
+        if (AppRun.SceneLoaded("HomeScreen")) run.Type("click resultsButton");
+        else run.Type("click nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
     }
 
@@ -260,7 +260,7 @@ public class ResultsTests
         run.Type("click homeHighlighter");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && SceneCount() == 1 && GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true));
 
-        run.Type("call UICamera HomeScreen.OpenResults");
+        run.Type("click resultsButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1 && GameObject.Find("loadingPopup") == null));
         run.Type("click BackButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && SceneCount() == 1));
@@ -280,9 +280,10 @@ public class ResultsTests
         {
             // The checklist's results step starts the tutorial.
             run.LogIn("alice", "secret");
-            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")));
+            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")
+                                           && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null));
             run.Run(1);
-            run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
+            run.Type("click nextButton");
             Assert.True(MCP.insightResultTutorialRunning);
             Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1));
         }

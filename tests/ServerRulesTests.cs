@@ -32,10 +32,10 @@ public class ServerRulesTests
                                        && MCP.appDashboardNotificationData?.Any(n => n.type == "rewards") == true));
         DashboardNotification notification = Assert.Single(Stored(run).dashboardNotifications);
         Assert.Equal(("rewards", 1, 0), (notification.type, notification.content_id, notification.actioned));
-        Assert.True(run.RunUntil(() => AppRun.Find("UICamera/rewardsButton/NotificationPip").transform.localScale.x > 0, 5));
+        Assert.True(run.RunUntil(() => AppRun.Find("HomeCanvas/rewardsButton/NotificationPip").transform.localScale.x > 0, 5));
 
         // The rewards button shows the notification first; its button goes on to the rewards.
-        run.Type("call UICamera HomeScreen.OpenRewardsDashboardButton");
+        run.Type("click rewardsButton");
         Assert.Equal(notification.title, Shown("AppDashboardNotificationPopup/Background/Title"));
         Assert.Equal(notification.body_text, Shown("AppDashboardNotificationPopup/Background/Description"));
         run.Type("click AppDashboardNotificationPopup/Background/NextButton");
@@ -74,7 +74,7 @@ public class ServerRulesTests
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")
                                        && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null));
         run.Run(1);
-        run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
+        run.Type("click nextButton");
         Assert.True(MCP.insightResultTutorialRunning);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("OnboardingChecklist")));
 

@@ -12,7 +12,7 @@ public class SessionTests
         var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.MarkPaid("alice"); seed?.Invoke(store); });
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen") && GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true));
-        run.Type("call Canvas/TopButtons TopButtons.OnActivitiesButtonPressed");
+        run.Type("click activitiesButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OblavanSessions_Screen") && !AppRun.SceneLoaded("HomeScreen")));
         return run;
     }

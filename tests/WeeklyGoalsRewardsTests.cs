@@ -30,9 +30,9 @@ public class WeeklyGoalsRewardsTests
     /// <summary>The dashboard's button that opens each scene.</summary>
     static string ButtonFor(string scene) => scene switch
     {
-        "GoalsScreen" => "OpenGoalsDashboardButton",
-        "Rewards_Screen" => "OpenRewardsDashboardButton",
-        _ => "OpenWeeklyCommitmentScreen",
+        "GoalsScreen" => "goalsButton",
+        "Rewards_Screen" => "rewardsButton",
+        _ => "weeklyCommitmentButton",
     };
 
     /// <summary>Logs in to HomeScreen and opens the scene with its dashboard button once the dashboard has its data.</summary>
@@ -40,7 +40,10 @@ public class WeeklyGoalsRewardsTests
     {
         run.LogIn("alice", "secret");
         Assert.True(run.RunUntil(DashboardReady));
-        run.Type("call UICamera HomeScreen." + ButtonFor(scene));
+        run.Type("click " + ButtonFor(scene));
+        // A badge the dashboard has just awarded comes first as its rewards notification, whose button goes on.
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) || GameObject.Find("AppDashboardNotificationPopup") != null));
+        if (!AppRun.SceneLoaded(scene)) run.Type("click AppDashboardNotificationPopup/Background/NextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && !AppRun.SceneLoaded("HomeScreen")));
     }
 
@@ -302,7 +305,7 @@ public class WeeklyGoalsRewardsTests
         Assert.True(run.RunUntil(DashboardReady));
         Account member = Member(run);
         run.Server.Store.Read(d => d.accounts.Remove(member));
-        run.Type("call UICamera HomeScreen.OpenWeeklyCommitmentScreen");
+        run.Type("click weeklyCommitmentButton");
 
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("WeeklyCommitment_Screen") && GameObject.Find("ErrorPopup(Clone)") != null));
         Assert.False(DaysDrawn());
@@ -410,7 +413,7 @@ public class WeeklyGoalsRewardsTests
         Assert.True(run.RunUntil(() => Badges().childCount > 0));
         Assert.All(MCP.badgeProcessingData, b => Assert.DoesNotContain("#", MCP.Text(b.title_id) + MCP.Text(b.description_id)));
 
-        run.Type("call Canvas/BadgeContent/Badge64 Badge.OpenBadgePopupProcess");
+        run.Type("click Canvas/BadgeContent/Badge64");
         Assert.Equal(MCP.Text("badge_title_64").ToUpper(), Shown("Canvas/BadgePopup/Background/Title"));
         Assert.DoesNotContain("#", Shown("Canvas/BadgePopup/Background/Title"));
         Assert.DoesNotContain("#", Shown("Canvas/BadgePopup/Background/BadgeDescription"));
