@@ -15,9 +15,12 @@ public class InsightTests
     /// <summary>Logs in as a member the test marked paid (with the account changes given), whose insight is due today, waits
     /// for the dashboard to have its data, and opens the insight with the dashboard's insight dial (the onboarding checklist's
     /// Next during the tutorial).</summary>
-    static AppRun OpenInsight(string appType = "3", Action<StandIn.Account> account = null, params int[] uploaded)
+    static AppRun OpenInsight(string appType = "3", Action<StandIn.Account> account = null, params int[] uploaded) => OpenInsight(false, appType, account, uploaded);
+
+    /// <summary>As above, as a debug build when debugBuild is true (the screens' debug buttons show).</summary>
+    static AppRun OpenInsight(bool debugBuild, string appType, Action<StandIn.Account> account, params int[] uploaded)
     {
-        var run = new AppRun(seed: store =>
+        var run = new AppRun(beforeBoot: () => { if (debugBuild) MCP.appBuild = MCP.AppBuild.Debug; }, seed: store =>
         {
             store.AddAccount("alice", "secret", appType);
             store.MarkPaid("alice");
@@ -50,29 +53,32 @@ public class InsightTests
     /// <summary>From the welcome page through the device page (device and input chosen) to the first assessment's brain-skills page.</summary>
     static void ChooseDeviceAndStart(AppRun run)
     {
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click WelcomePage/nextButton");
         Assert.Equal(1, Insight.currentScreenIndex);
-        run.Type("call " + Manager + "ToggleDevice 1");
-        run.Type("call " + Manager + "ToggleInput 2");
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click DevicePage/Device2");
+        run.Type("click DevicePage/Input3");
+        run.Type("click DevicePage/deviceNextButton");
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf && InsightManager.BuildSpecific_GetInsightSceneNames().Any(AppRun.SceneLoaded)));
     }
+
+    /// <summary>The scenes whose demo's pause overlay is wired in the scene list.</summary>
+    static readonly string[] DemoPauseWired = { "AttentionAssessmentBaseGame", "CorsiBlocks", "DigitSpan", "BalanceAssessment" };
 
     /// <summary>Brain-skills page, then each instruction line (paging the demo), to the practice or main screen.</summary>
     static void ReadInstructions(AppRun run, string scene)
     {
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click BrainSkillsPage/nextButton");
         if (Insight.currentScreenIndex == 3)
         {
-            // The demo plays (its pause button) through a loop, and the instructions page back and forth.
+            // The demo plays (its pause overlay) through a loop, and the instructions page back and forth.
             var demo = (MonoBehaviour)AppRun.Find("DemoCanvas/Demo").GetComponent<IDemoInsightAssessment>();
-            run.Type("call DemoCanvas/Demo " + demo.GetType().Name + ".TogglePause");
+            run.Type(DemoPauseWired.Contains(scene) ? "click DemoCanvas/Demo/pauseOverlay" : "call DemoCanvas/Demo " + demo.GetType().Name + ".TogglePause");
             run.Run(20);
-            run.Type("call " + Manager + "NextInstruction");
-            if (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "PreviousInstruction");
+            run.Type("click InstructionsPage/nextButton");
+            if (Insight.currentScreenIndex == 3) run.Type("click InstructionsPage/previousInstructionButton");
         }
-        while (Insight.currentScreenIndex == 3) run.Type("call " + Manager + "NextInstruction");
+        while (Insight.currentScreenIndex == 3) run.Type("click InstructionsPage/nextButton");
     }
 
     static List<JsonNode> Uploads(AppRun run, int assessment) =>
@@ -104,9 +110,9 @@ public class InsightTests
         for (int page = 0; page * 3 < ratings.Length; page++)
         {
             for (int q = 0; q < 3 && page * 3 + q < ratings.Length; q++)
-                run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + (q + 1) + (ratings[page * 3 + q] - 1));
+                run.Type("click SelfCanvas/QuestionArea/Question" + (q + 1) + "/" + ratings[page * 3 + q]);
             Assert.True(AppRun.Find("SelfCanvas/nextButtonObj").GetComponent<Button>().interactable);
-            run.Type("call SelfCanvas SelfAssessment.NextPage");
+            run.Type("click SelfCanvas/nextButtonObj");
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("SelfAssessment")));
     }
@@ -115,7 +121,7 @@ public class InsightTests
     static void NextAssessment(AppRun run, string scene)
     {
         Assert.Equal(6, Insight.currentScreenIndex);
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click InsightCompletePage/nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(scene) && Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf));
     }
 
@@ -141,7 +147,7 @@ public class InsightTests
     {
         ReadInstructions(run, "AttentionAssessmentBaseGame");
         Assert.Equal(4, Insight.currentScreenIndex);
-        const string begin = "call AttentionCanvas AttentionAssessmentDevelopment.NextState";
+        const string begin = "click AttentionCanvas/beginButtonObj";
         run.Type(begin);
         var given = new List<string>();
         int answered = 0;
@@ -150,8 +156,9 @@ public class InsightTests
             var (box, stimulus) = AttentionStimulus();
             if (box == 0)
             {
-                Assert.True(run.RunUntil(() => GameObject.Find("AttentionCanvas/beginButtonObj") != null || Uploads(run, 1).Count > 0));
-                if (Uploads(run, 1).Count == 0) run.Type(begin);
+                // The next stimulus, or begin when the round pauses.
+                Assert.True(run.RunUntil(() => AttentionStimulus().box != 0 || GameObject.Find("AttentionCanvas/beginButtonObj") != null || Uploads(run, 1).Count > 0));
+                if (AttentionStimulus().box == 0 && Uploads(run, 1).Count == 0) run.Type(begin);
                 continue;
             }
             string trial = Text("AttentionCanvas/trialNumber");
@@ -212,14 +219,13 @@ public class InsightTests
 
     /// <summary>A span task (Corsi blocks, digit span): each trial's sequence is taken in as the screen gives it, then tapped back
     /// in the order it asks for; practice trials right, main trial n right or wrong as right(n) says. Returns the answers tapped.</summary>
-    static List<List<int>> SpanTask(AppRun run, string scene, string canvas, string component, int assessment, Func<Func<List<int>>> watch, Func<int, bool> right, bool allReverse = false)
+    static List<List<int>> SpanTask(AppRun run, string scene, string canvas, int assessment, Func<Func<List<int>>> watch, Func<int, bool> right, bool allReverse = false)
     {
         ReadInstructions(run, scene);
         Assert.Equal(4, Insight.currentScreenIndex);
         var given = new List<List<int>>();
         int mainTrial = 0;
-        string call = "call " + canvas + " " + component + ".";
-        run.Type(call + "NextButton");
+        run.Type("click " + canvas + "/nextButton");
         while (Uploads(run, assessment).Count == 0)
         {
             Func<List<int>> shown = watch();
@@ -227,15 +233,22 @@ public class InsightTests
             {
                 shown();
                 return Uploads(run, assessment).Count > 0 || GameObject.Find(canvas + "/nextButton") != null
-                    || AppRun.Find(canvas + "/blockObjs 0").GetComponent<Button>().interactable;
+                    || AppRun.Find(canvas + "/Blocks/Block1").GetComponent<Button>().interactable;
             }));
             if (Uploads(run, assessment).Count > 0) break;
-            if (GameObject.Find(canvas + "/nextButton") != null) { run.Type(call + "NextButton"); continue; }
+            if (GameObject.Find(canvas + "/nextButton") != null) { run.Type("click " + canvas + "/nextButton"); continue; }
             var answer = shown().ToList();
             if (allReverse || Text(canvas + "/orderTextObj") == MCP.Text("insight_assessment02_practice01_sidebaraction02")) answer.Reverse();
             if (Insight.currentScreenIndex == 5 && !right(mainTrial++)) answer[answer.Count - 1] = answer[answer.Count - 1] % 9 + 1;
-            foreach (int item in answer) run.Type(call + "SelectAnswer " + item);
-            run.Type(call + "NextButton");
+            foreach (int item in answer)
+            {
+                // A block just tapped takes taps again a moment later.
+                Assert.True(run.RunUntil(() => AppRun.Find(canvas + "/Blocks/Block" + item).GetComponent<Button>().interactable));
+                run.Type("click " + canvas + "/Blocks/Block" + item);
+            }
+            run.Type("click " + canvas + "/submitButton");
+            // The screen takes up the tap in its next frame.
+            run.Run(AppRun.FrameSeconds);
             given.Add(answer);
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
@@ -250,18 +263,19 @@ public class InsightTests
         return (trials.Select(t => t["answerGiven"].AsArray().Select(a => (int)a).ToList()).ToList(), trials, upload.highestForward, upload.highestReverse);
     }
 
-    const string BalanceCall = "call BalanceCanvas/Controls BalanceAssessment.";
+    const string BalanceControls = "click BalanceCanvas/Controls/";
 
-    /// <summary>One balance stance: started, then stopped when the timer shows the seconds held (30 stops by itself).</summary>
-    static void HoldStance(AppRun run, int seconds, string leg)
+    /// <summary>One balance stance: started (with the pause button, unless another line is given), then stopped with it when the
+    /// timer shows the seconds held (30 stops by itself).</summary>
+    static void HoldStance(AppRun run, int seconds, string leg, string start = BalanceControls + "pauseButton")
     {
-        run.Type(BalanceCall + "ToggleTimer");
+        run.Type(start);
         if (seconds < 30)
         {
             Assert.True(run.RunUntil(() => Text("BalanceCanvas/Controls/timerTextObj") == seconds.ToString()));
             Animator avatar = AvatarController.Instance.transform.GetChild(0).GetChild(0).GetComponent<Animator>();
             Assert.Equal(leg, avatar.CurrentStateName());
-            run.Type(BalanceCall + "ToggleTimer");
+            run.Type(BalanceControls + "pauseButton");
         }
         Assert.True(run.RunUntil(() => AppRun.Find("BalanceCanvas/Controls/nextButton").GetComponent<Button>().interactable, 40));
     }
@@ -272,13 +286,15 @@ public class InsightTests
         ReadInstructions(run, "BalanceAssessment");
         Assert.Equal(4, Insight.currentScreenIndex);
         HoldStance(run, 2, "RightLeg");
-        run.Type(BalanceCall + "NextState");
+        run.Type(BalanceControls + "nextButton");
         Assert.Equal(5, Insight.currentScreenIndex);
         for (int i = 0; i < holds.Length; i++)
         {
-            HoldStance(run, holds[i], i % 2 == 0 ? "LeftLeg" : "RightLeg");
-            if (i == holds.Length - 1) run.Type(BalanceCall + "IncreaseTimer");
-            run.Type(BalanceCall + "NextState");
+            // The first stance's slot still holds the practice time, so the pause button stays off for it
+            // (BalanceAssessment.cs:452): its timer is started by the handler.
+            HoldStance(run, holds[i], i % 2 == 0 ? "LeftLeg" : "RightLeg", i == 0 ? "call BalanceCanvas/Controls BalanceAssessment.ToggleTimer" : BalanceControls + "pauseButton");
+            if (i == holds.Length - 1) run.Type(BalanceControls + "increaseButton");
+            run.Type(BalanceControls + "nextButton");
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded("BalanceAssessment")));
     }
@@ -396,13 +412,13 @@ public class InsightTests
         // Level 2 passed on its first reverse trial, level 3 failed on both reverse trials.
         var pattern = new[] { true, false, true, true, true, false, false };
         NextAssessment(run, "DigitSpan");
-        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", "DigitSpan", 7, ListenForDigits, n => pattern[n]);
+        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", 7, ListenForDigits, n => pattern[n]);
         var span = SpanUpload(run, 7);
         Assert.Equal(digits, span.answers);
         Assert.Equal(("3", "2"), (span.forward, span.reverse));
 
         NextAssessment(run, "CorsiBlocks");
-        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", "CorsiBlocks", 2, WatchBlocks, n => pattern[n]);
+        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", 2, WatchBlocks, n => pattern[n]);
         span = SpanUpload(run, 2);
         Assert.Equal(blocks, span.answers);
         Assert.Equal(("3", "2"), (span.forward, span.reverse));
@@ -430,7 +446,7 @@ public class InsightTests
         Assert.Equal(questions.Select((q, i) => q.SAuid + "=" + (ratings[i] - 1)), upload.AsArray().Select(a => (string)a["SAuid"] + "=" + (string)a["score"]));
 
         // The complete page's Next after the last assessment finishes the insight and opens the results.
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click InsightCompletePage/nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("InsightIntro_Screen")));
         var account = run.Server.Store.Find("alice");
         Assert.Equal(7, account.insightUploads.Count);
@@ -466,13 +482,13 @@ public class InsightTests
         // Junior span tasks are reverse only: level 2 passed on its second trial, level 3 failed twice.
         var pattern = new[] { false, true, false, false };
         NextAssessment(run, "DigitSpan");
-        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", "DigitSpan", 7, ListenForDigits, n => pattern[n], allReverse: true);
+        var digits = SpanTask(run, "DigitSpan", "DigitCanvas", 7, ListenForDigits, n => pattern[n], allReverse: true);
         var span = SpanUpload(run, 7);
         Assert.Equal(digits, span.answers);
         Assert.Equal(("0", "2"), (span.forward, span.reverse));
 
         NextAssessment(run, "CorsiBlocks");
-        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", "CorsiBlocks", 2, WatchBlocks, n => pattern[n], allReverse: true);
+        var blocks = SpanTask(run, "CorsiBlocks", "CorsiCanvas", 2, WatchBlocks, n => pattern[n], allReverse: true);
         span = SpanUpload(run, 2);
         Assert.Equal(blocks, span.answers);
         Assert.Equal(("0", "2"), (span.forward, span.reverse));
@@ -496,7 +512,7 @@ public class InsightTests
         SelfAssessmentAnswers(run, new[] { 1, 2, 3, 4, 5, 6 });
         Assert.Single(Uploads(run, 3));
 
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click InsightCompletePage/nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("InsightIntro_Screen")));
         Assert.Equal(9, run.Server.Store.Find("alice").insightUploads.Count);
         Assert.Empty(InsightErrors);
@@ -521,7 +537,7 @@ public class InsightTests
         Assert.True(AppRun.SceneLoaded(scene));
         string canvas = scene == "CorsiBlocks" ? "CorsiCanvas" : "DigitCanvas";
         Func<Func<List<int>>> watch = scene == "CorsiBlocks" ? WatchBlocks : ListenForDigits;
-        var given = SpanTask(run, scene, canvas, scene, assessment, watch, n => n >= rightOrWrong.Length || rightOrWrong[n] == '1');
+        var given = SpanTask(run, scene, canvas, assessment, watch, n => n >= rightOrWrong.Length || rightOrWrong[n] == '1');
         var span = SpanUpload(run, assessment);
         Assert.Equal(given, span.answers);
         Assert.Equal(2 + mainTrials, given.Count);
@@ -581,24 +597,24 @@ public class InsightTests
     /// <summary>Leaving: the popup pauses the insight (time stopped) until closed; ending the insight from it, or quitting after
     /// an error, goes back to the dashboard (the onboarding checklist during the tutorial) with time running and nothing posted.</summary>
     [Theory]
-    [InlineData("0", "call LeavingPopupPanel LeaveInsight.CloseInsight", "HomeScreen")]
-    [InlineData("2", "call LeavingPopupPanel LeaveInsight.CloseInsight", "OnboardingChecklist")]
+    [InlineData("0", "click LeavingPopupPanel/leaveButton", "HomeScreen")]
+    [InlineData("2", "click LeavingPopupPanel/leaveButton", "OnboardingChecklist")]
     [InlineData("0", "call " + Manager + "QuitInsightFromError", "HomeScreen")]
     [InlineData("2", "call " + Manager + "QuitInsightFromError", "OnboardingChecklist")]
     public void LeavingTheInsightGoesBackToTheDashboard(string tutorialStep, string leave, string dashboard)
     {
         using var run = OpenInsight("3", a => a.profile.tutorialStep = tutorialStep);
         ChooseDeviceAndStart(run);
-        run.Type("call LeaveButton LeaveInsight.OpenPopup");
+        run.Type("click LeaveButton");
         Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
         Assert.Equal(0f, Time.timeScale);
-        run.Type("call LeavingPopupPanel LeaveInsight.ClosePopup");
+        run.Type("click LeavingPopupPanel/closeButton");
         Assert.True(run.RunUntil(() => !AppRun.SceneLoaded("LeaveInsightPopup")));
         Assert.Equal(1f, Time.timeScale);
 
-        run.Type("call LeaveButton LeaveInsight.OpenPopup");
+        run.Type("click LeaveButton");
         Assert.True(run.RunUntil(() => GameObject.Find("LeavingCanvas/LeavingPopupPanel") != null));
-        if (leave.Contains("QuitInsightFromError")) run.Type("call LeavingPopupPanel LeaveInsight.ClosePopup");
+        if (leave.Contains("QuitInsightFromError")) run.Type("click LeavingPopupPanel/closeButton");
         run.Type(leave);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(dashboard) && !AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("ShortTermMemoryAssessment")
             && !AppRun.SceneLoaded("LeaveInsightPopup")));
@@ -615,12 +631,12 @@ public class InsightTests
     {
         using var run = OpenInsight("3", a => { a.simplifiedInsightRequired = true; a.profile.tutorialStep = tutorialStep; });
         Assert.Equal(new[] { "SelfAssessment" }, InsightManager.BuildSpecific_GetInsightSceneNames());
-        run.Type("call " + Manager + "NextScreen");
+        run.Type("click WelcomePage/nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("SelfAssessment") && Insight.currentScreenIndex == 5));
         for (int page = 0; page < 2; page++)
         {
-            for (int q = 1; q <= 3; q++) run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + q + (q + page));
-            run.Type("call SelfCanvas SelfAssessment.NextPage");
+            for (int q = 1; q <= 3; q++) run.Type("click SelfCanvas/QuestionArea/Question" + q + "/" + (q + page + 1));
+            run.Type("click SelfCanvas/nextButtonObj");
         }
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded(results) && !AppRun.SceneLoaded("InsightIntro_Screen")));
         var account = run.Server.Store.Find("alice");
@@ -631,24 +647,24 @@ public class InsightTests
         Assert.Equal((1, nextTutorialStep), (account.profile.currentInsightNumberVanity, account.profile.tutorialStep));
     }
 
-    /// <summary>The debug skip button of an assessment posts the bundled fake answers (src/Resources/Test/Insight) in the
-    /// assessment's own upload shape, one entry per trial, and the insight moves on to the complete page.</summary>
+    /// <summary>The debug skip button of an assessment (a debug build's) posts the bundled fake answers (src/Resources/Test/Insight)
+    /// in the assessment's own upload shape, one entry per trial, and the insight moves on to the complete page.</summary>
     [Theory]
-    [InlineData("3", new int[0], "ShortTermMemoryAssessment", "MemoryCanvas MemoryAssessment", 51, 10)]
-    [InlineData("3", new[] { 51 }, "AttentionAssessmentBaseGame", "AttentionCanvas AttentionAssessmentDevelopment", 1, 150)]
-    [InlineData("3", new[] { 51, 1 }, "DigitSpan", "DigitCanvas DigitSpan", 7, 46)]
-    [InlineData("3", new[] { 51, 1, 7 }, "CorsiBlocks", "CorsiCanvas CorsiBlocks", 2, 30)]
-    [InlineData("3", new[] { 51, 1, 7, 2 }, "BalanceAssessment", "BalanceCanvas/Controls BalanceAssessment", 4, 4)]
-    [InlineData("3", new[] { 51, 1, 7, 2, 4 }, "LongTermMemoryAssessment", "MemoryCanvas MemoryAssessment", 52, 10)]
-    [InlineData("3", new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment", "SelfCanvas SelfAssessment", 3, 6)]
-    [InlineData("5", new[] { 121 }, "TaskSwitchingAssessment", "TaskSwitchingCanvas TaskSwitchingAssessment", 8, 72)]
-    [InlineData("5", new[] { 121, 8 }, "GoNoGoAssessment", "GoNoGoCanvas GoNoGoAssessment", 9, 92)]
-    public void DebugSkipPostsTheBundledFakeAnswers(string appType, int[] uploaded, string scene, string component, int assessment, int entries)
+    [InlineData("3", new int[0], "ShortTermMemoryAssessment", "call MemoryCanvas MemoryAssessment.SkipAllAssessment", 51, 10)]
+    [InlineData("3", new[] { 51 }, "AttentionAssessmentBaseGame", "click AttentionCanvas/skipAllAssessmentButton", 1, 150)]
+    [InlineData("3", new[] { 51, 1 }, "DigitSpan", "click DigitCanvas/skipAllAssessmentButton", 7, 46)]
+    [InlineData("3", new[] { 51, 1, 7 }, "CorsiBlocks", "click CorsiCanvas/skipAllAssessmentButton", 2, 30)]
+    [InlineData("3", new[] { 51, 1, 7, 2 }, "BalanceAssessment", "click BalanceCanvas/Controls/skipAllAssessmentButton", 4, 4)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4 }, "LongTermMemoryAssessment", "call MemoryCanvas MemoryAssessment.SkipAllAssessment", 52, 10)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment", "click SelfCanvas/skipAllAssessmentButton", 3, 6)]
+    [InlineData("5", new[] { 121 }, "TaskSwitchingAssessment", "call TaskSwitchingCanvas TaskSwitchingAssessment.SkipAllAssessment", 8, 72)]
+    [InlineData("5", new[] { 121, 8 }, "GoNoGoAssessment", "call GoNoGoCanvas GoNoGoAssessment.SkipAllAssessment", 9, 92)]
+    public void DebugSkipPostsTheBundledFakeAnswers(string appType, int[] uploaded, string scene, string skip, int assessment, int entries)
     {
-        using var run = OpenInsight(appType, null, uploaded);
+        using var run = OpenInsight(true, appType, null, uploaded);
         ChooseDeviceAndStart(run);
         ReadInstructions(run, scene);
-        run.Type("call " + component + ".SkipAllAssessment");
+        run.Type(skip);
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
         var upload = Assert.Single(run.Server.Store.Find("alice").insightUploads, u => u.assessment == assessment);
         JsonNode json = JsonNode.Parse(upload.json);
@@ -675,9 +691,9 @@ public class InsightTests
             {
                 var marked = Enumerable.Range(1, 6).Where(r => GameObject.Find("SelfCanvas/QuestionArea/Question" + (q + 1) + "/" + r + "/Watermark") != null);
                 Assert.Equal(new[] { previous[page * 3 + q] + 1 }, marked);
-                run.Type("call SelfCanvas SelfAssessment.SelectCheckbox " + (q + 1) + "0");
+                run.Type("click SelfCanvas/QuestionArea/Question" + (q + 1) + "/1");
             }
-            run.Type("call SelfCanvas SelfAssessment.NextPage");
+            run.Type("click SelfCanvas/nextButtonObj");
         }
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6));
         Assert.Empty(InsightErrors);
