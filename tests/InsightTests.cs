@@ -37,7 +37,7 @@ public class InsightTests
         Assert.True(run.RunUntil(() => GameObject.Find("TopButtons")?.GetComponent<TopButtons>().isInit == true
             || (AppRun.SceneLoaded("OnboardingChecklist") && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null)));
         if (AppRun.SceneLoaded("HomeScreen")) run.Type("click UICamera/insightDialButton");
-        else run.Type("call \"Main Camera\" OnboardingChecklist.GoToNextScene");
+        else run.Type("click nextButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("InsightIntro_Screen") && !AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("OnboardingChecklist") && InsightManager.Instance != null));
         s_ErrorsBefore = Player.Errors.Count;
         return run;
@@ -61,9 +61,6 @@ public class InsightTests
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 2 && !Insight.loadingPanelObj.activeSelf && InsightManager.BuildSpecific_GetInsightSceneNames().Any(AppRun.SceneLoaded)));
     }
 
-    /// <summary>The scenes whose demo's pause overlay is wired in the scene list.</summary>
-    static readonly string[] DemoPauseWired = { "AttentionAssessmentBaseGame", "CorsiBlocks", "DigitSpan", "BalanceAssessment" };
-
     /// <summary>Brain-skills page, then each instruction line (paging the demo), to the practice or main screen.</summary>
     static void ReadInstructions(AppRun run, string scene)
     {
@@ -72,8 +69,7 @@ public class InsightTests
         if (Insight.currentScreenIndex == 3)
         {
             // The demo plays (its pause overlay) through a loop, and the instructions page back and forth.
-            var demo = (MonoBehaviour)AppRun.Find("DemoCanvas/Demo").GetComponent<IDemoInsightAssessment>();
-            run.Type(DemoPauseWired.Contains(scene) ? "click DemoCanvas/Demo/pauseOverlay" : "call DemoCanvas/Demo " + demo.GetType().Name + ".TogglePause");
+            run.Type("click DemoCanvas/Demo/pauseOverlay");
             run.Run(20);
             run.Type("click InstructionsPage/nextButton");
             if (Insight.currentScreenIndex == 3) run.Type("click InstructionsPage/previousInstructionButton");
@@ -678,21 +674,23 @@ public class InsightTests
     /// <summary>The debug skip button of an assessment (a debug build's) posts the bundled fake answers (src/Resources/Test/Insight)
     /// in the assessment's own upload shape, one entry per trial, and the insight moves on to the complete page.</summary>
     [Theory]
-    [InlineData("3", new int[0], "ShortTermMemoryAssessment", "call MemoryCanvas MemoryAssessment.SkipAllAssessment", 51, 10)]
-    [InlineData("3", new[] { 51 }, "AttentionAssessmentBaseGame", "click AttentionCanvas/skipAllAssessmentButton", 1, 150)]
-    [InlineData("3", new[] { 51, 1 }, "DigitSpan", "click DigitCanvas/skipAllAssessmentButton", 7, 46)]
-    [InlineData("3", new[] { 51, 1, 7 }, "CorsiBlocks", "click CorsiCanvas/skipAllAssessmentButton", 2, 30)]
-    [InlineData("3", new[] { 51, 1, 7, 2 }, "BalanceAssessment", "click BalanceCanvas/Controls/skipAllAssessmentButton", 4, 4)]
-    [InlineData("3", new[] { 51, 1, 7, 2, 4 }, "LongTermMemoryAssessment", "call MemoryCanvas MemoryAssessment.SkipAllAssessment", 52, 10)]
-    [InlineData("3", new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment", "click SelfCanvas/skipAllAssessmentButton", 3, 6)]
-    [InlineData("5", new[] { 121 }, "TaskSwitchingAssessment", "call TaskSwitchingCanvas TaskSwitchingAssessment.SkipAllAssessment", 8, 72)]
-    [InlineData("5", new[] { 121, 8 }, "GoNoGoAssessment", "call GoNoGoCanvas GoNoGoAssessment.SkipAllAssessment", 9, 92)]
-    public void DebugSkipPostsTheBundledFakeAnswers(string appType, int[] uploaded, string scene, string skip, int assessment, int entries)
+    [InlineData("3", new int[0], "ShortTermMemoryAssessment", "MemoryCanvas/skipAllAssessmentButton", 51, 10)]
+    [InlineData("3", new[] { 51 }, "AttentionAssessmentBaseGame", "AttentionCanvas/skipAllAssessmentButton", 1, 150)]
+    [InlineData("3", new[] { 51, 1 }, "DigitSpan", "DigitCanvas/skipAllAssessmentButton", 7, 46)]
+    [InlineData("3", new[] { 51, 1, 7 }, "CorsiBlocks", "CorsiCanvas/skipAllAssessmentButton", 2, 30)]
+    [InlineData("3", new[] { 51, 1, 7, 2 }, "BalanceAssessment", "BalanceCanvas/Controls/skipAllAssessmentButton", 4, 4)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4 }, "LongTermMemoryAssessment", "MemoryCanvas/skipAllAssessmentButton", 52, 10)]
+    [InlineData("3", new[] { 51, 1, 7, 2, 4, 52 }, "SelfAssessment", "SelfCanvas/skipAllAssessmentButton", 3, 6)]
+    [InlineData("5", new[] { 121 }, "TaskSwitchingAssessment", "TaskSwitchingCanvas/skipAllAssessmentButton", 8, 72)]
+    [InlineData("5", new[] { 121, 8 }, "GoNoGoAssessment", "GoNoGoCanvas/skipAllAssessmentButton", 9, 92)]
+    public void DebugSkipPostsTheBundledFakeAnswers(string appType, int[] uploaded, string scene, string skipButton, int assessment, int entries)
     {
         using var run = OpenInsight(true, appType, null, uploaded);
         ChooseDeviceAndStart(run);
         ReadInstructions(run, scene);
-        run.Type(skip);
+        // The short-term memory task shows its button once its count-down is over.
+        Assert.True(run.RunUntil(() => AppRun.Find(skipButton).activeInHierarchy));
+        run.Type("click " + skipButton);
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6 && !AppRun.SceneLoaded(scene)));
         var upload = Assert.Single(run.Server.Store.Find("alice").insightUploads, u => u.assessment == assessment);
         JsonNode json = JsonNode.Parse(upload.json);
