@@ -776,6 +776,8 @@ public class BalanceAssessment : MonoBehaviour, IInsightAssessment
                 if (practiceBalance)
                 {
                     practiceBalance = false;
+                    // The practice time has done its part (it let Next on): the first main trial starts untimed.
+                    balanceTimer[currentBalance] = -1f;
 
                     if (InsightManager.Instance != null)
                     {

@@ -262,11 +262,12 @@ public class InsightTests
 
     const string BalanceControls = "click BalanceCanvas/Controls/";
 
-    /// <summary>One balance stance: started (with the pause button, unless another line is given), then stopped with it when the
-    /// timer shows the seconds held (30 stops by itself).</summary>
-    static void HoldStance(AppRun run, int seconds, string leg, string start = BalanceControls + "pauseButton")
+    /// <summary>One balance stance: started with the pause button, then stopped with it when the timer shows the seconds held
+    /// (30 stops by itself).</summary>
+    static void HoldStance(AppRun run, int seconds, string leg)
     {
-        run.Type(start);
+        Assert.True(AppRun.Find("BalanceCanvas/Controls/pauseButton").GetComponent<Button>().interactable);
+        run.Type(BalanceControls + "pauseButton");
         if (seconds < 30)
         {
             Assert.True(run.RunUntil(() => Text("BalanceCanvas/Controls/timerTextObj") == seconds.ToString()));
@@ -287,9 +288,7 @@ public class InsightTests
         Assert.Equal(5, Insight.currentScreenIndex);
         for (int i = 0; i < holds.Length; i++)
         {
-            // The first stance's slot still holds the practice time, so the pause button stays off for it
-            // (BalanceAssessment.cs:452): its timer is started by the handler.
-            HoldStance(run, holds[i], i % 2 == 0 ? "LeftLeg" : "RightLeg", i == 0 ? "call BalanceCanvas/Controls BalanceAssessment.ToggleTimer" : BalanceControls + "pauseButton");
+            HoldStance(run, holds[i], i % 2 == 0 ? "LeftLeg" : "RightLeg");
             if (i == holds.Length - 1) run.Type(BalanceControls + "increaseButton");
             run.Type(BalanceControls + "nextButton");
         }
