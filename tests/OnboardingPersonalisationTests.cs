@@ -7,14 +7,14 @@ using Xunit;
 
 public class OnboardingPersonalisationTests
 {
-    static AppRun LogInAt(string tutorialStep, Action<StandIn.Account> edit = null, bool paid = false)
+    static AppRun LogInAt(string tutorialStep, Action<StandIn.Account> edit = null, bool paid = false, bool debugBuild = false)
     {
         var run = new AppRun(seed: store =>
         {
             store.AddAccount("alice", "secret");
             store.Edit("alice", a => { a.profile.tutorialStep = tutorialStep; edit?.Invoke(a); });
             if (paid) store.MarkPaid("alice");
-        });
+        }, beforeBoot: () => { if (debugBuild) MCP.appBuild = MCP.AppBuild.Debug; });
         run.LogIn("alice", "secret");
         return run;
     }
@@ -232,9 +232,11 @@ public class OnboardingPersonalisationTests
     [Fact]
     public void DebugSlidersColourTheChosenAreaOfTheAvatar()
     {
-        using var run = LogInAt("0");
+        // The debug build's menu on the dashboard opens it.
+        using var run = LogInAt("0", debugBuild: true);
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && !AppRun.SceneLoaded("Login_Screen")));
-        run.Type("call UICamera HomeScreen.OpenDebugAvatarPersonalisationScene");
+        run.Type("click debugMenuButton");
+        run.Type("click debugMenu/avatarPersonalisationButton");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("DebugAvatarPersonalisation")
             && new[] { 1, 2, 5, 6, 7 }.Contains(AvatarController.Instance.GetCurrentAvatarIndex()) && AvatarController.Instance.currentAvatar.activeSelf));
         // Avatar 7 is a character-creator rig whose meshes the missing asset does not hold; the next one is not.
