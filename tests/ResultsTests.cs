@@ -266,6 +266,18 @@ public class ResultsTests
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("HomeScreen") && SceneCount() == 1));
     }
 
+    /// <summary>Logs in at the checklist's results step, whose Next starts the results tutorial on the overview.</summary>
+    public static void StartTutorialFromTheChecklist(AppRun run)
+    {
+        run.LogIn("alice", "secret");
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")
+                                       && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null));
+        run.Run(1);
+        run.Type("click nextButton");
+        Assert.True(MCP.insightResultTutorialRunning);
+        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1));
+    }
+
     [Theory]
     [InlineData("3", "OnboardingChecklist", "4")]  // after the first insight: the checklist moves on to step 4
     [InlineData("4", "Overview", "4")]             // a replay started from the results returns to them
@@ -276,17 +288,7 @@ public class ResultsTests
             a.profile.tutorialStep = step;
             a.insightUploads.Add(Trials(0, 1, 5));
         });
-        if (step == "3")
-        {
-            // The checklist's results step starts the tutorial.
-            run.LogIn("alice", "secret");
-            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")
-                                           && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null));
-            run.Run(1);
-            run.Type("click nextButton");
-            Assert.True(MCP.insightResultTutorialRunning);
-            Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && SceneCount() == 1));
-        }
+        if (step == "3") StartTutorialFromTheChecklist(run);
         else
         {
             OpenOverview(run);

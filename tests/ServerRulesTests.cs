@@ -70,13 +70,7 @@ public class ServerRulesTests
                 Upload(3, "[{\"SAuid\":\"SA03\",\"score\":2}]"),
             });
         });
-        run.LogIn("alice", "secret");
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("OnboardingChecklist") && !AppRun.SceneLoaded("Login_Screen")
-                                       && GameObject.Find("loadingPopup") == null && GameObject.Find("nextButton") != null));
-        run.Run(1);
-        run.Type("click nextButton");
-        Assert.True(MCP.insightResultTutorialRunning);
-        Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Overview") && !AppRun.SceneLoaded("OnboardingChecklist")));
+        ResultsTests.StartTutorialFromTheChecklist(run);
 
         // The pointer finds the concentration bar, scored from the go/no-go upload (7 of 10).
         GameObject pointer = AppRun.Find("TutorialPointer");
