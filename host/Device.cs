@@ -22,6 +22,7 @@ public class Device
     public const string Help =
         "list                              objects, texts, inputs and buttons the loaded scenes show\n" +
         "scenes                            the loaded scenes\n" +
+        "open SCENE                        load a scene of the scene list over what runs, as the editor adds one (open RatingTest)\n" +
         "click PATH                        click the object at PATH (a button, a toggle): its listeners run\n" +
         "set PATH TEXT                     type TEXT into an input field (or set a toggle, slider, dropdown): its listeners run\n" +
         "call PATH Component.Method [ARG]  call a public method of a component, for what no control on screen reaches\n" +
@@ -54,6 +55,9 @@ public class Device
                 case "list": m_Out.Write(List()); break;
                 case "scenes":
                     for (int i = 0; i < SceneManager.sceneCount; i++) m_Out.WriteLine(SceneManager.GetSceneAt(i).name + (SceneManager.GetSceneAt(i) == SceneManager.GetActiveScene() ? " (active)" : ""));
+                    break;
+                case "open":
+                    if (SceneManager.LoadSceneAsync(rest.Trim(), LoadSceneMode.Additive) == null) throw new ArgumentException("No scene " + rest.Trim() + " in the scene list");
                     break;
                 case "click": Click(Find(rest.Trim('"'))); break;
                 case "call": Call(rest); break;

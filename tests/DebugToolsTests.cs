@@ -1,7 +1,6 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DebugToolsTests
@@ -25,7 +24,7 @@ public class DebugToolsTests
     {
         using var run = LoggedIn(MCP.AppBuild.Debug);
         // The test scene is opened over the logged-in run, as it is in the editor.
-        SceneManager.LoadScene("RatingTest", LoadSceneMode.Additive);
+        run.Type("open RatingTest");
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("RatingTest")));
         run.Type("set testField " + count);
         run.Type("click stressTestButton");
