@@ -543,6 +543,9 @@ public class ActivityMatrix : MonoBehaviour {
                         // The matrix is re-read from disk on click, so it starts from the file
                         // contents and not from the copy held in activityMatrixArray.
                         activityMatrix = JsonMapper.ToObject<Activitymatrix>(File.ReadAllText(Application.dataPath + "/Activity Matrix Files/" + info[i].Name));
+                        dynamicActivities.Clear();
+                        focusActivities.Clear();
+                        stabilityActivities.Clear();
                         for (int j = 0; j < activityMatrix.activities.Count; ++j)
                         {
                             // Empty or null ids are skipped here because indexing id[0] would
@@ -1239,10 +1242,9 @@ public class ActivityMatrix : MonoBehaviour {
 
                         if (GUI.Button(middleButtonRect, saveButtonText, "RedButton"))
                         {
-                            // This screen and the stimuli screen call the validator directly
-                            // instead of setting matrixVerification. The popup is therefore only
-                            // drawn during the pass in which the button was clicked.
-                            RunSaveFunction();
+                            // This screen and the stimuli screen set matrixVerification, so the
+                            // popup is drawn on every pass until its Save or Back button clears it.
+                            matrixVerification = true;
                         }
                         break;
                     case (EditorInternalState.editActivityStimuli):
@@ -1413,7 +1415,7 @@ public class ActivityMatrix : MonoBehaviour {
 
                         if (GUI.Button(middleButtonRect, saveButtonText, "RedButton"))
                         {
-                            RunSaveFunction();
+                            matrixVerification = true;
                         }
                         break;
                     #endregion
@@ -1574,7 +1576,7 @@ public class ActivityMatrix : MonoBehaviour {
                                 // "search..." and every text option looks for that phrase.
                                 if (searchByID)
                                 {
-                                    activityText = activity.id.ToLower();
+                                    activityText = (activity.id ?? string.Empty).ToLower();
                                     int compare = activityText.IndexOf(lowerSearch);
 
                                     if (compare != -1)
@@ -1585,7 +1587,7 @@ public class ActivityMatrix : MonoBehaviour {
 
                                 if (searchByMovement)
                                 {
-                                    activityText = activity.movementTag.ToLower();
+                                    activityText = (activity.movementTag ?? string.Empty).ToLower();
                                     int compare = activityText.IndexOf(lowerSearch);
 
                                     if (compare != -1)
@@ -1597,7 +1599,7 @@ public class ActivityMatrix : MonoBehaviour {
 
                                 if (searchByText)
                                 {
-                                    activityText = activity.activityText.ToLower();
+                                    activityText = (activity.activityText ?? string.Empty).ToLower();
                                     int compare = activityText.IndexOf(lowerSearch);
 
                                     if (compare != -1)

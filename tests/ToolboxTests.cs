@@ -189,4 +189,29 @@ public class ToolboxTests
             GUI.LastFrame.Where(l => l.Contains(" Ver: ")).OrderBy(l => l));
         Assert.Empty(UnityEngine.StandIn.Player.Errors);
     }
+
+    [Fact]
+    public void AMatrixOpenedAfterAnotherListsOnlyItsOwnActivitiesAndItsOtherScreenSaves()
+    {
+        using var run = new AppRun(withServer: false, startScene: "Toolbox");
+        string folder = Path.Combine(Application.dataPath, "Activity Matrix Files");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "Core_V1.sam.txt"), SamFile.Replace("VERSION", "1").Replace("NAME", "Core"));
+        File.WriteAllText(Path.Combine(folder, "Extra_V2.sam.txt"), SamFile.Replace("VERSION", "2").Replace("NAME", "Extra"));
+        run.Run(0.2f);
+        run.Type("gui Core  Ver: 1");
+        run.Type("gui Back");
+        run.Type("gui Extra  Ver: 2");
+        run.Type("type 1 3");                       // the main menu's version field
+        run.Type("gui Dynamic");
+        run.Run(0.1f);
+        Assert.Single(GUI.LastFrame, l => l == "button D1");
+
+        run.Type("gui D1");
+        run.Type("gui Other");
+        run.Type("gui Save");                       // opens the validator
+        run.Type("gui Save");                       // saves
+        Assert.True(File.Exists(Path.Combine(folder, "Extra_V3.sam.txt")));
+        Assert.Empty(UnityEngine.StandIn.Player.Errors);
+    }
 }
