@@ -1997,8 +1997,13 @@ public class ActivityMatrixEditor : MonoBehaviour
 
         allTimesReportText.text += "=========================\n";
 
+        if (activityMatrixLoaded.activities.Count == 0)
+        {
+            return;
+        }
+
         // The longest exercise's times are recalculated to show all three of its levels. With no
-        // activities, index 0 is out of range.
+        // activities, this part is skipped.
         List<EstimatedExerciseTimeData> highestLevelTimes = new List<EstimatedExerciseTimeData>();
 
         foreach (Transform difficultyLevel in displayDifficultyDataLevels)
