@@ -11,9 +11,11 @@ public class Anim_StateSetter : StateMachineBehaviour
     public bool BoolState;
     public bool onStateExit = false;
     public bool halfway = false;
+    private bool halfwayDone = false;
 
     override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
+        halfwayDone = false;
         if (onStateExit == false && halfway == false)
         {        
             animator.SetBool(BoolName, BoolState);
@@ -32,11 +34,10 @@ public class Anim_StateSetter : StateMachineBehaviour
     override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
 
-        // Clearing halfway makes this fire once, but the field lives on the shared behaviour
-        // asset, so later entries skip the midpoint set.
-        if (stateInfo.normalizedTime >= 0.5f && halfway == true)
+        // halfwayDone makes this fire once per entry; it is cleared again in OnStateEnter.
+        if (stateInfo.normalizedTime >= 0.5f && halfway == true && halfwayDone == false)
         {
-            halfway = false;
+            halfwayDone = true;
             animator.SetBool(BoolName, BoolState);
         }
     }
