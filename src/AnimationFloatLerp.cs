@@ -124,6 +124,7 @@ public class AnimationFloatLerp : StateMachineBehaviour
                     break;
                 // Finished lasts a single update before the return to the start value begins.
                 case e_AnimLerpState.Finished:
+                    m_CurrentValue = m_Value;
                     m_Timer = Time.time;
                     m_LerpState = e_AnimLerpState.Resetting;
                     break;
