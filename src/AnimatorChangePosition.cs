@@ -50,6 +50,7 @@ public class AnimatorChangePosition : StateMachineBehaviour
                 }
                 else
                 {
+                    _animator.transform.localPosition = startPosition + m_MoveAmount;
                     m_eUpdateState = EUpdateState.Inactive;
                 }
                 break;
