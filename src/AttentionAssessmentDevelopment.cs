@@ -299,12 +299,12 @@ public class AttentionAssessmentDevelopment : MonoBehaviour, IInsightAssessment
         boxObjectTwo.transform.GetChild(0).gameObject.SetActive(false);
         boxObjectThree.transform.GetChild(0).gameObject.SetActive(false);
         boxObjectFour.transform.GetChild(0).gameObject.SetActive(false);
-        // The boxes start hidden behind colourList[2]. This needs blockAnswer, which is null in
-        // the logged-in wait branches, so the line would throw there.
-        boxObjectOne.transform.parent.GetComponent<Image>().color = blockAnswer.colourList[2];
-        boxObjectTwo.transform.parent.GetComponent<Image>().color = blockAnswer.colourList[2];
-        boxObjectThree.transform.parent.GetComponent<Image>().color = blockAnswer.colourList[2];
-        boxObjectFour.transform.parent.GetComponent<Image>().color = blockAnswer.colourList[2];
+        // The boxes start hidden behind colourList[2], taken from SolriVioUtility so that it is
+        // also set in the logged-in wait branches, where blockAnswer is still null.
+        boxObjectOne.transform.parent.GetComponent<Image>().color = SolriVioUtility.GetAttentionBorderColors()[2];
+        boxObjectTwo.transform.parent.GetComponent<Image>().color = SolriVioUtility.GetAttentionBorderColors()[2];
+        boxObjectThree.transform.parent.GetComponent<Image>().color = SolriVioUtility.GetAttentionBorderColors()[2];
+        boxObjectFour.transform.parent.GetComponent<Image>().color = SolriVioUtility.GetAttentionBorderColors()[2];
     }
     private IEnumerator EnableButtonAfterNoGoExplaination()
     {
@@ -1311,7 +1311,10 @@ public class AttentionAssessmentDevelopment : MonoBehaviour, IInsightAssessment
         switch (gameMode)
         {
             case InsightState.Practice:
-                InsightManager.Instance.PlayAudioInstruction("attentionPractice1");
+                if (InsightManager.Instance != null)
+                {
+                    InsightManager.Instance.PlayAudioInstruction("attentionPractice1");
+                }
                 localCanvas.SetActive(true);
                 beginButtonObj.SetActive(false);
                 break;
