@@ -141,11 +141,12 @@ public class AudioInstructionSequences {
         // LI_basic_1 => LI1_1 where 1_1 should match in terms of mapping
         //                                   The var           LI1          _  1
         string _exerciseCodeMapping = System.Text.RegularExpressions.Regex.Match(_key, "([a-zA-Z][0-9]+)(_)([0-9]+)").Groups[1].Value;
-        // A key with no letter-digits-underscore-digits match yields an empty group, and int.Parse
-        // then throws a FormatException.
-        int _instructionIndex = int.Parse(System.Text.RegularExpressions.Regex.Match(_key, "([a-zA-Z][0-9]+)(_)([0-9]+)").Groups[3].Value);
+        // A key with no letter-digits-underscore-digits match yields an empty group, which does
+        // not parse, so such a key falls through to the single-clip sequence below.
+        int _instructionIndex;
+        bool _indexParsed = int.TryParse(System.Text.RegularExpressions.Regex.Match(_key, "([a-zA-Z][0-9]+)(_)([0-9]+)").Groups[3].Value, out _instructionIndex);
 
-        if (OblavanSessions.lowImpactExerciseCodeMappingGroupAudioLookupData.codeMappings.ContainsKey(_exerciseCodeMapping)) {
+        if (_indexParsed && OblavanSessions.lowImpactExerciseCodeMappingGroupAudioLookupData.codeMappings.ContainsKey(_exerciseCodeMapping)) {
             string mappedGroup = OblavanSessions.lowImpactExerciseCodeMappingGroupAudioLookupData.codeMappings[_exerciseCodeMapping] + "_" + _instructionIndex.ToString();
 
             if (OblavanSessions.lowImpactExerciseCodeMappingGroupAudioLookupData.addAudioFromLookupToBeginningOfGroup.ContainsKey(_key)) {
