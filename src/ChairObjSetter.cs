@@ -18,6 +18,8 @@ public class ChairObjSetter : MonoBehaviour
 		// ChairLock frame.
 		this.defaultChairLockPos = new Vector3(0, 10000, 0);
 		this.defaultChairLockRot = new Quaternion(1000, 1000, 1000, 555555555555555.0f);
+		this.chairLockPos = this.defaultChairLockPos;
+		this.chairLockRot = this.defaultChairLockRot;
 		
 		this.cAnim = GetComponent<Animator>();
 	}
