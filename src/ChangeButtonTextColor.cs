@@ -37,6 +37,8 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 
 	public Sprite bgHoverImage;
 
+	private Sprite bgNormalImage;
+
 	private bool prevDisabled;
 
     public bool[] iconFollowHighlightWhenNormal = new bool[5];
@@ -87,6 +89,10 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 		}
 		
 		buttonImage = GetComponent<Image> ();
+
+		if(buttonImage != null) {
+			bgNormalImage = buttonImage.sprite;
+		}
 
 		// Only bgNormalColorType's length is checked; the other colour and alpha arrays must be at
 		// least as long, or the lookups throw.
@@ -165,6 +171,10 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 
 		if(buttonImage != null) {
 			buttonImage.color = bgDisabledColor;
+
+			if(bgHoverImage != null) {
+				buttonImage.sprite = bgNormalImage;
+			}
 		}
 	}
 
@@ -215,6 +225,10 @@ public class ChangeButtonTextColor : MonoBehaviour, IPointerEnterHandler, IPoint
 		
 		if(buttonImage != null) {
 			buttonImage.color = bgNormalColor;
+
+			if(bgHoverImage != null) {
+				buttonImage.sprite = bgNormalImage;
+			}
 		}
 	}
 
