@@ -101,6 +101,7 @@ public class ChangeScrollbarColor : MonoBehaviour {
 						normalColor = cNormalColor,
 						highlightedColor = cHighlightedColor,
 						pressedColor = cSelectedColor,
+						selectedColor = cSelectedColor,
 						disabledColor = cDisabledColor,
 					};
 					
