@@ -84,6 +84,7 @@ public class ChangeToggleColor : MonoBehaviour {
 						normalColor = cNormalColor,
 						highlightedColor = cHighlightedColor,
 						pressedColor = cSelectedColor,
+						selectedColor = cSelectedColor,
 						disabledColor = cDisabledColor,
 					};
 					
