@@ -49,11 +49,9 @@ public class CoroutineManager
     {
         if (CheckGameobject())
         {
-            // The coroutine starts before it is recorded, so one that finishes in its first step
-            // and reports itself done will not find its entry yet.
-            Coroutine cou = couGameObject.GetComponent<CoroutineHandler>().StartNewCoroutine(coroutineToRun);
-
-            CoroutineMetaData cmd = new CoroutineMetaData(name, thisID, coroutineToRun, cou, waitForEnd);
+            // The coroutine is recorded before it starts, so one that finishes in its first step
+            // and reports itself done finds its entry; the handle is stored once it is known.
+            CoroutineMetaData cmd = new CoroutineMetaData(name, thisID, coroutineToRun, null, waitForEnd);
             if (allActiveCoroutines == null)
             {
                 allActiveCoroutines = new List<CoroutineMetaData>();
@@ -62,6 +60,13 @@ public class CoroutineManager
             Debug.Log("[#0001] Coroutine added: " + name + " - Coroutine count: " + allActiveCoroutines.Count);
 
             AddLineToDebugText(name);
+
+            Coroutine cou = couGameObject.GetComponent<CoroutineHandler>().StartNewCoroutine(coroutineToRun);
+            int index = allActiveCoroutines.IndexOf(cmd);
+            if (index >= 0)
+            {
+                allActiveCoroutines[index] = new CoroutineMetaData(name, thisID, coroutineToRun, cou, waitForEnd);
+            }
             return cou;
         }
         else
@@ -121,7 +126,11 @@ public class CoroutineManager
     //Call from the Co that has finished running
     public void DeclareGlobalCoroutineFinished(string _id)
     {
-        // Throws if nothing has been run yet, because the list is only created on the first run.
+        // Nothing has been run yet when the list is still null, so there is nothing to remove.
+        if (allActiveCoroutines == null)
+        {
+            return;
+        }
         for (int i = allActiveCoroutines.Count - 1; i >= 0; i--)
         {
             if (allActiveCoroutines[i].GetID() == _id)

@@ -10,6 +10,8 @@ public class StartTests
         Assert.True(run.RunUntil(() => AppRun.SceneLoaded("Login_Screen") && GameObject.Find("Server Message") != null));
         Assert.False(AppRun.SceneLoaded("Splash_Screen"));
         Assert.Equal(run.Server.Store.Read(d => d.serverMessage), GameObject.Find("Server Message").GetComponent<TMPro.TextMeshProUGUI>().text);
+        // The start's requests declare themselves finished before any global coroutine has run.
+        Assert.Empty(UnityEngine.StandIn.Player.Errors);
     }
 
     [Fact]
