@@ -582,8 +582,8 @@ public class CorsiBlocks : MonoBehaviour, IInsightAssessment
                 InsightManager.Instance.practiceCanvas = localCanvas;
                 InsightManager.Instance.mainCanvas = localCanvas;
 
-                // Unlike Start, this path always loads the standard file, whatever the app type.
-                TextAsset jsonAsset = Resources.Load(corsiBlockFilePath) as TextAsset;
+                // As in Start, the junior app loads its own file.
+                TextAsset jsonAsset = Resources.Load(SolriVioUtility.GetAppType(MCP.appType) == SolriVioUtility.AppType.OBLAVAN_JUNIOR ? corsiBlockFilePathJunior : corsiBlockFilePath) as TextAsset;
 
                 if (jsonAsset != null)
                 {
