@@ -52,11 +52,16 @@ public class DateAndTimePicker : MonoBehaviour
 
     private void Update()
     {
+        Action change = System.Threading.Interlocked.Exchange(ref SelectedDate.pendingChange, null);
+        if (change != null)
+        {
+            change();
+            pickerOpen = false;
+        }
         if (SelectedDate.selectedDateProcessDone)
         {
-            // Only the day of month is compared, so a date on the same day number in another month
-            // is also treated as today.
-            if (SelectedDate.date.Day == DateTime.Today.Day)
+            // The whole date is compared, so only a date that is today is treated as today.
+            if (SelectedDate.date.Date == DateTime.Today)
             {
                 if (SelectedDate.date.Hour < DateTime.Now.Hour || (SelectedDate.date.Hour == DateTime.Now.Hour && SelectedDate.date.Minute < DateTime.Now.Minute))
                 {
@@ -123,7 +128,7 @@ public class DateAndTimePicker : MonoBehaviour
         }
         else if (BuildID.IsIOSBuild() && !BuildID.IsUnityEditor() && !pickerOpen)
         {
-            DateTime dayDate = new DateTime(DateTime.Today.Date.Year, DateTime.Today.Date.Month, SelectedDate.date.Day, SelectedDate.date.Hour - 1, SelectedDate.date.Minute, 0);
+            DateTime dayDate = new DateTime(DateTime.Today.Date.Year, DateTime.Today.Date.Month, SelectedDate.date.Day, SelectedDate.date.Hour, SelectedDate.date.Minute, 0).AddHours(-1);
             pingak9.NativeDialog.OpenTimePicker(dayDate.Year, dayDate.Month, dayDate.Day, dayDate.Hour, dayDate.Minute, dayDate.Second, null, (DateTime _date) =>
             {
                 OnPickerClosed(_date);
@@ -155,7 +160,7 @@ public class DateAndTimePicker : MonoBehaviour
             }
             else
             {
-                SelectedDate.date = new DateTime(SelectedDate.date.Year, SelectedDate.date.Month, DateTime.Today.Day, SelectedDate.date.Hour, SelectedDate.date.Minute, 0);
+                SelectedDate.date = new DateTime(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, SelectedDate.date.Hour, SelectedDate.date.Minute, 0);
                 dayTitle.text = MCP.Text("reminder_today_tablet");
 
             }
@@ -165,9 +170,9 @@ public class DateAndTimePicker : MonoBehaviour
     void OnPickerClosed(DateTime time)
     {
         pickerOpen = false;
-        // Keeps the selected day of month but takes year and month from today and the hour and
+        // Keeps the selected year, month and day but takes the hour and
         // minute from the picker.
-        SelectedDate.date = new DateTime(DateTime.Today.Date.Year, DateTime.Today.Date.Month, SelectedDate.date.Day, time.Hour, time.Minute, 0);
+        SelectedDate.date = new DateTime(SelectedDate.date.Year, SelectedDate.date.Month, SelectedDate.date.Day, time.Hour, time.Minute, 0);
         Destroy(GameObject.Find("MobileDateTimePicker"));
     }
 
@@ -181,6 +186,7 @@ public class SelectedDate
 {
     public static DateTime date = DateTime.Now;
     public static bool selectedDateProcessDone = false;
+    public static Action pendingChange;
 }
 
 public class TimeCallback : AndroidJavaProxy
@@ -189,10 +195,11 @@ public class TimeCallback : AndroidJavaProxy
 
     public void onTimeSet(AndroidJavaObject view, int hour, int minute)
     {
-        SelectedDate.date = new DateTime(DateTime.Today.Date.Year, DateTime.Today.Date.Month, SelectedDate.date.Day, hour, minute, 0);
-        // The callback finds its picker through an object named "TimeParent"; without one in the
-        // scene this lookup fails.
-        GameObject.Find("TimeParent").GetComponent<DateAndTimePicker>().pickerOpen = false;
+        // The change is handed to the picker's Update so that it is applied on the main thread.
+        System.Threading.Interlocked.Exchange<Action>(ref SelectedDate.pendingChange, () =>
+        {
+            SelectedDate.date = new DateTime(SelectedDate.date.Year, SelectedDate.date.Month, SelectedDate.date.Day, hour, minute, 0);
+        });
     }
 }
 
@@ -202,7 +209,9 @@ public class DateCallback : AndroidJavaProxy
 
     public void onDateSet(AndroidJavaObject view, int year, int monthOfYear, int dayOfMonth)
     {
-        SelectedDate.date = new DateTime(year, monthOfYear + 1, dayOfMonth, SelectedDate.date.Hour, SelectedDate.date.Minute, 0);
-        GameObject.Find("TimeParent").GetComponent<DateAndTimePicker>().pickerOpen = false;
+        System.Threading.Interlocked.Exchange<Action>(ref SelectedDate.pendingChange, () =>
+        {
+            SelectedDate.date = new DateTime(year, monthOfYear + 1, dayOfMonth, SelectedDate.date.Hour, SelectedDate.date.Minute, 0);
+        });
     }
 }
