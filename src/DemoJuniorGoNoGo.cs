@@ -137,14 +137,14 @@ public class DemoJuniorGoNoGo : MonoBehaviour, IDemoInsightAssessment
     }
 
     /// <summary>
-    /// This runs before Start on the first enable. It uses InsightManager.Instance without a null
-    /// check, unlike Start and Update.
+    /// This runs before Start on the first enable. It checks InsightManager.Instance for null,
+    /// like Start and Update.
     /// </summary>
     public void OnEnable()
     {
         if(Camera.main != null)
         {
-            if(InsightManager.Instance.currentScreenIndex == 3)
+            if(InsightManager.Instance != null && InsightManager.Instance.currentScreenIndex == 3)
             {
                 cameraLoaded = true;
                 InsightManager.Instance.PlayAudioInstruction("gonogoInstruction01");
