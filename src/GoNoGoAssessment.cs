@@ -222,7 +222,9 @@ public class GoNoGoAssessment : MonoBehaviour, IInsightAssessment {
       internalState = state;
       switch (internalState) {
          case SolriVioUtility.InsightState.Practice:
-         InsightManager.Instance.PlayAudioInstruction("gonogoPractice1");
+         if (InsightManager.Instance != null) {
+            InsightManager.Instance.PlayAudioInstruction("gonogoPractice1");
+         }
          started = false;      
          localCanvas.SetActive(true);
          beginButtonObj.SetActive(false);
