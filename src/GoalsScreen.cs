@@ -515,7 +515,8 @@ public class GoalsScreen : MonoBehaviour
         popupSaveButton.interactable = false;
 
         //deleted and completed goals do not call OnEditFinished
-        goalToEdit.goal_area = catList[popupAreaDropdown.value].catTag;
+        if (goalToEdit.goal_id == string.Empty)
+            goalToEdit.goal_area = catList[popupAreaDropdown.value].catTag;
         goalToEdit.description = popupDescription.text;
 
         // Goals with no history have not been saved yet, so they go straight to creation without a
