@@ -256,8 +256,8 @@ public class HomeScreen : MonoBehaviour {
     /// Int32.TryParse writes 0 when duration is not a number.
     /// </summary>
     private void GetDaysOnCourseSuccess() {
-        MCP.userInfo.currentCourseInfo.GetProductType();
         if (MCP.userInfo.currentCourseInfo != null) {
+            MCP.userInfo.currentCourseInfo.GetProductType();
             Int32.TryParse(MCP.userInfo.currentCourseInfo.duration, out orderDuration);
         }
         StartCoroutine(MCP.GetCurrentOblavanDayFromRatings(GetCurrentOblavanDaySuccess, GetCurrentOblavanDayFailed));
@@ -291,7 +291,7 @@ public class HomeScreen : MonoBehaviour {
 
 		// The next-order prompt is skipped for free-insight and maintenance products, for users
 		// who already have a next course, and for bootcamp members.
-		bool showNextOrderPopup = MCP.userInfo.currentCourseInfo.GetProductType() != MCP.ProductType.FREE_INSIGHT && MCP.userInfo.currentCourseInfo.GetProductType() != MCP.ProductType.MAINTENANCE &&
+		bool showNextOrderPopup = MCP.userInfo.currentCourseInfo != null && MCP.userInfo.currentCourseInfo.GetProductType() != MCP.ProductType.FREE_INSIGHT && MCP.userInfo.currentCourseInfo.GetProductType() != MCP.ProductType.MAINTENANCE &&
 		                          MCP.userInfo.nextCourseInfo == null && !SolriVioUtility.IsBootcampMemberTypeUser();
 		if (MCP.userInfo.currentCourseInfo != null && showNextOrderPopup) {
 			ShowNextOrderPopupProcess(ShouldDoUpsellAlertUsersOfNewOrders());
@@ -404,7 +404,7 @@ public class HomeScreen : MonoBehaviour {
         int todaysProgress = MCP.todaysProgress / 25;
         int progressMaxValue = 4;
         
-		if (MCP.userInfo.currentCourseInfo.maintenance) {
+		if (MCP.userInfo.currentCourseInfo != null && MCP.userInfo.currentCourseInfo.maintenance) {
             todaysProgress = MCP.todaysProgress / 50;
             progressMaxValue = 2;
             commitmentDialDescription.text = "<line-height=65%><b>" + MCP.Text("home_graph02_title") + "</b>\n<size=12>" + MCP.Text("home_graph02_body02");
