@@ -591,7 +591,7 @@ public class InsightManager : MonoBehaviour{
                     practiceCanvas.SetActive(true);
                     practiceCanvas.GetComponent<Canvas>().worldCamera = Camera.main;
                 }else{
-                    if (mainCanvas.name != practiceCanvas.name){
+                    if ((mainCanvas == null || mainCanvas.name != practiceCanvas.name) && !(currentScreenIndex == 3 && practiceCanvas == demoCanvas)){
                         practiceCanvas.SetActive(false);
                     }
                 }
@@ -601,7 +601,7 @@ public class InsightManager : MonoBehaviour{
                     mainCanvas.SetActive(true);
                     mainCanvas.GetComponent<Canvas>().worldCamera = Camera.main;
                 }else{
-                    if (mainCanvas.name != practiceCanvas.name){
+                    if (practiceCanvas == null || mainCanvas.name != practiceCanvas.name){
                         mainCanvas.SetActive(false);
                     }
                 }
@@ -1121,6 +1121,14 @@ public class InsightManager : MonoBehaviour{
             }
         }
 
+        if (currentInsightIndex >= insightSceneNames.Count){
+            if (!postingResults){
+                postingResults = true;
+                PostInsightResults();
+            }
+            return;
+        }
+
         currentSceneName = insightSceneNames[currentInsightIndex];
         Debug.LogWarning("SETTING CURRENT SCENE NAME: " + currentSceneName);
         // The scene is loaded additively so this manager and its UI stay alive alongside the
@@ -1507,8 +1515,8 @@ public class InsightManager : MonoBehaviour{
         if (currentScreenIndex >= 5) {
             page = mainCanvas;
         }
-        if (page.GetComponent<IInsightAssessment>() == null) { page = practiceCanvas.transform.GetChild(0).gameObject; }
-        if (page.GetComponent<IInsightAssessment>() != null){
+        if (page != null && page.GetComponent<IInsightAssessment>() == null) { page = page.transform.GetChild(0).gameObject; }
+        if (page != null && page.GetComponent<IInsightAssessment>() != null){
             page.GetComponent<IInsightAssessment>().RetryPostInsightData(assessmentNumber, json, success);
         }
 		
@@ -1695,6 +1703,10 @@ public class InsightManager : MonoBehaviour{
                 {
                     TurnOffCompulsoryInsightCheck();
                 }
+            }
+            else
+            {
+                TurnOffCompulsoryInsightCheck();
             }
         }
     }
@@ -1889,7 +1901,7 @@ public class InsightManager : MonoBehaviour{
         if (MCP.userOrderStartState == MCP.OrderStartState.COMPULSORY_INSIGHT_NEEDED)
         {
             MCP.userOrderStartState = MCP.OrderStartState.ORDER_WAITING_FOR_START;
-            if (MCP.daysOnCourseVanity <= 360 && MCP.userInfo.currentCourseInfo.extension == true)
+            if (MCP.daysOnCourseVanity <= 360 && MCP.userInfo.currentCourseInfo != null && MCP.userInfo.currentCourseInfo.extension == true)
             {
                 MCP.userOrderStartState = MCP.OrderStartState.ORDER_RUNNING_NO_ACTION_NEEDED;
             }
