@@ -245,7 +245,7 @@ public class InteractiveDial : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 		float prevValue = dialVal;
 		float newValue = dialVal;
 		TextMeshProUGUI valueField = inputField.transform.Find("Text Area/Text").GetComponent<TextMeshProUGUI>();
-		string valueText = valueField.text;
+		string valueText = valueField.text.Trim('\u200B');
 
 		// This reads the displayed text component, not the TMP_InputField value. On a parse
 		// failure it returns early, so the input stays open and interactable stays false.
