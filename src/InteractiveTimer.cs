@@ -293,7 +293,12 @@ public class InteractiveTimer : MonoBehaviour
                                 // countdownFillTimer to 0.
                                 if (!isCountingDown)
                                 {
+                                    float elapsed = countdownFillTimer;
                                     SwitchState(InteractiveTimerState.Running);
+                                    if (!Mathf.Approximately(remainingTime, -1))
+                                    {
+                                        countdownFillTimer = elapsed;
+                                    }
                                     break;
                                 }
                                 else
@@ -587,7 +592,7 @@ public class InteractiveTimer : MonoBehaviour
                 // lands exactly on targetColor.
                 while (playButton.color != targetColor)
                 {
-                    if (readyText.text != MCP.Text("sessions_ready"))
+                    if (interactiveTimerState == InteractiveTimerState.Paused || readyText.text != MCP.Text("sessions_ready"))
                     {
                         playButtonFadeTimer += Time.deltaTime;
 
