@@ -624,6 +624,13 @@ public class Login_Screen : MonoBehaviour
 					StartCoroutine(MCP.UpdateMemberStreak(UpdateMemberStreakSuccess, UpdateMemberStreakFailed, 0));
 				}
 			}
+			else
+			{
+				MCP.CheckConsecutiveDay();
+				// Proceed to Update Member Streak
+				loggingInPopupObj.SetActive(true);
+				StartCoroutine(MCP.UpdateMemberStreak(UpdateMemberStreakSuccess, UpdateMemberStreakFailed, 0));
+			}
 		}
 	}
 
