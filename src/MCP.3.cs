@@ -41,9 +41,14 @@ public partial class MCP : MonoBehaviour {
 				// The old list is cleared and then replaced by a new one. Other holders of the old
 				// reference see it emptied.
 				if (activitySchedule != null) activitySchedule.Clear();
-				// A JSON parse failure is not caught here, so it throws out of the coroutine.
-				// Neither callback runs and gotActivitySchedule stays false.
-				activitySchedule = JsonMapper.ToObject<List<string>>(request.downloadHandler.text);
+				// A JSON parse failure is logged and retried through callbackFailed, and
+				// gotActivitySchedule stays false.
+				try { activitySchedule = JsonMapper.ToObject<List<string>>(request.downloadHandler.text); }
+				catch (Exception e) {
+					LogAfterNetworkCortexRequest(NetworkCortexAfterRequestLogStatus.EXCEPTION, request, timeDiff, e);
+					if (callbackFailed != null) callbackFailed( ++_retryNumber, id, callbackSuccess ); // Retry
+					yield break;
+				}
 				
 				gotActivitySchedule = true;
 
