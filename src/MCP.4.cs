@@ -576,8 +576,8 @@ public partial class MCP : MonoBehaviour
 	}
 
 	/// <summary>
-	/// With nonUserLog set, the log file is read from the root of persistentDataPath. Opening a
-	/// file that does not exist throws.
+	/// With nonUserLog set, the log file is read from the root of persistentDataPath. A file that
+	/// does not exist gives an empty list.
 	/// </summary>
 	public static List<string> ReadLogFile(bool nonUserLog = false)
 	{
@@ -589,6 +589,9 @@ public partial class MCP : MonoBehaviour
 		}
 		logpath=logpath+"/Log.txt";
 
+		if(!File.Exists(logpath)){
+			return logFileEntriesList;
+		}
 		StreamReader sr = new StreamReader(logpath);
 		
 		while(!sr.EndOfStream) {
