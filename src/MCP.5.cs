@@ -383,14 +383,22 @@ public partial class MCP : MonoBehaviour
             }
             else if (request.downloadHandler != null && !string.IsNullOrEmpty(request.downloadHandler.text))
             {
-                // A non-empty body counts as success whatever its content.
-                LogAfterNetworkCortexRequest(NetworkCortexAfterRequestLogStatus.SUCCESS, request, responseTime);
-                
-                // This parse is not wrapped in a try. A malformed body throws out of the coroutine
-                // after success has already been logged, and neither callback runs.
-                GoalsScreen.goalCatList = JsonMapper.ToObject<GoalsScreen.GoalCategories>(request.downloadHandler.text);
+                // A non-empty body counts as success only if it parses as goal categories.
+                try
+                {
+                    // A malformed body is logged as an exception and sent to the failure callback.
+                    GoalsScreen.goalCatList = JsonMapper.ToObject<GoalsScreen.GoalCategories>(request.downloadHandler.text);
 
-                callbackSuccess?.Invoke();
+                    LogAfterNetworkCortexRequest(NetworkCortexAfterRequestLogStatus.SUCCESS, request, responseTime);
+
+                    callbackSuccess?.Invoke();
+                }
+                catch (Exception e)
+                {
+                    LogAfterNetworkCortexRequest(NetworkCortexAfterRequestLogStatus.EXCEPTION, request, responseTime, e);
+
+                    callbackFailed?.Invoke(++_retryNumber,  callbackSuccess);
+                }
             }
             else
             {
