@@ -22,17 +22,19 @@ public class MainCameraSetter : MonoBehaviour
                 // Destroyed scalers are collected first and then removed, because removing during
                 // the foreach would throw.
                 List<int> scalarIndexesToClear = new List<int>();
+                int scalerIndex = 0;
                 foreach (CanvasScaler scaler in ratioTweaker.canvasScalarsToTweak)
                 {
                     if (scaler == null)
                     {
-                        // IndexOf on a destroyed entry returns the first such entry, so repeated
-                        // indexes are possible; the range check below guards removals that run
-                        // past the shortened list.
-                        scalarIndexesToClear.Add(ratioTweaker.canvasScalarsToTweak.IndexOf(scaler));
+                        // Each destroyed entry's own position is recorded; removals run from the
+                        // highest index down so earlier removals don't shift later ones.
+                        scalarIndexesToClear.Add(scalerIndex);
                     }
+                    scalerIndex++;
                 }
 
+                scalarIndexesToClear.Reverse();
                 foreach (int toRemove in scalarIndexesToClear)
                 {
                     if (toRemove >= 0 && toRemove < ratioTweaker.canvasScalarsToTweak.Count)
