@@ -337,9 +337,15 @@ public class MemoryAssessment : MonoBehaviour, IInsightAssessment
                     // if its short term memory wait for the countdown
                     if (!longTermMemory)
                     {
-                        // Run on the manager rather than on this component, so this path needs
-                        // InsightManager.Instance to be present.
-                        InsightManager.Instance.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        // Run on the manager when it is present, otherwise on this component.
+                        if (InsightManager.Instance != null)
+                        {
+                            InsightManager.Instance.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        }
+                        else
+                        {
+                            this.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        }
                     }
                     else //otherwise just show the leaves
                     {
@@ -435,13 +441,19 @@ public class MemoryAssessment : MonoBehaviour, IInsightAssessment
             {
                 localCanvas.AddComponent<MainCameraSetter>();
             }
-            InsightManager.Instance.SetBrainSkills(true, true, true, MCP.Text("insight_assessment05a_bookend01_sidebartext"),
-                MCP.Text("insight_assessment05a_instruction01_reference"), MCP.Text("insight_assessment05a_instruction01_reference_popbody"), MCP.Text("insight_assessment05a_instruction01_title"));
+            InsightManager.Instance.SetBrainSkills(true, true, true, MCP.Text(longTermMemory ? "insight_assessment05b_bookend01_sidebartext" : "insight_assessment05a_bookend01_sidebartext"),
+                MCP.Text(longTermMemory ? "insight_assessment05b_instruction01_reference" : "insight_assessment05a_instruction01_reference"), MCP.Text(longTermMemory ? "insight_assessment05b_instruction01_reference_popbody" : "insight_assessment05a_instruction01_reference_popbody"), MCP.Text(longTermMemory ? "insight_assessment05b_instruction01_title" : "insight_assessment05a_instruction01_title"));
             InsightManager.Instance.SetupSelfAssessmentIntro();
 
             InsightManager.Instance.practiceCanvas = localCanvas;
             InsightManager.Instance.mainCanvas = localCanvas;
             localCanvas.SetActive(false);
+            // Hiding the canvas stopped the wait that Start ran on this component, so it now runs
+            // on the manager.
+            if (internalState == InternalState.ShowObjects && !longTermMemory)
+            {
+                InsightManager.Instance.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+            }
 
             if (longTermMemory)
             {
