@@ -414,9 +414,16 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
                     {
                         submitButtonObj.gameObject.SetActive(false);
 
-                        // Runs on InsightManager rather than on this object, so the wait continues
-                        // even though the local canvas is deactivated during setup.
-                        InsightManager.Instance.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        // Runs on InsightManager when present rather than on this object, so the wait
+                        // continues even though the local canvas is deactivated during setup.
+                        if (InsightManager.Instance != null)
+                        {
+                            InsightManager.Instance.StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        }
+                        else
+                        {
+                            StartCoroutine(InitialiseShowObjectsAfterCountdown());
+                        }
                     }
                     else
                     {
@@ -515,10 +522,10 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
                             true,
                             true,
                             true,
-                            MCP.Text("insight_assessment12a_bookend01_sidebartext"),
-                            MCP.Text("insight_assessment05a_instruction01_reference"),
-                            MCP.Text("insight_assessment05a_instruction01_reference_popbody"),
-                            MCP.Text("insight_assessment05a_instruction01_title"));
+                            MCP.Text(longTermMemory ? "insight_assessment12b_bookend01_sidebartext" : "insight_assessment12a_bookend01_sidebartext"),
+                            MCP.Text(longTermMemory ? "insight_assessment12b_instruction01_reference" : "insight_assessment12a_instruction01_reference"),
+                            MCP.Text(longTermMemory ? "insight_assessment12b_instruction01_reference_popbody" : "insight_assessment12a_instruction01_reference_popbody"),
+                            MCP.Text(longTermMemory ? "insight_assessment12b_instruction01_title" : "insight_assessment12a_instruction01_title"));
                     InsightManager.Instance.SetupSelfAssessmentIntro();
 
                     InsightManager.Instance.practiceCanvas = localCanvas;
@@ -534,6 +541,22 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
                         InsightManager.Instance.OverrideMainAssessmentText(MCP.Text("insight_assessment12a_instruction01_title"));
                         InsightManager.Instance.SetInstructionText(MCP.Text("insight_assessment12a_instruction01_title"), instructionList, true, null);
                     }
+                    ChangeState(InternalState.Init);
+
+                    foreach (string a in questionInfo.insightAnswerStimuliNeeded)
+                    {
+                        if (!questionInfo.distractors.Contains(a))
+                        {
+                            correctAnswers.Add(a);
+                        }
+                    }
+
+                    submitButtonText.text = MCP.Text("insight_assessment12b_mainassessment_button");
+
+                    noAnswersPopup.SetParent(InsightManager.Instance.localCanvas.transform);
+                    noAnswersPopup.localPosition = Vector3.zero;
+                    noAnswersPopup.localRotation = Quaternion.identity;
+                    noAnswersPopup.localScale = Vector3.one;
                 }
             }
         }
@@ -1005,12 +1028,15 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
         // it only closes the popup.
         Leave.onClick = Dismiss.onClick;
 
-        // The popup is moved onto the manager's canvas and its local transform is reset, so it
-        // appears in place over the shared UI.
-        noAnswersPopup.SetParent(InsightManager.Instance.localCanvas.transform);
-        noAnswersPopup.localPosition = Vector3.zero;
-        noAnswersPopup.localRotation = Quaternion.identity;
-        noAnswersPopup.localScale = Vector3.one;
+        // When the manager is present, the popup is moved onto its canvas and its local transform
+        // is reset, so it appears in place over the shared UI.
+        if (InsightManager.Instance != null)
+        {
+            noAnswersPopup.SetParent(InsightManager.Instance.localCanvas.transform);
+            noAnswersPopup.localPosition = Vector3.zero;
+            noAnswersPopup.localRotation = Quaternion.identity;
+            noAnswersPopup.localScale = Vector3.one;
+        }
     }
 
     public void ToggleNoAnswerPopup()
