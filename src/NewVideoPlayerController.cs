@@ -167,6 +167,10 @@ public class NewVideoPlayerController : MonoBehaviour
 
     void OnErrorReceived(VideoPlayer vp, string message)
     {
+        Debug.LogWarning("VideoPlayer Error: " + message);
+
+        loadingPanel.SetActive(false);
+        skipButton.SetActive(true);
     }
 
     void OnFrameReady(VideoPlayer vp, long frame)
