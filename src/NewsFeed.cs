@@ -160,9 +160,12 @@ public class NewsFeed : MonoBehaviour
 		nextCounterButton.gameObject.SetActive(value: false);
 		counterText.text = string.Empty;
 		dateText.text = string.Empty;
+		if (currentFeedInfo.Count == 0)
+		{
+			return;
+		}
 		AddMessageToNewsFeed(0);
-		// Assumes the list is non-empty; an empty feed throws inside AddMessageToNewsFeed before
-		// this check runs.
+		// An empty feed returns above, so the list is non-empty when this check runs.
 		if (MCP.userInfo != null && currentFeedInfo[currentFeedInfoIndex].viewed == 0)
 		{
 			StartCoroutine(MCP.newsFeedManager.UpdateFeedItemViewed(UpdateFeedItemViewedSuccess, UpdateFeedItemViewedFailed, currentFeedInfo[currentFeedInfoIndex].messageGUID, 0));

@@ -286,6 +286,17 @@ public class HomeTests
     }
 
     [Fact]
+    public void AnEmptyNewsFeedOpensWithNothingToPage()
+    {
+        using var run = Home(paid: true, seed: store => store.Data.newsFeed.Clear());
+        run.Type("call MCP NewsFeedManager.ToggleNewsFeed");
+        Assert.True(run.RunUntil(() => Showing("NewsFeed")));
+        run.Run(1);
+        Assert.NotEqual("1/0", Shown("NewsFeed/counterText"));
+        Assert.Empty(UnityEngine.StandIn.Player.Errors);
+    }
+
+    [Fact]
     public void IdleMemberIsLoggedOutAndTheLoginScreenSaysWhy()
     {
         using var run = new AppRun(seed: store => { store.AddAccount("alice", "secret"); store.MarkPaid("alice"); });
