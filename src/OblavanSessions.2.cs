@@ -703,6 +703,8 @@ public partial class OblavanSessions : MonoBehaviour
 			}
 
 			todaysActivityIDs.Add("D101");
+			todaysActivityIDs.Add("D101");
+			todaysActivityAltIDs.Add("D101");
 			todaysActivityAltIDs.Add("D101");
 		}
 		else
@@ -711,7 +713,7 @@ public partial class OblavanSessions : MonoBehaviour
 			activitiesPerSession = 2;
 			if (MCP.userInfo != null)
 			{
-				if (MCP.activitySchedule.Count > 0)
+				if (MCP.activitySchedule != null && MCP.activitySchedule.Count > 0)
 				{
 					// Cycles the member's day number through the schedule's length. The modulo of
 					// a negative day is negative in C#, hence the clamp to 0 below.
@@ -816,10 +818,10 @@ public partial class OblavanSessions : MonoBehaviour
 				{
 					todaysActivityIDs.Add("S106");
 				}
-				// This fallback fills only todaysActivityIDs and leaves the alternative list
-				// empty, so the lookup below must take the main list (equipmentMode > 0) in this
-				// path.
+				// This fallback fills the alternative list with the same IDs as todaysActivityIDs,
+				// so the lookup below works in either equipment mode.
 				todaysActivityIDs.Add("D164");
+				todaysActivityAltIDs.AddRange(todaysActivityIDs);
 			}
 		}
 
@@ -833,7 +835,7 @@ public partial class OblavanSessions : MonoBehaviour
 			{
 				CreateWaitingPopup();
 				// Indices 0 and 1 assume a session of at least two activities. The tester path
-				// adds only one ID and so takes the other branch.
+				// takes the other branch.
 				StartCoroutine(MCP.AreOblavanBoostsActive(AreOblavanBoostsActiveSuccess, AreOblavanBoostsActiveFailed, MCP.userInfo.memberProfile.equipmentMode > 0 ? todaysActivityIDs[0] : todaysActivityAltIDs[0], MCP.userInfo.memberProfile.equipmentMode > 0 ? todaysActivityIDs[1] : todaysActivityAltIDs[1]));
 			}
 			else
