@@ -581,7 +581,7 @@ public partial class OblavanSessions : MonoBehaviour
                 }
 
                 // if animator is not null (therefore not a reps only instruction)
-                if (currentAnimator.gameObject.activeInHierarchy)
+                if (currentAnimator != null && currentAnimator.gameObject.activeInHierarchy)
                 {
                     if (currentAnimator.isInitialized)
                     {
