@@ -586,18 +586,6 @@ public partial class OblavanSessions : MonoBehaviour
         middleRectTransform.localPosition = overviewMiddlePos;
         ChangeState(InternalState.Activity);
 
-        if (currentActivityMaster > 0 && instructionAudio != null && instructionAudio.Count > 0)
-        {
-            // currentActivityMaster counts from 1, so it maps onto the clip list with wraparound.
-            // For example, a master value of 5 with 3 clips gives the index (5 - 1) % 3 = 1.
-            int index = (currentActivityMaster - 1) % instructionAudio.Count;
-
-            if (instructionAudio[index] != null)
-            {
-                StopCurrentAudioInstruction();
-            }
-        }
-
         timerFinished = true;
     }
     IEnumerator ActivityStartTransition()
