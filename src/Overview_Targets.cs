@@ -314,6 +314,7 @@ public class Overview_Targets : MonoBehaviour
 
         // Set after the bars exist, since Update starts the tutorial on this flag.
         hasDataBeenGenerated = true;
+        gettingAdditionalResults = false;
 
         // dont show the pdf button in insight 1
         if (MCP.userInfo.memberProfile.tutorialStep != "3" && insightPDFReportLink != "NOT_SET_YET")
@@ -340,6 +341,8 @@ public class Overview_Targets : MonoBehaviour
         if ((state == InternalState.Overview) && (MCP.userInfo.memberProfile.tutorialStep == "0" || MCP.userInfo.memberProfile.tutorialStep == "4")) {
             // start the insight tutorial
             MCP.insightResultTutorialRunning = true;
+            isInit = false;
+            hasDataBeenGenerated = false;
             StartCoroutine(this.Init());
         }
     }
