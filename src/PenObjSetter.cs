@@ -31,7 +31,7 @@ public class PenObjSetter : MonoBehaviour
     /// </summary>
     private void LateUpdate()
     {
-        if(cAnim.runtimeAnimatorController.name != "BalanceAnimations")
+        if(cAnim && cAnim.runtimeAnimatorController && cAnim.runtimeAnimatorController.name != "BalanceAnimations")
         {
             if (cAnim && cAnim.GetBool("PenMirror"))
             {
@@ -40,7 +40,7 @@ public class PenObjSetter : MonoBehaviour
             }
             else
             {
-                penGameObjects[0].transform.parent.localScale = new Vector3(+1, 1, 1);
+                penGameObjects[0].transform.parent.parent.localScale = new Vector3(+1, 1, 1);
                 penGameObjects[1].transform.parent.localScale = new Vector3(+1, 1, 1);
             }
         }
