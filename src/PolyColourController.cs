@@ -28,12 +28,12 @@ public class PolyColourController : MonoBehaviour
 		{
 			try
 			{
-				// Makes sure colourCycle has an entry at index cycle - 1. Because j runs to the
-				// difference inclusive, it adds one more entry than needed: with cycle 3 and 0
-				// entries it adds 4.
+				// Makes sure colourCycle has an entry at index cycle - 1. It adds exactly the
+				// missing entries: with cycle 3 and 0 entries it adds 3.
 				if (colourSelection[i].cycle > colourCycle.Count)
 				{
-					for (int j = 0; j <= (colourSelection[i].cycle - colourCycle.Count); j++)
+					int missing = colourSelection[i].cycle - colourCycle.Count;
+					for (int j = 0; j < missing; j++)
 					{
 						colourCycle.Add(GetDefaultStructure());
 					}
