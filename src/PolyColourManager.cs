@@ -23,21 +23,21 @@ public class PolyColourManager
 	public List<ColourBank.ColourType[]> GetColourFromMixer(int cycleNumber, bool negative = false)
 	{
 		int size = colourCycle.Count;
-		// Uses size - 1 as the modulus, so the last cycle is never picked. With 5 entries, cycle 7
-		// gives 7 % 4 = 3. With a single entry this divides by zero, and a negative cycleNumber
+		// Uses size as the modulus, so every cycle can be picked. With 5 entries, cycle 7
+		// gives 7 % 5 = 2. A negative cycleNumber
 		// gives a negative index.
-		int count = cycleNumber % (size - 1);
+		int count = cycleNumber % size;
 		// Copies the list but not the arrays inside it, so the arrays are shared with the stored
 		// cycle.
 		List<ColourBank.ColourType[]> tempResult = new List<ColourBank.ColourType[]>(colourCycle[count]);
 
-		// In negative mode, the first and second slots both take the tertiary array and the third
-		// slot takes the secondary array.
+		// In negative mode, the first slot keeps the primary array, the second slot takes the tertiary
+		// array and the third slot takes the secondary array.
 		if (negative)
 		{
 			ColourBank.ColourType[] temp = tempResult[1];
 			ColourBank.ColourType[] replace = tempResult[2];
-			tempResult[0] = replace;
+			tempResult[0] = colourCycle[count][0];
 			tempResult[1] = replace;
 			tempResult[2] = temp;
 		}
