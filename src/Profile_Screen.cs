@@ -613,12 +613,12 @@ public class Profile_Screen : MonoBehaviour {
 
         // OBTAIN BADGE COLLECTION ORDERED BY DATE AND ID, THEN PROCESS DATA
         List<MCP.Badge> orderedBadgeCollection = new List<MCP.Badge>(MCP.badgeCollection);
-        // This comparison sorts newest first. Only one side is cut to its date, so two badges from
-        // the same day compare by time in one direction and not the other.
+        // This comparison sorts newest first. Both sides are cut to their date, so two badges from
+        // the same day compare as equal.
         orderedBadgeCollection.Sort((x,y) => {
             DateTime xDate = DateTime.Parse(y.dateAdded);
             xDate = xDate.Date;
-            return xDate.CompareTo(DateTime.Parse(x.dateAdded));
+            return xDate.CompareTo(DateTime.Parse(x.dateAdded).Date);
         });
 
         // STORE THEM BY DATE
