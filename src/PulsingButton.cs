@@ -50,6 +50,7 @@ public class PulsingButton : MonoBehaviour
 
     bool readyToPlayPulse;
     bool readyToStopPulse;
+    List<GameObject> activePulses = new List<GameObject>();
 
     private void Start()
     {
@@ -126,6 +127,17 @@ public class PulsingButton : MonoBehaviour
         readyToStopPulse = true;
     }
 
+    private void OnDisable()
+    {
+        StopAllCoroutines();
+        for (int i = 0; i < activePulses.Count; i++)
+        {
+            if (activePulses[i] != null)
+                Destroy(activePulses[i]);
+        }
+        activePulses.Clear();
+    }
+
     /// <summary>
     /// Alpha drops by deltaTime * pulseSpeed per step from 1, so a pulse lasts about 1 / pulseSpeed
     /// seconds; at pulseSpeed 1 the size grows by roughly endSizeMultiplier in total. A pulseSpeed
@@ -134,6 +146,7 @@ public class PulsingButton : MonoBehaviour
     IEnumerator ExpandToFadeGameObject()
     {
         GameObject pulseObj = new GameObject("Pulse Object");
+        activePulses.Add(pulseObj);
         Image objImage = pulseObj.AddComponent<Image>();
         objImage.sprite = imageToExpand;
 
@@ -197,6 +210,7 @@ public class PulsingButton : MonoBehaviour
         }
 
         objRectTransform.sizeDelta = origSizeDelta;
+        activePulses.Remove(pulseObj);
         Destroy(pulseObj);
     }
 

@@ -172,6 +172,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
         /// <summary>Unity stops by name only a coroutine StartCoroutine(string) started; src starts none by name, so none stops.</summary>
         public void StopCoroutine(string methodName) { }
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
         public static void print(object message) => Debug.Log(message);
     }
