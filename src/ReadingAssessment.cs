@@ -599,23 +599,23 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
             // or continue button.
             if (started)
             {
-                if (Input.GetKeyDown(KeyCode.Alpha1))
+                if (centerShowing && Input.GetKeyDown(KeyCode.Alpha1))
                 {
                     SelectAnswer(1);
                 }
-                if (Input.GetKeyDown(KeyCode.Alpha2))
+                if (centerShowing && Input.GetKeyDown(KeyCode.Alpha2))
                 {
                     SelectAnswer(2);
                 }
-                if (Input.GetKeyDown(KeyCode.Alpha3))
+                if (centerShowing && Input.GetKeyDown(KeyCode.Alpha3))
                 {
                     SelectAnswer(3);
                 }
-                if (Input.GetKeyDown(KeyCode.Alpha4))
+                if (centerShowing && Input.GetKeyDown(KeyCode.Alpha4))
                 {
                     SelectAnswer(4);
                 }
-                if (Input.GetKeyDown(KeyCode.Alpha5))
+                if (centerShowing && Input.GetKeyDown(KeyCode.Alpha5))
                 {
                     SelectAnswer(5);
                 }

@@ -406,7 +406,8 @@ public class InsightTests
         {
             Assert.True(run.RunUntil(() => Word() || GameObject.Find("ReadingCanvas/beginButtonObj") != null || Uploads(run, 10).Count > 0));
             if (Uploads(run, 10).Count > 0) break;
-            if (!Word()) { run.Type(begin); continue; }
+            // A key pressed before the next word shows gives no answer.
+            if (!Word()) { run.Type(begin); run.Type("key Alpha1"); continue; }
             string word = reading.centerTextbox.GetComponent<TMP_Text>().text;
             int answer = int.Parse(reading.blockInfo.First(b => b.stimulus_word == word).correct_answer);
             if (Insight.currentScreenIndex == 5 && ++main % 5 == 0) answer = answer % 5 + 1;
