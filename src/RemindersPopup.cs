@@ -59,7 +59,8 @@ public class RemindersPopup : MonoBehaviour
 
 	public void ReinitialiseCheck()
     {
-		// inInitPhase stays true from Start until SetDisplay runs, so a re-initialise request
+		// inInitPhase stays true from Start until SetDisplay runs, or until the check finds
+		// notifications unavailable, so a re-initialise request
 		// cannot start a second Initialise while the first is still waiting.
 		if (inInitPhase)
 			return;
@@ -166,9 +167,15 @@ public class RemindersPopup : MonoBehaviour
 					ShouldReceiveNotificationsCheckPushNotificationInformationSuccess();
 				}
 			}
+			else {
+				waitingPopup.SetActive(false);
+				inInitPhase = false;
+			}
 		}
 		else {
 			MCP.Log("ONESIGNAL MANAGER NOT FOUND", 1);
+			waitingPopup.SetActive(false);
+			inInitPhase = false;
 		}
 	}
 
@@ -359,11 +366,17 @@ public class RemindersPopup : MonoBehaviour
 					MCP.remindersData[currentEditReminderTimeProcessReminderToEdit].reminder_time = ((remindersPopupNumber + 1) == 1 ? selectedTime1.ToString("HH:mm") : selectedTime2.ToString("HH:mm"));
 					StartCoroutine(MCP.UpdateRemindersData(UpdateRemindersDataEditReminderSuccess, UpdateRemindersDataFailed, 0));
 				}
+				else {
+					waitingPopup.SetActive(false);
+				}
 				// Both reset here as well as at the end, so a queued picker result is not handled
 				// twice.
 				editReminderParameterForMainThread = -1;
 				currentSelectedReminderForIOS = 0; //Reset the Reminder selection after we deal with it.
 				errorTextObj.SetActive(false);
+			}
+			else {
+				waitingPopup.SetActive(false);
 			}
 		}
 		else {
@@ -424,6 +437,9 @@ public class RemindersPopup : MonoBehaviour
 				currentToggleReminderIsActiveProcessFlippedActive = flippedActive;
 				MCP.remindersData[currentToggleReminderIsActiveProcessReminderToEdit].is_active = flippedActive ? 1 : 0;
 				StartCoroutine(MCP.UpdateRemindersData(UpdateRemindersDataToggleReminderActiveSuccess, UpdateRemindersDataFailed, 0));
+			}
+			else {
+				waitingPopup.SetActive(false);
 			}
 			errorTextObj.SetActive(false);
 		}
