@@ -117,7 +117,10 @@ public class SelfAssessment : MonoBehaviour, IInsightAssessment
 			}
 		}
 
-		InsightManager.Instance.SetLongTitleUnderline(true, false);
+		if (InsightManager.Instance != null)
+		{
+			InsightManager.Instance.SetLongTitleUnderline(true, false);
+		}
 		nextButtonObj.interactable = false;
 
 		if (MCP.userInfo.simplifiedInsightRequired)
@@ -543,7 +546,8 @@ public class SelfAssessment : MonoBehaviour, IInsightAssessment
 			InsightManager.Instance.NextScreen(false);
 		}
 
-		InsightManager.Instance.SetInstructionText(MCP.Text("insight_selfassessment02_maintitle_a") + MCP.Text("insight_selfassessment02_maintitle_b"), instructionList, false, headerData);
+		if (InsightManager.Instance != null)
+			InsightManager.Instance.SetInstructionText(MCP.Text("insight_selfassessment02_maintitle_a") + MCP.Text("insight_selfassessment02_maintitle_b"), instructionList, false, headerData);
 
 		localCanvas.SetActive(true);
 	}
