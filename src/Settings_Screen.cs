@@ -141,9 +141,10 @@ public class Settings_Screen : MonoBehaviour
     {
         if (equipmentObj != null)
             equipmentObj.gameObject.SetActive(SceneManager.GetActiveScene().name != "OblavanSessions_Screen" && MCP.userInfo.memberProfile.equipmentMode >= 0);
-        // Only the SetActive line above is guarded by the null check; this line and the rest need
-        // every control assigned.
-        equipmentObj.isOn = MCP.userInfo.memberProfile.equipmentMode == 1;
+        // Only the equipment lines are guarded by the null check; the rest need every control
+        // assigned.
+        if (equipmentObj != null)
+            equipmentObj.isOn = MCP.userInfo.memberProfile.equipmentMode == 1;
         muteObj.isOn = SoundManager.Instance.GetSoundEnabled();
         volumeObj.interactable = muteObj.isOn;
         musicMuteObj.isOn = SoundManager.Instance.GetBackgroundMusicEnabled();
@@ -227,8 +228,8 @@ public class Settings_Screen : MonoBehaviour
                     yield return null;
                 }
 
-                // If doNotifications is false or the manager is missing, nothing here calls
-                // ContinueStart, so the controls stay unfilled and handlers stay off.
+                // If doNotifications is false or the manager is missing, setup carries on without
+                // the notification toggle.
                 if (OneSignalManager.Instance.doNotifications)
                 {
                     OneSignalManager.OneSignalManagerSubscriptionState subscriptionState = OneSignalManager.Instance.GetCurrentPushSubscriptionState();
@@ -244,10 +245,16 @@ public class Settings_Screen : MonoBehaviour
                         ShouldReceiveNotificationsNotificationToggleCheckSuccess();
                     }
                 }
+                else
+                {
+                    oneSignalObj.SetActive(false);
+                    ContinueStart();
+                }
             }
             else
             {
                 MCP.Log("ONESIGNAL MANAGER NOT FOUND", 1);
+                ContinueStart();
             }
         }
         else
