@@ -63,6 +63,7 @@ public class SimpleDial : MonoBehaviour
     private GameObject txtDualBotObject;
     private GameObject spriteDial;
     private GameObject loadingSpinner;
+    private Coroutine animRoutine;
     public bool AnimDone => animDone;
 
     void Start() 
@@ -125,7 +126,7 @@ public class SimpleDial : MonoBehaviour
             if (currentBuildIndex > lowColorType.Length - 1 ||
                 currentBuildIndex > highColorType.Length - 1 ||
                 currentBuildIndex > bgColorType.Length - 1 ||
-                currentBuildIndex > bgAlpha.Length - 1)
+                (bgAlpha.Length != 0 && currentBuildIndex > bgAlpha.Length - 1))
             {
                 Debug.LogWarning("CurrentBuildIndex Out Of Range; Setting To 0");
                 currentBuildIndex = 0;
@@ -569,7 +570,11 @@ public class SimpleDial : MonoBehaviour
         // hidden, but no animation runs.
         if (gameObject.activeInHierarchy)
         {
-            StartCoroutine(Animate());
+            if (animRoutine != null)
+            {
+                StopCoroutine(animRoutine);
+            }
+            animRoutine = StartCoroutine(Animate());
         }
     }
 
