@@ -339,6 +339,10 @@ public static class SolriVioUtility
 
     public static bool ShouldLoadOnboarding(int tutorialStep)
     {
+        if (MCP.userInfo.currentCourseInfo == null)
+        {
+            return tutorialStep > 0;
+        }
         MCP.ProductType productType = MCP.userInfo.currentCourseInfo.GetProductType();
         MCP.AccountTypeAndOrigin accountTypeAndOrigin = MCP.accountTypeInfo.GetAccountTypeAndOrigin();
 
