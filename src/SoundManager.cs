@@ -623,9 +623,8 @@ public class SoundManager : MonoBehaviour
         }
         SFXSource.pitch = UnityEngine.Random.Range(pitchMin, pitchMax);
         SFXSource.clip = clip;
-        // A null group sends this sound around the mixer, so the SFXLevel mute does not apply to
-        // it.
-        SFXSource.outputAudioMixerGroup = null;
+        // The sound goes through the "sfx" group, so the SFXLevel mute applies to it.
+        SFXSource.outputAudioMixerGroup = GetMixerGroupByName("sfx");
         SFXSource.Play();
     }
 
