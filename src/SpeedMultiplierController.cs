@@ -29,6 +29,7 @@ public class SpeedMultiplierController : MonoBehaviour
             m_cAnimator.SetFloat(m_AnimatorSpeedParameter, fInitialSpeed);
             m_fPreviousMultiplier = m_cAnimator.GetFloat(m_AnimatorSpeedParameter);
             m_fTimeToReturnToPreviousMultiplier = fLerpBackTime;
+            m_returnToBeginning = returnToBeginning;
             m_eState = EState.LerpingToTarget;
             InternalRequestLerp(fNewMultiplier, m_fPreviousMultiplier, fLerpTime);
         }
