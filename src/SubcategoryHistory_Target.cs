@@ -439,8 +439,8 @@ public class SubcategoryHistory_Target : MonoBehaviour
 
                     prevPageButton.SetActive(false);
                     nextPageButton.SetActive(false);
-                    // Back on page 0 always offers forward and hides back.
-                    if (page == 0 && MCP.subcategoryResults.maxPagesForUser > 1)
+                    // Back offers forward on any page before the last, and back on any page after the first.
+                    if (page < MCP.subcategoryResults.maxPagesForUser - 1 && MCP.subcategoryResults.maxPagesForUser > 1)
                         nextPageButton.SetActive(true);
                     if (page > 0 && page <= MCP.subcategoryResults.maxPagesForUser - 1 && MCP.subcategoryResults.maxPagesForUser > 1)
                         prevPageButton.SetActive(true);

@@ -147,6 +147,23 @@ public class ResultsTests
         Assert.False(AppRun.Find("PrevPageButton").activeSelf);
     }
 
+    [Fact]
+    public void BackToAMiddlePageOffersBothWays()
+    {
+        // Fifteen insights make three pages of seven.
+        using var run = Start(a => a.insightUploads.AddRange(Enumerable.Range(0, 15).Select(i => Trials(i, 1, i + 1))));
+        OpenOverview(run);
+        OpenHistory(run, "CONCENTRATION");
+        foreach (var (button, first) in new[] { ("NextPageButton", 7), ("NextPageButton", 14), ("PrevPageButton", 7) })
+        {
+            run.Type("click " + button);
+            Assert.True(run.RunUntil(() => MCP.subcategoryResults != null && MCP.subcategoryResults.limitsUsed[0] == first && GameObject.Find("loadingPopup") == null));
+            run.Run(2);
+        }
+        Assert.True(AppRun.Find("NextPageButton").activeSelf);
+        Assert.True(AppRun.Find("PrevPageButton").activeSelf);
+    }
+
     [Theory]
     [InlineData(1, "N/A")]  // the first insight has no commitment to show
     [InlineData(2, "45%")]  // later ones show the commitment kept for that insight
