@@ -113,7 +113,7 @@ public class TMPLinksManager : MonoBehaviour {
             string guid = GetGuidWithLink(existingInfo.link);
             // hexColor goes inside angle brackets, so the default opens <#0000ff>, closed by
             // </color>. Replace swaps every copy of the tag at once.
-            result = result.Replace(existingInfo.originalLinkText, "<" + hexColor + "><u><link=\"" + guid + "\">" + existingInfo.linkText + "</link></u></color>");
+            result = result.Replace(linkConverationInfo.originalLinkText, "<" + hexColor + "><u><link=\"" + guid + "\">" + linkConverationInfo.linkText + "</link></u></color>");
         }
         return result;
     }
