@@ -94,6 +94,7 @@ public class Timer : MonoBehaviour
 		this.foreground.fillAmount = 1;
 		this.text.text = this.currentTime.ToString("F" + this.dpToShow);
 
+		this.finished = false;
 		this.paused = false;
 	}
 
