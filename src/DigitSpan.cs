@@ -596,6 +596,7 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
                 normalColor = Color.white,
                 highlightedColor = SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.Secondary),
                 pressedColor = SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.Secondary),
+                selectedColor = SolriVioUtility.SetColorFromColorType(ColourBank.ColourType.Secondary),
                 disabledColor = new Color(1.0f, 1.0f, 1.0f, 0.15f)
             };
 
