@@ -22,9 +22,8 @@ public class BeanBagObjSetter : MonoBehaviour
 	
 	void LateUpdate()
 	{
-		// Mirroring is skipped for the balance controller; cAnim is read here before its null
-		// check.
-		if(this.cAnim.runtimeAnimatorController.name != "BalanceAnimations")
+		// Mirroring is skipped for the balance controller.
+		if(this.cAnim && this.cAnim.runtimeAnimatorController && this.cAnim.runtimeAnimatorController.name != "BalanceAnimations")
 		{
 			if( this.cAnim && cAnim.GetBool ("BeanBagMirror") )
 			{

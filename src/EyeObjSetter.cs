@@ -17,7 +17,7 @@ public class EyeObjSetter : MonoBehaviour
 	{
 		// Balance animations keep the eyes unmirrored; otherwise both eyes get the left eye's y
 		// rotation negated.
-		if(this.cAnim.runtimeAnimatorController.name != "BalanceAnimations") //动画体,平衡动画
+		if(this.cAnim && this.cAnim.runtimeAnimatorController && this.cAnim.runtimeAnimatorController.name != "BalanceAnimations") //动画体,平衡动画
 		{
 			if(this.cAnim && this.cAnim.GetBool("EyeMirror"))
 			{
