@@ -251,6 +251,10 @@ public class OnboardingChecklist : MonoBehaviour
 				ShowChecklist();
 			}
 		}
+		else
+		{
+			ShowChecklist();
+		}
 	}
 
 	private void RetryGetCourseInfo(System.Action success)
