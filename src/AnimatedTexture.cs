@@ -62,7 +62,7 @@ public class AnimatedTexture : MonoBehaviour
         Vector2 offset = new Vector2(offsetX, offsetY);
  
         // Set the parameters in renderer
-        Renderer renderer = GetComponent<Renderer>() as Renderer;
+        Renderer renderer = GetComponent<Renderer>();
         // Accessing material makes a per-renderer copy, so other objects sharing the material are
         // not shifted.
         renderer.material.SetTextureOffset("_MainTex", offset);

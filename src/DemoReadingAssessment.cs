@@ -206,10 +206,10 @@ public class DemoReadingAssessment : MonoBehaviour, IDemoInsightAssessment
         {
             t = handMoveTimer / handMoveInterval;
         }
-        Vector3 pen_sizeEnd = Vector3.zero;
-        pen_sizeEnd = letterHandPosition[currentTrialNumber];
+        Vector3 trialHandPos = Vector3.zero;
+        trialHandPos = letterHandPosition[currentTrialNumber];
 
-        Vector3 pos1 = Vector3.Lerp(handStartPosition, pen_sizeEnd, t);
+        Vector3 pos1 = Vector3.Lerp(handStartPosition, trialHandPos, t);
         handImageObj.transform.localPosition = pos1;
     }
 

@@ -614,8 +614,8 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
 
                         if (InsightManager.Instance != null)
                         {
-                            string yeah = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + ((int)(showIntervalForStimuli - showTimer)).ToString() + "</b>";
-                            InsightManager.Instance.SetTitleText(yeah);
+                            string timerTitle = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + ((int)(showIntervalForStimuli - showTimer)).ToString() + "</b>";
+                            InsightManager.Instance.SetTitleText(timerTitle);
                         }
                     }
                     break;
@@ -638,8 +638,8 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
                         showTimer += Time.deltaTime;
                         if (InsightManager.Instance != null)
                         {
-                            string yeah = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + ((int)(showIntervalForAnswerStimuli - showTimer)).ToString() + "</b>";
-                            InsightManager.Instance.SetTitleText(yeah);
+                            string timerTitle = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + ((int)(showIntervalForAnswerStimuli - showTimer)).ToString() + "</b>";
+                            InsightManager.Instance.SetTitleText(timerTitle);
                         }
 
                         if (showTimer > showIntervalForAnswerStimuli)
@@ -1103,9 +1103,7 @@ public class MemoryAssessmentJunior : MonoBehaviour, IInsightAssessment
 
     public void GenerateFakeData()
     {
-        OutgoingQuestionInfo info1 = new OutgoingQuestionInfo();
-
-        OutgoingQuestionInfo info = info1;
+        OutgoingQuestionInfo info = new OutgoingQuestionInfo();
         info.givenAnswers = new List<string>() { "SKIPPED" };
         info.correctAnswers = correctAnswers;
 

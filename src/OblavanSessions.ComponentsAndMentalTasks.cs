@@ -83,7 +83,7 @@ public partial class OblavanSessions : MonoBehaviour
     // Override tokens use the prefix "O" and additive tokens use "A". Any type string other than
     // "override" falls through to additive.
     string initialIdentifier = type == "override" ? "O" : "A";
-    for (int i = 1; i <= 5; i++) // 5 is the max number of components defined in the Animator list
+    for (int i = 1; i <= MAX_ADDITIONAL_COMPONENTS_TO_TRACK; i++) // 5 is the max number of components defined in the Animator list
     {
       bool extraComponent = false;
       // For i = 2 this builds the token prefix "O2_" (or "A2_") and the parameter "O2ComponentID"

@@ -418,11 +418,11 @@ public partial class OblavanSessions : MonoBehaviour
 
         if (musicInSessions)
         {
-            SoundManager.Instance.FadeSessionMusic(0f, 0.75f, 1f);
+            SoundManager.Instance.FadeSessionMusic(0f, SoundManager.SESSIONS_MUSIC_VOLUME, 1f);
         }
         else
         {
-            SoundManager.Instance.FadeSessionMusic(0.75f, 0f, 1f);
+            SoundManager.Instance.FadeSessionMusic(SoundManager.SESSIONS_MUSIC_VOLUME, 0f, 1f);
         }
 
         SoundManager.Instance.SetActivityMusicEnabled(musicInSessions);

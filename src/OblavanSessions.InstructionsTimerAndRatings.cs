@@ -312,7 +312,7 @@ public partial class OblavanSessions : MonoBehaviour
             // currentRepeats 1 give (2 + 4) / (4*3 - 1) * 100 = 55%.
             float denom = (float)numberOfInstructions * result - (HasRestOnLastStep() ? 1 : 0);
 
-            float percentage = (((float)(currentActivityMaster + stepOffset)) / denom) * 100f;
+            float percentage = ((currentActivityMaster + stepOffset) / denom) * 100f;
 
             repeatsTextObj.text = percentage.ToString("F0") + MCP.Text("sessions_exercisestatus01_bottom_left");
         }

@@ -967,7 +967,7 @@ public partial class OblavanSessions : MonoBehaviour
         currentAnimator.SetInteger("EComponentID", 0);
         // Slots 1 to 5 are cleared for both the O and A parameter families, and the E component is
         // cleared as well.
-        for (int i = 1; i <= 5; i++)
+        for (int i = 1; i <= MAX_ADDITIONAL_COMPONENTS_TO_TRACK; i++)
         {
             currentAnimator.SetInteger("O" + i + "ComponentID", 0);
             currentAnimator.SetBool("O" + i + "Enable", false);

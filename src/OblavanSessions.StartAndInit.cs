@@ -325,15 +325,14 @@ public partial class OblavanSessions : MonoBehaviour
 		SoundManager.Instance.FadeMusicToNone(5f);
 		if (musicInSessions == true)
 		{
-			SoundManager.Instance.FadeSessionMusic(0f, 0.75f, 2f);
+			SoundManager.Instance.FadeSessionMusic(0f, SoundManager.SESSIONS_MUSIC_VOLUME, 2f);
 		}
 		// End of music fading
 
-		ResourceRequest prefabLoader = Resources.LoadAsync("Prefabs/GUI Elements/ClickObj") as ResourceRequest;
+		ResourceRequest prefabLoader = Resources.LoadAsync("Prefabs/GUI Elements/ClickObj");
 		clickPrefab = prefabLoader.asset as GameObject;
 
-		string playOnboardingAudio = "Audio/Onboarding/onboarding_firstlaunch_audio03_UNIVERSAL";
-		onboardingSessionsAudio = Resources.Load<AudioClip>(playOnboardingAudio);
+		onboardingSessionsAudio = Resources.Load<AudioClip>("Audio/Onboarding/onboarding_firstlaunch_audio03_UNIVERSAL");
 
 		isTeachingPhase = true;
 		instructionAudio = new List<AudioInstructionSequence>();

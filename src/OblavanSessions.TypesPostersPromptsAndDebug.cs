@@ -309,7 +309,7 @@ public partial class OblavanSessions : MonoBehaviour
 
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.FadeSessionMusic(0.75f, 0f, 2f);
+            SoundManager.Instance.FadeSessionMusic(SoundManager.SESSIONS_MUSIC_VOLUME, 0f, 2f);
             // Session music fades out, and normal background music comes back using the user's
             // enabled setting.
             SoundManager.Instance.SetBackgroundMusicEnabled(SoundManager.Instance.GetBackgroundMusicEnabled(), true);
@@ -624,11 +624,11 @@ public partial class OblavanSessions : MonoBehaviour
     {
         try
         {
-            string timeInputValue = streakInputObj.text;
+            string streakInputValue = streakInputObj.text;
             int newVal = 0;
             // Text that is not a number parses to 0, which is in range, so it resets the streak to
             // 0.
-            int.TryParse(timeInputValue, out newVal);
+            int.TryParse(streakInputValue, out newVal);
             // Streaks from 0 to 500 are accepted. Anything outside that is logged and ignored.
             if (newVal < 0 || newVal > 500)
             {
@@ -808,7 +808,7 @@ public partial class OblavanSessions : MonoBehaviour
             debugCurrentComponentsText.text = "Exercise Component: E_" + currentAnimator.GetInteger("EComponentID");
 
             // Override slots 1 to 5 are listed only when enabled and their component ID is not 0.
-            for (int i = 1; i <= 5; i++)
+            for (int i = 1; i <= MAX_ADDITIONAL_COMPONENTS_TO_TRACK; i++)
             {
                 if (currentAnimator.GetBool("O" + i + "Enable") && currentAnimator.GetInteger("O" + i + "ComponentID") != 0)
                 {
@@ -817,7 +817,7 @@ public partial class OblavanSessions : MonoBehaviour
             }
 
             // The additive slots 1 to 5 follow the same rule as the override slots.
-            for (int i = 1; i <= 5; i++)
+            for (int i = 1; i <= MAX_ADDITIONAL_COMPONENTS_TO_TRACK; i++)
             {
                 if (currentAnimator.GetBool("A" + i + "Enable") && currentAnimator.GetInteger("A" + i + "ComponentID") != 0)
                 {

@@ -616,9 +616,9 @@ public class Profile_Screen : MonoBehaviour {
         // This comparison sorts newest first. Both sides are cut to their date, so two badges from
         // the same day compare as equal.
         orderedBadgeCollection.Sort((x,y) => {
-            DateTime xDate = DateTime.Parse(y.dateAdded);
-            xDate = xDate.Date;
-            return xDate.CompareTo(DateTime.Parse(x.dateAdded).Date);
+            DateTime yDate = DateTime.Parse(y.dateAdded);
+            yDate = yDate.Date;
+            return yDate.CompareTo(DateTime.Parse(x.dateAdded).Date);
         });
 
         // STORE THEM BY DATE
@@ -662,15 +662,15 @@ public class Profile_Screen : MonoBehaviour {
 
         // Starting at 0 means the first entry is removed when no badge matches the mystery id. An
         // empty list makes RemoveAt throw.
-        int tempToRemove = 0;
+        int mysteryBadgeIndex = 0;
         foreach (MCP.BadgeProcessingData b in sortedList)
         {
             if (b.id == mysteryBadgeID)
             {
-                tempToRemove = sortedList.IndexOf(b);
+                mysteryBadgeIndex = sortedList.IndexOf(b);
             }
         }
-        sortedList.RemoveAt(tempToRemove);
+        sortedList.RemoveAt(mysteryBadgeIndex);
 
         return sortedList;
     }

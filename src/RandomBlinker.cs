@@ -32,8 +32,7 @@ public class RandomBlinker : MonoBehaviour {
         blinkTimer = 0;
         // Random.Range with floats includes both ends, so by default blinks come every 4 to 10
         // seconds.
-        float tempTime = Random.Range(InterBlinkTimeMin, InterBlinkTimeMax);
-        blinkInterval = tempTime;
+        blinkInterval = Random.Range(InterBlinkTimeMin, InterBlinkTimeMax);
         return;
     }
 }

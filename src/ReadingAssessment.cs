@@ -278,7 +278,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
 
         // add practice items
 
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < practiceNumberToShow; i++)
         {
             assessmentData.Add(blockInfo[i]);
         }
@@ -434,7 +434,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
         {
             // The fifth practice answer pushes currentQuestion to 5. It is stepped back to 4 so
             // the increment in the first main call lands on index 5.
-            if (currentQuestion >= 5)
+            if (currentQuestion >= practiceNumberToShow)
             {
                 currentQuestion--;
                 started = false;
@@ -451,18 +451,18 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
         {
             // currentQuestion counts from 0 including the 5 practice trials, so currentQuestion -
             // 5 is the main-trial index. The run finishes once 150 main trials are past.
-            if (currentQuestion - 5 >= mainNumberToShow)
+            if (currentQuestion - practiceNumberToShow >= mainNumberToShow)
             {
                 SetState(SolriVioUtility.InsightState.Finish);
                 return;
             }
-            else if ((float)(currentQuestion - 5) % 10f == 0)
+            else if ((float)(currentQuestion - practiceNumberToShow) % 10f == 0)
             {
                 // Only boundaries 10 and 30 can skip ahead. With 8 or more of the last 10 correct,
                 // 10 trials are jumped: index 15 becomes 25, skipping the rest of the first small
                 // block, and index 35 becomes 45, skipping part of the first medium block. Skipped
                 // trials are never recorded.
-                if ((float)(currentQuestion - 5) / 10f == 1f || (float)(currentQuestion - 5) / 10f == 3f)
+                if ((float)(currentQuestion - practiceNumberToShow) / 10f == 1f || (float)(currentQuestion - practiceNumberToShow) / 10f == 3f)
                 {
                     if (currentSetCorrect >= 8)
                     {
@@ -732,7 +732,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
             correct_answer = assessmentData[currentQuestion].correct_answer,
             given_answer = answer.ToString(),
             is_correct = (assessmentData[currentQuestion].correct_answer == answer.ToString()) ? "1" : "0",
-            is_practice = (currentQuestion < 5) ? "1" : "0",
+            is_practice = (currentQuestion < practiceNumberToShow) ? "1" : "0",
             time_taken = currentTimer.ToString(),
             trial_number = currentQuestion.ToString(),
             stimulus = assessmentData[currentQuestion].stimulus_word,
@@ -988,7 +988,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
             captureData.Add(newData);
 
             // Only main trials (index 5 onward) add to the total time, as in a live run.
-            if (i >= 5)
+            if (i >= practiceNumberToShow)
             {
                 float timer = 0f;
                 float.TryParse(newData.time_taken, out timer);
@@ -998,7 +998,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
 
         // Adds the 0.1 s blank gap for each main trial, matching the showCenterInterval a live run
         // counts. For 150 trials that adds 15 s.
-        wholeAssessmentTimer += (assessmentData.Count - 5) * 0.1f;
+        wholeAssessmentTimer += (assessmentData.Count - practiceNumberToShow) * 0.1f;
 
         OutputData newOutput = new OutputData();
         newOutput.captureData = captureData;

@@ -66,12 +66,12 @@ public class SoundManager : MonoBehaviour
     /// </summary>
     /// <returns>The note frequency.</returns>
     /// <param name="baseFreq">Base freq.</param>
-    /// <param name="st">St.</param>
-    private double GetNoteFrequency(float baseFreq, int st)
+    /// <param name="semitones">Semitones.</param>
+    private double GetNoteFrequency(float baseFreq, int semitones)
     {
         // The constant is the twelfth root of two, the equal-temperament semitone ratio. For
-        // example, st = 12 doubles the frequency, and st = 7 multiplies it by about 1.498.
-        return baseFreq * Mathf.Pow(1.05946309436f, (float)st);
+        // example, semitones = 12 doubles the frequency, and semitones = 7 multiplies it by about 1.498.
+        return baseFreq * Mathf.Pow(1.05946309436f, (float)semitones);
     }
 
     /// <summary>

@@ -161,7 +161,7 @@ public class SubcategoryHistory_Target : MonoBehaviour
             tooltipGameobject = GameObject.Find("SimpleTooltip");
 
 
-        clickPrefab = ((ResourceRequest)Resources.LoadAsync("Prefabs/GUI Elements/ClickObj")).asset as GameObject;
+        clickPrefab = Resources.LoadAsync("Prefabs/GUI Elements/ClickObj").asset as GameObject;
 
         bool useLastAvailableInsightDate = false;
 
@@ -173,8 +173,7 @@ public class SubcategoryHistory_Target : MonoBehaviour
         if (useLastAvailableInsightDate)
         {
             insightDateObj.SetActive(true);
-            string test = SolriVioUtility.GetDateString(DateTime.Parse(MCP.subcategoryResults.lastInsightDate));
-            insightDateObj.GetComponent<TextMeshProUGUI>().text = (MCP.Text("insight_latest_date") + " " + test);
+            insightDateObj.GetComponent<TextMeshProUGUI>().text = (MCP.Text("insight_latest_date") + " " + SolriVioUtility.GetDateString(DateTime.Parse(MCP.subcategoryResults.lastInsightDate)));
         }
         else
             insightDateObj.SetActive(false);
@@ -187,12 +186,12 @@ public class SubcategoryHistory_Target : MonoBehaviour
 
         if (ResultsSettings.GetResultsLayoutConfig() == ResultLayout.Target && parentSubcategoryHistory.transform.Find("Description") != null)
         {
-            bool hasRspInfo = false;
-            bool hasLerInfo = false;
+            bool rspInfoMissing = false;
+            bool lerInfoMissing = false;
 
             if (subCategoryTag == "rsp")
             {
-                hasRspInfo = false;
+                rspInfoMissing = false;
 
                 if (MCP.additionalRawResultsData != null && MCP.additionalRawResultsData.additionalRawValueData != null)
                 {
@@ -203,19 +202,19 @@ public class SubcategoryHistory_Target : MonoBehaviour
                         if (MCP.additionalRawResultsData.additionalTextData["response_time_category_text"] != "NOT_SET_YET")
                             descriptionText += MCP.additionalRawResultsData.additionalTextData["response_time_category_text"];
                         else
-                            hasRspInfo = true;
+                            rspInfoMissing = true;
                     }
                     else
                     {
-                        hasRspInfo = true;
+                        rspInfoMissing = true;
                     }
                 }
                 else
-                    hasRspInfo = true;
+                    rspInfoMissing = true;
             }
             else if (subCategoryTag == "ler")
             {
-                hasLerInfo = false;
+                lerInfoMissing = false;
 
                 if (MCP.additionalRawResultsData != null && MCP.additionalRawResultsData.additionalTextData != null)
                 {
@@ -226,17 +225,17 @@ public class SubcategoryHistory_Target : MonoBehaviour
                         if (MCP.additionalRawResultsData.additionalTextData["learning_style"] != "NOT_SET_YET")
                             descriptionText = descriptionText.Replace("<learning_style>", MCP.additionalRawResultsData.additionalTextData["learning_style"].ToString());
                         else
-                            hasLerInfo = true;
+                            lerInfoMissing = true;
                     }
                     else
                     {
-                        hasLerInfo = true;
+                        lerInfoMissing = true;
                     }
                 }
                 else
-                    hasLerInfo = true;
+                    lerInfoMissing = true;
 
-                if (hasLerInfo)
+                if (lerInfoMissing)
                 {
                     descriptionText = descriptionText.Replace("<learning_style>", "");
                 }
@@ -400,19 +399,17 @@ public class SubcategoryHistory_Target : MonoBehaviour
         GenerateBarGraphValues();
 
         // Bind pagination
-        var previousButton = nextPageButton.GetComponent<Button>();
+        var nextButton = nextPageButton.GetComponent<Button>();
         if (MCP.subcategoryResults.maxPagesForUser > 1)
         {
                 // Listeners are cleared before each rebind because this method runs again for
                 // every page load. Without the clear, one click would move several pages.
-                previousButton.onClick.RemoveAllListeners();
-                previousButton.onClick.AddListener(delegate
+                nextButton.onClick.RemoveAllListeners();
+                nextButton.onClick.AddListener(delegate
                 {
                     SoundManager.Instance.PlaySound(SoundManager.buttonClick, "sfx");
 
-                    // This listener sits on nextPageButton even though the variable is named
-                    // previousButton. It moves forward and stops at the last page, maxPagesForUser
-                    // - 1.
+                    // This listener moves forward and stops at the last page, maxPagesForUser - 1.
                     if (page < Math.Max(MCP.subcategoryResults.maxPagesForUser - 1, 0))
                         page++;
 
@@ -427,11 +424,10 @@ public class SubcategoryHistory_Target : MonoBehaviour
                     StartCoroutine(ChangePageProcess(page));
                 });
 
-            // This variable is named nextButton but is bound to prevPageButton and moves back one
-            // page, never below 0.
-            var nextButton = prevPageButton.GetComponent<Button>();
-                nextButton.onClick.RemoveAllListeners();
-                nextButton.onClick.AddListener(delegate
+            // This moves back one page, never below 0.
+            var prevButton = prevPageButton.GetComponent<Button>();
+                prevButton.onClick.RemoveAllListeners();
+                prevButton.onClick.AddListener(delegate
                 {
                     SoundManager.Instance.PlaySound(SoundManager.buttonClick, "sfx");
                     if (page > 0)
