@@ -994,8 +994,7 @@ public class ActivityMatrix : MonoBehaviour {
 
                         if (GUI.Button(new Rect(Screen.width * 0.32f, Screen.height * 0.91f, Screen.width * 0.3f, Screen.height * 0.08f), "Add new Level", "RedButton"))
                         {
-                            int lev = 0;
-                            activityMatrix.levelList.Add(lev);
+                            activityMatrix.levelList.Add(0);
 
                         }
 
@@ -1074,7 +1073,7 @@ public class ActivityMatrix : MonoBehaviour {
                             // The label font is set to 12 only while the repetition grid is drawn.
                             // The saved size is restored afterwards, so other labels keep the
                             // skin's size.
-                            int none = GUI.skin.label.fontSize;
+                            int savedFontSize = GUI.skin.label.fontSize;
                             skin.label.fontSize = 12;
 
                             GUI.Label(new Rect(Screen.width * 0.015f, Screen.height * 0.17f, Screen.width * 0.1025f, Screen.height * 0.03f), "Repititions");
@@ -1108,7 +1107,7 @@ public class ActivityMatrix : MonoBehaviour {
                             selectedActivity.medLevel.totalRepetitions = GUI.TextField(new Rect(Screen.width * 0.268f, Screen.height * 0.365f, Screen.width * 0.052f, Screen.height * 0.05f), selectedActivity.medLevel.totalRepetitions);
                             selectedActivity.lowLevel.totalRepetitions = GUI.TextField(new Rect(Screen.width * 0.268f, Screen.height * 0.465f, Screen.width * 0.052f, Screen.height * 0.05f), selectedActivity.lowLevel.totalRepetitions);
 
-							skin.label.fontSize = none;
+							skin.label.fontSize = savedFontSize;
 						}
 						GUI.EndGroup();
 						
@@ -1318,7 +1317,7 @@ public class ActivityMatrix : MonoBehaviour {
                         GUI.Label(new Rect(Screen.width * 0.76f, Screen.height * 0.1f, Screen.width * 0.23f, Screen.height * 0.4f), "Focus Grading");
                         GUI.Label(new Rect(Screen.width * 0.77f, Screen.height * 0.15f, Screen.width * 0.21f, Screen.height * 0.33f),selectedActivity.gradingFocus.ToString());
 
-                        float pze = Screen.height * 0.15f;
+                        float yPos4 = Screen.height * 0.15f;
                         scrollPositionGradingFocusActivity = GUI.BeginScrollView(new Rect(Screen.width * 0.77f, Screen.height * 0.2f, Screen.width * 0.21f, Screen.height * 0.28f),
                             scrollPositionGradingFocusActivity,
                             new Rect(Screen.width * 0.52f, Screen.height * 0.15f, Screen.width * 0f, Screen.height * 0.05f * (float)activityMatrix.stimuliGradingListFocus.Count));
@@ -1326,12 +1325,12 @@ public class ActivityMatrix : MonoBehaviour {
                         for (int i = 0; i < activityMatrix.stimuliGradingListFocus.Count; i++)
                         {
                             int level = activityMatrix.stimuliGradingListFocus[i];
-                            if (GUI.Button(new Rect(Screen.width * 0.525f, pze, Screen.width * 0.165f, Screen.height * 0.05f), level.ToString(), "BlueButton"))
+                            if (GUI.Button(new Rect(Screen.width * 0.525f, yPos4, Screen.width * 0.165f, Screen.height * 0.05f), level.ToString(), "BlueButton"))
                             {
                                 selectedActivity.gradingFocus = activityMatrix.stimuliGradingListFocus[i];
 
                             }
-                            pze += Screen.height * 0.075f;
+                            yPos4 += Screen.height * 0.075f;
                         }
 
                         GUI.EndScrollView();
@@ -1340,20 +1339,20 @@ public class ActivityMatrix : MonoBehaviour {
                         GUI.Label(new Rect(Screen.width * 0.77f, Screen.height * 0.59f, Screen.width * 0.21f, Screen.height * 0.33f), selectedActivity.directionFocus);
 
 
-                        float pxx = Screen.height * 0.59f;
+                        float yPos5 = Screen.height * 0.59f;
                         scrollPositionStimuliDirection = GUI.BeginScrollView(new Rect(Screen.width * 0.77f, Screen.height * 0.64f, Screen.width * 0.21f, Screen.height * 0.28f),
                             scrollPositionStimuliDirection,
                             new Rect(Screen.width * 0.77f, Screen.height * 0.59f, Screen.width * 0f, Screen.height * 0.05f * (float)activityMatrix.stimuliDirectionList.Count));
 
                         for (int i = 0; i < activityMatrix.stimuliDirectionList.Count; i++)
                         {
-                            if (GUI.Button(new Rect(Screen.width * 0.775f, pxx, Screen.width * 0.165f, Screen.height * 0.05f), activityMatrix.stimuliDirectionList[i], "BlueButton"))
+                            if (GUI.Button(new Rect(Screen.width * 0.775f, yPos5, Screen.width * 0.165f, Screen.height * 0.05f), activityMatrix.stimuliDirectionList[i], "BlueButton"))
                             {
                                 // The direction is copied as a string, in the same way as stimulus
                                 // types.
                                 selectedActivity.directionFocus = activityMatrix.stimuliDirectionList[i];
                             }
-                            pxx += Screen.height * 0.075f;
+                            yPos5 += Screen.height * 0.075f;
                         }
 
                         GUI.EndScrollView();
@@ -1362,7 +1361,7 @@ public class ActivityMatrix : MonoBehaviour {
                         GUI.Label(new Rect(Screen.width * 0.01f, Screen.height * 0.54f, Screen.width * 0.23f, Screen.height * 0.4f), "Stability Stimulation");
                         GUI.Label(new Rect(Screen.width * 0.02f, Screen.height * 0.59f, Screen.width * 0.21f, Screen.height * 0.33f), selectedActivity.stimulusStability);
 
-                        float pxz = Screen.height * 0.59f;
+                        float yPos6 = Screen.height * 0.59f;
                         scrollPositionStimuliStabilityActivity = GUI.BeginScrollView(new Rect(Screen.width * 0.02f, Screen.height * 0.64f, Screen.width * 0.21f, Screen.height * 0.28f),
                             scrollPositionStimuliStabilityActivity,
                             new Rect(Screen.width * 0.02f, Screen.height * 0.59f, Screen.width * 0f, Screen.height * 0.05f * (float)activityMatrix.stimuliTypesListStability.Count));
@@ -1370,11 +1369,11 @@ public class ActivityMatrix : MonoBehaviour {
                         for (int i = 0; i < activityMatrix.stimuliTypesListStability.Count; i++)
                         {
 
-                            if (GUI.Button(new Rect(Screen.width * 0.025f, pxz, Screen.width * 0.165f, Screen.height * 0.05f), activityMatrix.stimuliTypesListStability[i], "BlueButton"))
+                            if (GUI.Button(new Rect(Screen.width * 0.025f, yPos6, Screen.width * 0.165f, Screen.height * 0.05f), activityMatrix.stimuliTypesListStability[i], "BlueButton"))
                             {
                                 selectedActivity.stimulusStability = activityMatrix.stimuliTypesListStability[i];
                             }
-                            pxz += Screen.height * 0.075f;
+                            yPos6 += Screen.height * 0.075f;
                         }
 
                         GUI.EndScrollView();
@@ -1382,7 +1381,7 @@ public class ActivityMatrix : MonoBehaviour {
                         GUI.Label(new Rect(Screen.width * 0.26f, Screen.height * 0.54f, Screen.width * 0.23f, Screen.height * 0.4f), "Stability Grading");
                         GUI.Label(new Rect(Screen.width * 0.27f, Screen.height * 0.59f, Screen.width * 0.21f, Screen.height * 0.33f), selectedActivity.gradingStability.ToString());
 
-                        float pyy = Screen.height * 0.59f;
+                        float yPos7 = Screen.height * 0.59f;
                         scrollPositionGradingStabilityActivity = GUI.BeginScrollView(new Rect(Screen.width * 0.27f, Screen.height * 0.64f, Screen.width * 0.21f, Screen.height * 0.28f),
                             scrollPositionGradingStabilityActivity,
                             new Rect(Screen.width * 0.27f, Screen.height * 0.59f, Screen.width * 0f, Screen.height * 0.05f * (float)activityMatrix.stimuliGradingListStability.Count));
@@ -1390,12 +1389,12 @@ public class ActivityMatrix : MonoBehaviour {
                         for (int i = 0; i < activityMatrix.stimuliGradingListStability.Count; i++)
                         {
                             int level = activityMatrix.stimuliGradingListStability[i];
-                            if (GUI.Button(new Rect(Screen.width * 0.275f, pyy, Screen.width * 0.165f, Screen.height * 0.05f), level.ToString(), "BlueButton"))
+                            if (GUI.Button(new Rect(Screen.width * 0.275f, yPos7, Screen.width * 0.165f, Screen.height * 0.05f), level.ToString(), "BlueButton"))
                             {
                                 selectedActivity.gradingStability = activityMatrix.stimuliGradingListStability[i];
 
                             }
-                            pyy += Screen.height * 0.075f;
+                            yPos7 += Screen.height * 0.075f;
                         }
 
                         GUI.EndScrollView();
@@ -2099,9 +2098,8 @@ public class ActivityMatrix : MonoBehaviour {
 
         if (GUI.Button(new Rect(Screen.width * 0.35f, Screen.height * 0.91f, Screen.width * 0.3f, Screen.height * 0.08f), "Add new Stimulus Grading", "RedButton"))
         {
-            int num = 0;
             // A new grading starts at 0. Duplicate values are allowed.
-            stimuliGradingList.Add(num);
+            stimuliGradingList.Add(0);
         }
     }
 

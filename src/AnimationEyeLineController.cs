@@ -57,8 +57,7 @@ public class AnimationEyeLineController : MonoBehaviour
 	{
 		// The line starts at the midpoint between the two eyes; eyeObjects needs at least two
 		// entries.
-		Vector3 newStartPos = Vector3.Lerp(eyeObjects[0].transform.position, eyeObjects[1].transform.position, 0.5f);
-		startPos = newStartPos;
+		startPos = Vector3.Lerp(eyeObjects[0].transform.position, eyeObjects[1].transform.position, 0.5f);
 	}
 	
 	void SetTargetPosition(GameObject _target)

@@ -10,7 +10,7 @@ public class BobUIElement : MonoBehaviour {
 	private float omegaX = 5F;
 	private float omegaY = 5F;
 
-	private float index;
+	private float elapsedTime;
 
 	private float startY;
 	private float startX;
@@ -21,12 +21,12 @@ public class BobUIElement : MonoBehaviour {
 	}
 
 	void Update () {
-		index += Time.deltaTime;
+		elapsedTime += Time.deltaTime;
 
 		// Abs folds the wave so the offset only goes up from startY, never below; with amplitudeY
 		// 10 it ranges 0 to 10.
-		float y = startY + Mathf.Abs (amplitudeY * Mathf.Sin (omegaY * index));
-		float x = startX + Mathf.Abs (amplitudeX * Mathf.Cos (omegaX * index));
+		float y = startY + Mathf.Abs (amplitudeY * Mathf.Sin (omegaY * elapsedTime));
+		float x = startX + Mathf.Abs (amplitudeX * Mathf.Cos (omegaX * elapsedTime));
 		transform.localPosition = new Vector3 (x, y, transform.localPosition.z);
 	}
 

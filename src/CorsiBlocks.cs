@@ -56,7 +56,7 @@ public class CorsiBlocks : MonoBehaviour, IInsightAssessment
     /// </summary>
     private int currentTrialIndex = -1;
     private int currentHighlightIndex = -1;
-    private int currentLevel = 2;
+    private int currentLevel = startLevelLinear;
     private bool forwardFailed = false;
     private bool reverseFailed = false;
 

@@ -127,7 +127,7 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
     /// Sequence length of the level in play; it indexes levels. Start sets it to startLevelLinear
     /// after loading.
     /// </summary>
-    private int currentLevel = 2;
+    private int currentLevel = startLevelLinear;
 
     /// <summary>
     /// Junior builds give only reverse trials in the main assessment.
@@ -662,11 +662,11 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
     /// </summary>
     private void ProcessNextButtonInteractability()
     {
-        bool b = false;
+        bool disableButton = false;
 
         if (highlightsShowing == true)
         {
-            b = true;
+            disableButton = true;
 
             for (int i = 0; i < blockObjs.Count; i++)
             {
@@ -675,7 +675,7 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
         }
         else if (showHighlightTimer <= 0)
         {
-            b = true;
+            disableButton = true;
 
             for (int i = 0; i < blockObjs.Count; i++)
             {
@@ -692,10 +692,10 @@ public class DigitSpan : MonoBehaviour, IInsightAssessment
 
         if (currentAnswer.Count == 0)
         {
-            b = true;
+            disableButton = true;
         }
 
-        submitButton.interactable = !b;
+        submitButton.interactable = !disableButton;
     }
 
     private void Update()

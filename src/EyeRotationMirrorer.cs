@@ -9,7 +9,7 @@ public class EyeRotationMirrorer : StateMachineBehaviour
     {
         // The mirror flag is only written when an EyeObjSetter is present on the animator's
         // object.
-        bool EyeObjSetterExists = (bool)((Component)myAnimator).GetComponent<EyeObjSetter>();
+        bool EyeObjSetterExists = (bool)myAnimator.GetComponent<EyeObjSetter>();
         if (EyeObjSetterExists)
         {
             myAnimator.SetBool(k_strMirrorEye, m_MirrorEyePersistently);

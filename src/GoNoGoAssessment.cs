@@ -272,8 +272,8 @@ public class GoNoGoAssessment : MonoBehaviour, IInsightAssessment {
          break;
       }
       // The image comes from a separate draw, so it does not have to match the answer type.
-      int br = UnityEngine.Random.Range(0, blockInfo.Count);
-      return new BlockData(answer, _isDog, blockInfo[br].imageRef);
+      int imageIndex = UnityEngine.Random.Range(0, blockInfo.Count);
+      return new BlockData(answer, _isDog, blockInfo[imageIndex].imageRef);
    }
 
    void GenerateQuestion(bool _isRandom, BlockInfo _blockInfo) {

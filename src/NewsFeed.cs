@@ -104,41 +104,41 @@ public class NewsFeed : MonoBehaviour
 		if (results.Count > 0)
 		{
 			_ = results[0].gameObject.name;
-			int num = TMP_TextUtilities.FindIntersectingLink(outputText, Input.mousePosition, Camera.main);
-			if (num != -1)
+			int linkIndex = TMP_TextUtilities.FindIntersectingLink(outputText, Input.mousePosition, Camera.main);
+			if (linkIndex != -1)
 			{
 				Cursor.SetCursor(buttonTex, selectPointerPos, CursorMode.Auto);
 				if (Input.GetMouseButtonDown(0))
 				{
-					string linkID = outputText.textInfo.linkInfo[num].GetLinkID();
-					Debug.Log(num + "  " + linkID);
+					string linkID = outputText.textInfo.linkInfo[linkIndex].GetLinkID();
+					Debug.Log(linkIndex + "  " + linkID);
 					ProcessLink(linkID);
 				}
 			}
-			else if (num < 0)
+			else if (linkIndex < 0)
 			{
 				Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
 			}
 		}
-		Color color = outputText.color;
-		Color color2 = dateText.color;
-		Color color3 = unreadIcon.GetComponent<Image>().color;
-		Color color4 = unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color;
+		Color outputTextColor = outputText.color;
+		Color dateTextColor = dateText.color;
+		Color unreadIconColor = unreadIcon.GetComponent<Image>().color;
+		Color unreadIconTextColor = unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color;
 		// Alpha moves about 6 units per second, so a full fade takes roughly 1/6 s, inside the
 		// 0.25 s wait in ChangeNewsFeed.
-		if (fadeIn && color.a < 1f)
+		if (fadeIn && outputTextColor.a < 1f)
 		{
-			outputText.color = new Color(color.r, color.g, color.b, color.a + Time.smoothDeltaTime * 6f);
-			dateText.color = new Color(color2.r, color2.g, color2.b, color2.a + Time.smoothDeltaTime * 6f);
-			unreadIcon.GetComponent<Image>().color = new Color(color3.r, color3.g, color3.b, color3.a + Time.smoothDeltaTime * 6f);
-			unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color = new Color(color4.r, color4.g, color4.b, color4.a + Time.smoothDeltaTime * 6f);
+			outputText.color = new Color(outputTextColor.r, outputTextColor.g, outputTextColor.b, outputTextColor.a + Time.smoothDeltaTime * 6f);
+			dateText.color = new Color(dateTextColor.r, dateTextColor.g, dateTextColor.b, dateTextColor.a + Time.smoothDeltaTime * 6f);
+			unreadIcon.GetComponent<Image>().color = new Color(unreadIconColor.r, unreadIconColor.g, unreadIconColor.b, unreadIconColor.a + Time.smoothDeltaTime * 6f);
+			unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color = new Color(unreadIconTextColor.r, unreadIconTextColor.g, unreadIconTextColor.b, unreadIconTextColor.a + Time.smoothDeltaTime * 6f);
 		}
-		if (!fadeIn && color.a > 0f)
+		if (!fadeIn && outputTextColor.a > 0f)
 		{
-			outputText.color = new Color(color.r, color.g, color.b, color.a - Time.smoothDeltaTime * 6f);
-			dateText.color = new Color(color2.r, color2.g, color2.b, color2.a - Time.smoothDeltaTime * 6f);
-			unreadIcon.GetComponent<Image>().color = new Color(color3.r, color3.g, color3.b, color3.a - Time.smoothDeltaTime * 6f);
-			unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color = new Color(color4.r, color4.g, color4.b, color4.a - Time.smoothDeltaTime * 6f);
+			outputText.color = new Color(outputTextColor.r, outputTextColor.g, outputTextColor.b, outputTextColor.a - Time.smoothDeltaTime * 6f);
+			dateText.color = new Color(dateTextColor.r, dateTextColor.g, dateTextColor.b, dateTextColor.a - Time.smoothDeltaTime * 6f);
+			unreadIcon.GetComponent<Image>().color = new Color(unreadIconColor.r, unreadIconColor.g, unreadIconColor.b, unreadIconColor.a - Time.smoothDeltaTime * 6f);
+			unreadIcon.GetComponentInChildren<TextMeshProUGUI>().color = new Color(unreadIconTextColor.r, unreadIconTextColor.g, unreadIconTextColor.b, unreadIconTextColor.a - Time.smoothDeltaTime * 6f);
 		}
 	}
 

@@ -110,7 +110,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 					break;
 				case 5:
 					this.SetState(SolriVioUtility.InsightState.MainAssessment);
-					this.numberShown = 12;
+					this.numberShown = TaskSwitchingAssessment.practiceNumberToShow;
 					this.beginButtonObj.SetActive(true);
 					this.beginButtonObj.AddComponent<PulseUIElement>();
 					break;
@@ -154,8 +154,8 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		}
 		// Each imageRef is loaded once as a lowercase key, so the file's casing does not matter as
 		// long as the resource names are lowercase.
-		TextAsset text2 = Resources.Load("Insight_Assets/Text/TaskSwitchingAssessment V1.3") as TextAsset;
-		blockInfo = JsonMapper.ToObject<List<BlockInfo>>(text2.text);
+		TextAsset file = Resources.Load(taskSwitchingFilePath) as TextAsset;
+		blockInfo = JsonMapper.ToObject<List<BlockInfo>>(file.text);
 		sprites = new Dictionary<string, Sprite>();
 		for (int i = 0; i < blockInfo.Count; i++)
 		{
@@ -179,7 +179,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 
 				// numberShown keeps counting from the practice round, so the main round ends once
 				// 60 trials beyond the 12 practice ones have been shown, i.e. at 72.
-				if (this.numberShown - TaskSwitchingAssessment.practiceNumberToShow >= 60)
+				if (this.numberShown - TaskSwitchingAssessment.practiceNumberToShow >= TaskSwitchingAssessment.mainNumberToShow)
 				{
 					return true;
 				}
@@ -302,12 +302,12 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 			BlockData.AnswerType answerFromString = this.GetAnswerFromString(_blockInfo.stimulus);
 			this.blockAnswer = new BlockData(answerFromString, _blockInfo.isAnimal == "1", _blockInfo.isLarge == "1", _blockInfo.imageRef, _blockInfo.position);
 		}
-		Vector3 vector = new Vector3(0.9f, 0.9f, 1f);
-		Vector3 vector2 = new Vector3(0.4f, 0.4f, 1f);
+		Vector3 largeScale = new Vector3(0.9f, 0.9f, 1f);
+		Vector3 smallScale = new Vector3(0.4f, 0.4f, 1f);
 		this.topImageObj.GetComponent<RectTransform>().localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
 		this.bottomImageObj.GetComponent<RectTransform>().localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
 		// Size is shown through scale alone: 0.9 for large pictures and 0.4 for small ones.
-		Vector3 localScale = (!this.blockAnswer.isLarge) ? vector2 : vector;
+		Vector3 localScale = (!this.blockAnswer.isLarge) ? smallScale : largeScale;
 		// The sprite is looked up by the source row's imageRef, not by blockAnswer, so _blockInfo
 		// must be non-null even when _isRandom is true.
 		Sprite sprite = this.sprites[_blockInfo.imageRef.ToLower()];
@@ -319,13 +319,13 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 			this.topImageObj.GetComponent<RectTransform>().localScale = localScale;
 			this.topImageObj.GetComponent<Image>().sprite = sprite;
 			this.topImageObj.transform.name = _blockInfo.imageRef;
-			this.bottomImageObj.GetComponent<RectTransform>().localScale = vector;
+			this.bottomImageObj.GetComponent<RectTransform>().localScale = largeScale;
 			this.bottomImageObj.GetComponent<Image>().sprite = this.invisiSprite;
 			this.bottomImageObj.transform.name = "Display";
 		}
 		else if (this.blockAnswer.blockPos == 1)
 		{
-			this.topImageObj.GetComponent<RectTransform>().localScale = vector;
+			this.topImageObj.GetComponent<RectTransform>().localScale = largeScale;
 			this.topImageObj.GetComponent<Image>().sprite = this.invisiSprite;
 			this.topImageObj.transform.name = "Display";
 			this.bottomImageObj.GetComponent<RectTransform>().localScale = localScale;
@@ -373,7 +373,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 						break;
 					case 5:
 						this.SetState(SolriVioUtility.InsightState.MainAssessment);
-						this.numberShown = 12;
+						this.numberShown = TaskSwitchingAssessment.practiceNumberToShow;
 						this.beginButtonObj.SetActive(true);
 						break;
 					case 6:
@@ -568,8 +568,8 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		{
 			return;
 		}
-		bool flag = this.CheckSelectedAnswer(this.GetAnswerFromString(_answer));
-		if (flag)
+		bool isCorrect = this.CheckSelectedAnswer(this.GetAnswerFromString(_answer));
+		if (isCorrect)
 		{
 			this.score++;
 			this.GenerateCaptureData(true, _answer);
@@ -581,7 +581,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		}
 		if (this.internalState == SolriVioUtility.InsightState.Practice)
 		{
-			if (flag)
+			if (isCorrect)
 			{
 				this.numberShown++;
 				this.flagToChangeQuestion = true;
@@ -720,7 +720,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		while (i < 72)
 		{
 			this.blockAnswer = new TaskSwitchingAssessment.BlockData(this.GetAnswerFromString(blockInfo[i].stimulus), blockInfo[i].isAnimal == "1", blockInfo[i].isLarge == "1", blockInfo[i].imageRef, blockInfo[i].position);
-			bool flag = false;
+			bool isCorrect = false;
 			CaptureData captureData = new CaptureData
 			{
 				correctAnswer = this.blockAnswer.answer.ToString(),
@@ -730,9 +730,9 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 			// Given answers are compared as strings against the AnswerType name, such as "Animal".
 			if (captureData.givenAnswer == captureData.correctAnswer)
 			{
-				flag = true;
+				isCorrect = true;
 			}
-			captureData.isCorrect = ((!flag) ? "0" : "1");
+			captureData.isCorrect = ((!isCorrect) ? "0" : "1");
 			captureData.isPractice = ((i >= TaskSwitchingAssessment.practiceNumberToShow) ? "0" : "1");
 			captureData.stimulus = this.blockAnswer.displayedCharacters;
 			captureData.stimulusPosition = this.blockAnswer.blockPos.ToString();
@@ -850,10 +850,10 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		maxCorrectAnswers = 0;
 		averageTime = 0f;
 		switchingTime = 0f;
-		float num = 0f;
-		int num2 = 0;
-		int num3 = 0;
-		string text = string.Empty;
+		float repeatTimeTotal = 0f;
+		int switchCount = 0;
+		int repeatCount = 0;
+		string previousStimulusType = string.Empty;
 
 		for (int i = 0; i < this.captureData.Count; i++)
 		{
@@ -867,26 +867,26 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 				{
 
 					correctAnswers++;
-					float num4 = 0f;
-					float.TryParse(this.captureData[i].responceTime, out num4);
-					averageTime += num4;
-					// text holds the previous main-round trial's type, so the first main trial
+					float responseTime = 0f;
+					float.TryParse(this.captureData[i].responceTime, out responseTime);
+					averageTime += responseTime;
+					// previousStimulusType holds the previous main-round trial's type, so the first main trial
 					// always counts as a switch. It is updated even for incorrect trials, so a
 					// wrong answer still sets the baseline for the next comparison.
-					if (this.captureData[i].stimulusType == text)
+					if (this.captureData[i].stimulusType == previousStimulusType)
 					{
 
-						num3++;
-						num += num4;
+						repeatCount++;
+						repeatTimeTotal += responseTime;
 					}
 					else
 					{
 
-						num2++;
-						switchingTime += num4;
+						switchCount++;
+						switchingTime += responseTime;
 					}
 				}
-				text = this.captureData[i].stimulusType;
+				previousStimulusType = this.captureData[i].stimulusType;
 			}
 		}
 		// If correctAnswers is zero this divides by zero and averageTime becomes NaN (float
@@ -896,7 +896,7 @@ public class TaskSwitchingAssessment : MonoBehaviour, IInsightAssessment
 		// main trial, minus the mean on repeat trials. Example: switch times 1.2 and 1.0, repeat
 		// times 0.8 and 0.6 give 1.1 - 0.7 = 0.4. A zero count on either side yields NaN or
 		// infinity.
-		switchingTime = switchingTime / (float)num2 - num / (float)num3;
+		switchingTime = switchingTime / (float)switchCount - repeatTimeTotal / (float)repeatCount;
 		if (switchingTime < 0f)
 		{
 			switchingTime = 0f;
