@@ -602,7 +602,7 @@ public class BalanceAssessment : MonoBehaviour, IInsightAssessment
 
         timerObj.startTime = Time.time;
         timerObj.animDone = false;
-        timerObj.duration = 30f;
+        timerObj.duration = maxTimer;
         timerObj.StartAnimation();
     }
 

@@ -12,10 +12,10 @@ public class PositionOffset
     public EBuildID _BuildID;
     public Vector3 _VectorPos = Vector3.zero;
 
-    public PositionOffset(EBuildID eBuildID, Vector3 v3ColorType)
+    public PositionOffset(EBuildID eBuildID, Vector3 v3Position)
     {
         _BuildID = eBuildID;
-        _VectorPos = v3ColorType;
+        _VectorPos = v3Position;
     }
 }
 

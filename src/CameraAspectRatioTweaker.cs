@@ -89,12 +89,11 @@ public class CameraAspectRatioTweaker : MonoBehaviour
                     cameraInstance.name = "BlackBoxCamera";
                 }
 
-				float matchWidthAndHeight = matchWidthAndHeightToUseForExtraWide;
                 foreach (CanvasScaler canvasScaler in canvasScalarsToTweak)
                 {
 					if (canvasScaler != null)
 					{
-						canvasScaler.matchWidthOrHeight = matchWidthAndHeight;
+						canvasScaler.matchWidthOrHeight = matchWidthAndHeightToUseForExtraWide;
 					}
 				}
             }

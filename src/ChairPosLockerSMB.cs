@@ -10,7 +10,7 @@ public class ChairPosLockerSMB : StateMachineBehaviour
     {
         // The lock flag is only written when a ChairObjSetter component exists on the animator's
         // object.
-        bool IsChairInParentheirarchy = (bool)((Component)myAnimator).GetComponent<ChairObjSetter>();
+        bool IsChairInParentheirarchy = (bool)myAnimator.GetComponent<ChairObjSetter>();
         if (IsChairInParentheirarchy)
         {
             myAnimator.SetBool(k_strLockChair, m_LockChairPosition);

@@ -10,7 +10,7 @@ public class ChairPositionMirrorer : StateMachineBehaviour
     {
         // Converting a component to bool is Unity's existence test, so the mirror flag is only
         // written when a ChairObjSetter is present.
-        bool IsChairInParentheirarchy = (bool)((Component)myAnimator).GetComponent<ChairObjSetter>();
+        bool IsChairInParentheirarchy = (bool)myAnimator.GetComponent<ChairObjSetter>();
         if (IsChairInParentheirarchy)
         {
             myAnimator.SetBool(k_strMirrorChair, m_MirrorChairPersistently);

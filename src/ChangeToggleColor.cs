@@ -77,7 +77,7 @@ public class ChangeToggleColor : MonoBehaviour {
 					
 					// As with the scrollbar, the selected colour is used as the pressed colour,
 					// with multiplier 1 and a 0.1 s fade.
-					ColorBlock cScrollbarColorBlock = new ColorBlock()
+					ColorBlock cToggleColorBlock = new ColorBlock()
 					{
 						colorMultiplier = 1.0f,
 						fadeDuration = 0.1f,
@@ -88,7 +88,7 @@ public class ChangeToggleColor : MonoBehaviour {
 						disabledColor = cDisabledColor,
 					};
 					
-					m_ToggleToSwap.colors = cScrollbarColorBlock;
+					m_ToggleToSwap.colors = cToggleColorBlock;
 				}
 				break;
 			}

@@ -241,17 +241,17 @@ public class DemoAttentionAssessment : MonoBehaviour, IDemoInsightAssessment
                 }
             }
 
-            GameObject inst = Instantiate(clickPrefab);
-            inst.transform.SetParent(localCanvas.transform.Find("MainGame"));
+            GameObject clickObj = Instantiate(clickPrefab);
+            clickObj.transform.SetParent(localCanvas.transform.Find("MainGame"));
 
             Vector3 pos = handImageObj.transform.position;
             // The click marker is nudged by 2.5% of the hand's rect size so it appears near the
             // fingertip rather than at the hand's pivot.
             pos.x += (handImageObj.GetComponent<RectTransform>().rect.width * 0.025f);
             pos.y += (handImageObj.GetComponent<RectTransform>().rect.height * 0.025f);
-            inst.transform.position = pos;
+            clickObj.transform.position = pos;
             // Kept so TogglePause can destroy every marker made while playing.
-            clickObjs.Add(inst);
+            clickObjs.Add(clickObj);
         }
         else
         {
@@ -351,8 +351,7 @@ public class DemoAttentionAssessment : MonoBehaviour, IDemoInsightAssessment
         {
             ResetHand();
 
-            Vector3 handLocalPos = handStartPosition;
-            handImageObj.transform.localPosition = handLocalPos;
+            handImageObj.transform.localPosition = handStartPosition;
             trialState = TrialState.Moving;
 
             trialTimer = 0f;

@@ -530,17 +530,17 @@ public class DemoDigitSpan : MonoBehaviour, IDemoInsightAssessment
             if (!clickCreated)
             {
                 clickCreated = true;
-                GameObject cO = Instantiate(clickPrefab);
-                cO.transform.SetParent(localCanvas.transform);
-                RectTransform rT = handImageObj.GetComponent<RectTransform>();
-                Vector3 cOPosition = handImageObj.transform.position;
+                GameObject clickObj = Instantiate(clickPrefab);
+                clickObj.transform.SetParent(localCanvas.transform);
+                RectTransform handRect = handImageObj.GetComponent<RectTransform>();
+                Vector3 clickObjPosition = handImageObj.transform.position;
                 // Offsets the click effect from the hand's pivot by 2.5% of its width left and 5%
                 // of its height up, so it sits at the fingertip. This uses world position, so it
                 // depends on the canvas scale.
-                cOPosition.x -= rT.rect.width * 0.025f;
-                cOPosition.y += rT.rect.height * 0.05f;
-                cO.transform.position = cOPosition;
-                clickObjs.Add(cO);
+                clickObjPosition.x -= handRect.rect.width * 0.025f;
+                clickObjPosition.y += handRect.rect.height * 0.05f;
+                clickObj.transform.position = clickObjPosition;
+                clickObjs.Add(clickObj);
 
                 // We don't want to highlight when we're completely done with all the values
                 if (currentListPosition < displayLength)

@@ -291,13 +291,12 @@ public class DemoJuniorGoNoGo : MonoBehaviour, IDemoInsightAssessment
         if (trialTimer > trialInterval)
         {
             this.ResetHand();
-            Vector3 resetPos = handStartPosition;
-            handImageObj.transform.localPosition = resetPos;
+            handImageObj.transform.localPosition = handStartPosition;
             trialState = TrialState.Moving;
             trialTimer = 0;
             ++currentTrialNumber;
             // Both sets have 4 entries, so currentTrialNumber stays in the range 0 to 3.
-            if (currentTrialNumber >= (int)(demoState == DemoState.FirstSet ? firstSetHandPosition.Count : secondSetHandPosition.Count))
+            if (currentTrialNumber >= (demoState == DemoState.FirstSet ? firstSetHandPosition.Count : secondSetHandPosition.Count))
             {
                 currentTrialNumber = 0;
             }

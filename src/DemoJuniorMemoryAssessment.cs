@@ -120,7 +120,7 @@ public class DemoJuniorMemoryAssessment : MonoBehaviour, IDemoInsightAssessment
         handImageObj.SetActive(false);
 
         // This shows the full 5 before the countdown starts.
-        timerText.text = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + ((int)(5)).ToString();
+        timerText.text = MCP.Text("sessions_dynamic_repeat_timer") + ": <b>" + 5.ToString();
         clickPrefab = (GameObject)Resources.LoadAsync("Prefabs/GUI Elements/ClickObj").asset;
 
         // load directly if camera is already there
@@ -460,10 +460,8 @@ public class DemoJuniorMemoryAssessment : MonoBehaviour, IDemoInsightAssessment
                 handImageObj.transform.localScale = new Vector3(1, 1, 1);
             }
 
-            Vector3 endPos = submitPos;
-
             // animate towards the submit button
-            Vector3 animatingPos = Vector3.Lerp(handAnimStartPos, endPos, lerp);
+            Vector3 animatingPos = Vector3.Lerp(handAnimStartPos, submitPos, lerp);
             handImageObj.transform.localPosition = animatingPos;
         }
     }

@@ -409,7 +409,7 @@ public class InsightManager : MonoBehaviour{
                 prevInputValue = returnedPrevInput;
             }
 
-            Vector3 prevDeviceValueampas = prevDeviceUsedObject.transform.localPosition;
+            Vector3 prevDeviceMarkerPos = prevDeviceUsedObject.transform.localPosition;
 
             switch (prevDeviceValue) {
                 case -1:
@@ -423,14 +423,14 @@ public class InsightManager : MonoBehaviour{
                     // fixed 11,11 offset.
                     prevDeviceUsedObject.transform.SetParent(deviceToggleObjects[prevDeviceValue].transform.Find("Background"));
                     prevDeviceUsedObject.transform.SetAsFirstSibling();
-                    prevDeviceValueampas = new Vector3(11.0f, 11.0f, 0.0f);
+                    prevDeviceMarkerPos = new Vector3(11.0f, 11.0f, 0.0f);
                     break;
                 // Values above 2 leave the marker where it was and still visible.
                 default:
                     break;
             }
-            prevDeviceUsedObject.transform.localPosition = prevDeviceValueampas;
-            Vector3 prevInputValueampas = prevInputUsedObject.transform.localPosition;
+            prevDeviceUsedObject.transform.localPosition = prevDeviceMarkerPos;
+            Vector3 prevInputMarkerPos = prevInputUsedObject.transform.localPosition;
 
             switch (prevInputValue) {
                 case -1:
@@ -441,12 +441,12 @@ public class InsightManager : MonoBehaviour{
                 case 2:
                     prevInputUsedObject.transform.SetParent(inputToggleObjects[prevInputValue].transform.Find("Background"));
                     prevInputUsedObject.transform.SetAsFirstSibling();
-                    prevInputValueampas = new Vector3(11.0f, 11.0f, 0.0f);
+                    prevInputMarkerPos = new Vector3(11.0f, 11.0f, 0.0f);
                     break;
                 default:
                     break;
             }
-            prevInputUsedObject.transform.localPosition = prevInputValueampas;
+            prevInputUsedObject.transform.localPosition = prevInputMarkerPos;
 
         }
 

@@ -454,10 +454,9 @@ public partial class MCP : MonoBehaviour
             {
                 if (request.downloadHandler != null && !string.IsNullOrEmpty(request.downloadHandler.text))
                 {
-                    string s = request.downloadHandler.text;
                     try
                     {
-                        remindersData = JsonMapper.ToObject<List<Reminder>>(s);
+                        remindersData = JsonMapper.ToObject<List<Reminder>>(request.downloadHandler.text);
                         callbackSuccess?.Invoke();
 
                         LogAfterNetworkCortexRequest(NetworkCortexAfterRequestLogStatus.SUCCESS, request, duration);

@@ -322,22 +322,21 @@ public class InsightData
             insightData.input = inputs[UnityEngine.Random.Range(0, inputs.Length)];
 
             insightData.isHigherBetter = UnityEngine.Random.Range(0, 2);
-            InsightData subcategoryInstance = insightData;
             if (UnityEngine.Random.Range(0, 2) == 0)
             {
                 // Score
-                subcategoryInstance.score = UnityEngine.Random.Range(0, 1000);
+                insightData.score = UnityEngine.Random.Range(0, 1000);
                 // The float overload of Range keeps total at or above score, and both within
                 // 0..1000.
-                subcategoryInstance.total = UnityEngine.Random.Range(subcategoryInstance.score, 1000);
+                insightData.total = UnityEngine.Random.Range(insightData.score, 1000);
             }
             else
             {
                 // Time
-                subcategoryInstance.time = UnityEngine.Random.Range(0, 1.0f);
+                insightData.time = UnityEngine.Random.Range(0, 1.0f);
             }
 
-            generatedData.Add(subcategoryInstance);
+            generatedData.Add(insightData);
         }
 
         return generatedData;

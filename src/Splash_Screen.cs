@@ -210,8 +210,7 @@ public class Splash_Screen : MonoBehaviour
 	/// </summary>
 	IEnumerator LoadingNextScene()
 	{
-		string Loadname = levelToLoad;
-		AsyncOperation loadLevel = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(Loadname);
+		AsyncOperation loadLevel = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(levelToLoad);
 		loadLevel.allowSceneActivation = false;
 		while (loadLevel.progress < 0.9f)
 		{
