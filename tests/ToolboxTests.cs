@@ -157,15 +157,22 @@ public class ToolboxTests
        ""lowLevel"":{""repetitions"":""8"",""totalRepetitions"":""2""},""medLevel"":{""repetitions"":""10"",""totalRepetitions"":""2""},
        ""highLevel"":{""repetitions"":""12"",""totalRepetitions"":""2""},""limbs"":{""arms"":true}}]}";
 
-    [Fact]
-    public void TheGuiEditorListsEachMatrixFileAndSavesAnEditedActivityUnderItsNewVersion()
+    /// <summary>Starts at the Toolbox scene with two matrix files, Core version 1 and Extra version 2, in the GUI editor's folder.</summary>
+    static AppRun GuiEditor(out string folder)
     {
-        using var run = new AppRun(withServer: false, startScene: "Toolbox");
-        string folder = Path.Combine(Application.dataPath, "Activity Matrix Files");
+        var run = new AppRun(withServer: false, startScene: "Toolbox");
+        folder = Path.Combine(Application.dataPath, "Activity Matrix Files");
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "Core_V1.sam.txt"), SamFile.Replace("VERSION", "1").Replace("NAME", "Core"));
         File.WriteAllText(Path.Combine(folder, "Extra_V2.sam.txt"), SamFile.Replace("VERSION", "2").Replace("NAME", "Extra"));
         run.Run(0.2f);
+        return run;
+    }
+
+    [Fact]
+    public void TheGuiEditorListsEachMatrixFileAndSavesAnEditedActivityUnderItsNewVersion()
+    {
+        using var run = GuiEditor(out string folder);
         Assert.Contains("button Core  Ver: 1", GUI.LastFrame);
         Assert.Contains("button Extra  Ver: 2", GUI.LastFrame);
 
@@ -193,12 +200,7 @@ public class ToolboxTests
     [Fact]
     public void AMatrixOpenedAfterAnotherListsOnlyItsOwnActivitiesAndItsOtherScreenSaves()
     {
-        using var run = new AppRun(withServer: false, startScene: "Toolbox");
-        string folder = Path.Combine(Application.dataPath, "Activity Matrix Files");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "Core_V1.sam.txt"), SamFile.Replace("VERSION", "1").Replace("NAME", "Core"));
-        File.WriteAllText(Path.Combine(folder, "Extra_V2.sam.txt"), SamFile.Replace("VERSION", "2").Replace("NAME", "Extra"));
-        run.Run(0.2f);
+        using var run = GuiEditor(out string folder);
         run.Type("gui Core  Ver: 1");
         run.Type("gui Back");
         run.Type("gui Extra  Ver: 2");
