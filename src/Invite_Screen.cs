@@ -38,6 +38,7 @@ public class Invite_Screen : MonoBehaviour
     
     private int numberValid;
     private int productSelected;
+    private List<int> productList;
     private bool init;
     private void Start()
     {
@@ -50,7 +51,7 @@ public class Invite_Screen : MonoBehaviour
         {
             // These product codes map in order to dropdown options 1-4. Option 0 is the title
             // entry, which is why productSelected > 0 is required before sending.
-            List<int> productList = new List<int>();
+            productList = new List<int>();
             
             productList.Add(6);
             productList.Add(3);
@@ -269,7 +270,7 @@ public class Invite_Screen : MonoBehaviour
     private bool IsEmailValid(string email)
     {
         // Return true if email is in valid e-mail format. 
-        return (new System.Text.RegularExpressions.Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,3})+)$")).Match(email).Success;    
+        return (new System.Text.RegularExpressions.Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$")).Match(email).Success;    
     }
     
     public void OpenFacebookShare()
@@ -299,7 +300,7 @@ public class Invite_Screen : MonoBehaviour
         progressPanel.transform.Find("DismissButton").gameObject.SetActive(false);
         // The last argument is retry number 0, and every failure is passed back to
         // SendInviteEmailFailed.
-        StartCoroutine(MCP.SendInviteEmail(SendInviteEmailSuccess, SendInviteEmailFailed, emailField.text, firstNameField.text + " " + lastNameField.text, productSelected, 0));
+        StartCoroutine(MCP.SendInviteEmail(SendInviteEmailSuccess, SendInviteEmailFailed, emailField.text, firstNameField.text + " " + lastNameField.text, productList[productSelected - 1], 0));
     }
 
     private void SendInviteEmailSuccess()
@@ -401,6 +402,7 @@ public class Invite_Screen : MonoBehaviour
         // Resets the progress panel to its sending state so it is ready for the next send.
         progressPanel.transform.Find("Sending").gameObject.SetActive(true);
         progressPanel.transform.Find("Succeeded").gameObject.SetActive(false);
+        progressPanel.transform.Find("Failure").gameObject.SetActive(false);
         progressPanel.transform.Find("DismissButton").gameObject.SetActive(false);
         progressPanel.SetActive(false);
         invitePanel.SetActive(true);

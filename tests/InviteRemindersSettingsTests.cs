@@ -67,14 +67,16 @@ public class InviteRemindersSettingsTests
     {
         using var run = LoggedIn();
         OpenInvite(run);
-        FillInvite(run, "Bob", "Smith", "bob.smith@example.com", 1);
+        FillInvite(run, "Bob", "Smith", "bob.smith@example.info", 1);
         Assert.True(AppRun.Find(Form + "emailField/Valid").activeSelf);
         Assert.True(AppRun.Find(Form + "sendEmailInviteButton").GetComponent<Button>().interactable);
         run.Type("click " + Form + "sendEmailInviteButton");
         Assert.True(run.RunUntil(() => Alice(run).invites.Count == 1 && AppRun.Find(Form + "firstNameField").GetComponent<TMP_InputField>().text == ""));
         var invite = Alice(run).invites[0];
         Assert.Equal("Bob Smith", invite.recipientName);
-        Assert.Equal("bob.smith@example.com", invite.recipientEmail);
+        Assert.Equal("bob.smith@example.info", invite.recipientEmail);
+        // Option 1 is the first product code, not the option's index.
+        Assert.Equal("6", invite.appType);
         Assert.False(AppRun.Find("InviteCanvas/progressPanel/Sending").activeSelf);
         Assert.True(AppRun.Find("InviteCanvas/progressPanel/DismissButton").activeSelf);
 
@@ -82,6 +84,26 @@ public class InviteRemindersSettingsTests
         Assert.True(AppRun.Find("InviteCanvas/invitePanel").activeSelf);
         run.Type("click " + Form + "cancelButton");
         Assert.Null(GameObject.Find("InviteCanvas"));
+    }
+
+    [Fact]
+    public void InviteThatFailsShowsTheFailureUntilDismissedThenSendsAgain()
+    {
+        using var run = LoggedIn();
+        StandIn.Account member = Alice(run);
+        run.Server.Store.Read(d => d.accounts.Remove(member));
+        OpenInvite(run);
+        FillInvite(run, "Bob", "Smith", "bob@example.com", 2);
+        run.Type("click " + Form + "sendEmailInviteButton");
+        Assert.True(run.RunUntil(() => AppRun.Find("InviteCanvas/progressPanel/DismissButton").activeSelf));
+        Assert.True(AppRun.Find("InviteCanvas/progressPanel/Failure").activeSelf);
+
+        run.Type("click InviteCanvas/progressPanel/DismissButton");
+        run.Server.Store.Read(d => { d.accounts.Add(member); return 0; });
+        run.Type("click " + Form + "sendEmailInviteButton");
+        Assert.False(AppRun.Find("InviteCanvas/progressPanel/Failure").activeSelf);
+        Assert.True(run.RunUntil(() => member.invites.Count == 1));
+        Assert.Equal("3", member.invites[0].appType);
     }
 
     [Theory]
