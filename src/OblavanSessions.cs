@@ -463,12 +463,12 @@ public partial class OblavanSessions : MonoBehaviour
                         if(!string.IsNullOrEmpty(splitInstructionsV2[i][j]))
                         {
                             groupInstructions[gIndex].AddString(splitInstructionsV2[i][j]);
-                            if(j == splitInstructionsV2[i].Count - 1)
-                            {
-                                
-                                ++gIndex;
-                                groupInstructions.Add(new GroupInstructions());
-                            }
+                        }
+                        if(j == splitInstructionsV2[i].Count - 1)
+                        {
+                            
+                            ++gIndex;
+                            groupInstructions.Add(new GroupInstructions());
                         }
                     }
                     else

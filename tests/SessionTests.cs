@@ -215,9 +215,15 @@ public class SessionTests
         Assert.True(run.RunUntil(() => Showing("OverviewCanvas/MiddlePanel"), 60));
         Assert.Equal("D101", ExerciseShown);
 
+        // A group's text that ends with the separator still closes its group: the overview numbers each group's own lines.
+        string[] groups = OblavanSessions.activityMatrixV2.exercises.First(e => e.id == "F101").exerciseGroupsText;
+        groups[0] += "|";
         run.Type("set searchInputObj F101");
         run.Type("click \"Main Camera/searchButton\"");
         Assert.Equal("F101", ExerciseShown);
+        var steps = AppRun.Find("OverviewCanvas/TextPanel/Scroll View/Viewport/Content/ScrollParent").GetComponentsInChildren<TMPro.TextMeshProUGUI>(true)
+            .Where(t => t.transform.parent.name == "ScrollParent").Select(t => t.text);
+        Assert.Equal(groups.Select(g => g.TrimEnd('|').Replace('|', '\n')), steps);
         DoExercise(run);
         Rate(run, 2);
         Assert.True(run.RunUntil(() => !RatingShown && Showing("OverviewCanvas/MiddlePanel")));
