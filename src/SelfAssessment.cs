@@ -81,7 +81,7 @@ public class SelfAssessment : MonoBehaviour, IInsightAssessment
 			InsightManager.Instance.mainCanvas = localCanvas;
 			localCanvas.SetActive(false);
 			// UpdateQuestions reads MCP.userInfo.memberProfile, so this block needs userInfo to be
-			// set. The same holds for the null check at the end of Start.
+			// set.
 			UpdateQuestions();
 
 			string testNamingText = MCP.Text("insight_selfassessment01_mainassessment_title");
@@ -123,7 +123,7 @@ public class SelfAssessment : MonoBehaviour, IInsightAssessment
 		}
 		nextButtonObj.interactable = false;
 
-		if (MCP.userInfo.simplifiedInsightRequired)
+		if (MCP.userInfo != null && MCP.userInfo.simplifiedInsightRequired)
 		{
 			NextState();
 		}

@@ -724,4 +724,14 @@ public class InsightTests
         Assert.True(run.RunUntil(() => Insight.currentScreenIndex == 6));
         Assert.Empty(InsightErrors);
     }
+
+    /// <summary>Played alone, as in the editor, with no member logged in: the self-assessment opens its debug listener.</summary>
+    [Fact]
+    public void SelfAssessmentPlayedAloneStartsWithoutAMember()
+    {
+        using var run = new AppRun(withServer: false, startScene: "SelfAssessment");
+        run.Run(1);
+        Assert.True(AppRun.Find("SelfCanvas/debugListener").activeSelf);
+        Assert.Empty(UnityEngine.StandIn.Player.Errors);
+    }
 }
