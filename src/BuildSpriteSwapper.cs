@@ -35,9 +35,9 @@ public class BuildSpriteSwapper : MonoBehaviour
             m_ImageToSwap = GetComponent<Image>();
         }
 
-        // For a non-empty list, the first entry matching the build sets the sprite; with no match,
-        // the current sprite stays.
-        if (m_asMapper.Length != 0)
+        // A single entry sets the sprite whatever the build. Otherwise the first entry matching the
+        // build sets it; with no match, or an empty list, the current sprite stays.
+        if (m_asMapper.Length != 1)
         {
             for (int iii = 0; iii < m_asMapper.Length; iii++)
             {
