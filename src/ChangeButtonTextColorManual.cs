@@ -138,8 +138,8 @@ public class ChangeButtonTextColorManual : MonoBehaviour, IPointerEnterHandler, 
 	}
 	
 	public void OnPointerExit(PointerEventData eventData) {
+		hover = false;
 		if(button == null || button.interactable) {
-			hover = false;
 			SetToNormal();
 		}
 	}
