@@ -64,6 +64,7 @@ public class ReadingAssessment : MonoBehaviour, IInsightAssessment
         /// </summary>
         public BlockData(string letter, string number, string position, string colourIndex)
         {
+            colourList = SolriVioUtility.GetAttentionBorderColors();
             currentColorIndex = colourIndex;
             isActive = colourIndex != "1";
             var colourIndexAsInt = 1;
