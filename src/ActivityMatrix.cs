@@ -19,7 +19,7 @@ public class ActivityMatrix : MonoBehaviour {
     /// <summary>
     /// used for editor file loading
     /// </summary>
-    public FileInfo[] info;
+    public FileInfo[] info = new FileInfo[0];
 
     /// <summary>
     /// Used to store the current screen size and update the GUI when the screen size changes
@@ -372,7 +372,7 @@ public class ActivityMatrix : MonoBehaviour {
     {
         //Check the platform type (if editor or not)
         activityMatrixArray = new List<Activitymatrix>(); //if not editor mode we need to have this to store the activity matrix.
-        // Only non-mobile builds list and load matrix files. On mobile, info is never assigned.
+        // Only non-mobile builds list and load matrix files. On mobile, info stays empty.
         if (!BuildID.IsMobileBuild()) //Device is target platform, kick off setup functions
         {
             //Start in loading state
